@@ -1,0 +1,90 @@
+using System;
+using System.Xml;
+
+namespace DalleMex.Schema.Model
+{
+	/// <summary>
+	/// This class defines a content classification selected by a matcher.
+	/// </summary>
+	public class HNContentClassification
+	{
+        /// <summary>
+        /// Written even when empty, so the attribute is always present in the XML.
+        /// </summary>
+        public string CssClassification = "";
+        public HNMatcher Matcher = null;
+
+
+
+        public HNContentClassification()
+		{
+        }
+
+
+		/// <summary>
+		/// This ToString() method is only used to display the object 
+		/// and should not be used for XML serialization.
+		/// </summary>
+		/// <returns></returns>
+		public override string ToString()
+		{
+            // A missing matcher shows as an empty string before the separator.
+            string istr = ((Matcher == null) ? "" : Matcher.ToString()) + " : " + CssClassification;
+            return istr;
+		}
+		/// <summary>
+		/// Create XML from the class.
+		/// </summary>
+		/// <returns></returns>
+		public string ToXmlString(string indent)
+		{
+            string subindent = indent + " ";
+            string ostr = indent + "<classification";
+            ostr = ostr + " cssclassification=\"" + HNSchema.EncodeAttributeValue(CssClassification) + "\">"
+                + Environment.NewLine;
+            // With no matcher the element holds only the attribute, and it loads back with Matcher
+            // left null.
+            if (Matcher != null)
+            {
+                ostr = ostr + Matcher.ToXmlString(subindent);
+            }
+            ostr = ostr + indent + "</classification>" + Environment.NewLine;
+            return ostr;
+		}
+
+		/// <summary>
+		/// Create class from XML data.
+		/// </summary>
+		/// <param name="node"></param>
+		/// <returns></returns>
+		public static HNContentClassification LoadFromXml(XmlNode node)
+		{
+			if(node == null)
+			{
+                return new HNContentClassification(); // empty
+			}
+
+            HNContentClassification istr = new HNContentClassification();
+
+            // Only a style matcher is restored. Any other matcher type under the element is
+            // ignored on load, so a format or pattern matcher set here does not round-trip.
+            istr.CssClassification = HNSchema.DecodeAttributeValue(node.Attributes["cssclassification"]);
+
+            XmlNode subnode = node.SelectSingleNode("matcher");
+            if (subnode != null)
+            {
+                // A matcher element without a type attribute throws here.
+                switch (subnode.Attributes["type"].Value)
+                {
+                    case "style":
+                        istr.Matcher = HNStyleMatcher.LoadFromXml(subnode);
+                        break;
+                }
+            }
+
+            return istr;
+		}
+
+	} // public class HNContentClassification
+
+} // DalleMex.

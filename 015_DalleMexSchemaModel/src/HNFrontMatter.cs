@@ -1,0 +1,57 @@
+using System;
+using System.Xml;
+
+namespace DalleMex.Schema.Model
+{
+	/// <summary>
+	/// This class defines the schema type for setting the optional 
+	/// front matter topic name in a publication.
+	/// </summary>
+	public class HNFrontMatter 
+	{
+		public string FrontMatterTopicTitle = "";
+
+
+        public HNFrontMatter()
+		{
+        }
+
+
+		/// <summary>
+		/// This ToString() method is only used to display the object 
+		/// and should not be used for XML serialization.
+		/// </summary>
+		/// <returns></returns>
+		public override string ToString()
+		{
+            string istr = FrontMatterTopicTitle;
+            return istr;
+		}
+		/// <summary>
+		/// Create XML from the class.
+		/// </summary>
+		/// <returns></returns>
+		public string ToXmlString(string indent)
+		{
+            // The title is always written, even when empty.
+            string ostr = indent + "<frontmatter frontmattertopictitle=\"" 
+                + HNSchema.EncodeAttributeValue(FrontMatterTopicTitle) + "\" />" 
+                + Environment.NewLine;
+            return ostr;
+		}
+
+		/// <summary>
+		/// Create class from XML data.
+		/// </summary>
+		/// <param name="node"></param>
+		/// <returns></returns>
+		public static HNFrontMatter LoadFromXml(XmlNode node)
+		{
+            // Unlike the other loaders, there is no null check. A null node throws here.
+            HNFrontMatter istr = new HNFrontMatter();
+            istr.FrontMatterTopicTitle = HNSchema.DecodeAttributeValue(node.Attributes["frontmattertopictitle"]);
+            return istr;
+		}
+	} // public class HNFrontMatter
+
+} // namespace DalleMex.
