@@ -3,6 +3,7 @@ using System.Data.SqlTypes;
 using System.Data.SqlClient;
 using System.Xml.Serialization;
 using System.Globalization;
+using System.Xml;
 
 namespace DalleMex.Common
 {
@@ -99,6 +100,11 @@ namespace DalleMex.Common
                         break;
                 }
             }
+        }
+
+        public HNBoolean(XmlNode node)
+            : this(node == null ? null : node.Value)
+        {
         }
 
         public override string ToString()

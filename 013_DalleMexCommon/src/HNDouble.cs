@@ -6,7 +6,6 @@ using System.Xml.Serialization;
 using System.Globalization;
 using DalleMex.Common;
 using DalleMex.Common.Configuration.PublishingServer;
-using DalleMex.Common.Logging;
 
 namespace DalleMex.Common {
 	public class HNDouble {

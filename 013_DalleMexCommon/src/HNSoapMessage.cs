@@ -35,6 +35,8 @@ namespace DalleMex.Common
         public string CaseSensitive = "false";
         [XmlAttributeAttribute(AttributeName = "transmission-mode")]
         public string TransmissionMode = "";
+        [XmlAttributeAttribute(AttributeName = "event-info")]
+        public string EventInfo = null;
         [XmlElementAttribute(ElementName = "doc_id", Namespace = "http://www.lorriria.com/dallemex")]
         public HNString Doc_ID = new HNString();
         [XmlElementAttribute(ElementName = "pub_id", Namespace = "http://www.lorriria.com/dallemex")]
@@ -75,6 +77,10 @@ namespace DalleMex.Common
         public HNString Transformed_Options = new HNString();
         [XmlElementAttribute(ElementName = "xslt_name", Namespace = "http://www.lorriria.com/dallemex")]
         public HNString XSLT_Name = new HNString();
+        [XmlElementAttribute(ElementName = "epub_format", Namespace = "http://www.lorriria.com/dallemex")]
+        public HNBoolean EPub_Format = new HNBoolean();
+        [XmlElementAttribute(ElementName = "epub_options", Namespace = "http://www.lorriria.com/dallemex")]
+        public HNString EPub_Options = new HNString();
         [XmlElementAttribute(ElementName = "audio_format", Namespace = "http://www.lorriria.com/dallemex")]
         public HNBoolean Audio_Format = new HNBoolean();
         [XmlElementAttribute(ElementName = "audio_options", Namespace = "http://www.lorriria.com/dallemex")]
@@ -220,6 +226,20 @@ namespace DalleMex.Common
             this.SoapAction            = soapAction;
             this.DocumentManagementSystem = documentManagementSystem;
             this.configuration         = new HNConfigurationTransmission();
+            this.systemLog             = systemLog;
+            this.systemLogLevel        = HNConfigurationTransmission.DefaultEventLogLevel;
+        }
+
+        /// <summary>
+        /// Without loadConfiguration no configuration file is read; the message can then be built
+        /// and handed on, but not submitted.
+        /// </summary>
+        public HNSoapMessage(string soapAction, string documentManagementSystem, HNSystemLog systemLog, bool loadConfiguration)
+        {
+            this.SoapAction            = soapAction;
+            this.DocumentManagementSystem = documentManagementSystem;
+            if (loadConfiguration)
+                this.configuration     = new HNConfigurationTransmission();
             this.systemLog             = systemLog;
             this.systemLogLevel        = HNConfigurationTransmission.DefaultEventLogLevel;
         }

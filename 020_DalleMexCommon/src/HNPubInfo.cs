@@ -6,7 +6,7 @@ using log4net;
 
 using ICSharpCode.SharpZipLib.Zip;
 
-using DalleMex.Common.Schema;
+using DalleMex.Schema.Model;
 
 
 namespace DalleMex.Common

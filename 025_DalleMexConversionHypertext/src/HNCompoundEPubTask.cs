@@ -5,7 +5,7 @@ using System.Net;
 using System.Reflection;
 using System.Web;
 using DalleMex.Common.Configuration.Conversions;
-using DalleMex.Common.Schema;
+using DalleMex.Schema.Model;
 using DalleMex.Common.Transformation;
 using DalleMex.Common.Utilities;
 using DalleMex.Conversion.Hypertext.EPub;

@@ -6,7 +6,7 @@ using System.Xml;
 
 using log4net;
 
-using DalleMex.Common.Schema;
+using DalleMex.Schema.Model;
 
 using DalleMex.Conversion.Hypertext.Parser;
 using DalleMex.Conversion.Hypertext.Parser.Schema;

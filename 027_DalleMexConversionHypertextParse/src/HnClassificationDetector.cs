@@ -3,7 +3,7 @@ using System.Collections;
 using log4net;
 
 using DalleMex.Util;
-using DalleMex.Common.Schema;
+using DalleMex.Schema.Model;
 using DalleMex.Conversion.Hypertext.Parser.Schema;
 
 namespace DalleMex.Conversion.Hypertext.Parser

@@ -4,7 +4,7 @@ using System.Xml;
 using System.Collections;
 using System.Collections.Specialized;
 using DalleMex.Common;
-using DalleMex.Common.Schema;
+using DalleMex.Schema.Model;
 using log4net;
 
 namespace DalleMex.Conversion.Hypertext.Parser

@@ -1,7 +1,7 @@
 namespace DalleMex.Conversion.Hypertext.Parser
 {
 	using System.Collections;
-	using DalleMex.Common.Schema;
+	using DalleMex.Schema.Model;
 
 	/// <summary>
 	/// This class contains all neccessary Settings to creat a 

@@ -4,7 +4,7 @@ using System.Reflection;
 using System.Text;
 using log4net;
 using DalleMex.Common;
-using DalleMex.Common.Schema;
+using DalleMex.Schema.Model;
 using DalleMex.Conversion.Hypertext.Parser.Schema;
 
 namespace DalleMex.Conversion.Hypertext.Parser

@@ -1,7 +1,7 @@
 using System;
 using System.Text;
 using System.Xml;
-using DalleMex.Common.Schema;
+using DalleMex.Schema.Model;
 
 using DalleMex.Util;
 

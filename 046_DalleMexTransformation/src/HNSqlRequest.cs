@@ -13,7 +13,7 @@ using System.Reflection;
 using log4net;
 
 using DalleMex.Common;
-using DalleMex.Common.Schema;
+using DalleMex.Schema.Model;
 using DalleMex.Common.Transformation;
 
 

@@ -227,12 +227,12 @@ namespace DalleMex.Common.Transformation
             // surrounding whitespace.
             retVal.IsEnabled = Boolean.Parse(formatNode.Attributes["isEnabled"].Value);
             // An unrecognised value matches no case and leaves RevisionMode at its enum default
-            // without any error.
+            // without any error. WriteXml may write any name of the mode's value.
             switch (formatNode.Attributes["revisionMode"].Value)
             {
-                case "Accept": retVal.RevisionMode = HNRevisionModes.Accept; break;
-                case "Reject": retVal.RevisionMode = HNRevisionModes.Reject; break;
-                case "Show": retVal.RevisionMode = HNRevisionModes.Show; break;
+                case "Accept": case "accept": case "Accepted": retVal.RevisionMode = HNRevisionModes.Accept; break;
+                case "Reject": case "reject": case "Rejected": retVal.RevisionMode = HNRevisionModes.Reject; break;
+                case "Show": case "show": case "Detailed": retVal.RevisionMode = HNRevisionModes.Show; break;
             }
             // As with revisionMode, an unknown topic type silently leaves the enum default.
             switch (formatNode.Attributes["topicType"].Value)

@@ -9,7 +9,7 @@ using System.Collections.Generic;
 
 using log4net;
 
-using DalleMex.Common.Schema;
+using DalleMex.Schema.Model;
 
 namespace DalleMex.Common.Transformation
 {

@@ -1,6 +1,6 @@
 using log4net;
 using DalleMex.Common;
-using DalleMex.Common.Schema;
+using DalleMex.Schema.Model;
 using DalleMex.Common.Utilities;
 
 namespace DalleMex.Conversion.Hypertext.Parser.Schema

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Specialized;
 using log4net;
-using DalleMex.Common.Schema;
+using DalleMex.Schema.Model;
 
 namespace DalleMex.Conversion.Hypertext.Parser.Schema
 {

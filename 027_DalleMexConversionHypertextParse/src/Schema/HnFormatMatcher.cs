@@ -4,7 +4,7 @@ using System.Reflection;
 
 using log4net;
 using DalleMex.Util;
-using DalleMex.Common.Schema;
+using DalleMex.Schema.Model;
 using DalleMex.Conversion.Hypertext.Parser.AttributeTypes;
 
 namespace DalleMex.Conversion.Hypertext.Parser.Schema

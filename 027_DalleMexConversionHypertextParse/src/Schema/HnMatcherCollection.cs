@@ -1,5 +1,5 @@
 using System.Collections;
-using Hnx = DalleMex.Common.Schema;
+using Hnx = DalleMex.Schema.Model;
 
 namespace DalleMex.Conversion.Hypertext.Parser.Schema
 {

@@ -16,7 +16,7 @@ namespace DalleMex.Conversion.Hypertext.Parser.Schema
 		/// Pattern definition; PatternName is the search pattern and SubPattern the subtraction
 		/// pattern.
 		/// </summary>
-		private DalleMex.Common.Schema.HNPatternMatcher matcher;
+		private DalleMex.Schema.Model.HNPatternMatcher matcher;
 		private string matcherSearchPattern;
 
 		/// <summary>
@@ -69,7 +69,7 @@ namespace DalleMex.Conversion.Hypertext.Parser.Schema
 		/// </summary>
 		/// <param name="matcher">The pattern matcher definition.</param>
 		/// <param name="hnDetectorEntry">The hn detector entry.</param>
-		public HnPatternMatcher(DalleMex.Common.Schema.HNPatternMatcher matcher, HnDetectorEntry hnDetectorEntry) : base(hnDetectorEntry)
+		public HnPatternMatcher(DalleMex.Schema.Model.HNPatternMatcher matcher, HnDetectorEntry hnDetectorEntry) : base(hnDetectorEntry)
 		{
 			this.matcher = matcher;
 			// Converted once here; FindMatch builds a Regex from it on each call.

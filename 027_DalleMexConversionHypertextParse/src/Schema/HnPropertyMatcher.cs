@@ -1,5 +1,5 @@
 using DalleMex.Conversion.Hypertext.Processor;
-using DalleMex.Common.Schema;
+using DalleMex.Schema.Model;
 
 namespace DalleMex.Conversion.Hypertext.Parser.Schema
 {
@@ -28,7 +28,7 @@ namespace DalleMex.Conversion.Hypertext.Parser.Schema
 
 		private bool isFullMatch = true;
 		
-		public HnPropertyMatcher(DalleMex.Common.Schema.HNPropertyMatcher matcher , HnDetectorEntry hnDetectorEntry):base(hnDetectorEntry)
+		public HnPropertyMatcher(DalleMex.Schema.Model.HNPropertyMatcher matcher , HnDetectorEntry hnDetectorEntry):base(hnDetectorEntry)
 		{
 			this.matcher = matcher;
 		}

@@ -4,7 +4,7 @@ using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using log4net;
-using DalleMex.Common.Schema;
+using DalleMex.Schema.Model;
 
 namespace DalleMex.Conversion.Hypertext.Parser.Schema
 {
