@@ -10,6 +10,8 @@ namespace DalleMex.Schema.Model
 	/// </summary>
 	public class HNSchema
 	{
+		public const String SerializedSchemaFileName = "hnSchema.xml";
+
 		// VALDENIA log publication specific
 		/// <summary>
 		/// Schemadescription node.
