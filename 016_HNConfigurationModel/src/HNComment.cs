@@ -13,6 +13,10 @@ namespace HNConfiguration.Model
 		/// A comment has no tag name, so it never matches an element case in a parent's switch.
 		/// </summary>
 		public const string ElementName	= "";
+		/// <summary>
+		/// The LocalName of a comment node in the file.
+		/// </summary>
+		public const string UntrimmedName = "#comment";
 		protected string text;
 		
 		public override string TagName { get { return ElementName;}}

@@ -11,6 +11,12 @@ namespace HNConfiguration.Model
 	/// </summary>
 	public abstract class HNElement: HNNode
 	{
+		/// <summary>
+		/// Prefix of the tag under which a switched-off element is stored.
+		/// </summary>
+		public const string DisabledPrefix = "Disabled_";
+		public const string DISABLEDELEMENTPREFIX = DisabledPrefix;
+
 		#region instance variables
 
 		protected HNAttributeCollection attributes;

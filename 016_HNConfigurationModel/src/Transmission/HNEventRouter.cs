@@ -3,7 +3,6 @@ using System.Xml;
 using System.IO;
 using System.Xml.Schema;
 using HNConfiguration.Model;
-using HNConfiguration.Model.Shared;
 
 namespace HNConfiguration.Model.Transmission
 {

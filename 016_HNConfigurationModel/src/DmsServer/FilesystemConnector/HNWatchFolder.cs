@@ -9,6 +9,7 @@ namespace HNConfiguration.Model.DmsServer.FilesystemConnector {
 	public class HNWatchFolder : HNElement {
 			
 		public const string ElementName = "WatchFolder";
+		public const string DisabledElementName = DisabledPrefix + ElementName;
 		public const string ElementPath = "/DallemexConfiguration/DmsServer/FilesystemConnector/WatchFolder";
 
 		public override string TagName {

@@ -15,6 +15,7 @@ namespace HNConfiguration.Model.PublishingServer.KnowledgeTransformation
         /// Element name.
         /// </summary>
         public const string ElementName = "Failover";
+        public const string DisabledElementName = DisabledPrefix + ElementName;
 
         /// <summary>
         /// Element path.
