@@ -21,7 +21,11 @@ namespace DalleMex.AdminManager
         /// <summary>
         /// Anonymous Access
         /// </summary>
-	    Anonymous
+	    Anonymous,
+        /// <summary>
+        /// FlexMenu's name for Administrator
+        /// </summary>
+	    AdminUser = Administrator
 	}
 
     public abstract class ManagerBase
