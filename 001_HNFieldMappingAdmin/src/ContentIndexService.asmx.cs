@@ -46,7 +46,7 @@ public class ContentIndexService : System.Web.Services.WebService {
 			currPage--;
 			
 			XmlDocument tempOrg = new XmlDocument ();
-			tempOrg.LoadXml(MainManager.GetMasterIndexView(new SearchDefinition(searchDefinition), sortField, MasterIndexView.DollarDetailsView).Table.DataSet.GetXml());
+			tempOrg.LoadXml(MainManager.GetMasterIndexView(new SearchDefinition(searchDefinition), sortField, MasterIndexView.MI_MAIN_DETAILS_VIEW).Table.DataSet.GetXml());
 			tempOrg.DocumentElement.SetAttribute("TotalItemsInView", tempOrg.DocumentElement.ChildNodes.Count.ToString());
 					
 			if ( tempOrg.DocumentElement.ChildNodes.Count > 0 && currPage == 0 && pageSize > 0 && pageSize < tempOrg.DocumentElement.ChildNodes.Count ) {
@@ -60,7 +60,7 @@ public class ContentIndexService : System.Web.Services.WebService {
 			}
 		}
 
-		return MainManager.GetMasterIndexView(new SearchDefinition(searchDefinition), sortField, MasterIndexView.MainView, currPage, pageSize);
+		return MainManager.GetMasterIndexView(new SearchDefinition(searchDefinition), sortField, MasterIndexView.MI_MAIN_VIEW, currPage, pageSize);
 
 	}
 

@@ -78,7 +78,12 @@ namespace DalleMex.MasterIndexManager
         /// <summary>
         /// This only returns requests that are pending or in progress.
         /// </summary>
-        PendingOrInProgress
+        PendingOrInProgress,
+
+        /// <summary>
+        /// The whole request queue: all of the requests.
+        /// </summary>
+        REQUESTQUEUE = AllRequests
     }
 
     /// <summary>
@@ -101,5 +106,10 @@ namespace DalleMex.MasterIndexManager
         /// Publish something
         /// </summary>
         Publish = 2,
+
+        /// <summary>
+        /// All actions
+        /// </summary>
+        ALL = All
     }
 }

@@ -17,7 +17,7 @@ namespace DalleMex.MasterIndexManager
 	{
 		#region Logging
 		private static readonly ILog log =
-			LogManager.GetLogger( MethodBase.GetCurrentMethod().DeclaringType);
+			log4net.LogManager.GetLogger( MethodBase.GetCurrentMethod().DeclaringType);
 		#endregion
 		private static NameValueCollection licenseInfo
 		{

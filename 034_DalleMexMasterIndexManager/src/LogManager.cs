@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using System.Configuration;
-using DalleMex.Configuration;
 
 namespace DalleMex.MasterIndexManager{
 	/// <summary>

@@ -229,7 +229,7 @@ namespace DalleMex.MasterIndexManager{
    return "";
   }
 
-  static ILog log = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
+  static ILog log = log4net.LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 
 
   public static string ConnectionString="";

@@ -2,8 +2,6 @@
 using System.Threading;
 using System.Security.Principal;
 using System.Configuration;
-using DalleMex.API;
-using DalleMex.DALC;
 #endregion
 
 namespace DalleMex.MasterIndexManager

@@ -11,11 +11,11 @@ using log4net;
 namespace DalleMex.MasterIndexManager
 {
 
-    public enum MasterIndexUserProfile { Administrator, PowerUser, Anonimous }
+    public enum MasterIndexUserProfile { Administrator, PowerUser, Anonimous, Viewer, Importer }
     public enum MasterIndexView { MI_MAIN_VIEW, MI_MAIN_DETAILS_VIEW  }
-    public enum LinkType { All, External, Outside }
-    public enum LinkResult { All, Error, Ok, NotCheckeable, NotChecked }
-    public enum LinkAudience { All, Approval, Production }
+    public enum LinkType { All, External, Outside, Internal = All }
+    public enum LinkResult { All, Error, Ok, NotCheckeable, NotChecked, NotCheckable = NotCheckeable }
+    public enum LinkAudience { All, Approval, Production, Both = All }
     public enum RepublishTarget { Production, Approval, ProductionAndApproval }
 
     public class LinkManager : DalleMex.MasterIndexManager.ManagerBase
@@ -29,7 +29,7 @@ namespace DalleMex.MasterIndexManager
         public static  string ConnectionString = "";
     	public static  string LastExecutionMessage = "";
         public static string SortField = "";
-        private static ILog log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
+        private static ILog log = log4net.LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
         
         public static string GetCurrentSignedUser()
         {	

@@ -20,7 +20,7 @@ namespace DalleMex.MasterIndexManager
     public class QueueManager : ManagerBase
 	{
         private static readonly ILog log =
-		    LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
+		    log4net.LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 
         public static string ConnectionString = "";
 		public static string LastExecutionMessage = "";

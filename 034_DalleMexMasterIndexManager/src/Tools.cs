@@ -27,7 +27,7 @@ namespace DalleMex.MasterIndexManager
 			{
 				Stream inst = sender.GetType().Assembly.GetManifestResourceStream(resource);
 				int siz = (int)inst.Length;
-				byte[] b = new byte[siz + 1];
+				byte[] b = new byte[siz];
 
 				inst.Read(b, 0, siz);
 				inst.Close();

@@ -5,11 +5,13 @@ using System.IO;
 namespace DalleMex.MasterIndexManager
 {
 	//Validation Status Class
+#if VALIDATION_STATUS_CLASS // left out of the build: GlobalEnums.cs holds the fuller ValidationStatus
 	public class ValidationStatus
 	{
 		public bool Passed;
 		public string ErrorMessages;
 	}
+#endif
 	//Validation Agent class
 	public class Validator
 	{

@@ -8,7 +8,6 @@ using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Xml;
-using DalleMex.Configuration;
 
 namespace DalleMex.MasterIndexManager.WebControls{
 	/// <summary>
@@ -306,10 +305,10 @@ namespace DalleMex.MasterIndexManager.WebControls{
 			{
 				if(attScope.Value.ToUpper().GetHashCode() == "ANY".GetHashCode())
 					return true;
-				if((int)this._userProfile == (int)Configuration.ServicesConfiguration.UserProfileType.Administrator &&
+				if((int)this._userProfile == (int)MasterIndexUserProfile.Administrator &&
 					attScope.Value.ToUpper().GetHashCode() == "AdminGroup".ToUpper().GetHashCode())
 					return true;
-				if((this._userProfile == MasterIndexUserProfile.PowerUser || (int)this._userProfile == (int)Configuration.ServicesConfiguration.UserProfileType.Administrator) &&
+				if((this._userProfile == MasterIndexUserProfile.PowerUser || (int)this._userProfile == (int)MasterIndexUserProfile.Administrator) &&
 					attScope.Value.ToUpper().GetHashCode() == "PowerUsersGroup".ToUpper().GetHashCode())
 					return true;
 				return false;
