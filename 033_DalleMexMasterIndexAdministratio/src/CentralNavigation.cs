@@ -117,7 +117,7 @@ namespace DalleMex.MasterIndex.Administration
             {
                 System.IO.Stream stream = this.GetType().Assembly.GetManifestResourceStream(resourcepath);
                 int length = (int)stream.Length;
-                byte[] bytes = new byte[length + 1];
+                byte[] bytes = new byte[length];
                 stream.Read(bytes, 0, length);
                 stream.Close();
                 return System.Text.Encoding.UTF8.GetString(bytes);
