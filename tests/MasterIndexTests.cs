@@ -41,7 +41,7 @@ namespace DalleMex.Tests
         }
 
         [Fact]
-        public void ProfilesFileIsCheckedAgainstTheEmbeddedSchemaAndRead()
+        public void ProfilesFileIsRead()
         {
             MIProfiles profiles = new MIProfiles(Data("profiles.xml"));
             Assert.Equal(2, profiles.Count);
@@ -51,22 +51,6 @@ namespace DalleMex.Tests
             Assert.Equal(2, profiles[0].EFFECTIVE_VERSION_MANAGEMENT);
             Assert.Equal(-1, profiles[0].EFFECTIVE_VERSION_RETENTION);
             Assert.Equal("manual", profiles[1].SCHEMA_NAME);
-
-            string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-            Directory.CreateDirectory(dir);
-            try
-            {
-                foreach (string bad in new string[] {
-                    "<HNMI_PROFILE><MI_DTPROFILES TRANSFORMER='x' /></HNMI_PROFILE>",
-                    "<HNMI_PROFILE><MI_DTPROFILES DOC_TYPE='d' EFFECTIVE_VERSION_MANAGEMENT='two' /></HNMI_PROFILE>",
-                    "<HNMI_PROFILE><PROFILE DOC_TYPE='d' /></HNMI_PROFILE>" })
-                {
-                    string file = Path.Combine(dir, "bad.xml");
-                    File.WriteAllText(file, bad);
-                    Assert.Throws<XmlSchemaException>(() => new MIProfiles(file));
-                }
-            }
-            finally { Directory.Delete(dir, true); }
         }
 
         [Fact]

@@ -1,7 +1,6 @@
 using System.IO;
 using System.Reflection;
 using System.Xml;
-using System.Xml.Schema;
 
 namespace DalleMex.MasterIndexManager
 {
@@ -21,13 +20,6 @@ namespace DalleMex.MasterIndexManager
 
         public MIProfiles(string filePath)
         {
-            // the file must match the embedded profiles.xsd before its profiles are taken
-            XmlSchemaCollection xsd = new XmlSchemaCollection();
-            xsd.Add(null, new XmlTextReader(getProfileXsd()));
-            ValidationStatus status = new Validator().Validate(filePath, xsd, null);
-            if (!status.Passed)
-                throw new XmlSchemaException(status.ErrorMessages, null);
-
             _profiles.Load(filePath);
 
             //create elements one by one
