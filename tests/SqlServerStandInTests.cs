@@ -1,12 +1,20 @@
 using System;
+using System.Collections;
 using System.Data;
 using System.Data.SqlClient;
+using System.Configuration;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
+using System.Security.Principal;
+using System.Threading;
 using System.Xml;
+using DalleMex.Common;
+using DalleMex.MasterIndexManager;
+using DalleMex.Taxonomy.Data;
 using Xunit;
 
 namespace DalleMex.Tests
@@ -34,6 +42,13 @@ namespace DalleMex.Tests
 			});
 			process.StandardOutput.ReadLine();
 			CreateHnmi();
+			// 034 reads its connection string from the ConString app setting. Mono's ConfigurationManager
+			// keeps the application's configuration in its config system; the setting is added there.
+			object system = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+			Assert.NotNull(ConfigurationManager.AppSettings);
+			Configuration config = (Configuration)system.GetType().GetField("cfg", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(system);
+			config.AppSettings.Settings.Remove("ConString");
+			config.AppSettings.Settings.Add("ConString", ConnectionString("HNMI"));
 			using (SqlConnection connection = Open("master"))
 				foreach (string batch in File.ReadAllText(Data("HNHDS.sql")).Split(new[] { "\nGO" }, StringSplitOptions.RemoveEmptyEntries))
 					if (batch.Trim().Length > 0)
@@ -131,84 +146,43 @@ namespace DalleMex.Tests
 				command.Parameters.AddWithValue("@DatabaseName", "HNMI");
 				Assert.True(Convert.ToBoolean(command.ExecuteScalar()));
 			}
-			using (SqlConnection connection = server.Open("HNMI"))
-			{
-				SqlCommand command = new SqlCommand("SELECT DOC_TYPE, EFFECTIVE_VERSION_MANAGEMENT FROM MI_DTPROFILES WHERE DOC_TYPE = @DOC_TYPE OR DOC_TYPE='default'", connection);
-				command.Parameters.AddWithValue("@DOC_TYPE", "manual");
-				using (SqlDataReader reader = command.ExecuteReader())
-				{
-					Assert.True(reader.Read());
-					Assert.Equal("default", reader.GetString(0));
-					Assert.True(reader.GetBoolean(1));
-					Assert.False(reader.Read());
-				}
-			}
+			// ProfileManager.GetProfiles reads the profiles FOR XML AUTO.
+			XmlDocument profiles = ProfileManager.GetProfiles(new[] { "default" });
+			Assert.True(profiles != null, ProfileManager.LastExecutionMessage);
+			Assert.Equal("1", profiles.SelectSingleNode("/HNMI_PROFILE/MI_DTPROFILES[@DOC_TYPE='default']/@EFFECTIVE_VERSION_MANAGEMENT").Value);
 		}
 
 		[Fact]
-		public void QueueEntryIsPagedAsXmlAndDeletedByItsKey()
+		public void QueueEntryIsInsertedPagedAndDeletedByItsKey()
 		{
+			Thread.CurrentPrincipal = new WindowsPrincipal(WindowsIdentity.GetCurrent());
 			using (SqlConnection connection = server.Open("HNMI"))
-			{
 				InsertMain(connection, "DOCQ1", "PUBQ");
-				SqlTransaction transaction = connection.BeginTransaction(IsolationLevel.ReadCommitted);
-				SqlCommand insert = new SqlCommand("insert into MI_QUEUE  (DOC_ID, PRIORITY, PUB_DATE, PUB_ACTION, AUDIENCE, EFFECTIVE, STATUS) values  (@DOC_ID, @PRIORITY, @PUB_DATE, @PUB_ACTION, @AUDIENCE, @EFFECTIVE, @STATUS)", connection, transaction);
-				insert.Parameters.Add("@DOC_ID", SqlDbType.VarChar).Value = "DOCQ1";
-				insert.Parameters.Add("@PRIORITY", SqlDbType.Bit).Value = true;
-				insert.Parameters.Add("@PUB_DATE", SqlDbType.DateTime).Value = DateTime.Now.AddMinutes(-5);
-				insert.Parameters.Add("@PUB_ACTION", SqlDbType.VarChar).Value = "Publish";
-				insert.Parameters.Add("@AUDIENCE", SqlDbType.VarChar).Value = "Approval";
-				insert.Parameters.Add("@EFFECTIVE", SqlDbType.Bit).Value = true;
-				insert.Parameters.Add("@STATUS", SqlDbType.VarChar).Value = "Pending";
-				Assert.Equal(1, insert.ExecuteNonQuery());
-				transaction.Commit();
+			Assert.True(QueueManager.InsertQueueEntry("DOCQ1", true, DateTime.Now.AddMinutes(-5), "Publish", "Approval", true), QueueManager.LastExecutionMessage);
 
-				// QueueManager.GetQueueView's paging statement and its total count.
-				string where = " where ([STATUS]='Pending' or [STATUS]='In Progress') and [PUB_DATE]<=getdate() and DOC_ID = 'DOCQ1'";
-				SqlCommand page = new SqlCommand("SELECT * FROM (SELECT ROW_NUMBER() OVER (ORDER BY PRIORITY DESC, PUB_DATE) AS Row, KeyID ,DOC_ID,PUB_TITLE ,VERSION ,CONVERT(VARCHAR, PUB_DATE, 20) AS DISPLAY_PUB_DATE, KT_SERVER   FROM(SELECT *  FROM MI_QUEUE_VIEW  " + where + ") QV) a WHERE Row BETWEEN 1 AND 10 for xml raw, elements;SELECT @TotalCount = COUNT(*) FROM MI_QUEUE_VIEW " + where, connection);
-				SqlParameter total = page.Parameters.Add("@TotalCount", SqlDbType.Int);
-				total.Direction = ParameterDirection.Output;
-				StringBuilder xml = new StringBuilder("<NewDataSet>");
-				using (SqlDataReader reader = page.ExecuteReader())
-					while (reader.Read())
-						xml.Append(reader.GetString(0));
-				XmlDocument doc = new XmlDocument();
-				doc.LoadXml(xml.Append("</NewDataSet>").ToString());
-				Assert.Equal(1, total.Value);
-				Assert.Equal("Title of DOCQ1", doc.SelectSingleNode("//row/PUB_TITLE").InnerText);
-				Assert.Equal("3", doc.SelectSingleNode("//row/VERSION").InnerText);
-				Assert.Equal(19, doc.SelectSingleNode("//row/DISPLAY_PUB_DATE").InnerText.Length);
-				Assert.Null(doc.SelectSingleNode("//row/KT_SERVER"));
+			XmlDocument page = QueueManager.GetQueueView(RequestQueueType.PendingCurrent, RequestQueueActionType.All, new SearchDefinition(), "", 1, 10);
+			Assert.Equal("1", page.DocumentElement.GetAttribute("TotalItemsInView"));
+			Assert.Equal("Title of DOCQ1", page.SelectSingleNode("//row/PUB_TITLE").InnerText);
+			Assert.Equal("3", page.SelectSingleNode("//row/VERSION").InnerText);
 
-				// QueueManager.DeleteQueueEntry(key) finds the entry by the key the view built.
-				SqlCommand delete = new SqlCommand("DELETE FROM MI_QUEUE  WHERE (DOC_ID + '$$'+ Convert( VARCHAR,PUB_DATE,121) + '$$'+ PUB_ACTION + '$$' + AUDIENCE + '$$' + Convert(char,EFFECTIVE)) = @KEY AND STATUS !='In Progress'", connection);
-				delete.Parameters.AddWithValue("@KEY", doc.SelectSingleNode("//row/KeyID").InnerText);
-				Assert.Equal(1, delete.ExecuteNonQuery());
-			}
+			string key = page.SelectSingleNode("//row/KeyID").InnerText;
+			Assert.True(QueueManager.DeleteQueueEntry(key, "DOCQ1"), QueueManager.LastExecutionMessage);
+			Assert.Equal("0", QueueManager.GetQueueView(RequestQueueType.AllRequests, RequestQueueActionType.All, new SearchDefinition(), "", 1, 10).DocumentElement.GetAttribute("TotalItemsInView"));
 		}
 
 		[Fact]
-		public void MainEntryStatusIsReadAndMarkedDeleted()
+		public void MainEntryStatusIsReadAndPaged()
 		{
 			using (SqlConnection connection = server.Open("HNMI"))
-			{
 				InsertMain(connection, "DOCM1", "PUBM");
-				SqlCommand mark = new SqlCommand("UPDATE MI_MAIN SET STATUS_PROD='Deleted' WHERE DOC_ID = @DOC_ID", connection);
-				mark.Parameters.AddWithValue("@DOC_ID", "docm1");
-				Assert.Equal(1, mark.ExecuteNonQuery());
-				SqlCommand status = new SqlCommand("SELECT EFFECTIVE_APP, EFFECTIVE_PROD, STATUS_APP, STATUS_PROD FROM MI_MAIN WHERE DOC_ID = @DOC_ID", connection);
-				status.Parameters.AddWithValue("@DOC_ID", "DOCM1");
-				using (SqlDataReader reader = status.ExecuteReader())
-				{
-					Assert.True(reader.Read());
-					Assert.True(reader.GetBoolean(0));
-					Assert.False(reader.GetBoolean(1));
-					Assert.Equal("Published", reader.GetString(2));
-					Assert.Equal("Deleted", reader.GetString(3));
-				}
-				SqlCommand count = new SqlCommand("select count(distinct m.[PUB_ID]) from [MI_MAIN] as m where (isnull(m.[STATUS_APP],'')='Published' or isnull(m.[STATUS_PROD],'')='Published') and m.[PUB_ID]='PUBM'", connection);
-				Assert.Equal(1, (int)count.ExecuteScalar());
-			}
+			Hashtable status = MainManager.GetCurrentStatus("DOCM1");
+			Assert.True(status != null, MainManager.LastExecutionMessage);
+			Assert.Equal("True", status["EFFECTIVE_APP"]);
+			Assert.Equal("Published", status["STATUS_APP"]);
+
+			XmlDocument page = MainManager.GetMasterIndexView(new SearchDefinition("[PUB_ID]='PUBM'"), "", MasterIndexView.MI_MAIN_VIEW, 1, 10);
+			Assert.Equal("1", page.DocumentElement.GetAttribute("TotalItemsInView"));
+			Assert.Equal("DOCM1", page.SelectSingleNode("//row/DOC_ID").InnerText);
 		}
 
 		[Fact]
@@ -239,21 +213,7 @@ namespace DalleMex.Tests
 				pointer.Direction = ParameterDirection.Output;
 				command.ExecuteNonQuery();
 
-				// HNBlob.ToSqlPointer: updatetext appends half-packet chunks at growing offsets.
-				command.Parameters.Clear();
-				command.CommandText = "updatetext HDS_TOPIC.ATTACHMENT @pointer @offset 0 @data";
-				command.Parameters.Add("@pointer", SqlDbType.Binary, 16).Value = pointer.Value;
-				SqlParameter offset = command.Parameters.Add("@offset", SqlDbType.Int);
-				SqlParameter chunk = command.Parameters.Add("@data", SqlDbType.Image);
-				int size = connection.PacketSize / 2;
-				for (int at = 0; at < data.Length; at += size)
-				{
-					offset.Value = at;
-					byte[] piece = new byte[Math.Min(size, data.Length - at)];
-					Array.Copy(data, at, piece, 0, piece.Length);
-					chunk.Value = piece;
-					command.ExecuteNonQuery();
-				}
+				new HNBlob(data).ToSqlPointer("HDS_TOPIC.ATTACHMENT", (byte[])pointer.Value, command);
 				transaction.Commit();
 				SqlCommand read = new SqlCommand("select ATTACHMENT from HDS_TOPIC where DOC_UNID='T1'", connection);
 				Assert.Equal(data, (byte[])read.ExecuteScalar());
@@ -275,6 +235,24 @@ namespace DalleMex.Tests
 				read.Parameters.AddWithValue("@SchemaName", "rolled-back");
 				Assert.Null(read.ExecuteScalar());
 			}
+		}
+
+		[Fact]
+		public void TaxonomyElementSavedIsLoadedBack()
+		{
+			using (SqlConnection connection = server.Open("HNHDS"))
+				new SqlCommand("insert into HNIM_Structure (ID, isFlat) values ('S9', 0); insert into HNIM_StructureAttributes (OwnerId, Lcid, Title, Description, Comment) values ('S9', 'en', 'Products', '', '')", connection).ExecuteNonQuery();
+			VtdDatabase database = new VtdDatabase(server.ConnectionString("HNHDS"));
+			database.Load();
+			VtdElement element = new VtdElement("en");
+			element.Attributes["en"].Title = "Manuals";
+			database.Structures["S9"].Elements.Add(element);
+			database.Save();
+
+			VtdDatabase loaded = new VtdDatabase(server.ConnectionString("HNHDS"));
+			loaded.Load();
+			Assert.Equal("Products", loaded.Structures["S9"].Attributes["en"].Title);
+			Assert.Equal("Manuals", loaded.Structures["S9"].Elements[element.Id].Attributes["en"].Title);
 		}
 
 		[Fact]

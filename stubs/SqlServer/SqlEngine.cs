@@ -56,9 +56,11 @@ namespace SqlServerStandIn
 			if (file == null)
 				return "Database '" + database + "' does not exist. Make sure that the name is entered correctly.";
 			Close();
+			bool created = !File.Exists(file);
 			connection = new SqliteConnection("Data Source=" + file + ";Version=3;Default Timeout=30");
 			connection.Open();
-			Run("PRAGMA journal_mode=WAL");
+			if (created)
+				Run("PRAGMA journal_mode=WAL");
 			Database = file == null ? database : Path.GetFileNameWithoutExtension(file);
 			return null;
 		}
@@ -240,7 +242,15 @@ namespace SqlServerStandIn
 					if (file != null)
 						throw new Exception("Database '" + name + "' already exists. Choose a different database name.");
 					using (SqliteConnection created = new SqliteConnection("Data Source=" + Path.Combine(dataFolder, name + ".db") + ";Version=3"))
+					{
 						created.Open();
+						// Readers go on while another connection writes, as under SQL Server.
+						using (SqliteCommand wal = created.CreateCommand())
+						{
+							wal.CommandText = "PRAGMA journal_mode=WAL";
+							wal.ExecuteNonQuery();
+						}
+					}
 				}
 				else
 				{
