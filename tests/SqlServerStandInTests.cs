@@ -240,19 +240,22 @@ namespace DalleMex.Tests
 		[Fact]
 		public void TaxonomyElementSavedIsLoadedBack()
 		{
-			using (SqlConnection connection = server.Open("HNHDS"))
-				new SqlCommand("insert into HNIM_Structure (ID, isFlat) values ('S9', 0); insert into HNIM_StructureAttributes (OwnerId, Lcid, Title, Description, Comment) values ('S9', 'en', 'Products', '', '')", connection).ExecuteNonQuery();
 			VtdDatabase database = new VtdDatabase(server.ConnectionString("HNHDS"));
+			database.Load();
+			VtdStructure structure = new VtdStructure("en");
+			structure.Attributes["en"].Title = "Products";
+			database.Structures.Add(structure);
+			database.Save();
 			database.Load();
 			VtdElement element = new VtdElement("en");
 			element.Attributes["en"].Title = "Manuals";
-			database.Structures["S9"].Elements.Add(element);
+			database.Structures[structure.Id].Elements.Add(element);
 			database.Save();
 
 			VtdDatabase loaded = new VtdDatabase(server.ConnectionString("HNHDS"));
 			loaded.Load();
-			Assert.Equal("Products", loaded.Structures["S9"].Attributes["en"].Title);
-			Assert.Equal("Manuals", loaded.Structures["S9"].Elements[element.Id].Attributes["en"].Title);
+			Assert.Equal("Products", loaded.Structures[structure.Id].Attributes["en"].Title);
+			Assert.Equal("Manuals", loaded.Structures[structure.Id].Elements[element.Id].Attributes["en"].Title);
 		}
 
 		[Fact]

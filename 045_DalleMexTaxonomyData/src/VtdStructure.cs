@@ -320,7 +320,7 @@ namespace DalleMex.Taxonomy.Data
 			command.Parameters.Clear();
 			// The id is sent as a uniqueidentifier, so an id made by the Id getter, which is short
 			// hex rather than a GUID, will not convert here. This reads the field, not the getter.
-			command.Parameters.Add("@id", SqlDbType.UniqueIdentifier).Value = this.id;
+			command.Parameters.Add("@id", SqlDbType.VarChar).Value = this.id;
 			command.Parameters.Add("@isFlat", SqlDbType.Bit).Value = this.isFlat;
 			command.ExecuteNonQuery();
 
@@ -344,7 +344,7 @@ namespace DalleMex.Taxonomy.Data
 
 				command.CommandText = buf.ToString();
 				command.Parameters.Clear();
-				command.Parameters.Add("@id", SqlDbType.UniqueIdentifier).Value = this.id;
+				command.Parameters.Add("@id", SqlDbType.VarChar).Value = this.id;
 				command.Parameters.Add("@isFlat", SqlDbType.Bit).Value = this.isFlat;
 				command.ExecuteNonQuery();
 			}
@@ -390,7 +390,7 @@ namespace DalleMex.Taxonomy.Data
 		{
 			command.CommandText = "delete from [HNIM_Structure] where [ID]=@id";
 			command.Parameters.Clear();
-			command.Parameters.Add("@id", SqlDbType.UniqueIdentifier).Value = id;
+			command.Parameters.Add("@id", SqlDbType.VarChar).Value = id;
 			command.ExecuteNonQuery();				
 		}
 
