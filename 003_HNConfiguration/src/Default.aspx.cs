@@ -44,9 +44,9 @@ namespace HNConfiguration
       get { return (System.Web.Profile.DefaultProfile)this.Context.Profile; }
     }
 
-    protected new ASP.global_asax ApplicationInstance 
+    protected new Global ApplicationInstance 
     {
-      get { return (ASP.global_asax)this.Context.ApplicationInstance; }
+      get { return (Global)this.Context.ApplicationInstance; }
     }
 	}
 }

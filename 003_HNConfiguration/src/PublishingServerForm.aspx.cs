@@ -7,7 +7,7 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using HNConfiguration.Model;
 using HNConfiguration.Controls;
-using AMS.Web.RemoteScripting;
+using AMS.Web;
 
 namespace HNConfiguration
 {
@@ -26,9 +26,9 @@ namespace HNConfiguration
       get { return (System.Web.Profile.DefaultProfile)this.Context.Profile; }
     }
 
-    protected new ASP.global_asax ApplicationInstance 
+    protected new Global ApplicationInstance 
     {
-      get { return (ASP.global_asax)this.Context.ApplicationInstance; }
+      get { return (Global)this.Context.ApplicationInstance; }
     }
 
     #region WebForm RemoteScripting Services

@@ -30,7 +30,7 @@ namespace HNConfiguration.DmsServer
 		protected System.Web.UI.HtmlControls.HtmlForm Form1;
 
 		protected DefaultProfile Profile { get {return (DefaultProfile) Context.Profile;} }
-		protected  ASP.global_asax ApplicationInstance { get {return (ASP.global_asax) Context.ApplicationInstance;} }
+		protected  Global ApplicationInstance { get {return (Global) Context.ApplicationInstance;} }
 
 		private HNConfigAdmin configuration;
 		private HNDocumentManagementSystem rootElement;

@@ -22,7 +22,7 @@ public class BrokenLinkForm : Page {
   private bool isEditMode;			// Edit mode toggled from controls
 
   protected new System.Web.Profile.DefaultProfile Profile { get { return (System.Web.Profile.DefaultProfile)(Context.Profile); } }
-  protected new ASP.global_asax ApplicationInstance { get { return (ASP.global_asax)Context.ApplicationInstance; } }
+  protected new Global ApplicationInstance { get { return (Global)Context.ApplicationInstance; } }
   
 	/// <summary>
 	/// Same reply format as the other forms. Only OutsideLinkTimeout also returns a refreshed

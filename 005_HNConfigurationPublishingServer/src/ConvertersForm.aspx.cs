@@ -54,9 +54,9 @@ namespace HNConfiguration.PublishingServer
             get { return (DefaultProfile)Context.Profile; }
         }
 
-        protected new ASP.global_asax ApplicationInstance
+        protected new Global ApplicationInstance
         {
-            get { return (ASP.global_asax)Context.ApplicationInstance; }
+            get { return (Global)Context.ApplicationInstance; }
         }
 
         /// <summary>

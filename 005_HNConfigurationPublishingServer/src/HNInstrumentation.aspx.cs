@@ -6,7 +6,7 @@ using System.Web.SessionState;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
-using AMS.Web.RemoteScripting;
+using AMS.Web;
 
 using HNConfiguration.Model;
 using HNConfiguration.Model.PublishingServer;
@@ -56,7 +56,7 @@ namespace HNConfiguration.PublishingServer {
     protected void Page_Load(object sender, System.EventArgs e) {
       // When the request is a remote script call, the helper answers it and the page must not
       // render, so return first.
-      if (RemoteScriptHelper.InvokeMethod(this))
+      if (RemoteScripting.InvokeMethod(this))
         return;
 
       string nodeId = Request.QueryString["nodeId"];

@@ -6,7 +6,7 @@ using System.Web.SessionState;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
-using AMS.Web.RemoteScripting;
+using AMS.Web;
 
 using HNConfiguration.Model;
 using HNConfiguration.Model.PublishingServer;
@@ -54,7 +54,7 @@ namespace HNConfiguration.PublishingServer {
 
     protected void Page_Load(object sender, System.EventArgs e) {
       // Remote script calls are answered by the helper and end here, before any rendering.
-      if (RemoteScriptHelper.InvokeMethod(this))
+      if (RemoteScripting.InvokeMethod(this))
         return;
 
       string nodeId = Request.QueryString["nodeId"];

@@ -28,7 +28,7 @@ public class KnowledgeTransformationForm : Page {
   private bool enablePaste;
 
   protected new System.Web.Profile.DefaultProfile Profile { get { return (System.Web.Profile.DefaultProfile)(Context.Profile); } }
-  protected new ASP.global_asax ApplicationInstance { get { return (ASP.global_asax)Context.ApplicationInstance; } }
+  protected new Global ApplicationInstance { get { return (Global)Context.ApplicationInstance; } }
   
   private HnMenu failoverMenu;
 	

@@ -61,7 +61,7 @@ namespace HNConfiguration.PublishingServer
 		/// Typed view of the request profile.
 		/// </summary>
 		protected new DefaultProfile Profile{ get{ return (DefaultProfile)Context.Profile; } }
-		protected new ASP.global_asax ApplicationInstance{ get{ return (ASP.global_asax)Context.ApplicationInstance; } }
+		protected new Global ApplicationInstance{ get{ return (Global)Context.ApplicationInstance; } }
 
 		
 		/// <summary>

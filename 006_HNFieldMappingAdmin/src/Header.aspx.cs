@@ -31,9 +31,9 @@ namespace HNFieldMappingAdmin
 		{
 			get{ return (System.Web.Profile.DefaultProfile) Context.Profile; }
 		}
-		protected ASP.global_asax ApplicationInstance
+		protected Global ApplicationInstance
 		{
-			get{ return (ASP.global_asax) Context.ApplicationInstance; }
+			get{ return (Global) Context.ApplicationInstance; }
 		}
 
 

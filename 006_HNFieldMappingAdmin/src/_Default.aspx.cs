@@ -50,11 +50,11 @@ namespace HNFieldMappingAdmin
       }
     }
 
-    protected new ASP.global_asax ApplicationInstance
+    protected new Global ApplicationInstance
     { 
       get 
       {
-        return (ASP.global_asax)(Context.ApplicationInstance);
+        return (Global)(Context.ApplicationInstance);
       }
     }
 		#endregion

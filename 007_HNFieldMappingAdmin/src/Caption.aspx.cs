@@ -60,9 +60,9 @@ namespace HNFieldMappingAdmin {
         /// <returns>
         /// The <see cref="ApplicationInstance"/>.
         /// </returns>
-        protected new ASP.global_asax ApplicationInstance {
+        protected new Global ApplicationInstance {
             get {
-                return ((ASP.global_asax)(this.Context.ApplicationInstance));
+                return ((Global)(this.Context.ApplicationInstance));
             }
         }
         

@@ -6,7 +6,6 @@ using System.Web.SessionState;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
-using HNConfiguration.Protocol;
 using HNConfiguration.Model;
 using HNConfiguration.Model.Transmission;
 using DalleMex.AdminManager.WebControls;

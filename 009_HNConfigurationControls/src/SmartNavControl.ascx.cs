@@ -32,9 +32,9 @@ namespace HNConfiguration.Controls
 
         }
 
-        protected ASP.global_asax ApplicationInstance
+        protected Global ApplicationInstance
         {
-            get { return (ASP.global_asax)this.Context.ApplicationInstance; }
+            get { return (Global)this.Context.ApplicationInstance; }
         }
 
         protected void Page_Load(object sender, EventArgs e)

@@ -1,3 +1,5 @@
+using System;
+
 namespace HNConfiguration.Controls
 {
 	/// <summary>
@@ -9,7 +11,18 @@ namespace HNConfiguration.Controls
 		Level1,
 		Level2, 
 		Level3, 
-		Level4
+		Level4,
+		// The names the pages of 003-008 use: Indent1-4 stand for Level1-4, the others give their own name.
+		None,
+		Indent1,
+		Indent2,
+		Indent3,
+		Indent4,
+		Db,
+		DbPane,
+		Min,
+		Medium,
+		Large
 	};
 
 
@@ -21,7 +34,19 @@ namespace HNConfiguration.Controls
 		Body1,
 		Body2,
 		Body3,
-		Body4 
+		Body4,
+		// The names the pages of 003-008 use; each gives its own name as the style part of the CSS class.
+		// Table, SubComponent, Start and End have bits of their own, as the pages OR them in pairs.
+		FormCaption, StationType, None, WatchFolder, Default, Normal, Odd, Content, Padding, Auto, AutoSettings,
+		Settings, Level0, Level3, Level4, WhiteBack, WhiteBackPanel, WhiteAndBackPanel, WhiteAndWhiteFormPanel,
+		PublishingServerPublisherHeader, PublishingServerPublisherContent, PublishingServerConstructionRulesHeader,
+		PublishingServerConstructionRulesContent, PublishingServerLinkHeader, PublishingServerLinkContent,
+		Table = 0x100,
+		SubComponent = 0x200,
+		TableSubComponent = Table | SubComponent,
+		Start = 0x400,
+		End = 0x800,
+		StartEnd = Start | End
 	};
 
 	/// <summary>
@@ -116,11 +141,13 @@ namespace HNConfiguration.Controls
 		{
 			switch (hnIndent)
 			{
-				case HnIndents.Level1: indentCss = "L1"; break;
-				case HnIndents.Level2: indentCss = "L2"; break;
-				case HnIndents.Level3: indentCss = "L3"; break;
-				case HnIndents.Level4: indentCss = "L4"; break;
+				case HnIndents.Level1: case HnIndents.Indent1: indentCss = "L1"; break;
+				case HnIndents.Level2: case HnIndents.Indent2: indentCss = "L2"; break;
+				case HnIndents.Level3: case HnIndents.Indent3: indentCss = "L3"; break;
+				case HnIndents.Level4: case HnIndents.Indent4: indentCss = "L4"; break;
 				// Level0 and any undefined value give null, so Css is just the style code.
+				case HnIndents.Db: case HnIndents.DbPane: case HnIndents.Min: case HnIndents.Medium: case HnIndents.Large:
+					indentCss = hnIndent.ToString(); break;
 				default: indentCss = null; break;
 			}
 		}
@@ -139,7 +166,9 @@ namespace HNConfiguration.Controls
 				case HnStyles.Body4:    styleCss = "B4"; break;
 				// An undefined style value leaves styleCss as it was, which is null in a new
 				// instance.
-				default: break;
+				default:
+					if (Enum.IsDefined(typeof(HnStyles), hnStyle)) styleCss = hnStyle.ToString();
+					break;
 			}
 		}
 

@@ -39,6 +39,12 @@ namespace HNConfiguration.Controls
 		}
 
 		/// <summary>
+		/// Constructor for a menu of one item.
+		/// </summary>
+		public HnMenu(string id, string menuItem) : this(id, new string[] { menuItem }) {
+		}
+
+		/// <summary>
 		/// Constructor that takes an id, an array of
 		/// menu items, and a css prefix.
 		/// </summary>
@@ -78,6 +84,13 @@ namespace HNConfiguration.Controls
 			}
 
 			return (GetMenuShowReference(sourceId, se));
+		}
+
+		/// <summary>
+		/// Shows the menu with one item enabled.
+		/// </summary>
+		public string GetMenuShowReference(string sourceId, string enabledItem) {
+			return GetMenuShowReference(sourceId, new string[] { enabledItem });
 		}
 
 		/// <summary>

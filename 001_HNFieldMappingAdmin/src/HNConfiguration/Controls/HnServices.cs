@@ -16,7 +16,13 @@ namespace HNConfiguration.Controls {
     /// </summary>
     public class HnServices : Panel {
 
-        public enum Servers { DmsServer, Transmission, PublishingServer, All };
+        /// <summary>
+        /// The Manager names are the ones the pages use for the three server roles. AdminServer and
+        /// WorkflowServer have bits of their own; an OR of several roles lists all services.
+        /// </summary>
+        public enum Servers { DmsServer, Transmission, PublishingServer, All,
+            DistributionManager = DmsServer, TransmissionManager = Transmission, PublishingManager = PublishingServer,
+            AdminServer = 4, WorkflowServer = 8 };
 
         private StringCollection installedServiceNames;
         private NameValueCollection serviceNames;

@@ -57,9 +57,11 @@ namespace HNFieldMappingAdmin.Controls {
     private void computeIndentCss() {
       switch (hnIndent) {
       case HnIndents.Level1:
+      case HnIndents.Indent1:
         indentCss = "L1";
 	break;
       case HnIndents.Level2:
+      case HnIndents.Indent2:
         indentCss = "L2";
 	break;
       case HnIndents.Level3:
@@ -98,6 +100,7 @@ namespace HNFieldMappingAdmin.Controls {
         styleCss = "B4";
 	break;
       default:
+        if (System.Enum.IsDefined(typeof(HnStyles), hnStyle)) styleCss = hnStyle.ToString();
         break;
       }
     }
