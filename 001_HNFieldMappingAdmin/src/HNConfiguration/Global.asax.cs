@@ -1,5 +1,7 @@
 using System;
 using System.ComponentModel;
+using System.Security.Principal;
+using System.Threading;
 using System.Web;
 using System.Web.SessionState;
 
@@ -74,7 +76,10 @@ namespace HNConfiguration
 
 		protected void Application_AuthenticateRequest(Object sender, EventArgs e)
 		{
-		
+			// No Windows authentication in this host: each request runs as the account that runs the
+			// site, whose groups decide the AdminGroup and PowerUsersGroup checks of the pages.
+			Context.User = new WindowsPrincipal(WindowsIdentity.GetCurrent());
+			Thread.CurrentPrincipal = Context.User;
 		}
 
 		protected void Application_Error(Object sender, EventArgs e)

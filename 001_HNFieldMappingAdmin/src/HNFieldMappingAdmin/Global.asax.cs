@@ -3,6 +3,8 @@ using System.IO;
 using System.Xml;
 using System.Configuration;
 using System.ComponentModel;
+using System.Security.Principal;
+using System.Threading;
 using System.Web;
 using System.Web.SessionState;
 using HNFieldMappingAdmin.Model;
@@ -134,7 +136,10 @@ namespace HNFieldMappingAdmin
 
 		protected void Application_AuthenticateRequest(Object sender, EventArgs e)
 		{
-
+			// No Windows authentication in this host: each request runs as the account that runs the
+			// site, whose groups decide the AdminGroup and PowerUsersGroup checks of the pages.
+			Context.User = new WindowsPrincipal(WindowsIdentity.GetCurrent());
+			Thread.CurrentPrincipal = Context.User;
 		}
 
 		protected void Application_Error(Object sender, EventArgs e)

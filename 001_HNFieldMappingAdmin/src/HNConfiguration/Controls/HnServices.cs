@@ -215,7 +215,7 @@ namespace HNConfiguration.Controls {
                 } finally {
                     // Reset to null so the finally in the next iteration does not close an earlier
                     // controller again.
-                    if (sc != null) sc.Close();
+                    if (sc != null) close(sc);
                     sc = null;
                 }
 
@@ -426,7 +426,7 @@ namespace HNConfiguration.Controls {
                 } catch {
                     // DO NOTHING
                 } finally {
-                    if (sc != null) sc.Close();
+                    if (sc != null) close(sc);
                     sc = null;
                 }
             }
@@ -451,6 +451,16 @@ namespace HNConfiguration.Controls {
         }
 
         /// <summary>
+        /// Mono's ServiceController has no service manager to close and throws NotImplementedException.
+        /// </summary>
+        private static void close(ServiceController sc) {
+            try {
+                sc.Close();
+            } catch (NotImplementedException) {
+            }
+        }
+
+        /// <summary>
         /// Reading Status is what forces the lookup; a service that does not exist throws and
         /// yields false.
         /// </summary>
@@ -463,7 +473,7 @@ namespace HNConfiguration.Controls {
             } catch {
                 return false;
             } finally {
-                if (sc != null) sc.Close();
+                if (sc != null) close(sc);
                 sc = null;
             }
         }

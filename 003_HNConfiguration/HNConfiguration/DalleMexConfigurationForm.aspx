@@ -1,0 +1,15 @@
+<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="DalleMexConfigurationForm.aspx.cs" Inherits="HNConfiguration.DalleMexConfigurationForm" %>
+<%@ Register TagPrefix="hn" TagName="SmartNav" Src="~/Controls/SmartNavControl.ascx" %>
+<html>
+<head runat="server">
+  <title>DalleMexConfigurationForm</title>
+  <link rel="stylesheet" type="text/css" href="~/resources/HNConfiguration.css" runat="server" />
+  <script type="text/javascript" src="resources/Frames.js"></script>
+</head>
+<body class="Contents">
+  <form id="Form1" runat="server">
+    <hn:SmartNav id="snControl" runat="server" />
+    <asp:PlaceHolder id="contentsPlaceHolder" runat="server" />
+  </form>
+</body>
+</html>

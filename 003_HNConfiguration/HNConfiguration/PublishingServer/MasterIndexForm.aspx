@@ -1,0 +1,15 @@
+<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="HNMasterIndex.aspx.cs" Inherits="HNConfiguration.PublishingServer.MasterIndexForm" %>
+<%@ Register TagPrefix="hn" TagName="SmartNav" Src="~/Controls/SmartNavControl.ascx" %>
+<html>
+<head runat="server">
+  <title>MasterIndexForm</title>
+  <link rel="stylesheet" type="text/css" href="~/resources/HNConfiguration.css" runat="server" />
+  <script type="text/javascript" src="../resources/Frames.js"></script>
+</head>
+<body class="Contents">
+  <form id="Form1" runat="server">
+    <hn:SmartNav id="snControl" runat="server" />
+    <asp:PlaceHolder id="contentsPlaceHolder" runat="server" />
+  </form>
+</body>
+</html>

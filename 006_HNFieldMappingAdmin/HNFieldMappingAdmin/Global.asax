@@ -1,0 +1,1 @@
+<%@ Application Inherits="HNFieldMappingAdmin.Global" %>

@@ -1,0 +1,16 @@
+<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="Navigation.aspx.cs" Inherits="HNFieldMappingAdmin.Navigation" %>
+<%@ Register TagPrefix="hn" TagName="SmartNav" Src="~/Controls/SmartNavControl.ascx" %>
+<html>
+<head>
+  <title>Navigation</title>
+  <link rel="stylesheet" type="text/css" href="resources/HNConfiguration.css" />
+  <script type="text/javascript" src="resources/Frames.js"></script>
+</head>
+<body class="Navigation">
+  <form id="Form1" runat="server">
+    <hn:SmartNav id="snControl" runat="server" />
+    <asp:PlaceHolder id="menusPlaceHolder" runat="server" />
+    <asp:PlaceHolder id="contentsPlaceHolder" runat="server" />
+  </form>
+</body>
+</html>

@@ -1,0 +1,1 @@
+../../../003_HNConfiguration/HNConfiguration/resources/SNav.js
