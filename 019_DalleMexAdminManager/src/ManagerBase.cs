@@ -25,7 +25,19 @@ namespace DalleMex.AdminManager
         /// <summary>
         /// FlexMenu's name for Administrator
         /// </summary>
-	    AdminUser = Administrator
+	    AdminUser = Administrator,
+        /// <summary>
+        /// The further profiles the HNConfiguration and HNFieldMappingAdmin pages turn away
+        /// (User, Operator, RestrictedAdmin, ReadOnly, Main, Configuration, Manager);
+        /// GetCurrentSignedUserProfile gives none of them.
+        /// </summary>
+	    User,
+	    Operator,
+	    RestrictedAdmin,
+	    ReadOnly,
+	    Main,
+	    Configuration,
+	    Manager
 	}
 
     public abstract class ManagerBase

@@ -129,9 +129,10 @@ namespace DalleMex.AdminManager.WebControls
 			// create unique key
 			strKey = "VIEWSTATE_" + Session.SessionID + "_" + System.Guid.NewGuid().GetHashCode().ToString("X") + "_" + DateTime.Now.Ticks.ToString(); 
   
-			// use cache API for caching purposes
+			// use cache API for caching purposes; Mono hands a page without view state null, which
+			// the cache does not take
 			Cache.Add( strKey, 
-				viewState, 
+				viewState ?? new Pair(), 
 				null, 
 				DateTime.Now.AddMinutes(this.Session.Timeout), 
 				System.Web.Caching.Cache.NoSlidingExpiration, 

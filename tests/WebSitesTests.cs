@@ -1,0 +1,256 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Text.RegularExpressions;
+using System.Xml;
+using Xunit;
+
+namespace DalleMex.Tests
+{
+    /// <summary>
+    /// Starts both web sites with run-sites (nginx and fastcgi-mono-server4 on free ports, a folder of
+    /// their own for the configuration and mapping files) and stops them after the tests.
+    /// </summary>
+    public class SitesFixture : IDisposable
+    {
+        public readonly string Root, Data, BaseUrl;
+        readonly int port, fcgiPort;
+
+        public SitesFixture()
+        {
+            Root = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(Root, "run-sites"))) Root = Path.GetDirectoryName(Root);
+            Data = Path.Combine(Path.GetTempPath(), "dallemex-sites-" + Guid.NewGuid().ToString("N"));
+            port = FreePort();
+            fcgiPort = FreePort();
+            BaseUrl = "http://127.0.0.1:" + port + "/";
+            RunSites("");
+            var browser = new Browser(BaseUrl);
+            for (int i = 0; i < 120 && browser.Status("HNConfiguration/Frames.htm") != HttpStatusCode.OK; i++)
+                System.Threading.Thread.Sleep(500);
+        }
+
+        static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int p = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return p;
+        }
+
+        void RunSites(string argument)
+        {
+            var psi = new ProcessStartInfo("bash", "\"" + Path.Combine(Root, "run-sites") + "\" " + argument) { UseShellExecute = false };
+            psi.EnvironmentVariables["PORT"] = port.ToString();
+            psi.EnvironmentVariables["FCGI_PORT"] = fcgiPort.ToString();
+            psi.EnvironmentVariables["DATA"] = Data;
+            psi.EnvironmentVariables["BUILD"] = "0";
+            using (var p = Process.Start(psi)) p.WaitForExit(300000);
+        }
+
+        public void Dispose()
+        {
+            RunSites("stop");
+            try { Directory.Delete(Data, true); } catch (IOException) { }
+        }
+    }
+
+    /// <summary>One session on the sites: its cookie, page requests, postbacks and remote scripting calls.</summary>
+    public class Browser
+    {
+        readonly HttpClient client;
+
+        public Browser(string baseUrl)
+        {
+            client = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer(), AllowAutoRedirect = false })
+                { BaseAddress = new Uri(baseUrl), Timeout = TimeSpan.FromMinutes(2) };
+        }
+
+        public HttpStatusCode Status(string path)
+        {
+            try { return client.GetAsync(path).Result.StatusCode; }
+            catch (AggregateException) { return 0; }
+        }
+
+        public string Get(string path)
+        {
+            var response = client.GetAsync(path).Result;
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            return response.Content.ReadAsStringAsync().Result;
+        }
+
+        /// <summary>What the page's method answers to the client's rsCall(method, args).</summary>
+        public string Call(string page, string method, params string[] args)
+        {
+            string url = page + (page.Contains("?") ? "&" : "?") + "RS_METHOD=" + method;
+            for (int i = 0; i < args.Length; i++) url += "&RS_P" + i + "=" + Uri.EscapeDataString(args[i]);
+            return Get(url);
+        }
+
+        /// <summary>Loads the page, then posts it back as __doPostBack(target, argument) with the fields given.</summary>
+        public string PostBack(string page, string target, string argument, params string[] fields)
+        {
+            string html = Get(page);
+            var form = new List<KeyValuePair<string, string>>
+            {
+                new KeyValuePair<string, string>("__VIEWSTATE", ""),
+                new KeyValuePair<string, string>("__VIEWSTATE_KEY", Regex.Match(html, "VIEWSTATE_[0-9A-F]+_[0-9A-F]+_[0-9]+").Value),
+                new KeyValuePair<string, string>("__EVENTTARGET", target),
+                new KeyValuePair<string, string>("__EVENTARGUMENT", argument),
+            };
+            for (int i = 0; i + 1 < fields.Length; i += 2) form.Add(new KeyValuePair<string, string>(fields[i], fields[i + 1]));
+            var response = client.PostAsync(page, new FormUrlEncodedContent(form)).Result;
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            return response.Content.ReadAsStringAsync().Result;
+        }
+
+        public static string NodeId(string html, string form)
+        {
+            return Regex.Match(html, Regex.Escape(form) + @"\?nodeId=(\w+)").Groups[1].Value;
+        }
+    }
+
+    public class WebSitesTests : IClassFixture<SitesFixture>
+    {
+        readonly SitesFixture sites;
+
+        public WebSitesTests(SitesFixture sites) { this.sites = sites; }
+
+        string ConfigurationFile { get { return File.ReadAllText(Path.Combine(sites.Data, "DallemexConfiguration.xml")); } }
+
+        [Fact]
+        public void Configuration_AttributeEditedInFormLandsInFileOnSave()
+        {
+            var b = new Browser(sites.BaseUrl);
+            Assert.Equal(HttpStatusCode.Found, b.Status("HNConfiguration/Default.aspx"));
+            string nav = b.Get("HNConfiguration/Navigation.aspx");
+            string dms = Browser.NodeId(nav, "DmsServer/DocumentManagementSystemForm.aspx");
+            string form = "HNConfiguration/DmsServer/DocumentManagementSystemForm.aspx?nodeId=" + dms;
+            Assert.Contains("ccUpdateText(&#39;" + dms + "_PubInfoDirectory&#39;)", b.Get(form));
+
+            Assert.Equal("changed", b.Call(form, "RemoteUpdate", dms + "_PubInfoDirectory", "edited<dir>"));
+            Assert.DoesNotContain("edited", ConfigurationFile);
+            b.Call("HNConfiguration/Header.aspx", "RemoteSave");
+            Assert.Contains("PubInfoDirectory=\"edited&lt;dir&gt;\"", ConfigurationFile);
+        }
+
+        [Fact]
+        public void Configuration_NavigationAddsAndRemovesNode()
+        {
+            var b = new Browser(sites.BaseUrl);
+            string transmission = Browser.NodeId(b.Get("HNConfiguration/Navigation.aspx"), "TransmissionForm.aspx");
+
+            string nav = b.PostBack("HNConfiguration/Navigation.aspx", "tMenu", transmission + "::New Soap");
+            string soap = Browser.NodeId(nav, "Transmission/SoapForm.aspx");
+            Assert.NotEqual("", soap);
+            b.Call("HNConfiguration/Header.aspx", "RemoteSave");
+            Assert.Contains("Soap ", ConfigurationFile);
+
+            nav = b.PostBack("HNConfiguration/Navigation.aspx", "sMenu", soap + "::Remove");
+            Assert.DoesNotContain("SoapForm.aspx", nav);
+            Assert.Contains("clearContents();", nav);
+            b.Call("HNConfiguration/Header.aspx", "RemoteSave");
+            Assert.DoesNotContain("Soap ", ConfigurationFile);
+        }
+
+        static string JsAction(string header)
+        {
+            return Regex.Match(header, "<input name=\"jsAction\" id=\"jsAction\" type=\"hidden\"(?: value=\"([^\"]*)\")?").Groups[1].Value;
+        }
+
+        [Fact]
+        public void Configuration_SaveWithCheckErrorsShowsCheckInfo()
+        {
+            var b = new Browser(sites.BaseUrl);
+            string header = b.PostBack("HNConfiguration/Header.aspx", "", "",
+                "configurationIsModified", "true", "jsAction", "", "saveImageButton.x", "1", "saveImageButton.y", "1");
+            Assert.Equal("preSaveWithError", JsAction(header));
+            Assert.Matches("<tr class=\"(Error|Warning)\">", b.Get("HNConfiguration/CheckInfo.aspx"));
+
+            // Unmodified, the save button does nothing.
+            header = b.PostBack("HNConfiguration/Header.aspx", "", "",
+                "configurationIsModified", "false", "jsAction", "", "saveImageButton.x", "1", "saveImageButton.y", "1");
+            Assert.Equal("", JsAction(header));
+        }
+
+        [Fact]
+        public void FieldMapping_SelectedFileEditedAndSavedAs()
+        {
+            var b = new Browser(sites.BaseUrl);
+            Assert.Equal(HttpStatusCode.Found, b.Status("HNFieldMappingAdmin/Default.aspx"));
+            string fsc = Path.Combine(sites.Data, "FieldMapping", "fsc", "FscFieldMapping.xml");
+            string selected = b.PostBack("HNFieldMappingAdmin/FieldMappingFileSelectForm.aspx", "radioButtonList_1", "", "radioButtonList", fsc);
+            Assert.Contains("fileSelected('" + fsc + "')", selected);
+            Assert.Contains("Field Mappings", b.Get("HNFieldMappingAdmin/Navigation.aspx"));
+
+            string form = b.Get("HNFieldMappingAdmin/FieldMappingFSCForm.aspx");
+            string root = Regex.Match(form, "var rsElementId = '(\\w+)'").Groups[1].Value;
+            string title = Regex.Match(form, "value=\"Sample publication\" name=\"(\\w+)\"").Groups[1].Value;
+            Assert.Equal("changed", b.Call("HNFieldMappingAdmin/FieldMappingFSCForm.aspx", "RemoteUpdate", root, title, "Edited title"));
+
+            string copy = Path.Combine(sites.Data, "copy.xml");
+            Assert.Equal("You have to specify an absolute path.", b.Call("HNFieldMappingAdmin/FieldMappingFileSaveAs.aspx", "RemoteSaveAs", "copy.xml", "false", ""));
+            Assert.Equal("saved", b.Call("HNFieldMappingAdmin/FieldMappingFileSaveAs.aspx", "RemoteSaveAs", copy, "false", ""));
+            Assert.Equal("File already exists.", b.Call("HNFieldMappingAdmin/FieldMappingFileSaveAs.aspx", "RemoteSaveAs", copy, "false", ""));
+            var saved = new XmlDocument();
+            saved.Load(copy);
+            Assert.Equal("Edited title", saved.SelectSingleNode("/Configuration/Publication/Pub_Title").InnerText);
+            Assert.DoesNotContain("Edited", File.ReadAllText(fsc));
+        }
+    }
+}
+
+namespace DalleMex.Tests
+{
+    public class WebSitesRulesTests
+    {
+        [Fact]
+        public void Tools_IdsOfSectionsPanelsAndAttributes()
+        {
+            Assert.Equal("n1Section", HNConfiguration.Controls.HnTools.GetSectionId("n1"));
+            Assert.Equal("n1Panel", HNConfiguration.Controls.HnTools.GetPanelId("n1"));
+            Assert.Equal("n1_Name", HNConfiguration.Controls.HnTools.CreateAttributeId("n1", "Name"));
+            // Only the first underscore splits element and attribute.
+            var parts = HNConfiguration.Controls.HnTools.ExtractAttributeIds("n1_Url_2");
+            Assert.Equal("n1", parts.BaseId);
+            Assert.Equal("Url_2", parts.Extension);
+            Assert.Equal("", HNConfiguration.Controls.HnTools.ExtractAttributeIds("n1").Extension);
+        }
+
+        [Fact]
+        public void Menus_SendTheIndexesOfEnabledItems()
+        {
+            // HNConfiguration's menus list the items to enable, HNFieldMappingAdmin's the ones to disable.
+            var menu = new HNConfiguration.Controls.HnMenu("m", new[] { "Add", "Delete", "Edit" });
+            Assert.Equal("mShow('m','src',3,'0;2;')", menu.GetMenuShowReference("src", new[] { "Add", "Edit" }));
+            Assert.Equal("mShow('m','src',3,'1;')", menu.GetMenuShowReference("src", "Delete"));
+            Assert.Equal("mHide('m')", menu.GetMenuHideReference());
+            var fieldMappingMenu = new HNFieldMappingAdmin.Controls.HnMenu("f", new[] { "Add", "Delete", "Edit" });
+            Assert.Equal("mShow('f','src',3,'0;2;')", fieldMappingMenu.GetMenuShowReference("src", new[] { "Delete" }));
+        }
+
+        [Fact]
+        public void FieldMapping_DisabledElementsKeepThePrefix()
+        {
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file, "<Configuration><Additional><__Single Name=\"a\" /><Single Name=\"b\" /></Additional></Configuration>");
+            var document = new HNFieldMappingAdmin.Model.HNDocument(file, "FSC");
+            var singles = document.RootElement.GetAllChildrenByName("Additional")[0].GetAllChildrenByName("Single");
+            Assert.Equal(2, singles.Length);
+            Assert.False(singles[0].IsEnabled);
+            singles[0].IsEnabled = true;
+            singles[1].IsEnabled = false;
+            Assert.True(document.IsModified);
+            document.Save();
+            string saved = File.ReadAllText(file);
+            File.Delete(file);
+            Assert.Contains("<Single Name=\"a\" />", saved);
+            Assert.Contains("<__Single Name=\"b\" />", saved);
+        }
+    }
+}
