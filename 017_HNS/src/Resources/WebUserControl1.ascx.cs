@@ -293,7 +293,7 @@ namespace HNS.Resources
 
 		private void TableOFContentsLinkButton_Click(object sender, System.EventArgs e)
 		{						
-			AddAndRedirect ("./HNS_TableOFContentsWebForm.aspx");
+			AddAndRedirect ("./HNS_TableOfContentsWebForm.aspx");
 		}
 
 		private void HNS_ImageManagementLinkButton_Click(object sender, System.EventArgs e)

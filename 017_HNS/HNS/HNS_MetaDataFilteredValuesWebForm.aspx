@@ -1,0 +1,25 @@
+<%@ Page Language="c#" AutoEventWireup="false" Codebehind="HNS_MetaDataFilteredValuesWebForm.cs" Inherits="HNS.HNS_MetaDataFilteredValuesWebForm" %>
+<%@ Register TagPrefix="uc1" TagName="WebUserControl1" Src="WebUserControl1.ascx" %>
+<%@ Register TagPrefix="uc1" TagName="WebUserControl2" Src="WebUserControl2.ascx" %>
+<!DOCTYPE HTML PUBLIC "-//W3C//DTD HTML 4.0 Transitional//EN">
+<html>
+<head><title>HNS schema editor - Metadata filtered values</title></head>
+<body>
+<form id="Form1" method="post" runat="server">
+<uc1:WebUserControl2 id="WebUserControl21" runat="server"></uc1:WebUserControl2>
+<table><tr><td valign="top"><uc1:WebUserControl1 id="WebUserControl11" runat="server"></uc1:WebUserControl1></td><td valign="top">
+<h2>Metadata filtered values</h2>
+<asp:Panel id="HNS_MetaDataFilteredValuesPanel" runat="server">
+	<asp:ListBox id="HNS_MetaDataFilteringListBox" runat="server" Rows="10" Width="500px"></asp:ListBox><br>
+	<asp:Button id="HNS_MetaDataFilteringAddButton" runat="server" Text="Add"></asp:Button>
+	<asp:Button id="HNS_MetaDataFilteringModifyButton" runat="server" Text="Modify"></asp:Button>
+	<asp:Button id="HNS_MetaDataFilteringRemoveButton" runat="server" Text="Remove"></asp:Button>
+	<asp:ListBox id="HNS_MetaDataFilteredListBox" runat="server" Visible="False"></asp:ListBox>
+	<asp:Button id="HNS_MetaDataFilteredAddButton" runat="server" Visible="False"></asp:Button>
+	<asp:Button id="HNS_MetaDataFilteredModifyButton" runat="server" Visible="False"></asp:Button>
+	<asp:Button id="HNS_MetaDataFilteredRemoveButton" runat="server" Visible="False"></asp:Button>
+</asp:Panel>
+</td></tr></table>
+</form>
+</body>
+</html>
