@@ -11,7 +11,7 @@
 <h2>Schema information</h2>
 <asp:Panel id="HNS_SchemaInformationPanel" runat="server">
 	<asp:Label id="HNS_SchemaDescriptionLabel" runat="server">Description</asp:Label><br>
-	<asp:TextBox id="HNS_SchemaDescriptionTB" runat="server" TextMode="MultiLine" Rows="5" Columns="60"></asp:TextBox><br>
+	<asp:TextBox id="HNS_SchemaDescriptionTB" runat="server" Columns="80"></asp:TextBox><br>
 	Import a schema file (.xml): <input id="File1" type="file" runat="server">
 	<asp:Button id="HNS_SchemaInformationImportBtn" runat="server" Text="Import"></asp:Button><br>
 	<asp:HyperLink id="HL_XML_SOURCE" runat="server" Target="_blank"></asp:HyperLink><br>
