@@ -29,10 +29,8 @@ namespace DalleMex.Tests
 
 		public SqlServerFixture()
 		{
-			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			Port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
+			// The port is the one the tests' App.config gives ConString, read by the code under test.
+			Port = int.Parse(new SqlConnectionStringBuilder(ConfigurationManager.AppSettings["ConString"]).DataSource.Split(',')[1]);
 			dataFolder = Path.Combine(Path.GetTempPath(), "sqlstandin-" + Guid.NewGuid().ToString("N"));
 			string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SqlServerStandIn.exe");
 			process = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" " + Port + " \"" + dataFolder + "\"")
@@ -42,13 +40,6 @@ namespace DalleMex.Tests
 			});
 			process.StandardOutput.ReadLine();
 			CreateHnmi();
-			// 034 reads its connection string from the ConString app setting. Mono's ConfigurationManager
-			// keeps the application's configuration in its config system; the setting is added there.
-			object system = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-			Assert.NotNull(ConfigurationManager.AppSettings);
-			Configuration config = (Configuration)system.GetType().GetField("cfg", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(system);
-			config.AppSettings.Settings.Remove("ConString");
-			config.AppSettings.Settings.Add("ConString", ConnectionString("HNMI"));
 			using (SqlConnection connection = Open("master"))
 				foreach (string batch in File.ReadAllText(Data("HNHDS.sql")).Split(new[] { "\nGO" }, StringSplitOptions.RemoveEmptyEntries))
 					if (batch.Trim().Length > 0)

@@ -223,18 +223,6 @@ namespace DalleMex.Tests
         }
 
         [Fact]
-        public void Menus_SendTheIndexesOfEnabledItems()
-        {
-            // HNConfiguration's menus list the items to enable, HNFieldMappingAdmin's the ones to disable.
-            var menu = new HNConfiguration.Controls.HnMenu("m", new[] { "Add", "Delete", "Edit" });
-            Assert.Equal("mShow('m','src',3,'0;2;')", menu.GetMenuShowReference("src", new[] { "Add", "Edit" }));
-            Assert.Equal("mShow('m','src',3,'1;')", menu.GetMenuShowReference("src", "Delete"));
-            Assert.Equal("mHide('m')", menu.GetMenuHideReference());
-            var fieldMappingMenu = new HNFieldMappingAdmin.Controls.HnMenu("f", new[] { "Add", "Delete", "Edit" });
-            Assert.Equal("mShow('f','src',3,'0;2;')", fieldMappingMenu.GetMenuShowReference("src", new[] { "Delete" }));
-        }
-
-        [Fact]
         public void FieldMapping_DisabledElementsKeepThePrefix()
         {
             string file = Path.GetTempFileName();

@@ -22,6 +22,7 @@ namespace SqlServerStandIn
 			string dataFolder = Path.GetFullPath(args[1]);
 			Directory.CreateDirectory(dataFolder);
 			TcpListener listener = new TcpListener(IPAddress.Loopback, int.Parse(args[0]));
+			listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
 			listener.Start();
 			Console.WriteLine("SQL Server stand-in listening on 127.0.0.1:{0}, data in {1}", args[0], dataFolder);
 			while (true)
