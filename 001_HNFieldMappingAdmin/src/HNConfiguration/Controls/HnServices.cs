@@ -16,7 +16,13 @@ namespace HNConfiguration.Controls {
     /// </summary>
     public class HnServices : Panel {
 
-        public enum Servers { DmsServer, Transmission, PublishingServer, All };
+        /// <summary>
+        /// The Manager names are the ones the pages use for the three server roles. AdminServer and
+        /// WorkflowServer have bits of their own; an OR of several roles lists all services.
+        /// </summary>
+        public enum Servers { DmsServer, Transmission, PublishingServer, All,
+            DistributionManager = DmsServer, TransmissionManager = Transmission, PublishingManager = PublishingServer,
+            AdminServer = 4, WorkflowServer = 8 };
 
         private StringCollection installedServiceNames;
         private NameValueCollection serviceNames;
@@ -209,7 +215,7 @@ namespace HNConfiguration.Controls {
                 } finally {
                     // Reset to null so the finally in the next iteration does not close an earlier
                     // controller again.
-                    if (sc != null) sc.Close();
+                    if (sc != null) close(sc);
                     sc = null;
                 }
 
@@ -420,7 +426,7 @@ namespace HNConfiguration.Controls {
                 } catch {
                     // DO NOTHING
                 } finally {
-                    if (sc != null) sc.Close();
+                    if (sc != null) close(sc);
                     sc = null;
                 }
             }
@@ -445,6 +451,16 @@ namespace HNConfiguration.Controls {
         }
 
         /// <summary>
+        /// Mono's ServiceController has no service manager to close and throws NotImplementedException.
+        /// </summary>
+        private static void close(ServiceController sc) {
+            try {
+                sc.Close();
+            } catch (NotImplementedException) {
+            }
+        }
+
+        /// <summary>
         /// Reading Status is what forces the lookup; a service that does not exist throws and
         /// yields false.
         /// </summary>
@@ -457,7 +473,7 @@ namespace HNConfiguration.Controls {
             } catch {
                 return false;
             } finally {
-                if (sc != null) sc.Close();
+                if (sc != null) close(sc);
                 sc = null;
             }
         }
