@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data.SqlClient;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -8,32 +9,46 @@ using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
+using System.Xml;
 using Xunit;
 
 namespace DalleMex.Tests
 {
 	/// <summary>
-	/// The HNS site (017) behind nginx and fastcgi-mono-server4 on free ports, with the SQL Server stand-in
-	/// holding HNMI: the site folder is copied with its ConString pointed at the stand-in, and runs in a
-	/// folder that holds it as HNS/ beside its App_Data folders, as run-sites lays them out.
+	/// The HNS site (017) behind nginx and fastcgi-mono-server4 on free ports, with a SQL Server stand-in of
+	/// its own holding HNMI (made by 041's setup commands): the site folder is copied with its ConString
+	/// pointed at that stand-in, and runs in a folder that holds it as HNS/ beside its App_Data folders, as
+	/// run-sites lays them out.
 	/// </summary>
 	public sealed class HnsSiteFixture : IDisposable
 	{
-		public readonly SqlServerFixture Sql = new SqlServerFixture();
 		public readonly string BaseUrl;
 		readonly string folder = Path.Combine(Path.GetTempPath(), "hns-" + Guid.NewGuid().ToString("N"));
-		readonly Process fastCgi;
+		readonly Process sql, fastCgi;
 
 		public HnsSiteFixture()
 		{
+			int sqlPort = FreePort(), port = FreePort(), fcgiPort = FreePort();
+			string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SqlServerStandIn.exe");
+			sql = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" " + sqlPort + " \"" + folder + "/sql\"") { UseShellExecute = false, RedirectStandardOutput = true });
+			sql.StandardOutput.ReadLine();
+			string conString = "Data Source=127.0.0.1," + sqlPort + ";Initial Catalog=master;User ID=sa;Password=x";
+			XmlDocument commands = new XmlDocument();
+			commands.Load(SqlServerFixture.Data("SqlCommands.HNMI.xml"));
+			using (SqlConnection connection = new SqlConnection(conString))
+			{
+				connection.Open();
+				foreach (XmlNode command in commands.SelectNodes("//command[not(@type='HNMI_PROFILE')]"))
+					new SqlCommand(command.InnerText, connection).ExecuteNonQuery();
+			}
+
 			string root = AppDomain.CurrentDomain.BaseDirectory;
 			while (!Directory.Exists(Path.Combine(root, "017_HNS"))) root = Path.GetDirectoryName(root);
 			string site = Path.Combine(folder, "HNS");
 			Copy(Path.Combine(root, "017_HNS", "HNS"), site);
 			Copy(Path.Combine(site, "App_Data"), site);
 			string config = Path.Combine(site, "web.config");
-			File.WriteAllText(config, Regex.Replace(File.ReadAllText(config), @"Data Source=[^""]*", Sql.ConnectionString("HNMI")));
-			int port = FreePort(), fcgiPort = FreePort();
+			File.WriteAllText(config, Regex.Replace(File.ReadAllText(config), @"Data Source=[^""]*", conString.Replace("master", "HNMI")));
 			BaseUrl = "http://127.0.0.1:" + port + "/HNS/";
 			File.WriteAllText(Path.Combine(folder, "nginx.conf"), "pid " + folder + "/nginx.pid; error_log " + folder + "/nginx.log;\n" +
 				"events { } http { access_log off; client_body_temp_path " + folder + "; fastcgi_temp_path " + folder + ";\n" +
@@ -72,7 +87,9 @@ namespace DalleMex.Tests
 		{
 			Process.Start("nginx", "-c " + folder + "/nginx.conf -s stop").WaitForExit();
 			fastCgi.Kill();
-			Sql.Dispose();
+			SqlConnection.ClearAllPools();
+			sql.Kill();
+			sql.WaitForExit();
 			try { Directory.Delete(folder, true); } catch (IOException) { }
 		}
 	}
