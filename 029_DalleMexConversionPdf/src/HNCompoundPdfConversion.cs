@@ -137,6 +137,10 @@ namespace DalleMex.Conversion.Pdf
 
 				log.InfoFormat("Conversion '{0}' of request '{1}' failed after '{2}' seconds [{3}]", configuration.Name, requestToken, durationInSec.ToString("f3"), exc.Message);
 			}
+			finally
+			{
+				threadStartInfo.ConversionProcessWaitHandle.Set();
+			}
 		}
 
 		protected override HNConversionQueueInfo createQueueInfo(HNRequest request)

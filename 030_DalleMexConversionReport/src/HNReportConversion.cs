@@ -68,6 +68,10 @@ namespace DalleMex.Conversion.Report
                 log.InfoFormat("Conversion '{0}' of request '{1}' failed after '{2}' seconds [{3}]", 
                     configuration.Name, requestToken, durationSeconds.ToString("f3"), ex.Message);
 			}
+			finally
+			{
+				convertThreadInfo.ConversionProcessWaitHandle.Set();
+			}
 		}
 	}
 }

@@ -264,7 +264,7 @@ namespace DalleMex.Conversion
 						WindowsImpersonationContext wic = null;
 						try
 						{
-							wic = SecurityUtilities.CreateIdentity(configuration.ImpersonationUsername, configuration.ImpersonationDomain, configuration.ImpersonationPassword).Impersonate();
+							wic = DalleMex.Setup.PlugIn.Utilities.SecurityUtilities.CreateIdentity(configuration.ImpersonationDomain, configuration.ImpersonationUsername, configuration.ImpersonationPassword).Impersonate();
 							process(request, queueInfo, localProperties);
 						}
 						catch (Exception)
