@@ -206,9 +206,9 @@ namespace DalleMex.Conversion.Pdf.Prozessor
 
       //Create root outline
       PdfDictionary rootOutline = new PdfDictionary(outputDocument);
-      rootOutline.Elements[PdfSharp.Pdf.Advanced.PdfCatalog.Keys.Type] = new PdfName("/Outlines");
+      rootOutline.Elements["/Type"] = new PdfName("/Outlines");
       outputDocument.Internals.AddObject(rootOutline);
-      outputDocument.Internals.Catalog.Elements[PdfSharp.Pdf.Advanced.PdfCatalog.Keys.Outlines] = rootOutline;
+      outputDocument.Internals.Catalog.Elements["/Outlines"] = rootOutline;
       string key = "";
 
       int numOfPages = 0;
@@ -248,10 +248,10 @@ namespace DalleMex.Conversion.Pdf.Prozessor
                                         "0");
               // Top-level file bookmarks are chained forward through /Next from the previous
               // file's bookmark.
-              firstOutline.Elements[PdfOutline.Keys.Parent] = rootOutline.Reference;
+              firstOutline.Elements["/Parent"] = rootOutline.Reference;
               if (prevOutline != null)
               {
-                prevOutline.Elements[PdfOutline.Keys.Next] = firstOutline;
+                prevOutline.Elements["/Next"] = firstOutline;
               }
               // "first" is only set by the file at index 0. "last" is overwritten by each later
               // file's bookmark and by every copied entry in ImportOutlines.
@@ -329,9 +329,8 @@ namespace DalleMex.Conversion.Pdf.Prozessor
       {
         if (outputDocument != null)
         {
-          //Save output file
+          //Save output file: Close writes the document to the output stream opened above
           outputDocument.Close();
-          outputDocument.Save(outputFilePath);
           outputDocument.Dispose();
         }
       }
@@ -359,16 +358,16 @@ namespace DalleMex.Conversion.Pdf.Prozessor
       // create a new PdfDictionary
       string returnOutl = "";
       PdfDictionary pd = new PdfDictionary(importedPdf);
-      PdfDictionary compoundoutlines = (PdfDictionary)compoundPdf.Internals.Catalog.Elements.GetObject(PdfCatalog.Keys.Outlines);
-      PdfDictionary inputoutlines = (PdfDictionary)importedPdf.Internals.Catalog.Elements.GetObject(PdfCatalog.Keys.Outlines);
+      PdfDictionary compoundoutlines = (PdfDictionary)compoundPdf.Internals.Catalog.Elements.GetObject("/Outlines");
+      PdfDictionary inputoutlines = (PdfDictionary)importedPdf.Internals.Catalog.Elements.GetObject("/Outlines");
       if (inputoutlines == null)
       {
         //no outlines found
         return null;
       }
 
-      PdfDictionary fo = (PdfDictionary)inputoutlines.Elements.GetObject(PdfOutline.Keys.First);
-      PdfDictionary lo = (PdfDictionary)inputoutlines.Elements.GetObject(PdfOutline.Keys.Last);
+      PdfDictionary fo = (PdfDictionary)inputoutlines.Elements.GetObject("/First");
+      PdfDictionary lo = (PdfDictionary)inputoutlines.Elements.GetObject("/Last");
       if (fo == null || lo == null)
       {
         //no first outline found
@@ -682,9 +681,9 @@ namespace DalleMex.Conversion.Pdf.Prozessor
 
           #region Prev
 
-          if (poe.Elements.ContainsKey(PdfOutline.Keys.Prev))
+          if (poe.Elements.ContainsKey("/Prev"))
           {
-            pRef = (PdfReference)poe.Elements[PdfOutline.Keys.Prev];
+            pRef = (PdfReference)poe.Elements["/Prev"];
             try
             {
               pRefFirst = ((PdfDictionary)compoundPdf.Internals.GetObject((PdfObjectID)outlRef[pRef.ObjectID])).Reference;
@@ -692,29 +691,29 @@ namespace DalleMex.Conversion.Pdf.Prozessor
             catch { }
             if (pRefFirst != null)
             {
-              poeClone.Elements[PdfOutline.Keys.Prev] = pRefFirst;
+              poeClone.Elements["/Prev"] = pRefFirst;
             }
           }
           #endregion
 
           #region Next
 
-          if (poe.Elements.ContainsKey(PdfOutline.Keys.Next))
+          if (poe.Elements.ContainsKey("/Next"))
           {
-            pRef = (PdfReference)poe.Elements[PdfOutline.Keys.Next];
+            pRef = (PdfReference)poe.Elements["/Next"];
             // A /Next, /First or /Last pointing to an entry that has no copy makes outlRef return
             // null, so the cast throws. The whole relinking for this file then ends as a warning
             // in CreateCompoundPdf.
             pRefFirst = ((PdfDictionary)compoundPdf.Internals.GetObject((PdfObjectID)outlRef[pRef.ObjectID])).Reference;
-            poeClone.Elements[PdfOutline.Keys.Next] = pRefFirst;
+            poeClone.Elements["/Next"] = pRefFirst;
           }
           #endregion
 
           #region Parent
 
-          if (poe.Elements.ContainsKey(PdfOutline.Keys.Parent))
+          if (poe.Elements.ContainsKey("/Parent"))
           {
-            pRef = (PdfReference)poe.Elements[PdfOutline.Keys.Parent];
+            pRef = (PdfReference)poe.Elements["/Parent"];
             try
             {
               pRefFirst = ((PdfDictionary)compoundPdf.Internals.GetObject((PdfObjectID)outlRef[pRef.ObjectID])).Reference;
@@ -726,27 +725,27 @@ namespace DalleMex.Conversion.Pdf.Prozessor
               // child, and without /Prev it is the first; these become the file bookmark's /Last
               // and /First below.
               pRefFirst = rootOutline.Reference;
-              if (!poe.Elements.ContainsKey(PdfOutline.Keys.Next))
+              if (!poe.Elements.ContainsKey("/Next"))
               {
                 pRefLast = ((PdfDictionary)poeClone).Reference;
                 pdLast = (PdfDictionary)poeClone;
               }
-              if (!poe.Elements.ContainsKey(PdfOutline.Keys.Prev))
+              if (!poe.Elements.ContainsKey("/Prev"))
               {
                 parRef = ((PdfDictionary)poeClone).Reference;
               }
             }
-            poeClone.Elements[PdfOutline.Keys.Parent] = pRefFirst;
+            poeClone.Elements["/Parent"] = pRefFirst;
           }
           #endregion
 
           #region First
 
-          if (poe.Elements.ContainsKey(PdfOutline.Keys.First))
+          if (poe.Elements.ContainsKey("/First"))
           {
-            pRef = (PdfReference)poe.Elements[PdfOutline.Keys.First];
+            pRef = (PdfReference)poe.Elements["/First"];
             pRefFirst = ((PdfDictionary)compoundPdf.Internals.GetObject((PdfObjectID)outlRef[pRef.ObjectID])).Reference;
-            poeClone.Elements[PdfOutline.Keys.First] = pRefFirst;
+            poeClone.Elements["/First"] = pRefFirst;
           }
           #endregion
 
@@ -848,7 +847,7 @@ namespace DalleMex.Conversion.Pdf.Prozessor
     {
 
       PdfDictionary poe = new PdfDictionary(page.Owner);
-      poe.Elements[PdfOutline.Keys.Title] = new PdfString(title);
+      poe.Elements["/Title"] = new PdfString(title);
       PdfArray pDest = new PdfArray(page.Owner);
       pDest.Elements.Add(PdfInternals.GetReference(page));
       pDest.Elements.Add(new PdfName("/XYZ"));
@@ -879,7 +878,7 @@ namespace DalleMex.Conversion.Pdf.Prozessor
       {
         pDest.Elements.Add(new PdfReal(Convert.ToDouble(z)));
       }
-      poe.Elements[PdfOutline.Keys.Dest] = pDest;
+      poe.Elements["/Dest"] = pDest;
       page.Owner.Internals.AddObject(poe);
       return poe;
     }
@@ -897,13 +896,13 @@ namespace DalleMex.Conversion.Pdf.Prozessor
       {
         PdfDictionary current = pending.Pop();
         outlineCollection.Add(current.Reference.ObjectID, current);
-        if (current.Elements.ContainsKey(PdfOutline.Keys.Next))
+        if (current.Elements.ContainsKey("/Next"))
         {
-          pending.Push((PdfDictionary)doc.Internals.GetObject(((PdfReference)current.Elements[PdfOutline.Keys.Next]).ObjectID));
+          pending.Push((PdfDictionary)doc.Internals.GetObject(((PdfReference)current.Elements["/Next"]).ObjectID));
         }
-        if (current.Elements.ContainsKey(PdfOutline.Keys.First))
+        if (current.Elements.ContainsKey("/First"))
         {
-          pending.Push((PdfDictionary)doc.Internals.GetObject(((PdfReference)current.Elements[PdfOutline.Keys.First]).ObjectID));
+          pending.Push((PdfDictionary)doc.Internals.GetObject(((PdfReference)current.Elements["/First"]).ObjectID));
         }
       }
     }
