@@ -38,7 +38,7 @@ namespace DalleMex.Conversion
 			startInfo.CreateNoWindow = true;
 
 			log.InfoFormat("Starting process [{0} {1}]...", executableFile, parameters);
-			using (Process process = Process.Start(startInfo))
+			using (System.Diagnostics.Process process = System.Diagnostics.Process.Start(startInfo))
 			{
 				if (!process.WaitForExit(configuration.Timeout))
 				{

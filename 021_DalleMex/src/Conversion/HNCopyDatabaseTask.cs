@@ -11,8 +11,6 @@ using log4net;
 
 using DalleMex.Common;
 using DalleMex.Common.Configuration.Conversions;
-using DalleMex.Common.Extensions;
-using DalleMex.Common.Services;
 using DalleMex.Common.Transformation;
 
 namespace DalleMex.Conversion

@@ -10,7 +10,6 @@ using PdfSharp.Pdf.Content;
 using PdfSharp.Pdf.Content.Objects;
 using PdfSharp.Pdf.IO;
 
-using DalleMex.Common.Logging;
 
 namespace DalleMex.Conversion.Pdf.Prozessor {
     /// <summary>
