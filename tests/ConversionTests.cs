@@ -1,0 +1,194 @@
+using System;
+using System.Collections.Specialized;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using System.Xml;
+using DalleMex.Common;
+using DalleMex.Common.Configuration.Conversions;
+using DalleMex.Common.Transformation;
+using DalleMex.Conversion;
+using Xunit;
+
+// The KT conversion service (014) started as mono-service starts it (OnStart), with the shipped
+// configuration pointed at a temporary queue folder; requests are queued as the web services queue them.
+public class ConversionServiceFixture : IDisposable
+{
+    public readonly string QueueFolder = Path.Combine(Path.GetTempPath(), "conv_" + Guid.NewGuid().ToString("n"));
+    public readonly HNQueue Queue;
+    readonly AppDomain domain;
+    static object service;
+
+    static void Start()
+    {
+        Assembly exe = Assembly.LoadFrom(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "RendaLor.exe"));
+        service = Activator.CreateInstance(exe.GetType("DalleMex.KnowledgeTransformation.ConversionService.RendaLor"), true);
+        service.GetType().GetMethod("OnStart", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(service, new object[] { new string[0] });
+    }
+
+    static void Stop()
+    {
+        service.GetType().GetMethod("OnStop", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(service, null);
+    }
+
+    public ConversionServiceFixture()
+    {
+        string bin = AppDomain.CurrentDomain.BaseDirectory;
+        Directory.CreateDirectory(QueueFolder);
+        string config = File.ReadAllText(Path.Combine(bin, "DallemexConfiguration.xml")).Replace("WorkDirectory=\"queue\"", "WorkDirectory=\"" + QueueFolder + "\" TypesDefaultDirectory=\"" + bin + "\"");
+        File.WriteAllText(Path.Combine(QueueFolder, "config.xml"), config);
+        // The service reads AppSetting HNConfigurationFile, so it runs in its own application domain
+        // with a configuration file that sets it, as RendaLor.exe.config does.
+        string appConfig = Path.Combine(QueueFolder, "app.config");
+        File.WriteAllText(appConfig, "<configuration><appSettings><add key=\"HNConfigurationFile\" value=\"" + Path.Combine(QueueFolder, "config.xml") + "\" /></appSettings></configuration>");
+        domain = AppDomain.CreateDomain("conversion", null, new AppDomainSetup { ApplicationBase = bin, ConfigurationFile = appConfig });
+        domain.DoCallBack(Start);
+        Queue = new HNQueue(QueueFolder);
+    }
+
+    public static string MakePdf(string path, int pages)
+    {
+        PdfSharp.Pdf.PdfDocument document = new PdfSharp.Pdf.PdfDocument();
+        for (int i = 0; i < pages; i++) document.AddPage();
+        document.Save(path);
+        return path;
+    }
+
+    /// <summary>Queues a request for fileName (written by write) and waits for its final status.</summary>
+    public string Run(string requestType, string fileName, string format, Action<string> write, string custom1 = "")
+    {
+        string token = "_t_" + Guid.NewGuid().ToString("n");
+        string folder = Path.Combine(QueueFolder, token);
+        Directory.CreateDirectory(folder);
+        string file = Path.Combine(folder, fileName);
+        write(file);
+        HNRequest request = new HNRequest(token);
+        request.RequestType = requestType;
+        request.Priority = HNRequestPriority.High;
+        request.FilePath = file;
+        request.Formats.Add(new HNFormat(format, format, ""));
+        request.Document.Custom1 = custom1;
+        request.Serialize(folder);
+        Queue.AddRequest(token, requestType, HNRequestPriority.High);
+        for (int i = 0; i < 600; i++)
+        {
+            string status = Queue.GetRequestStatus(token).Status;
+            if (status == "completed" || status == "failed") return status;
+            Thread.Sleep(100);
+        }
+        return "timeout";
+    }
+
+    public void Dispose()
+    {
+        domain.DoCallBack(Stop);
+    }
+}
+
+public class ConversionTests : IClassFixture<ConversionServiceFixture>
+{
+    readonly ConversionServiceFixture service;
+    public ConversionTests(ConversionServiceFixture service) { this.service = service; }
+
+    static int PageCount(string path)
+    {
+        return PdfSharp.Pdf.IO.PdfReader.Open(path, PdfSharp.Pdf.IO.PdfDocumentOpenMode.Import).PageCount;
+    }
+
+    [Fact]
+    public void CompoundPdf_MergesInputsAndWatermarks()
+    {
+        string a = ConversionServiceFixture.MakePdf(Path.Combine(service.QueueFolder, "a.pdf"), 1);
+        string b = ConversionServiceFixture.MakePdf(Path.Combine(service.QueueFolder, "b.pdf"), 2);
+        string w = ConversionServiceFixture.MakePdf(Path.Combine(service.QueueFolder, "w.pdf"), 1);
+        string output = null;
+        string status = service.Run("CompoundPdf", "compound.xml", "pdf", f =>
+        {
+            File.WriteAllText(f, string.Format("<CompoundPdf><Input><File Path='{0}'/><File Path='{1}'/></Input><Watermark><Vertical Path='{2}'/><Horizontal Path='{2}'/></Watermark><Output><File Name='merged.pdf'/></Output></CompoundPdf>", a, b, w));
+            output = Path.Combine(Path.GetDirectoryName(f), "merged.pdf");
+        });
+        Assert.Equal("completed", status);
+        Assert.Equal(3, PageCount(output));
+        Assert.True(new FileInfo(output).Length > new FileInfo(a).Length + new FileInfo(b).Length);
+    }
+
+    [Fact]
+    public void Stamp_WatermarksTheSingleInput()
+    {
+        string input = ConversionServiceFixture.MakePdf(Path.Combine(service.QueueFolder, "in.pdf"), 1);
+        string stamp = ConversionServiceFixture.MakePdf(Path.Combine(service.QueueFolder, "stamp.pdf"), 1);
+        string output = Path.Combine(service.QueueFolder, "stamped.pdf");
+        string status = service.Run("StampByUrl", "stamp.xml", "pdf", f =>
+        {
+            HNSingleInputXml xml = new HNSingleInputXml();
+            xml.InputFile = input;
+            xml.OutputFile = output;
+            xml.Serialize(f);
+        }, stamp);
+        Assert.Equal("completed", status);
+        Assert.True(new FileInfo(output).Length > new FileInfo(input).Length);
+    }
+
+    // Debian's pdftk (.ci/run installs it)
+    [Fact]
+    public void Pdf_RewrittenByPdfTk()
+    {
+        string folder = null;
+        string status = service.Run("Default", "doc.pdf", "pdf", f => { ConversionServiceFixture.MakePdf(f, 2); folder = Path.GetDirectoryName(f); });
+        Assert.Equal("completed", status);
+        Assert.Equal(2, PageCount(Path.Combine(folder, "doc.pdftk.pdf")));
+    }
+
+    // The SAPI stand-in over Debian's espeak-ng, then Debian's lame (.ci/run installs both)
+    [Fact]
+    public void Text_SpokenIntoMp3()
+    {
+        string folder = null;
+        string status = service.Run("Default", "note.txt", "mp3", f => { File.WriteAllText(f, "Hello"); folder = Path.GetDirectoryName(f); });
+        Assert.Equal("completed", status);
+        byte[] mp3 = File.ReadAllBytes(Path.Combine(folder, "note.mp3"));
+        Assert.True(mp3.Length > 1000 && (mp3[0] == 'I' || mp3[0] == 0xFF));
+    }
+
+    [Fact]
+    public void FailingTask_FailsTheRequest_AndUnmatchedRequestFails()
+    {
+        Assert.Equal("failed", service.Run("CompoundPdf", "compound.xml", "pdf",
+            f => File.WriteAllText(f, "<CompoundPdf><Input><File Path='/nonexistent.pdf'/></Input></CompoundPdf>")));
+        Assert.Equal("failed", service.Run("Default", "picture.bmp", "pdf", f => File.WriteAllText(f, "x")));
+    }
+}
+
+// The engine's rules, on a conversion loaded by type name from configuration XML as the service loads it.
+public class ConversionEngineTests
+{
+    static HNConversionThreadStartInfo Convert(string onError, string taskTimeout, string command)
+    {
+        XmlDocument cfg = new XmlDocument();
+        cfg.LoadXml(string.Format(
+            "<Conversion Name='c' Extensions='.txt' OnError='{0}' Type='DalleMex.Conversion.HNConversion, DalleMex.Conversion'><Tasks ProcessSequential='yes'>" +
+            "<Task Name='cmd' Formats='txt' Timeout='{1}' Type='DalleMex.Conversion.HNCommandLineTask, DalleMex.Conversion'><Properties>" +
+            "<Property Name='executableFile' Value='/bin/sh'/><Property Name='parameters' Value='-c \"{2}\"'/>" +
+            "<Property Name='outputFile' Value='{{request.FolderPath}}/out.txt'/></Properties></Task></Tasks></Conversion>", onError, taskTimeout, command));
+        string folder = Path.Combine(Path.GetTempPath(), "engine_" + Guid.NewGuid().ToString("n"));
+        Directory.CreateDirectory(folder);
+        HNRequest request = new HNRequest("r");
+        request.FilePath = Path.Combine(folder, "in.txt");
+        request.Formats.Add(new HNFormat("txt", "txt", ""));
+        request.Serialize(folder);
+        HNConversion conversion = HNConversion.LoadType(new CfgConversion(cfg.DocumentElement, new NameValueCollection()), null);
+        HNConversionThreadStartInfo info = new HNConversionThreadStartInfo(folder);
+        info.ConversionProcessWaitHandle = new AutoResetEvent(false);
+        conversion.Convert(info);
+        return info;
+    }
+
+    [Fact]
+    public void TaskOutcome_MapsToProcessStatus()
+    {
+        Assert.Equal(HNProcessStatus.Success, Convert("stop", "10000", "echo x > out.txt").ProcessStatus);
+        Assert.Equal(HNProcessStatus.Failed, Convert("stop", "10000", "exit 3").ProcessStatus);
+        Assert.Equal(HNProcessStatus.Failed, Convert("stop", "300", "sleep 5").ProcessStatus);
+        Assert.Equal(HNProcessStatus.Success, Convert("continue", "300", "sleep 5").ProcessStatus);
+    }
+}
