@@ -226,7 +226,7 @@ namespace DalleMex.Conversion.Flash
         // The name has no ".exe" suffix. Every p2fserver process on the machine is targeted, not
         // just ones started here. A failure on one process is ignored so the rest are still
         // killed.
-        Process[] psrs = Process.GetProcessesByName("p2fserver");
+        Process[] psrs = System.Diagnostics.Process.GetProcessesByName("p2fserver");
         for (int i = 0; i < psrs.Length; i++)
         {
           try
