@@ -21,7 +21,6 @@ using Microsoft.SharePoint.Publishing;
 using Microsoft.SharePoint.Security;
 using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint.Navigation;
-using DalleMex.HNConfiguration.Model;
 using System.Security.Cryptography;
 using DalleMex.Setup.PlugIn.Utilities;
 
@@ -176,7 +175,7 @@ namespace DalleMex.Setup.PlugIn
                         // to a network scan the way the SqlServers getter does.
                         if (PlugInContext.sqlServers == null)
                         {
-                            PlugInContext.sqlServers = SqlServerUtilities.ScanLocal(SqlServerUtilities.ScanModes.Services | SqlServerUtilities.ScanModes.Instances);
+                            PlugInContext.sqlServers = SqlServerUtilities.ScanLocal(SqlServerUtilities.ScanModes.All);
                         }
 
                         for (int i = 0, n = PlugInContext.sqlServers.Count; i < n; i++)
@@ -607,7 +606,7 @@ namespace DalleMex.Setup.PlugIn
                         {
                             if (PlugInContext.sqlServers == null)
                             {
-                                PlugInContext.sqlServers = SqlServerUtilities.ScanLocal(SqlServerUtilities.ScanModes.Services | SqlServerUtilities.ScanModes.Instances);
+                                PlugInContext.sqlServers = SqlServerUtilities.ScanLocal(SqlServerUtilities.ScanModes.All);
                             }
 
                             for (int i = 0, n = PlugInContext.sqlServers.Count; i < n; i++)
@@ -1557,11 +1556,11 @@ namespace DalleMex.Setup.PlugIn
                 {
                     if (PlugInContext.sqlServers == null || PlugInContext.sqlServers.Count == 0)
                     {
-                        PlugInContext.sqlServers = SqlServerUtilities.ScanLocal(SqlServerUtilities.ScanModes.Services | SqlServerUtilities.ScanModes.Instances);
+                        PlugInContext.sqlServers = SqlServerUtilities.ScanLocal(SqlServerUtilities.ScanModes.All);
                     }
                     if (PlugInContext.sqlServers == null || PlugInContext.sqlServers.Count == 0)
                     {
-                        PlugInContext.sqlServers = SqlServerUtilities.ScanNetwork(SqlServerUtilities.ScanModes.Services | SqlServerUtilities.ScanModes.Instances);
+                        PlugInContext.sqlServers = SqlServerUtilities.ScanNetwork(SqlServerUtilities.ScanModes.All);
                     }
                 }
                 catch
@@ -1635,7 +1634,7 @@ namespace DalleMex.Setup.PlugIn
                 return;
             }
 
-            List<DalleMex.Setup.PlugIn.Utilities.SqlServerUtilities.SqlServer> networkSqlServers = SqlServerUtilities.ScanNetwork(SqlServerUtilities.ScanModes.Services | SqlServerUtilities.ScanModes.Instances);
+            List<DalleMex.Setup.PlugIn.Utilities.SqlServerUtilities.SqlServer> networkSqlServers = SqlServerUtilities.ScanNetwork(SqlServerUtilities.ScanModes.All);
 
             for (int i = 0, n = networkSqlServers.Count; i < n; i++)
             {

@@ -45,7 +45,7 @@ namespace Microsoft.SharePoint.Administration
         }
     }
 
-    public class SPWebApplication
+    public partial class SPWebApplication
     {
         internal SPWebApplication(string url)
         {
@@ -58,7 +58,7 @@ namespace Microsoft.SharePoint.Administration
         public SPSiteCollection Sites { get; private set; }
     }
 
-    public class SPSiteCollection
+    public partial class SPSiteCollection
     {
         private readonly SPWebApplication application;
         internal readonly List<SiteData> sites = new List<SiteData>();

@@ -62,7 +62,7 @@ namespace Microsoft.SharePoint.Navigation
         }
     }
 
-    public class SPNavigationNode
+    public partial class SPNavigationNode
     {
         internal SPNavigationNodeCollection parentCollection;
 
@@ -77,7 +77,7 @@ namespace Microsoft.SharePoint.Navigation
         }
 
         public string Title { get; private set; }
-        public string Url { get; private set; }
+        public string Url { get; set; }
         public SPNavigationNodeCollection Children { get; private set; }
 
         /// <summary>The navigation the node belongs to; null until it is added to one.</summary>

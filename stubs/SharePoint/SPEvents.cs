@@ -130,7 +130,7 @@ namespace Microsoft.SharePoint
     }
 
     /// <summary>What a feature's folder under TEMPLATE\FEATURES declares: its name, receiver class and properties.</summary>
-    public class SPFeatureDefinition
+    public partial class SPFeatureDefinition
     {
         public SPFeatureDefinition()
         {
@@ -172,7 +172,7 @@ namespace Microsoft.SharePoint
     }
 
     /// <summary>host: activating a feature runs its receiver's FeatureActivated, removing it FeatureDeactivating.</summary>
-    public class SPFeatureCollection
+    public partial class SPFeatureCollection
     {
         private readonly object parent;
         private readonly List<SPFeatureDefinition> active;

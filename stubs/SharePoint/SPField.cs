@@ -57,7 +57,7 @@ namespace Microsoft.SharePoint
         public string LookupList { get; set; }
     }
 
-    public class SPFieldCollection : IEnumerable
+    public partial class SPFieldCollection : IEnumerable
     {
         internal readonly SPList list;
         private readonly List<SPField> fields = new List<SPField>();

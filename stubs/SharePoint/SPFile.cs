@@ -7,7 +7,7 @@ using System.IO;
 
 namespace Microsoft.SharePoint
 {
-    public class SPFolder
+    public partial class SPFolder
     {
         private readonly SPWeb web;
         private readonly SPFolder parent;
@@ -111,7 +111,7 @@ namespace Microsoft.SharePoint
         }
     }
 
-    public class SPFile
+    public partial class SPFile
     {
         public enum SPCheckOutType { Online, Offline, None }
         public enum SPCheckOutStatus { None, ShortTerm, LongTerm }
@@ -189,7 +189,7 @@ namespace Microsoft.SharePoint
         }
     }
 
-    public class SPFileCollection : IEnumerable
+    public partial class SPFileCollection : IEnumerable
     {
         private readonly SPFolder folder;
 

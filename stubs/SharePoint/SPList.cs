@@ -11,12 +11,12 @@ namespace Microsoft.SharePoint
 {
     public enum SPBaseType { UnspecifiedBaseType = -1, GenericList, DocumentLibrary }
     /// <summary>host: the kind of a new list; its number is the list's ServerTemplate.</summary>
-    public enum SPListTemplateType { GenericList = 100, DocumentLibrary = 101 }
+    public enum SPListTemplateType { GenericList = 100, DocumentLibrary = 101, ListTemplateCatalog = 114 }
     public enum SPFileSystemObjectType { File, Folder }
     public enum SPModerationStatusType { Approved, Pending }
     public enum PAGETYPE { PAGE_DISPLAYFORM, PAGE_EDITFORM, PAGE_NEWFORM }
 
-    public class SPList
+    public partial class SPList
     {
         internal readonly SPWeb web;
         internal readonly List<SPListItem> items = new List<SPListItem>();
@@ -148,7 +148,7 @@ namespace Microsoft.SharePoint
         internal SPDocumentLibrary(SPWeb web, string title) : base(web, title, SPListTemplateType.DocumentLibrary) { }
     }
 
-    public class SPListCollection : IEnumerable
+    public partial class SPListCollection : IEnumerable
     {
         private readonly SPWeb web;
 
@@ -192,7 +192,7 @@ namespace Microsoft.SharePoint
         public abstract object this[string fieldName] { get; set; }
     }
 
-    public class SPContentType
+    public partial class SPContentType
     {
         internal SPContentType(string name) { Name = name; }
         public string Name { get; private set; }
@@ -209,7 +209,7 @@ namespace Microsoft.SharePoint
         public int Count { get; private set; }
     }
 
-    public class SPListItem : SPItem
+    public partial class SPListItem : SPItem
     {
         private readonly SPList list;
         internal readonly SPFolder parentFolder;
@@ -298,7 +298,7 @@ namespace Microsoft.SharePoint
         }
     }
 
-    public class SPListItemCollection : IEnumerable
+    public partial class SPListItemCollection : IEnumerable
     {
         private readonly List<SPListItem> items;
         private readonly SPList list;

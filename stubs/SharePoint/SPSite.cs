@@ -44,7 +44,7 @@ namespace Microsoft.SharePoint
         internal List<SPFeatureDefinition> Features = new List<SPFeatureDefinition>();
     }
 
-    public class SPSite : IDisposable
+    public partial class SPSite : IDisposable
     {
         internal readonly SiteData data;
         private readonly string openedPath;
@@ -123,7 +123,7 @@ namespace Microsoft.SharePoint
         public void Dispose() { }
     }
 
-    public class SPWeb : IDisposable
+    public partial class SPWeb : IDisposable
     {
         internal readonly SiteData site;
         internal readonly SPWeb parent;
@@ -253,7 +253,7 @@ namespace Microsoft.SharePoint
         }
     }
 
-    public class SPWebCollection : IEnumerable
+    public partial class SPWebCollection : IEnumerable
     {
         private readonly SPWeb parent;
         private readonly SPSite site;
