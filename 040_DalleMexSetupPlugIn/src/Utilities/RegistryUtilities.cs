@@ -516,7 +516,7 @@ namespace DalleMex.Setup.PlugIn.Utilities
 		/// <param name="cuSubKey">Current User key name.</param>
 		/// <param name="entryName">Current User value name.</param>
 		/// <param name="entryValue">Value as string</param>
-		public static void SetCurrentUserValue(string cuSubKey, string entryName, object entryValue, RegistryValueKind entryValueKind, bool updateOnly)
+		public static void SetCurrentUserValue(string cuSubKey, string entryName, object entryValue, RegistryValueKind entryValueKind, bool updateOnly = false)
 		{
 			RegistryKey key = null;
 			try 
