@@ -6,6 +6,7 @@ using System.Collections.Generic;
 
 using DalleMex.Setup.PlugIn;
 using DalleMex.Setup.PlugIn.Controls;
+using Utilities = DalleMex.Setup.PlugIn.Utilities;
 
 namespace DalleMex.Setup.Controls
 {
