@@ -1,0 +1,179 @@
+using System;
+using System.Data.SqlClient;
+using System.IO;
+using DalleMex.Setup.Controls;
+using DalleMex.Setup.PlugIn;
+using DalleMex.Setup.PlugIn.Utilities;
+using Xunit;
+
+namespace DalleMex.Tests
+{
+	/// <summary>The setup's plug-ins run against the SQL Server stand-in, with Mono's registry kept in a temp folder.</summary>
+	public sealed class SetupFixture : IDisposable
+	{
+		public readonly SqlServerFixture Sql;
+		public readonly string InstallFolder = Path.Combine(Path.GetTempPath(), "dallemex-setup-" + Guid.NewGuid().ToString("N"));
+
+		public SetupFixture()
+		{
+			Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(InstallFolder, "registry"));
+			Sql = new SqlServerFixture();
+			// The stand-in fixture made HNMI already: the plug-in is to make it.
+			using (SqlConnection connection = Sql.Open("master"))
+				new SqlCommand("DROP DATABASE [HNMI]", connection).ExecuteNonQuery();
+		}
+
+		public void Dispose()
+		{
+			RegistryUtilities.RemoveAllDalleMex();
+			Sql.Dispose();
+			try { Directory.Delete(InstallFolder, true); } catch (IOException) { }
+		}
+	}
+
+	public class SetupTests : IClassFixture<SetupFixture>
+	{
+		readonly SetupFixture fixture;
+
+		public SetupTests(SetupFixture fixture)
+		{
+			this.fixture = fixture;
+			string setupFolder = AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar);
+			PlugInContext.SetupFolder = setupFolder;
+			PlugInContext.PlugInsFolder = Path.Combine(setupFolder, "PlugIns");
+			PlugInContext.InstallModeFolder = Path.Combine(PlugInContext.PlugInsFolder, "Standard");
+			PlugInContext.DallemexFolder = fixture.InstallFolder;
+			PlugInContext.IsRemoveAllRequested = false;
+			PlugInContext.Load();
+			PlugInContext.SqlServer = new SqlServerUtilities.SqlServer("127.0.0.1", "127.0.0.1," + fixture.Sql.Port, "") { UserName = "sa", UserPassword = "standin" };
+			PlugInContext.PlugIns = null;
+		}
+
+		// The states the selection tree gives the entries, with the KT services left out.
+		static void selectDatabaseOnly()
+		{
+			PlugInConfigurationCollection plugIns = PlugInContext.PlugIns;
+			for (int i = 0; i < plugIns.Count; i++)
+			{
+				if (plugIns[i].IsGroup || plugIns[i].IsInstalled) continue;
+				plugIns[i].SetupState = plugIns[i].Id == "TransformationKTServices" ? SetupStates.EntryRemove
+					: plugIns[i].IsRequired ? SetupStates.EntryInstallRequired : SetupStates.EntryInstall;
+			}
+		}
+
+		static bool process()
+		{
+			return ProgressPanel.Run(PlugInContext.PlugIns.PlugInsToInstallOrRemove, delegate { });
+		}
+
+		bool hnmiExists()
+		{
+			using (SqlConnection connection = fixture.Sql.Open("master"))
+			{
+				SqlCommand command = new SqlCommand("SELECT COUNT(*) FROM sys.databases WHERE name = @name", connection);
+				command.Parameters.AddWithValue("@name", "HNMI");
+				return Convert.ToInt32(command.ExecuteScalar()) > 0;
+			}
+		}
+
+		[Fact]
+		public void InstallModifyAndRemoveAllWithTheDatabasePlugIn()
+		{
+			// Install: HNMI is made from SqlCommands.HNMI.xml and the plug-in is recorded in the registry.
+			selectDatabaseOnly();
+			Assert.True(process());
+			Assert.True(hnmiExists());
+			using (SqlConnection connection = fixture.Sql.Open("HNMI"))
+				Assert.True(Convert.ToInt32(new SqlCommand("SELECT COUNT(*) FROM MI_DTPROFILES", connection).ExecuteScalar()) > 0);
+			Assert.Equal("1.0", RegistryUtilities.GetDalleMexValue("HNMI(Database)", "Version"));
+			Assert.Contains("initial catalog=master", SecurityUtilities.Decrypt(RegistryUtilities.GetDalleMexValue("HNMI(Database)", "ConnectionString")));
+			Assert.True(PlugInContext.IsDalleMexInstalled);
+
+			// Modify with the selection unchanged: the installed plug-in is kept and nothing runs.
+			PlugInContext.PlugIns = null;
+			selectDatabaseOnly();
+			PlugInConfigurationCollection changes = PlugInContext.PlugIns.PlugInsToInstallOrRemove;
+			Assert.Empty(changes);
+			Assert.True(PlugInContext.PlugIns[1].IsInstalled);
+			Assert.True(hnmiExists());
+
+			// Remove all: every installed plug-in is uninstalled, HNMI dropped and its registry key gone.
+			PlugInContext.PlugIns = null;
+			PlugInContext.IsRemoveAllRequested = true;
+			Assert.True(process());
+			Assert.False(hnmiExists());
+			Assert.False(RegistryUtilities.DalleMexKeyExists("HNMI(Database)"));
+			Assert.Equal(SetupStates.RemoveAllRequested, PlugInContext.PlugIns[1].SetupState);
+		}
+
+		[Fact]
+		public void PluginsXmlGivesGroupsEntriesServicesAndRequirements()
+		{
+			PlugInConfigurationCollection plugIns = PlugInContext.PlugIns;
+			Assert.Equal(4, plugIns.Count);
+			Assert.True(plugIns[0].IsGroup);
+			Assert.True(plugIns[0].HasRequiredEntries);
+			Assert.False(plugIns[2].HasRequiredEntries);
+			Assert.IsType<DalleMex.Setup.PlugIn.Database.HNMI.PlugInSetup>(plugIns[1].PlugIn);
+			Assert.True(plugIns[1].IsRequired);
+			Assert.Equal("1.0", plugIns[3].Version);
+			Assert.Equal("no", plugIns[3].Parameters["installWebService"]);
+			Assert.Equal(3, plugIns[3].Services.Count);
+			Assert.Equal(new[] { ServiceValidationModes.Sql, ServiceValidationModes.Moss }, plugIns[3].Services["HN_KTOutputService.exe"].ValidationModes.ToArray());
+			Assert.Equal(new[] { "mssql2005" }, new[] { plugIns.AllRequirements[0] });
+			Assert.Single(plugIns.AllRequirements);
+			Assert.Equal(2, plugIns.PreCheckedPlugInsToInstall.Count);
+			// Only entries set to install count toward the disk space.
+			plugIns[1].SetupState = SetupStates.EntryInstallRequired;
+			plugIns[3].SetupState = SetupStates.EntryRemove;
+			Assert.Equal(10485760L, plugIns.RequiredSize);
+		}
+
+		[Fact]
+		public void SelectionStatesDecideWhatIsInstalledOrRemoved()
+		{
+			PlugInConfigurationCollection plugIns = PlugInContext.PlugIns;
+			plugIns[1].SetupState = SetupStates.EntryInstallRequired;
+			plugIns[3].SetupState = SetupStates.EntryRemove;
+			Assert.Equal(new[] { "DatabaseHNMI" }, new[] { plugIns.PlugInsToInstall[0].Id });
+			Assert.Single(plugIns.PlugInsToInstall);
+			Assert.Empty(plugIns.PlugInsToRemove);
+			plugIns[3].SetupState = SetupStates.EntryInstall;
+			Assert.Equal(2, plugIns.PlugInsToInstallOrRemove.Count);
+			// Remove all asks nothing to be installed, whatever is checked.
+			PlugInContext.IsRemoveAllRequested = true;
+			Assert.Empty(plugIns.PlugInsToInstall);
+			Assert.Empty(plugIns.PreCheckedPlugInsToInstall);
+		}
+
+		[Fact]
+		public void CachedUserInputKeepsFieldsAndSecuresPasswords()
+		{
+			string cachedFile = Path.Combine(PlugInContext.SetupFolder, "cachedInput.xml");
+			try
+			{
+				CachedUserInput.SetFieldValue("sql.InstanceName", "host\\sql <1>");
+				CachedUserInput.SetSecuredFieldValue("sql.UserPassword", "pa'ss&word");
+				CachedUserInput.Save();
+				Assert.DoesNotContain("pa'ss", File.ReadAllText(cachedFile));
+				CachedUserInput.SetFieldValue("sql.InstanceName", "changed");
+				CachedUserInput.Load();
+				Assert.Equal("host\\sql <1>", CachedUserInput.GetFieldValue("sql.InstanceName"));
+				Assert.Equal("pa'ss&word", CachedUserInput.GetSecuredFieldValue("sql.UserPassword"));
+			}
+			finally
+			{
+				File.Delete(cachedFile);
+			}
+		}
+
+		[Fact]
+		public void PasswordEncryptionRoundTrips()
+		{
+			string encrypted = SecurityUtilities.Encrypt("Geheim äöü 123");
+			Assert.NotEqual("Geheim äöü 123", encrypted);
+			Assert.Equal("Geheim äöü 123", SecurityUtilities.Decrypt(encrypted));
+			Assert.Equal("", SecurityUtilities.Decrypt(SecurityUtilities.Encrypt("")));
+		}
+	}
+}
