@@ -606,8 +606,8 @@ namespace DalleMex.Transformation
 
         private HNConfigurationPublishingServer dallemexConfiguration;
 
-        HNPublisher currentPublisher;
-		public HNPublisher ConfigurationPublisher
+        DalleMex.Common.Configuration.PublishingServer.HNPublisher currentPublisher;
+		public DalleMex.Common.Configuration.PublishingServer.HNPublisher ConfigurationPublisher
 		{
 			get
 			{
@@ -873,7 +873,7 @@ namespace DalleMex.Transformation
 		/*
 		* Applies construction rules for the given publisher.
 		*/
-        public void ApplySettings(HNPublisher currentPublisher, Boolean applyConstructionRules)
+        public void ApplySettings(DalleMex.Common.Configuration.PublishingServer.HNPublisher currentPublisher, Boolean applyConstructionRules)
 		{
             this.currentPublisher = currentPublisher;
 			

@@ -7,7 +7,6 @@ using System.Xml;
 using System.Xml.XPath;
 using DalleMex.Common;
 using DalleMex.Common.Transformation;
-using DalleMex.Common.Exceptions;
 using DalleMex.Common.Configuration.PublishingServer;
 
 namespace DalleMex.Transformation
@@ -748,7 +747,7 @@ namespace DalleMex.Transformation
         /// Same resolution using the publisher's transformed rules; the records use
         /// "Name.DatabaseType" as publisher, and nothing is written to disk.
         /// </summary>
-        public void ApplyConstructionRules(HNPublisher currentPublisher)
+        public void ApplyConstructionRules(DalleMex.Common.Configuration.PublishingServer.HNPublisher currentPublisher)
         {
             if (this.transformedContent == "")
             {

@@ -157,7 +157,7 @@ namespace DalleMex.Transformation
 		/// Variant that takes rules from the publisher and writes nothing to disk. The resource
 		/// rule also serves for resource-from-startfile placeholders.
 		/// </summary>
-		public void ApplyConstructionRules(HNPublisher currentPublisher) {
+		public void ApplyConstructionRules(DalleMex.Common.Configuration.PublishingServer.HNPublisher currentPublisher) {
 				string nativeStartFileRule = currentPublisher.ConstructionRule.NativeStartfile;
 				string nativeResourceRule = currentPublisher.ConstructionRule.NativeResource;
 				this.ATTACHMENT.Value = applyConstructionRules(true, nativeStartFileContent, nativeStartFileRule, nativeResourceRule, nativeResourceRule);

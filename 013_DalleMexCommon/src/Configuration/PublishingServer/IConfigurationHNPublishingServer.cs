@@ -40,6 +40,13 @@ namespace DalleMex.Common.Configuration.PublishingServer
                 set { _To = value; }
             }
 
+            string _Name = "";
+            public string Name
+            {
+                get { return _Name; }
+                set { _Name = value; }
+            }
+
             public HNAudience()
             { }
         }
@@ -93,6 +100,7 @@ namespace DalleMex.Common.Configuration.PublishingServer
                 _Server = node.Attributes["Server"].Value;
                 nodeName = "smtp 'Approval'";
                 _Approval = new HNSmtp.HNAudience();
+                _Approval.Name = "Approval";
                 subNodeName = "Approval/@From";
                 // Approval, Production and BrokenLink read only From and DefinitionFile, so their
                 // To stays empty; only PublicationError reads To.
@@ -104,6 +112,7 @@ namespace DalleMex.Common.Configuration.PublishingServer
 
                 nodeName = "smtp 'Production'";
                 _Production = new HNSmtp.HNAudience();
+                _Production.Name = "Production";
                 subNodeName = "Production/@From";
                 if (node.SelectSingleNode("Production/@From") != null)
                     _Production.From = node.SelectSingleNode("Production/@From").Value;
@@ -115,6 +124,7 @@ namespace DalleMex.Common.Configuration.PublishingServer
 
                 nodeName = "smtp 'BrokenLink'";
                 _BrokenLink = new HNSmtp.HNAudience();
+                _BrokenLink.Name = "BrokenLink";
                 subNodeName = "BrokenLink/@From";
                 if (node.SelectSingleNode("BrokenLink/@From") != null)
                     _BrokenLink.From = node.SelectSingleNode("BrokenLink/@From").Value;
@@ -126,6 +136,7 @@ namespace DalleMex.Common.Configuration.PublishingServer
 
                 nodeName = "smtp 'PublicationError'";
                 _PublicationError = new HNSmtp.HNAudience();
+                _PublicationError.Name = "PublicationError";
                 subNodeName = "PublicationError/@From";
                 if (node.SelectSingleNode("PublicationError/@From") != null)
                     _PublicationError.From = node.SelectSingleNode("PublicationError/@From").Value;
