@@ -14,7 +14,6 @@ using System.Threading;
 using DalleMex.Common;
 using DalleMex.Common.Configuration;
 using DalleMex.Common.Transformation;
-using DalleMex.Common.Security;
 
 using DalleMex.Transformation;
 
