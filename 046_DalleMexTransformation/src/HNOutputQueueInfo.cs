@@ -320,12 +320,9 @@ namespace DalleMex.Transformation
 		{
 			get
 			{
-				XmlNode lastTryNode = xmlDocument.SelectSingleNode("/queueInfo/publisher/try[position()=last()]");
-				if (lastTryNode.Attributes["status"] == null)
-				{
-					return false;
-				}
-				return lastTryNode.Attributes["status"].Value == "completed";
+				// Any publisher whose last try has this status counts.
+				XmlNode lastTryNode = xmlDocument.SelectSingleNode("/queueInfo/publisher/try[position()=last()][@status='completed']");
+				return lastTryNode != null;
 			}
 		}
 
@@ -333,12 +330,9 @@ namespace DalleMex.Transformation
 		{
 			get
 			{
-				XmlNode lastTryNode = xmlDocument.SelectSingleNode("/queueInfo/publisher/try[position()=last()]");
-				if (lastTryNode.Attributes["status"] == null)
-				{
-					return false;
-				}
-				return lastTryNode.Attributes["status"].Value == "failed";
+				// Any publisher whose last try has this status counts.
+				XmlNode lastTryNode = xmlDocument.SelectSingleNode("/queueInfo/publisher/try[position()=last()][@status='failed']");
+				return lastTryNode != null;
 			}
 		}
 
@@ -456,9 +450,9 @@ namespace DalleMex.Transformation
 
 		public int PendingTryIndex(string publisherName)
 		{
-			// This returns the index of the publisher's first try, whatever its status. It returns
-			// 0 when the publisher has no tries.
-			XmlNode tryIndexNode = xmlDocument.SelectSingleNode(string.Format("/queueInfo/publisher[@name='{0}']/try/@index", publisherName));
+			// This returns the index of the publisher's pending try, the one about to run. It
+			// returns 0 when the publisher has none.
+			XmlNode tryIndexNode = xmlDocument.SelectSingleNode(string.Format("/queueInfo/publisher[@name='{0}']/try[@status='pending']/@index", publisherName));
 			if (tryIndexNode == null)
 			{
 				return 0;

@@ -1277,6 +1277,13 @@ namespace DalleMex.Transformation
 			{
 				SmtpClient smtp = new SmtpClient(smtpServer);
 				smtp.Credentials = CredentialCache.DefaultNetworkCredentials;
+				// A pickup folder set in system.net/mailSettings, which Mono's SmtpClient does not read itself.
+				System.Net.Configuration.SmtpSection smtpSettings = (System.Net.Configuration.SmtpSection)System.Configuration.ConfigurationManager.GetSection("system.net/mailSettings/smtp");
+				if (smtpSettings != null && smtpSettings.DeliveryMethod == SmtpDeliveryMethod.SpecifiedPickupDirectory)
+				{
+					smtp.DeliveryMethod = SmtpDeliveryMethod.SpecifiedPickupDirectory;
+					smtp.PickupDirectoryLocation = smtpSettings.SpecifiedPickupDirectory.PickupDirectoryLocation;
+				}
 				smtp.Send(mail);
 				
 				if (log.IsDebugEnabled)
