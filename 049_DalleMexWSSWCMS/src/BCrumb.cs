@@ -170,7 +170,7 @@ namespace DalleMex.WSS.WCMS {
                             try {
                                 string topicQueryUrl = "";
                                 //This is for relative path of Lists
-                                string rootSiteRelativeUrl = rootWeb.ServerRelativeUrl;
+                                rootSiteRelativeUrl = rootWeb.ServerRelativeUrl;
                                 if (rootSiteRelativeUrl.Trim('/') != "") {
                                     topicQueryUrl = rootWeb.ServerRelativeUrl + "/" + listName + "/" + pubId;
                                 }

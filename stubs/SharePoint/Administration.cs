@@ -124,7 +124,7 @@ namespace Microsoft.SharePoint.Administration
 
         public void WriteTrace(uint id, SPDiagnosticsCategory category, TraceSeverity severity, string output, params object[] data)
         {
-            Trace.WriteLine(string.Format("{0} {1}: {2}", category.Name, severity, data == null ? output : string.Format(output, data)));
+            Trace.WriteLine(string.Format("{0} {1}: {2}", category.Name, severity, data == null || data.Length == 0 ? output : string.Format(output, data)));
         }
     }
 }

@@ -241,6 +241,10 @@ namespace DalleMex.SharePoint.Publishing.Fsm.MasterIndexDatabase
             /// </summary>
             public static HNString Publish = new HNString(PublishValue);
             /// <summary>
+            /// Publish meta
+            /// </summary>
+            public static HNString PublishMeta = new HNString(PublishMetaValue);
+            /// <summary>
             /// The delete
             /// </summary>
             public static HNString Delete = new HNString(DeleteValue);
