@@ -112,6 +112,8 @@ namespace DalleMex.Tests
 		}
 	}
 
+	// Runs apart from the other classes that start a SQL Server stand-in: the fixture points the ConString setting at its own.
+	[Collection("SQL Server stand-in")]
 	public class SqlServerStandInTests : IClassFixture<SqlServerFixture>
 	{
 		readonly SqlServerFixture server;

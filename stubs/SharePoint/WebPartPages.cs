@@ -1,5 +1,6 @@
 // Plain stand-in for the SharePoint object model (see SPSite.cs): web part pages and web parts.
 using System.Web.UI;
+using System.Web.UI.WebControls;
 
 namespace Microsoft.SharePoint.WebPartPages
 {
@@ -17,6 +18,12 @@ namespace Microsoft.SharePoint.WebPartPages
 
     public class WebPart : System.Web.UI.WebControls.WebParts.WebPart
     {
+        /// <summary>Mono's WebPart leaves Direction unimplemented, and rendering a part reads it.</summary>
+        public override ContentDirection Direction
+        {
+            get { return ContentDirection.NotSet; }
+            set { }
+        }
     }
 
     public class XmlWebPart : WebPart

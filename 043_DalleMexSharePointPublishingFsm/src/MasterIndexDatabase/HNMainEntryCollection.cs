@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Collections.Specialized;
 
 namespace DalleMex.SharePoint.Publishing.Fsm.MasterIndexDatabase 
@@ -12,6 +13,10 @@ namespace DalleMex.SharePoint.Publishing.Fsm.MasterIndexDatabase
 		public HNMainEntry this[int index] { get { return (HNMainEntry) this.BaseGet(index); } }
 		public HNMainEntry this[string docId] { get { return (HNMainEntry) this.BaseGet(docId); } }
 		public HNMainEntry[] AllMainEntries { get { return (HNMainEntry[]) this.BaseGetAllValues(typeof(HNMainEntry)); } }
+		/// <summary>
+		/// Enumerates the entries; the base class would enumerate their DocId keys.
+		/// </summary>
+		public new IEnumerator GetEnumerator() { return AllMainEntries.GetEnumerator(); }
 		/// <summary>
 		/// A second entry with the same DocId is stored as well, but the key indexer returns only
 		/// the first one.

@@ -1,7 +1,7 @@
 <?xml version="1.0" encoding="utf-8"?>
 <!-- A list view (the HnListViewUtil object model) as bulleted text: each row links to its file and shows its values. -->
 <xsl:stylesheet version="1.0" xmlns:xsl="http://www.w3.org/1999/XSL/Transform" xmlns:lv="HnListViewUtil" exclude-result-prefixes="lv">
-  <xsl:output method="html" omit-xml-declaration="yes" />
+  <xsl:output method="html" indent="no" />
   <xsl:param name="ItemLimit" select="0" />
   <xsl:param name="ItemStyle" />
   <xsl:template match="/lv:HnListViewUtil">
