@@ -44,11 +44,17 @@ namespace DalleMex.Tests
 			CreateHnmi();
 			// 034 reads its connection string from the ConString app setting. Mono's ConfigurationManager
 			// keeps the application's configuration in its config system; the setting is added there.
-			object system = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
 			Assert.NotNull(ConfigurationManager.AppSettings);
-			Configuration config = (Configuration)system.GetType().GetField("cfg", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(system);
-			config.AppSettings.Settings.Remove("ConString");
-			config.AppSettings.Settings.Add("ConString", ConnectionString("HNMI"));
+			object system = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+			FieldInfo cfg = system.GetType().GetField("cfg", BindingFlags.NonPublic | BindingFlags.Instance);
+			if (cfg != null)
+			{
+				Configuration config = (Configuration)cfg.GetValue(system);
+				config.AppSettings.Settings.Remove("ConString");
+				config.AppSettings.Settings.Add("ConString", ConnectionString("HNMI"));
+			}
+			else // a test that ran System.Web first made the web configuration the application's: its settings take it
+				ConfigurationManager.AppSettings.Set("ConString", ConnectionString("HNMI"));
 			using (SqlConnection connection = Open("master"))
 				foreach (string batch in File.ReadAllText(Data("HNHDS.sql")).Split(new[] { "\nGO" }, StringSplitOptions.RemoveEmptyEntries))
 					if (batch.Trim().Length > 0)
