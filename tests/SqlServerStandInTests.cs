@@ -29,8 +29,10 @@ namespace DalleMex.Tests
 
 		public SqlServerFixture()
 		{
-			// The port is the one the tests' App.config gives ConString, read by the code under test.
-			Port = int.Parse(new SqlConnectionStringBuilder(ConfigurationManager.AppSettings["ConString"]).DataSource.Split(',')[1]);
+			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			Port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
 			dataFolder = Path.Combine(Path.GetTempPath(), "sqlstandin-" + Guid.NewGuid().ToString("N"));
 			string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SqlServerStandIn.exe");
 			process = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" " + Port + " \"" + dataFolder + "\"")
@@ -40,6 +42,19 @@ namespace DalleMex.Tests
 			});
 			process.StandardOutput.ReadLine();
 			CreateHnmi();
+			// 034 reads its connection string from the ConString app setting. Mono's ConfigurationManager
+			// keeps the application's configuration in its config system; the setting is added there.
+			Assert.NotNull(ConfigurationManager.AppSettings);
+			object system = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+			FieldInfo cfg = system.GetType().GetField("cfg", BindingFlags.NonPublic | BindingFlags.Instance);
+			if (cfg != null)
+			{
+				Configuration config = (Configuration)cfg.GetValue(system);
+				config.AppSettings.Settings.Remove("ConString");
+				config.AppSettings.Settings.Add("ConString", ConnectionString("HNMI"));
+			}
+			else // a test that ran System.Web first made the web configuration the application's: its settings take it
+				ConfigurationManager.AppSettings.Set("ConString", ConnectionString("HNMI"));
 			using (SqlConnection connection = Open("master"))
 				foreach (string batch in File.ReadAllText(Data("HNHDS.sql")).Split(new[] { "\nGO" }, StringSplitOptions.RemoveEmptyEntries))
 					if (batch.Trim().Length > 0)
@@ -103,6 +118,8 @@ namespace DalleMex.Tests
 		}
 	}
 
+	// Runs apart from the other classes that start a SQL Server stand-in: the fixture points the ConString setting at its own.
+	[Collection("SQL Server stand-in")]
 	public class SqlServerStandInTests : IClassFixture<SqlServerFixture>
 	{
 		readonly SqlServerFixture server;
