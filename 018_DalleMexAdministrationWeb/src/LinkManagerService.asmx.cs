@@ -12,7 +12,7 @@ namespace DalleMex.Administration.Web {
 	[WebService( Namespace = "http://www.lorriria.com/" )]
 	[WebServiceBinding( ConformsTo = WsiProfiles.BasicProfile1_1 )]
 	public class LinkManagerService : System.Web.Services.WebService {
-		private static readonly ILog log = LogManager.GetLogger( MethodInfo.GetCurrentMethod().DeclaringType );
+		private static readonly ILog log = log4net.LogManager.GetLogger( MethodInfo.GetCurrentMethod().DeclaringType );
 
 		public LinkManagerService() {
 		}
