@@ -54,7 +54,7 @@ namespace DalleMex.Tests
 			Directory.CreateDirectory(Path.Combine(Data, "HNAdminSOA", "tmp"));
 			Directory.CreateDirectory(Path.Combine(Data, "tmp"));
 			string config = Path.Combine(site, "web.config");
-			File.WriteAllText(config, File.ReadAllText(config).Replace("127.0.0.1,1433", "127.0.0.1," + Sql.Port));
+			File.WriteAllText(config, File.ReadAllText(config).Replace("127.0.0.1,14330", "127.0.0.1," + Sql.Port));
 
 			int port = FreePort(), fcgi = FreePort();
 			BaseUrl = "http://127.0.0.1:" + port + "/";
@@ -130,15 +130,100 @@ http {{ access_log off; client_body_temp_path {0}/tmp; fastcgi_temp_path {0}/tmp
 			}
 		}
 
+		const string Admin = "HNAdminSOA/";
+
 		[Fact]
 		public void QueueEntryIsInsertedListedMarkedAndDeleted()
 		{
 			InsertMain("DOCQ", "PUBQ", "Published");
 			string date = DateTime.Now.AddMinutes(-5).ToString("s");
-			Assert.Equal("true", site.Get("HNAdminSOA/QueueManagerService.asmx/InsertQueueEntry?docID=DOCQ&priority=true&pubDate=" + date + "&pubAction=Publish&audience=Approval&effective=true").DocumentElement.InnerText);
-			XmlDocument view = site.Get("HNAdminSOA/QueueManagerService.asmx/GetQueueView?requestType=PendingCurrent&requestActionType=All&sortColumn=&currPage=1&pageSize=10");
+			Assert.Equal("true", site.Get(Admin + "QueueManagerService.asmx/InsertQueueEntry?docID=DOCQ&priority=true&pubDate=" + date + "&pubAction=Publish&audience=Approval&effective=true").DocumentElement.InnerText);
+			XmlDocument view = site.Get(Admin + "QueueManagerService.asmx/GetQueueView?requestType=PendingCurrent&requestActionType=All&sortColumn=&currPage=1&pageSize=10");
 			Assert.Equal("1", view.DocumentElement.GetAttribute("TotalItemsInView"));
-			Assert.Equal("pending", site.Get("HNAdminSOA/MI_Main/StatusChecker.asmx/GetStatus?docID=DOCQ").DocumentElement.InnerText.ToLower());
+			Assert.Null(view.SelectSingleNode("//TOTAL_COUNT"));
+			string key = view.SelectSingleNode("//KeyID").InnerText;
+			Assert.Equal("pending", site.Get(Admin + "MI_Main/StatusChecker.asmx/GetStatus?docID=DOCQ").DocumentElement.InnerText.ToLower());
+			Assert.Equal("", site.Get(Admin + "QueueManagerService.asmx/MarkQueueEntryAs?keys=" + Uri.EscapeDataString(key) + "&markEntryAs=Cancel").DocumentElement.InnerText);
+			Assert.Equal("Cancel", site.Get(Admin + "QueueManagerService.asmx/GetQueueView?requestType=AllRequests&requestActionType=All&sortColumn=&currPage=1&pageSize=10").SelectSingleNode("//STATUS").InnerText);
+			Assert.Equal("Logs", site.Get(Admin + "QueueManagerService.asmx/GetLogInfo?docID=DOCQ").DocumentElement.Name);
+			Assert.Equal("ERROR", site.Get(Admin + "QueueManagerService.asmx/GetLogInfo?docID=").DocumentElement.Name);
+			// Only a pending entry is deleted.
+			Assert.Equal("true", site.Get(Admin + "QueueManagerService.asmx/DeleteQueueEntry?docID=DOCQ").DocumentElement.InnerText);
+			Assert.Equal("1", site.Get(Admin + "QueueManagerService.asmx/GetQueueView?requestType=AllRequests&requestActionType=All&sortColumn=&currPage=1&pageSize=10").DocumentElement.GetAttribute("TotalItemsInView"));
+			site.Get(Admin + "QueueManagerService.asmx/MarkQueueEntryAs?keys=" + Uri.EscapeDataString(key) + "&markEntryAs=Pending");
+			site.Get(Admin + "QueueManagerService.asmx/DeleteQueueEntry?docID=DOCQ");
+			Assert.Equal("0", site.Get(Admin + "QueueManagerService.asmx/GetQueueView?requestType=AllRequests&requestActionType=All&sortColumn=&currPage=1&pageSize=10").DocumentElement.GetAttribute("TotalItemsInView"));
+		}
+
+		[Fact]
+		public void ContentIndexIsPagedOnTheServerAndInSql()
+		{
+			for (int i = 1; i <= 3; i++) InsertMain("DOCC" + i, "PUBC", "Published");
+			string query = "searchDefinition=" + Uri.EscapeDataString("[PUB_ID]='PUBC'") + "&sortField=DOC_ID&currPage=2&pageSize=2&targetView=";
+			// MI_MAIN_DETAILS_VIEW is paged here, from the whole result; the other views by the database.
+			XmlDocument details = site.Get(Admin + "ContentIndexService.asmx/GetMasterIndexView?" + query + "MI_MAIN_DETAILS_VIEW");
+			Assert.Equal("3", details.DocumentElement.GetAttribute("TotalItemsInView"));
+			Assert.Equal("DOCC3", details.SelectSingleNode("/NewDataSet/MI_MAIN/DOC_ID").InnerText);
+			XmlDocument main = site.Get(Admin + "ContentIndexService.asmx/GetMasterIndexView?" + query + "MI_MAIN_VIEW");
+			Assert.Equal("3", main.DocumentElement.GetAttribute("TotalItemsInView"));
+			Assert.Equal("DOCC3", main.SelectSingleNode("//row/DOC_ID").InnerText);
+			Assert.Equal("Published", site.Get(Admin + "ContentIndexService.asmx/GetCurrentStatus?docID=DOCC1").SelectSingleNode("//STATUS_APP").InnerText);
+			Assert.Equal("true", site.Get(Admin + "ContentIndexService.asmx/MarkDocumentAsDeleted?docID=DOCC2").DocumentElement.InnerText);
+			Assert.Equal("source of DOCC1", site.Text(Admin + "SourceDisplay.ashx?DOC_ID=DOCC1&BLOB=SOURCE&FILENAME=SOURCE_FILENAME"));
+		}
+
+		[Fact]
+		public void SchemasAreStoredUploadedAndListed()
+		{
+			Assert.Equal("true", site.Get(Admin + "SchemaService.asmx/InsertSchema?schemaName=first&schemaXml=" + Uri.EscapeDataString("<HNS>a%2Bb</HNS>")).DocumentElement.InnerText);
+			Assert.Equal("a+b", site.Get(Admin + "SchemaService.asmx/GetSchema?schemaName=first").DocumentElement.InnerText);
+			Assert.Equal("true", site.Get(Admin + "SchemaService.asmx/UpdateSchema?schemaName=first&schemaXml=" + Uri.EscapeDataString("<HNS>c</HNS>")).DocumentElement.InnerText);
+			MultipartFormDataContent form = new MultipartFormDataContent();
+			form.Add(new StringContent("uploaded"), "schemaName");
+			form.Add(new ByteArrayContent(Encoding.UTF8.GetBytes("<HNS>d</HNS>")), "file", "schema.xml");
+			Assert.Contains("The schema was uploaded.", site.Post(Admin + "SchemaService.asmx/CopySchema", form));
+			XmlDocument schemas = site.Get(Admin + "SchemaService.asmx/GetAvailableSchemas");
+			Assert.NotNull(schemas.SelectSingleNode("//MI_SCHEMAS[SCHEMA_NAME='uploaded']"));
+			Assert.Equal("c", site.Get(Admin + "SchemaService.asmx/GetSchema?schemaName=first").DocumentElement.InnerText);
+			Assert.Equal("true", site.Get(Admin + "SchemaService.asmx/DeleteSchema?schemaName=first").DocumentElement.InnerText);
+			Assert.Equal("publication.xsl", site.Get(Admin + "SchemaService.asmx/GetRegisteredXslt").DocumentElement.InnerText);
+			Assert.Equal("Standard.joboptions", site.Get(Admin + "SchemaService.asmx/GetPdfJoboptions").DocumentElement.InnerText);
+			Assert.Equal("Draft.doc", site.Get(Admin + "SchemaService.asmx/GetWatermarkingTemplates").DocumentElement.InnerText);
+		}
+
+		[Fact]
+		public void ProfilesAreReadExportedAndUpdated()
+		{
+			XmlDocument view = site.Get(Admin + "DocumentTypeProfileService.asmx/GetProfilesView?currPage=1&pageSize=10");
+			Assert.NotNull(view.SelectSingleNode("/NewDataSet/MI_DTPROFILES[DOC_TYPE='default']"));
+			XmlDocument profile = site.Get(Admin + "DocumentTypeProfileService.asmx/GetProfile?profileName=default");
+			XmlElement row = (XmlElement)profile.SelectSingleNode("/HNMI_PROFILE/MI_DTPROFILES");
+			row.SetAttribute("DOC_TYPE", "manual");
+			Assert.Equal("<b>manual</b> - Inserted.<br>", site.Get(Admin + "DocumentTypeProfileService.asmx/InsertProfile?profile=" + Uri.EscapeDataString(profile.OuterXml)).DocumentElement.InnerText);
+			string url = site.Get(Admin + "DocumentTypeProfileService.asmx/ExportProfiles?profileNames=default,manual").DocumentElement.InnerText;
+			Assert.Equal(2, site.Get(url.Substring(url.IndexOf("/HNAdminSOA/") + 1)).SelectNodes("//MI_DTPROFILES").Count);
+			site.Get(Admin + "DocumentTypeProfileService.asmx/DeleteProfile?profileNames=manual");
+			Assert.Null(site.Get(Admin + "DocumentTypeProfileService.asmx/GetProfilesView?currPage=1&pageSize=10").SelectSingleNode("//MI_DTPROFILES[DOC_TYPE='manual']"));
+		}
+
+		[Fact]
+		public void SqlExecutorRunsOnlyASelect()
+		{
+			XmlDocument result = site.Get(Admin + "SqlExecutor.asmx/Execute?tSql=" + Uri.EscapeDataString("SELECT DOC_TYPE FROM MI_DTPROFILES"));
+			Assert.Equal("default", result.SelectSingleNode("/SqlExecutorResults/MI_DTPROFILES/@DOC_TYPE").InnerText);
+			foreach (string sql in new[] { "DELETE FROM MI_DTPROFILES", "SELECT 1; DROP TABLE MI_DTPROFILES", "select 1 update" })
+				Assert.Equal("T-SQL not valid!", site.Get(Admin + "SqlExecutor.asmx/Execute?tSql=" + Uri.EscapeDataString(sql)).DocumentElement.InnerText);
+		}
+
+		[Fact]
+		public void PagesShowTheConfiguredNavigationHomeAndWrappedSites()
+		{
+			string home = site.Text(Admin + "Default.aspx");
+			Assert.Contains("<li><a class='selected' href='Default.aspx'>Home</a></li>", home);
+			Assert.Contains("<a href='/HNConfiguration/Default.aspx'>HNConfiguration</a>", home);
+			Assert.Contains("<iframe src='/HNFieldMappingAdmin/Default.aspx'", site.Text(Admin + "FieldMapping.aspx"));
+			Assert.Equal("Hello World", site.Get(Admin + "WebService.asmx/HelloWorld").DocumentElement.InnerText);
+			Assert.Equal("LicenseInfo", site.Get(Admin + "LicenseService.asmx/GetLicenseInfo").DocumentElement.Name);
 		}
 	}
 }
