@@ -13,17 +13,16 @@ using Xunit;
 namespace DalleMex.Tests
 {
 	/// <summary>
-	/// Starts the SQL Server stand-in (with HNMI) and the administration web services site (HNAdminSOA) behind
-	/// nginx and fastcgi-mono-server4 on free ports. The site runs from a copy whose ConString names the
-	/// stand-in's port; the host runs in a data folder holding a copy of the site's App_Data, as run-sites does.
+	/// nginx and fastcgi-mono-server4 on free ports, serving copies of web sites from a data folder that the host
+	/// runs in, as run-sites does: each site is copied with its web.config edited, its App_Data (if any) copied
+	/// beside, under the site's name.
 	/// </summary>
-	public sealed class WebServicesFixture : IDisposable
+	public sealed class SiteHost : IDisposable
 	{
-		public readonly SqlServerFixture Sql = new SqlServerFixture();
 		public readonly string Data = Path.Combine(Path.GetTempPath(), "ws-" + Guid.NewGuid().ToString("N"));
+		public readonly string BaseUrl;
 		readonly Process host;
 		readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromMinutes(2) };
-		public readonly string BaseUrl;
 
 		static int FreePort()
 		{
@@ -43,33 +42,37 @@ namespace DalleMex.Tests
 				File.Copy(file, file.Replace(from, to));
 		}
 
-		public WebServicesFixture()
+		/// <summary>sites: the site folders under the repository root; edit: changes each web.config (given the base URL).</summary>
+		public SiteHost(string[] sites, Func<string, string, string> edit)
 		{
 			string root = AppDomain.CurrentDomain.BaseDirectory;
 			while (!Directory.Exists(Path.Combine(root, "018_DalleMexAdministrationWeb"))) root = Path.GetDirectoryName(root);
-			string admin = Path.Combine(root, "018_DalleMexAdministrationWeb", "HNAdminSOA");
-			string site = Path.Combine(Data, "sites", "HNAdminSOA");
-			Copy(admin, site);
-			Copy(Path.Combine(admin, "App_Data"), Path.Combine(Data, "HNAdminSOA"));
-			Directory.CreateDirectory(Path.Combine(Data, "HNAdminSOA", "tmp"));
-			Directory.CreateDirectory(Path.Combine(Data, "tmp"));
-			string config = Path.Combine(site, "web.config");
-			File.WriteAllText(config, File.ReadAllText(config).Replace("127.0.0.1,14330", "127.0.0.1," + Sql.Port));
-
 			int port = FreePort(), fcgi = FreePort();
 			BaseUrl = "http://127.0.0.1:" + port + "/";
+			string applications = "";
+			foreach (string folder in sites)
+			{
+				string name = Path.GetFileName(folder), site = Path.Combine(Data, "sites", name);
+				Copy(Path.Combine(root, folder), site);
+				if (Directory.Exists(Path.Combine(site, "App_Data"))) Copy(Path.Combine(site, "App_Data"), Path.Combine(Data, name));
+				Directory.CreateDirectory(Path.Combine(Data, name, "tmp"));
+				string config = Path.Combine(site, "web.config");
+				File.WriteAllText(config, edit(File.ReadAllText(config), BaseUrl));
+				applications += (applications.Length > 0 ? "," : "") + "/" + name + ":" + site;
+			}
+			Directory.CreateDirectory(Path.Combine(Data, "tmp"));
 			File.WriteAllText(Path.Combine(Data, "nginx.conf"), String.Format(@"worker_processes 1; pid {0}/nginx.pid; error_log {0}/nginx-error.log;
 events {{ }}
 http {{ access_log off; client_body_temp_path {0}/tmp; fastcgi_temp_path {0}/tmp;
   server {{ listen 127.0.0.1:{1};
     location / {{ root {0}/sites; include /etc/nginx/fastcgi_params; fastcgi_param SCRIPT_FILENAME $document_root$fastcgi_script_name;
       fastcgi_param PATH_INFO """"; fastcgi_pass 127.0.0.1:{2}; }} }} }}", Data, port, fcgi));
-			host = Process.Start(new ProcessStartInfo("fastcgi-mono-server4", String.Format("/applications=/HNAdminSOA:{0} /socket=tcp:127.0.0.1:{1}", site, fcgi))
+			host = Process.Start(new ProcessStartInfo("fastcgi-mono-server4", String.Format("/applications={0} /socket=tcp:127.0.0.1:{1}", applications, fcgi))
 				{ UseShellExecute = false, WorkingDirectory = Data, RedirectStandardOutput = true });
 			Process.Start("nginx", "-c " + Data + "/nginx.conf").WaitForExit();
 			for (int i = 0; i < 120; i++)
 			{
-				try { if (client.GetAsync(BaseUrl + "HNAdminSOA/Service1.asmx/HelloWorld").Result.IsSuccessStatusCode) break; }
+				try { if (client.GetAsync(BaseUrl + applications.Substring(1, applications.IndexOf(':') - 1) + "/").Result.StatusCode != HttpStatusCode.BadGateway) break; }
 				catch (AggregateException) { }
 				System.Threading.Thread.Sleep(500);
 			}
@@ -101,8 +104,29 @@ http {{ access_log off; client_body_temp_path {0}/tmp; fastcgi_temp_path {0}/tmp
 			try { Process.Start("kill", File.ReadAllText(Path.Combine(Data, "nginx.pid")).Trim()).WaitForExit(); } catch (IOException) { }
 			host.Kill();
 			host.WaitForExit();
-			Sql.Dispose();
 			try { Directory.Delete(Data, true); } catch (IOException) { }
+		}
+	}
+
+	/// <summary>The SQL Server stand-in (with HNMI) and the administration site pointed at it.</summary>
+	public sealed class WebServicesFixture : IDisposable
+	{
+		public readonly SqlServerFixture Sql = new SqlServerFixture();
+		public readonly SiteHost Host;
+
+		public WebServicesFixture()
+		{
+			Host = new SiteHost(new[] { "018_DalleMexAdministrationWeb/HNAdminSOA" }, (config, url) => config.Replace("127.0.0.1,14330", "127.0.0.1," + Sql.Port));
+		}
+
+		public XmlDocument Get(string path) { return Host.Get(path); }
+		public string Text(string path) { return Host.Text(path); }
+		public string Post(string path, HttpContent content) { return Host.Post(path, content); }
+
+		public void Dispose()
+		{
+			Host.Dispose();
+			Sql.Dispose();
 		}
 	}
 

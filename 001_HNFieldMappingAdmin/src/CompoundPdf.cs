@@ -104,10 +104,10 @@ public class CompoundPdf : WebService
 			HNRequestPriority priorityValue = HNRequestPriority.High;
 			switch(priority)
 			{
-				case (int)HNRequestPriority.High:
+				case 3:
 					priorityValue = HNRequestPriority.High;
 					break;
-				case (int)HNRequestPriority.Medium:
+				case 2:
 					priorityValue = HNRequestPriority.Medium;
 					break;
 				default:

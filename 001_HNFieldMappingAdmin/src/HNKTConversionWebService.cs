@@ -267,7 +267,7 @@ public class HNKTConversionWebService : System.Web.Services.WebService
 						switch (request.RequestType)
 						{//// When composite pdf get file list from xml for the proxy to return xmls before conversion is completed
 							case "CompoundPdf":
-								HNCompoundPdfXml compoundPdfXml = HNCompoundPdfXml.Deserialize(request.FilePath);
+								HNCompoundPdfXml compoundPdfXml = HNCompoundPdfXml.Deserialize(request.FilePath, null, null);
 
 								requestXml.Append(">");
 								requestXml.Append("<Files>");
@@ -326,7 +326,7 @@ public class HNKTConversionWebService : System.Web.Services.WebService
 			{
 				//// Setup request
 				request = null;
-				request = HNRequest.DeserializeFromXml(xml.DocumentElement);
+				request = HNRequest.DeserializeFromXml(xml);
 
 				result.DocumentElement.Attributes["Token"].Value = request.Token;
 				requestFolder = Path.Combine(workFolder, request.Token);

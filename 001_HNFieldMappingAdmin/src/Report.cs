@@ -84,10 +84,10 @@ public class Report : WebService
 			HNRequestPriority priorityValue = HNRequestPriority.High;
 			switch (priority)
 			{
-				case (int)HNRequestPriority.High:
+				case 3:
 					priorityValue = HNRequestPriority.High;
 					break;
-				case (int)HNRequestPriority.Medium:
+				case 2:
 					priorityValue = HNRequestPriority.Medium;
 					break;
 				default:

@@ -1,0 +1,1 @@
+<%@ Application ClassName="HNConversionWebServicesApplication" Inherits="ASP.global_asax" %>
