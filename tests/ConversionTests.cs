@@ -35,7 +35,7 @@ public class ConversionServiceFixture : IDisposable
     {
         string bin = AppDomain.CurrentDomain.BaseDirectory;
         Directory.CreateDirectory(QueueFolder);
-        string config = File.ReadAllText(Path.Combine(bin, "DallemexConfiguration.xml")).Replace("WorkDirectory=\"queue\"", "WorkDirectory=\"" + QueueFolder + "\" TypesDefaultDirectory=\"" + bin + "\"");
+        string config = File.ReadAllText(Path.Combine(bin, "data", "Conversion", "DallemexConfiguration.xml")).Replace("WorkDirectory=\"queue\"", "WorkDirectory=\"" + QueueFolder + "\" TypesDefaultDirectory=\"" + bin + "\"");
         File.WriteAllText(Path.Combine(QueueFolder, "config.xml"), config);
         // The service reads AppSetting HNConfigurationFile, so it runs in its own application domain
         // with a configuration file that sets it, as RendaLor.exe.config does.
