@@ -224,11 +224,11 @@ namespace DalleMex.Conversion.Hypertext.DocXParser
                     {
                         // Each w:ins or w:del adds a revision record to the topic; the content
                         // inside is then parsed into the current container as normal.
-                        docXTopic.TopicElement.RevInfos.List.Add(new HnRevInfoElement(HnRevisionTypes.Deleted, author, date));
+                        docXTopic.TopicElement.RevInfos.List.Add(new HnRevInfoElement(HnRevisionTypes.Deletion, author, date));
                     }
                     else
                     {
-                        docXTopic.TopicElement.RevInfos.List.Add(new HnRevInfoElement(HnRevisionTypes.Inserted, author, date));
+                        docXTopic.TopicElement.RevInfos.List.Add(new HnRevInfoElement(HnRevisionTypes.Insertion, author, date));
                     }
 
                     if (isBlock)

@@ -329,11 +329,11 @@ namespace DalleMex.Conversion.Hypertext.DocXParser
             double minimumTabStop = Double.NaN;
             if (this.combinedStyleAttributes.ParagraphStyle.Tabs != "")
             {
-                double[] tabs = new HnTabList(this.combinedStyleAttributes.ParagraphStyle.Tabs, "pt", 2).Tabs;
+                double[] tabStops = new HnTabList(this.combinedStyleAttributes.ParagraphStyle.Tabs, "pt", 2).Tabs;
 
-                for (int i = 0, j = tabs.Length; i < j; i++)
+                for (int i = 0, j = tabStops.Length; i < j; i++)
                 {
-                    tabStop = tabs[i];
+                    tabStop = tabStops[i];
 
                     // When the bullet has a space after, the tab stop nearest textStart plus that
                     // space is remembered and later overrides the first-stop choice.

@@ -703,16 +703,16 @@ namespace DalleMex.Conversion.Hypertext.DocXParser
 							}
 							break;
 						case "w:cr":
-							contents.Add(new HnSymbolElement(HnSymbolTypes.CarriageReturn));
+							contents.Add(new HnSymbolElement(HnSymbolTypes.Break));
 							break;
 						case "w:noBreakHyphen":
-							contents.Add(new HnSymbolElement(HnSymbolTypes.NonBreakingHyphen));
+							contents.Add(new HnSymbolElement(HnSymbolTypes.NoBreakHyphen));
 							break;
 						case "w:softHyphen":
 							contents.Add(new HnSymbolElement(HnSymbolTypes.SoftHyphen));
 							break;
 						case "w:tab":
-							contents.Add(new HnSymbolElement(HnSymbolTypes.TabChar));
+							contents.Add(new HnSymbolElement(HnSymbolTypes.Tab));
 							containsTabs = true;
 							break;
 						case "w:fldChar":

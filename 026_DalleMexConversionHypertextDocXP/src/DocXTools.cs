@@ -359,7 +359,7 @@ namespace DalleMex.Conversion.Hypertext.DocXParser
         {
             try
             {
-                HnColor color = new HnColor();
+                HnColor color = new HnColor(null);
                 // A null element throws, and the catch then returns defaultValue.
                 string user_color = DocXTools.AttributeValue(element.Attributes["w:val"], color.HexValue);
                 color.HexValue = (user_color == "auto") ? autoHexColor : user_color;

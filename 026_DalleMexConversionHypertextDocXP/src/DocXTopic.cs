@@ -4,7 +4,6 @@ using System.Reflection;
 using System.Xml;
 
 using log4net;
-using HNSupport = DalleMex.Common.Support.HNSupport;
 
 using DalleMex.Conversion.Hypertext.Parser;
 
@@ -110,6 +109,14 @@ namespace DalleMex.Conversion.Hypertext.DocXParser
 
         public DocXTopic(HnDocument doc) : base(doc)
         {
+        }
+
+        /// <summary>
+        /// The topic's content is the parsed body of its Word part.
+        /// </summary>
+        protected override HnContentElement CreateContent()
+        {
+            return new DocXBody(AppXmlDocument.SelectSingleNode("/w:document/w:body", this.xmlNamespaceManager), this);
         }
 
         internal void SectionEndReached()

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Specialized;
-using DalleMex.Conversion.Hypertext.Processor;
 
 namespace DalleMex.Conversion.Hypertext.Parser
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using log4net;
 
-using DalleMex.Util;
 using DalleMex.Common.Schema;
 using DalleMex.Conversion.Hypertext.Parser.Schema;
 

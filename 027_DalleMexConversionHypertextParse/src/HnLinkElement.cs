@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using System.Xml;
+using DalleMex.Conversion.Hypertext.Parser.SimpleTypes;
 
 using log4net;
 

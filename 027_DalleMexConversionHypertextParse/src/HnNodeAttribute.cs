@@ -181,7 +181,7 @@ namespace DalleMex.Conversion.Hypertext.Parser
 		/// Same rebuild as the single insert; the new attributes keep their array order between the
 		/// two halves.
 		/// </summary>
-		public void Insert( int index, HnAttribute[] hnAttributes )
+		public void Insert( int index, params HnAttribute[] hnAttributes )
 		{
 			HnAttribute [] originalArray = AllAttributes;
 

@@ -4,7 +4,6 @@ using System.Text;
 using System.Xml;
 using log4net;
 using DalleMex.Common;
-using DalleMex.Conversion.Hypertext.RevisionManager;
 
 namespace DalleMex.Conversion.Hypertext.Parser
 {

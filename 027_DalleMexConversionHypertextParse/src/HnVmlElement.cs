@@ -3,7 +3,6 @@ using System.Text;
 using System.Xml;
 using DalleMex.Common.Schema;
 
-using DalleMex.Util;
 
 namespace DalleMex.Conversion.Hypertext.Parser
 {

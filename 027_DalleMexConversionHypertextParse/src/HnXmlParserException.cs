@@ -1,5 +1,4 @@
 using System;
-using DalleMex.Common.Exceptions;
 
 namespace DalleMex.Conversion.Hypertext.Parser
 {

@@ -125,13 +125,15 @@ namespace DalleMex.Conversion.Hypertext.Parser.Schema
 
 		/// <summary>
 		/// Nodes wraps matched spans into placeholders; Text only reports matched strings; None
-		/// runs no extraction in the pattern matcher.
+		/// runs no extraction in the pattern matcher; ExtractIfCompleted is for detectors that
+		/// only test whole paragraphs themselves and never extract.
 		/// </summary>
 		public enum HnExtractionMode
 		{
 			Nodes,
 			Text,
-			None
+			None,
+			ExtractIfCompleted
 		}
 	}
 }

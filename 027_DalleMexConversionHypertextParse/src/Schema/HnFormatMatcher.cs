@@ -3,7 +3,6 @@ using System.Text;
 using System.Reflection;
 
 using log4net;
-using DalleMex.Util;
 using DalleMex.Common.Schema;
 using DalleMex.Conversion.Hypertext.Parser.AttributeTypes;
 

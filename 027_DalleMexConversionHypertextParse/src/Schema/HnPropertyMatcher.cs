@@ -1,4 +1,3 @@
-using DalleMex.Conversion.Hypertext.Processor;
 using DalleMex.Common.Schema;
 
 namespace DalleMex.Conversion.Hypertext.Parser.Schema
