@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using log4net;
 
-using DalleMex.Common.Schema;
+using DalleMex.Schema.Model;
 using DalleMex.Conversion.Hypertext.Parser.Schema;
 
 namespace DalleMex.Conversion.Hypertext.Parser

@@ -3,7 +3,7 @@ using System.Text;
 using System.Reflection;
 
 using log4net;
-using DalleMex.Common.Schema;
+using DalleMex.Schema.Model;
 using DalleMex.Conversion.Hypertext.Parser.AttributeTypes;
 
 namespace DalleMex.Conversion.Hypertext.Parser.Schema

@@ -1,4 +1,4 @@
-using DalleMex.Common.Schema;
+using DalleMex.Schema.Model;
 
 namespace DalleMex.Conversion.Hypertext.Parser.Schema
 {
@@ -27,7 +27,7 @@ namespace DalleMex.Conversion.Hypertext.Parser.Schema
 
 		private bool isFullMatch = true;
 		
-		public HnPropertyMatcher(DalleMex.Common.Schema.HNPropertyMatcher matcher , HnDetectorEntry hnDetectorEntry):base(hnDetectorEntry)
+		public HnPropertyMatcher(DalleMex.Schema.Model.HNPropertyMatcher matcher , HnDetectorEntry hnDetectorEntry):base(hnDetectorEntry)
 		{
 			this.matcher = matcher;
 		}
