@@ -4,8 +4,8 @@ using DalleMex.Conversion.Hypertext.Parser.SimpleTypes;
 namespace DalleMex.Conversion.Hypertext.Parser
 {
 	/// <summary>
-	/// A single name-value pair of an element. The value starts as "" so that the property
-	/// getters of the collections can be compared with "" without a null check.
+	/// A single name-value pair of an element. The value is never null (null is stored as ""), so
+	/// the property getters of the collections can be compared with "" without a null check.
 	/// </summary>
 	public class HnAttribute
 	{
@@ -19,7 +19,7 @@ namespace DalleMex.Conversion.Hypertext.Parser
 		public string Value
 		{
 			get { return this.value; }
-			set { this.value = value; }
+			set { this.value = value == null ? "" : value; }
 		}
 
 		protected HnAttributeUsageTypes usage;
@@ -43,7 +43,7 @@ namespace DalleMex.Conversion.Hypertext.Parser
 		public HnAttribute(string name, string value, HnAttributeUsageTypes usage)
 		{
 			this.name = name;
-			this.value = value;
+			this.Value = value;
 			this.usage = usage;
 		}
 
@@ -69,7 +69,7 @@ namespace DalleMex.Conversion.Hypertext.Parser
 		/// </summary>
 		public string ToPrefixedHnXml(string prefix, bool capitalize)
 		{
-			if ((this.value == null || this.value == "") && this.usage == HnAttributeUsageTypes.Optional)
+			if (this.value == "" && this.usage == HnAttributeUsageTypes.Optional)
 				return "";
 
 			string attributeName = this.name;
