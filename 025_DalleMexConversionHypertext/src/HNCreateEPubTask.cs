@@ -34,7 +34,7 @@ namespace DalleMex.Conversion.Hypertext
                 if (String.IsNullOrEmpty(inputFolder)) inputFolder = Path.Combine(request.FolderPath, "hnxml");
                 // Tokens are expanded by request.ToString at 156. {format} is replaced there too,
                 // once the format is known.
-                if (String.IsNullOrEmpty(outputFile)) outputFile = @"{request.FolderPath}\{format}\{request.FileNameWithoutExtension}";
+                if (String.IsNullOrEmpty(outputFile)) outputFile = Path.Combine("{request.FolderPath}", "{format}", "{request.FileNameWithoutExtension}");
 
                 if (!Directory.Exists(inputFolder)) throw new Exception(String.Format("Input folder '{0}' does not exist", inputFolder));
                 if (!Directory.Exists(xsltFolder)) throw new Exception(String.Format("Xslt folder '{0}' does not exist", xsltFolder));
