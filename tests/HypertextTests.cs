@@ -1,8 +1,14 @@
 using System;
+using System.Collections.Specialized;
 using System.IO;
 using System.IO.Compression;
 using System.Text;
+using System.Threading;
 using System.Xml;
+using DalleMex.Common.Configuration.Conversions;
+using DalleMex.Common.Transformation;
+using DalleMex.Conversion;
+using DalleMex.Conversion.Hypertext;
 using DalleMex.Conversion.Hypertext.DocXParser;
 using DalleMex.Conversion.Hypertext.Parser.AttributeTypes;
 using DalleMex.Schema.Model;
@@ -207,6 +213,109 @@ namespace DalleMex.Tests
 			Assert.Equal("dotted 2pt", new HnBorder("dotted 2pt").Combine(new HnBorder("double 1pt")).ToString());
 			Assert.Equal("hidden", new HnBorder("solid 3pt").Combine(new HnBorder("hidden")).ToString());
 			Assert.Equal("solid 0.5pt", new HnBorder("").Combine(new HnBorder("solid 0.5pt")).ToString());
+		}
+	}
+
+	/// <summary>
+	/// The hypertext tasks (025) as the KT conversion service runs them from its shipped configuration.
+	/// </summary>
+	public class HypertextConversionTests : IClassFixture<ConversionServiceFixture>
+	{
+		readonly ConversionServiceFixture service;
+		public HypertextConversionTests(ConversionServiceFixture service) { this.service = service; }
+
+		static readonly string Body = HypertextTests.P("First", "Heading1") + HypertextTests.P("Text one") + HypertextTests.P("Second", "Heading1") + HypertextTests.P("Text two");
+
+		/// <summary>Queues a request for fileName (written by write), waits until it completes and returns its folder.</summary>
+		string Run(string requestType, string fileName, Action<string> write, HNSchema schema, params HNFormat[] formats)
+		{
+			string token = "_h_" + Guid.NewGuid().ToString("n");
+			string folder = Path.Combine(service.QueueFolder, token);
+			Directory.CreateDirectory(folder);
+			string file = Path.Combine(folder, fileName);
+			write(file);
+			HNRequest request = new HNRequest(token);
+			request.RequestType = requestType;
+			request.Priority = HNRequestPriority.High;
+			request.FilePath = file;
+			foreach (HNFormat format in formats) request.Formats.Add(format);
+			if (schema != null) request.Schema = schema;
+			request.Serialize(folder);
+			service.Queue.AddRequest(token, requestType, HNRequestPriority.High);
+			string status = null;
+			for (int i = 0; i < 1200 && status != "completed" && status != "failed"; i++)
+			{
+				Thread.Sleep(100);
+				status = service.Queue.GetRequestStatus(token).Status;
+			}
+			Assert.Equal("completed", status);
+			return folder;
+		}
+
+		static string Entry(string epub, string name)
+		{
+			using (ZipArchive zip = ZipFile.OpenRead(epub))
+			using (StreamReader reader = new StreamReader(zip.GetEntry(name).Open()))
+				return reader.ReadToEnd();
+		}
+
+		[Fact]
+		public void DocxBecomesHnxmlTopicsTheirPagesAndAnEpub()
+		{
+			string folder = Run("Default", "manual.docx", f => HypertextTests.MakeDocx(Path.GetDirectoryName(f), Path.GetFileName(f), Body),
+				HypertextTests.Schema(1), HNFormat.HypertextFormat, HNFormat.EPubFormat);
+
+			Assert.Equal(2, Directory.GetFiles(Path.Combine(folder, "hnxml"), "*.xml").Length);
+			string[] pages = Directory.GetFiles(Path.Combine(folder, "hypertext"), "*.htm");
+			Assert.Equal(2, pages.Length);
+			Assert.Contains("<p class=\"Normal\">Text", File.ReadAllText(pages[0]));
+			string epub = Path.Combine(folder, "epub", "manual.epub");
+			Assert.Equal("application/epub+zip", Entry(epub, "mimetype"));
+			string opf = Entry(epub, "OPS/epub.opf");
+			Assert.Contains("href='topic-1.xml'", opf);
+			Assert.Contains("href='topic-2.xml'", opf);
+			Assert.Contains("Text two", Entry(epub, "OPS/topic-2.xml"));
+		}
+
+		/// <summary>
+		/// The shipped CompoundEPub conversion, loaded by type name as the service loads it, with its
+		/// sub-request queue pointed at the running service, which converts the Word inputs.
+		/// </summary>
+		[Fact]
+		public void TwoInputsBecomeOneCompoundEpub()
+		{
+			string bin = AppDomain.CurrentDomain.BaseDirectory;
+			XmlDocument config = new XmlDocument();
+			config.Load(Path.Combine(bin, "DallemexConfiguration.xml"));
+			XmlElement conversionNode = (XmlElement)config.SelectSingleNode("//Conversion[@Name='CompoundEPub']");
+			((XmlElement)conversionNode.SelectSingleNode(".//Property[@Name='epubQueueFolder']")).SetAttribute("Value", service.QueueFolder);
+			HNConversion.TypesDefaultDirectory = bin;
+			HNConversion conversion = HNConversion.LoadType(new CfgConversion(conversionNode, new NameValueCollection()), service.Queue);
+
+			string folder = Path.Combine(Path.GetTempPath(), "compound-" + Guid.NewGuid().ToString("n"));
+			string a = HypertextTests.MakeDocx(folder, "a.docx", Body);
+			string b = HypertextTests.MakeDocx(folder, "b.docx", HypertextTests.P("Other", "Heading1") + HypertextTests.P("Text three"));
+			HNCompoundEPubXml xml = new HNCompoundEPubXml();
+			xml.InputFiles.Add(a);
+			xml.InputFiles.Add(b);
+			xml.OutputFile = Path.Combine(folder, "book.epub");
+			xml.Serialize(Path.Combine(folder, "compound.xml"));
+			HNRequest request = new HNRequest("compound");
+			request.RequestType = "CompoundEPub";
+			request.FilePath = Path.Combine(folder, "compound.xml");
+			request.Formats.Add(HNFormat.EPubFormat);
+			request.Serialize(folder);
+
+			HNConversionThreadStartInfo info = new HNConversionThreadStartInfo(folder);
+			info.ConversionProcessWaitHandle = new AutoResetEvent(false);
+			conversion.Convert(info);
+
+			Assert.Equal(HNProcessStatus.Success, info.ProcessStatus);
+			string output = Path.Combine(folder, "book.epub");
+			string opf = Entry(output, "content.opf");
+			Assert.Contains("doc001/", opf);
+			Assert.Contains("doc002/", opf);
+			Assert.Contains("Text three", Entry(output, "doc002/OPS/topic-1.xml"));
 		}
 	}
 }

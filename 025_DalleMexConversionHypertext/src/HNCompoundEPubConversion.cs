@@ -155,6 +155,10 @@ namespace DalleMex.Conversion.Hypertext
 				log.InfoFormat("Conversion '{0}' of request '{1}' failed after '{2}' seconds [{3}]",
 					configuration.Name, token, elapsed.ToString("f3"), ex.Message);
 			}
+			finally
+			{
+				info.ConversionProcessWaitHandle.Set();
+			}
 		}
 
 		/// <summary>
