@@ -286,7 +286,7 @@ namespace DalleMex.Tests
 		{
 			string bin = AppDomain.CurrentDomain.BaseDirectory;
 			XmlDocument config = new XmlDocument();
-			config.Load(Path.Combine(bin, "DallemexConfiguration.xml"));
+			config.Load(Path.Combine(bin, "data", "Conversion", "DallemexConfiguration.xml"));
 			XmlElement conversionNode = (XmlElement)config.SelectSingleNode("//Conversion[@Name='CompoundEPub']");
 			((XmlElement)conversionNode.SelectSingleNode(".//Property[@Name='epubQueueFolder']")).SetAttribute("Value", service.QueueFolder);
 			HNConversion.TypesDefaultDirectory = bin;
