@@ -34,6 +34,7 @@ namespace SharePointHost
 		static void Main(string[] args)
 		{
 			Process server = null;
+			string data = Path.Combine(Path.GetTempPath(), "sharepointhost-sql-" + Guid.NewGuid().ToString("N"));
 			string port = args.Length > 0 ? args[0] : null;
 			if (port == null)
 			{
@@ -41,8 +42,7 @@ namespace SharePointHost
 				probe.Start();
 				port = ((IPEndPoint)probe.LocalEndpoint).Port.ToString();
 				probe.Stop();
-				server = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(folder, "SqlServerStandIn.exe") + "\" " + port + " \""
-					+ Path.Combine(Path.GetTempPath(), "sharepointhost-sql-" + Guid.NewGuid().ToString("N")) + "\"") { UseShellExecute = false, RedirectStandardOutput = true });
+				server = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(folder, "SqlServerStandIn.exe") + "\" " + port + " \"" + data + "\"") { UseShellExecute = false, RedirectStandardOutput = true });
 				Console.WriteLine(server.StandardOutput.ReadLine());
 			}
 			try
@@ -55,7 +55,12 @@ namespace SharePointHost
 			finally
 			{
 				SqlConnection.ClearAllPools();
-				if (server != null) server.Kill();
+				if (server != null)
+				{
+					server.Kill();
+					server.WaitForExit();
+					Directory.Delete(data, true);
+				}
 			}
 		}
 
