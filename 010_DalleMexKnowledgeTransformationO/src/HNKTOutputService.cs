@@ -403,7 +403,7 @@ namespace DalleMex.KnowledgeTransformation.OutputService
                                     XmlElement queueRequestInfo = (XmlElement)this.conversionQueueWebService.Track(request.Token);
 
 
-                                    switch (queueRequestInfo.Attributes["status"].Value)
+                                    switch (queueRequestInfo.Attributes["Status"].Value)
                                     {
                                         case "completed":
 
