@@ -287,6 +287,47 @@ namespace DalleMex.Tests
 		}
 
 		[Fact]
+		public void LinksOfAPublishedTopicAreListedWithTheirTargets()
+		{
+			// Two published documents, as the output service leaves them: DOCL1's topic U1 links to DOCL2's topic U2
+			// (internal, checked), to DOCL2 by its database and title (external) and to the web (outside).
+			using (SqlConnection connection = server.Open("HNMI"))
+			{
+				InsertMain(connection, "DOCL1", "PUBL1");
+				InsertMain(connection, "DOCL2", "PUBL2");
+				new SqlCommand("update MI_MAIN set PUB_DATABASE_PROD='Publications', DISPLAY_VERSION='1.0', REFERENCE_DMS='dms' where DOC_ID like 'DOCL%';" +
+					"insert into MI_PUB_INFO (DOC_ID, EFFECTIVE, AUDIENCE, DOC_UNID, DOC_HEADING, DOC_SORTER_HEADING) values ('DOCL1', 1, 'Approval', 'U1', 'Intro', 1);" +
+					"insert into MI_PUB_INFO (DOC_ID, EFFECTIVE, AUDIENCE, DOC_UNID, DOC_HEADING, DOC_SORTER_HEADING) values ('DOCL2', 1, 'Approval', 'U2', 'Setup', 1);" +
+					"insert into MI_PUBLISHED_INFO (DOC_ID, EFFECTIVE, AUDIENCE) values ('DOCL2', 1, 'Approval');" +
+					"insert into MI_PUB_LINK_INFO (DOC_UNID, PUBLISHER, SEQNUM, LINK_TYPE, PARAM1, HREF, HIT_RATE) values ('U1', 'P', 1, 'internal', 'U2', 'link.aspx?DOC_UNID=U2', 1);" +
+					"insert into MI_PUB_LINK_INFO (DOC_UNID, PUBLISHER, SEQNUM, LINK_TYPE, PARAM1, PARAM2, PARAM3, HREF) values ('U1', 'P', 2, 'external', 'Publications', 'Title of DOCL2', '', 'link.aspx?DB=Publications');" +
+					"insert into MI_PUB_LINK_INFO (DOC_UNID, PUBLISHER, SEQNUM, LINK_TYPE, HREF) values ('U1', 'P', 3, 'outside', 'http://example.org/')", connection).ExecuteNonQuery();
+			}
+
+			DataView links = LinkManager.GetLinksInTopicView(LinkType.All, LinkResult.All, "", "DOCL1", false, "Approval", 1, new SearchDefinition());
+			Assert.True(links.Count == 3, LinkManager.LastExecutionMessage);
+			links = LinkManager.GetLinksInTopicView(LinkType.All, LinkResult.NotChecked, "", "DOCL1", false, "", -1, new SearchDefinition());
+			Assert.Equal(2, links.Count);
+			links = LinkManager.GetLinksInTopicView(LinkType.External, LinkResult.All, "", "", true, "", -1, new SearchDefinition());
+			Assert.Equal("Title of DOCL2", links[0]["PARAM2"]);
+
+			LinkManager.TopicLinkDetailTargetInfo target = LinkManager.GetTopicLinkDetailTargetInfo("U1", "P", 1, "internal", "OK");
+			Assert.Contains("Link to a Topic: Document Heading = Setup", target.ContentInfo);
+			target = LinkManager.GetTopicLinkDetailTargetInfo("U1", "P", 2, "external", "Not Checked");
+			Assert.Equal("Not Checked", target.InformationFor);
+			target = LinkManager.GetTopicLinkDetailTargetInfo("U1", "P", 2, "external", "OK");
+			Assert.Contains("Link to a Publication", target.ContentInfo);
+
+			// DOCL2 is linked to twice, and listed once.
+			DataView publications = LinkManager.GetLinksToPublicationView(LinkAudience.Approval, "", "DOCL2", "", false, "", 1, new SearchDefinition());
+			Assert.True(publications.Count == 1, LinkManager.LastExecutionMessage);
+			Assert.Equal(2, LinkManager.GetPublicationLinkDetailInfo("DOCL2", "Approval", "1").Count);
+			string sources = LinkManager.GetPublicationLinkDetailTargetInfo("DOCL2", "Approval", "1");
+			Assert.True(sources.Contains("Link(s) from: Document ID = DOCL1") && sources.Contains("Link Nr. = 2"), LinkManager.LastExecutionMessage + sources);
+			Assert.DoesNotContain("Link Nr. = 3", sources);
+		}
+
+		[Fact]
 		public void SqliteErrorComesBackAsSqlException()
 		{
 			using (SqlConnection connection = server.Open("HNMI"))
