@@ -3,7 +3,6 @@ using System.Text;
 using System.Xml;
 using DalleMex.Schema.Model;
 
-using DalleMex.Util;
 
 namespace DalleMex.Conversion.Hypertext.Parser
 {
