@@ -14,7 +14,7 @@ using Xunit;
 // configuration pointed at a temporary queue folder; requests are queued as the web services queue them.
 public class ConversionServiceFixture : IDisposable
 {
-    public readonly string QueueFolder = Path.Combine(Path.GetTempPath(), "conv_" + Guid.NewGuid().ToString("n"));
+    public readonly string QueueFolder;
     public readonly HNQueue Queue;
     readonly AppDomain domain;
     static object service;
@@ -31,8 +31,12 @@ public class ConversionServiceFixture : IDisposable
         service.GetType().GetMethod("OnStop", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(service, null);
     }
 
-    public ConversionServiceFixture()
+    public ConversionServiceFixture() : this(Path.Combine(Path.GetTempPath(), "conv_" + Guid.NewGuid().ToString("n"))) { }
+
+    // the service on another queue folder (the KT's conversion queue in the transformation tests)
+    internal ConversionServiceFixture(string queueFolder)
     {
+        QueueFolder = queueFolder;
         string bin = AppDomain.CurrentDomain.BaseDirectory;
         Directory.CreateDirectory(QueueFolder);
         string config = File.ReadAllText(Path.Combine(bin, "data", "Conversion", "DallemexConfiguration.xml")).Replace("WorkDirectory=\"queue\"", "WorkDirectory=\"" + QueueFolder + "\" TypesDefaultDirectory=\"" + bin + "\"");

@@ -220,6 +220,25 @@ namespace DalleMex.Tests
 		}
 
 		[Fact]
+		public void DocumentGoesThroughInputConversionAndOutputToPublished()
+		{
+			Queue("DOC13", "Publish", "Pending", 0, null);
+			Sql("update MI_MAIN set SOURCE=@p0 where DOC_ID='DOC13'", File.ReadAllBytes(ConversionServiceFixture.MakePdf(Path.Combine(dir, "manual.pdf"), 2)));
+			Run("HN_KTInputService");
+			// the KT conversion service, started on the conversion queue, converts the request
+			string status = null;
+			using (ConversionServiceFixture conversion = new ConversionServiceFixture(Path.Combine(dir, "queue")))
+				for (int i = 0; i < 600 && status != "completed" && status != "failed"; i++, System.Threading.Thread.Sleep(100))
+					status = conversion.Queue.GetRequestStatus("DOC13_A1").Status;
+			Assert.Equal("completed", status);
+			Assert.Equal("RecordingPublisher.Publish;RecordingPublisher.Finish(True);", Run("HN_KTOutputService"));
+
+			Assert.Equal("Completed", Status("DOC13", "Publish"));
+			Assert.Equal("Published", Sql("select STATUS_APP from MI_MAIN where DOC_ID='DOC13'"));
+			Assert.Equal(1, System.Convert.ToInt32(Sql("select count(*) from MI_PUBLISHED_INFO where DOC_ID='DOC13' and AUDIENCE='Approval'")));
+		}
+
+		[Fact]
 		public void InputServiceKeepsToTheRetryAndConcurrencyLimits()
 		{
 			// A request that has failed as often as RetryFailedLimit allows is set to error, not run.
