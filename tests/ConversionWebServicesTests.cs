@@ -19,7 +19,7 @@ namespace DalleMex.Tests
 		public ConversionSiteFixture()
 		{
 			Host = new SiteHost(new[] { "002_ASP/HNConversionWebServices" }, (config, url) => config
-				.Replace("value=\"queue\"", "value=\"" + Service.QueueFolder + "\"")
+				.Replace("value=\"/tmp/dallemex/kt/queue\"", "value=\"" + Service.QueueFolder + "\"")
 				.Replace("http://127.0.0.1:8080/", url));
 		}
 
