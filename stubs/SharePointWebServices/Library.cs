@@ -98,7 +98,7 @@ namespace SharePointStandIn
 		{
 			string id = item.GetAttribute("ID"), fileRef = item.GetAttribute("FileRef");
 			StringBuilder row = new StringBuilder();
-			row.AppendFormat("<z:row ows_ID=\"{0}\" ows_FileLeafRef=\"{0};#{1}\" ows_FileRef=\"{0};#{2}\" ows_FSObjType=\"{0};#{3}\"",
+			row.AppendFormat("<z:row xmlns:z=\"#RowsetSchema\" ows_ID=\"{0}\" ows_FileLeafRef=\"{0};#{1}\" ows_FileRef=\"{0};#{2}\" ows_FSObjType=\"{0};#{3}\"",
 				id, SharePointHandler.Escape(fileRef.Substring(fileRef.LastIndexOf('/') + 1)), SharePointHandler.Escape((url + "/" + fileRef).TrimStart('/')), item.GetAttribute("FSObjType"));
 			foreach (XmlElement field in item.ChildNodes)
 				row.AppendFormat(" ows_{0}=\"{1}\"", XmlConvert.EncodeLocalName(field.GetAttribute("Name")), SharePointHandler.Escape(field.InnerText));
