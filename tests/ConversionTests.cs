@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Specialized;
 using System.IO;
+using System.IO.Compression;
 using System.Reflection;
 using System.Threading;
 using System.Xml;
@@ -35,7 +36,8 @@ public class ConversionServiceFixture : IDisposable
     {
         string bin = AppDomain.CurrentDomain.BaseDirectory;
         Directory.CreateDirectory(QueueFolder);
-        string config = File.ReadAllText(Path.Combine(bin, "DallemexConfiguration.xml")).Replace("WorkDirectory=\"queue\"", "WorkDirectory=\"" + QueueFolder + "\" TypesDefaultDirectory=\"" + bin + "\"");
+        string config = File.ReadAllText(Path.Combine(bin, "DallemexConfiguration.xml")).Replace("/tmp/dallemex/kt/queue", QueueFolder)
+            .Replace("<Conversions ", "<Conversions TypesDefaultDirectory=\"" + bin + "\" ").Replace("ReportTemplate.docx", Path.Combine(bin, "ReportTemplate.docx"));
         File.WriteAllText(Path.Combine(QueueFolder, "config.xml"), config);
         // The service reads AppSetting HNConfigurationFile, so it runs in its own application domain
         // with a configuration file that sets it, as RendaLor.exe.config does.
@@ -54,6 +56,14 @@ public class ConversionServiceFixture : IDisposable
         return path;
     }
 
+    /// <summary>A .docx with one paragraph of text.</summary>
+    public static void MakeDocx(string path, string text)
+    {
+        using (ZipArchive zip = ZipFile.Open(path, ZipArchiveMode.Create))
+        using (StreamWriter writer = new StreamWriter(zip.CreateEntry("word/document.xml").Open()))
+            writer.Write("<w:document xmlns:w='http://schemas.openxmlformats.org/wordprocessingml/2006/main'><w:body><w:p><w:r><w:t>" + text + "</w:t></w:r></w:p></w:body></w:document>");
+    }
+
     /// <summary>Queues a request for fileName (written by write) and waits for its final status.</summary>
     public string Run(string requestType, string fileName, string format, Action<string> write, string custom1 = "")
     {
@@ -66,7 +76,7 @@ public class ConversionServiceFixture : IDisposable
         request.RequestType = requestType;
         request.Priority = HNRequestPriority.High;
         request.FilePath = file;
-        request.Formats.Add(new HNFormat(format, format, ""));
+        foreach (string name in format.Split(',')) request.Formats.Add(new HNFormat(name, name, ""));
         request.Document.Custom1 = custom1;
         request.Serialize(folder);
         Queue.AddRequest(token, requestType, HNRequestPriority.High);
@@ -148,6 +158,33 @@ public class ConversionTests : IClassFixture<ConversionServiceFixture>
         Assert.Equal("completed", status);
         byte[] mp3 = File.ReadAllBytes(Path.Combine(folder, "note.mp3"));
         Assert.True(mp3.Length > 1000 && (mp3[0] == 'I' || mp3[0] == 0xFF));
+    }
+
+    // The Word stand-in (stubs/MsOffice) prepares the PDF and the native HTML, which is post-processed
+    [Fact]
+    public void Word_PreparedToPdfAndNativeHtml()
+    {
+        string folder = null;
+        string status = service.Run("Default", "memo.docx", "pdf,native", f => { ConversionServiceFixture.MakeDocx(f, "Quarterly memo"); folder = Path.GetDirectoryName(f); });
+        Assert.Equal("completed", status);
+        Assert.Equal(1, PageCount(Path.Combine(folder, "pdf", "memo.pdf")));
+        Assert.Contains("<p>Quarterly memo</p>", File.ReadAllText(Path.Combine(folder, "native", "memo.htm")));
+    }
+
+    // The report from the shipped template, queued as a compound PDF whose .docx goes to the Word conversion
+    [Fact]
+    public void Report_BuiltFromTemplateIntoCompoundPdf()
+    {
+        string attachment = Convert.ToBase64String(File.ReadAllBytes(ConversionServiceFixture.MakePdf(Path.Combine(service.QueueFolder, "att.pdf"), 2)));
+        string folder = null;
+        string status = service.Run("ReportItems", "report.xml", "pdf", f =>
+        {
+            File.WriteAllText(f, "<Report Title='Weekly' FileUrl='http://host/weekly.docx' Type='items'><Items><Item Url='http://host/1'><Fields><Field Name='Title'>First item</Field>" +
+                "<Field Name='Status'>Approved;#1;#Done</Field></Fields><Attachments Url='http://host/1/'><Attachment Name='att.pdf'>" + attachment + "</Attachment></Attachments></Item></Items></Report>");
+            folder = Path.GetDirectoryName(f);
+        });
+        Assert.Equal("completed", status);
+        Assert.Equal(3, PageCount(Path.Combine(folder, "report.pdf")));
     }
 
     [Fact]

@@ -2,7 +2,7 @@ using log4net;
 using ICSharpCode.SharpZipLib.Zip;
 using DalleMex.Common.Configuration.Conversions;
 using DalleMex.Common.Transformation;
-using DalleMex.Common.Utilities.ZipUtilities;
+using static DalleMex.Common.Utilities.ZipUtilities;
 using System;
 using System.Reflection;
 using System.IO;
