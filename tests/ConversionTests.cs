@@ -2,6 +2,7 @@ using System;
 using System.Collections.Specialized;
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Xml;
@@ -37,7 +38,7 @@ public class ConversionServiceFixture : IDisposable
         string bin = AppDomain.CurrentDomain.BaseDirectory;
         Directory.CreateDirectory(QueueFolder);
         string config = File.ReadAllText(Path.Combine(bin, "DallemexConfiguration.xml")).Replace("/tmp/dallemex/kt/queue", QueueFolder)
-            .Replace("<Conversions ", "<Conversions TypesDefaultDirectory=\"" + bin + "\" ").Replace("ReportTemplate.docx", Path.Combine(bin, "ReportTemplate.docx"));
+            .Replace("<Conversions ", "<Conversions TypesDefaultDirectory=\"" + bin + "\" ").Replace("ReportTemplate.docx", Path.Combine(bin, "ReportTemplate.docx")).Replace("Print2Flash.exe", Path.Combine(bin, "Print2Flash.exe"));
         File.WriteAllText(Path.Combine(QueueFolder, "config.xml"), config);
         // The service reads AppSetting HNConfigurationFile, so it runs in its own application domain
         // with a configuration file that sets it, as RendaLor.exe.config does.
@@ -185,6 +186,26 @@ public class ConversionTests : IClassFixture<ConversionServiceFixture>
         });
         Assert.Equal("completed", status);
         Assert.Equal(3, PageCount(Path.Combine(folder, "report.pdf")));
+    }
+
+    // The Print2Flash stand-in: one frame a page, landscape as the task measured the PDF's first page
+    [Fact]
+    public void Pdf_MadeIntoFlash()
+    {
+        string folder = null;
+        string status = service.Run("Default", "slides.pdf", "flash", f =>
+        {
+            PdfSharp.Pdf.PdfDocument document = new PdfSharp.Pdf.PdfDocument();
+            for (int i = 0; i < 2; i++) document.AddPage().Orientation = PdfSharp.PageOrientation.Landscape;
+            document.Save(f);
+            folder = Path.GetDirectoryName(f);
+        });
+        Assert.Equal("completed", status);
+        byte[] swf = File.ReadAllBytes(Path.Combine(folder, "slides.swf"));
+        Assert.Equal("FWS", System.Text.Encoding.ASCII.GetString(swf, 0, 3));
+        Assert.Equal(2, BitConverter.ToUInt16(swf, 19));
+        string frame = string.Concat(swf.Skip(8).Take(9).Select(b => Convert.ToString(b, 2).PadLeft(8, '0')));
+        Assert.True(Convert.ToInt32(frame.Substring(21, 16), 2) > Convert.ToInt32(frame.Substring(53, 16), 2));
     }
 
     [Fact]

@@ -189,8 +189,9 @@ namespace DalleMex.Conversion.Flash
             // Open the file
             currDoc = PdfSharp.Pdf.IO.PdfReader.Open(pdfFile);
             PdfPage currPage = currDoc.Pages[0];
+            // PDFsharp 6 gives a landscape page's Width and Height as they are shown (1.x swapped them)
             if (currPage.Orientation == PdfSharp.PageOrientation.Landscape)
-                isPortrait = (currPage.Height < currPage.Width);
+                isPortrait = (currPage.Width < currPage.Height);
             else
                 isPortrait = (currPage.Width < currPage.Height);
             if (log.IsDebugEnabled)
