@@ -3,7 +3,6 @@ using System.Text;
 using System.Reflection;
 
 using log4net;
-using DalleMex.Util;
 using DalleMex.Schema.Model;
 using DalleMex.Conversion.Hypertext.Parser.AttributeTypes;
 

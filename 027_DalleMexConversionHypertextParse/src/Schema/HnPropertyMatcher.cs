@@ -1,4 +1,3 @@
-using DalleMex.Conversion.Hypertext.Processor;
 using DalleMex.Schema.Model;
 
 namespace DalleMex.Conversion.Hypertext.Parser.Schema
