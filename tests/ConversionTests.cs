@@ -188,7 +188,7 @@ public class ConversionTests : IClassFixture<ConversionServiceFixture>
         Assert.Equal(3, PageCount(Path.Combine(folder, "report.pdf")));
     }
 
-    // The Print2Flash stand-in: one frame a page, landscape as the task measured the PDF's first page
+    // Only the task of the asked format runs. The Print2Flash stand-in: one frame a page, landscape as the task measured the first page
     [Fact]
     public void Pdf_MadeIntoFlash()
     {
@@ -201,6 +201,7 @@ public class ConversionTests : IClassFixture<ConversionServiceFixture>
             folder = Path.GetDirectoryName(f);
         });
         Assert.Equal("completed", status);
+        Assert.False(File.Exists(Path.Combine(folder, "slides.pdftk.pdf")));
         byte[] swf = File.ReadAllBytes(Path.Combine(folder, "slides.swf"));
         Assert.Equal("FWS", System.Text.Encoding.ASCII.GetString(swf, 0, 3));
         Assert.Equal(2, BitConverter.ToUInt16(swf, 19));
@@ -220,25 +221,49 @@ public class ConversionTests : IClassFixture<ConversionServiceFixture>
 // The engine's rules, on a conversion loaded by type name from configuration XML as the service loads it.
 public class ConversionEngineTests
 {
-    static HNConversionThreadStartInfo Convert(string onError, string taskTimeout, string command)
+    /// <summary>A command-line task writing {name}.txt in the request folder, with a property "label" and sub-tasks.</summary>
+    static string Task(string name, string formats, string timeout, string command, string subTasks = "")
+    {
+        return string.Format("<Task Name='{0}' Formats='{1}' Timeout='{2}' Type='DalleMex.Conversion.HNCommandLineTask, DalleMex.Conversion'><Properties>" +
+            "<Property Name='executableFile' Value='/bin/sh'/><Property Name='parameters' Value='-c \"{3}\"'/><Property Name='label' Value='{0}-{{request.FileNameWithoutExtension}}'/>" +
+            "<Property Name='outputFile' Value='{{request.FolderPath}}/{0}.txt'/></Properties><Tasks ProcessSequential='yes'>{4}</Tasks></Task>", name, formats, timeout, command, subTasks);
+    }
+
+    static HNConversionThreadStartInfo Convert(string onError, string tasks, out string folder)
     {
         XmlDocument cfg = new XmlDocument();
-        cfg.LoadXml(string.Format(
-            "<Conversion Name='c' Extensions='.txt' OnError='{0}' Type='DalleMex.Conversion.HNConversion, DalleMex.Conversion'><Tasks ProcessSequential='yes'>" +
-            "<Task Name='cmd' Formats='txt' Timeout='{1}' Type='DalleMex.Conversion.HNCommandLineTask, DalleMex.Conversion'><Properties>" +
-            "<Property Name='executableFile' Value='/bin/sh'/><Property Name='parameters' Value='-c \"{2}\"'/>" +
-            "<Property Name='outputFile' Value='{{request.FolderPath}}/out.txt'/></Properties></Task></Tasks></Conversion>", onError, taskTimeout, command));
-        string folder = Path.Combine(Path.GetTempPath(), "engine_" + Guid.NewGuid().ToString("n"));
+        cfg.LoadXml("<Conversion Name='c' Extensions='.txt' OnError='" + onError + "' Type='DalleMex.Conversion.HNConversion, DalleMex.Conversion'><Tasks ProcessSequential='yes'>" + tasks + "</Tasks></Conversion>");
+        folder = Path.Combine(Path.GetTempPath(), "engine_" + Guid.NewGuid().ToString("n"));
         Directory.CreateDirectory(folder);
         HNRequest request = new HNRequest("r");
         request.FilePath = Path.Combine(folder, "in.txt");
         request.Formats.Add(new HNFormat("txt", "txt", ""));
+        request.Formats.Add(new HNFormat("pdf", "pdf", "", 0, false, HNRevisionModes.Accept, HNTopicTypes.Binary, null, null));
         request.Serialize(folder);
         HNConversion conversion = HNConversion.LoadType(new CfgConversion(cfg.DocumentElement, new NameValueCollection()), null);
         HNConversionThreadStartInfo info = new HNConversionThreadStartInfo(folder);
         info.ConversionProcessWaitHandle = new AutoResetEvent(false);
         conversion.Convert(info);
         return info;
+    }
+
+    static HNConversionThreadStartInfo Convert(string onError, string taskTimeout, string command)
+    {
+        string folder;
+        return Convert(onError, Task("out", "txt", taskTimeout, command), out folder);
+    }
+
+    // A task runs for an enabled format of the request; a sub-task reads its parent's expanded properties
+    [Fact]
+    public void Tasks_RunForEnabledFormats_WithExpandedProperties()
+    {
+        string folder;
+        HNConversionThreadStartInfo info = Convert("stop", Task("a", "txt", "10000", "echo {request.FileName} > a.txt", Task("b", "pdf,txt", "10000", "echo {parent.Property.label} > b.txt"))
+            + Task("c", "pdf", "10000", "touch c.txt"), out folder);
+        Assert.Equal(HNProcessStatus.Success, info.ProcessStatus);
+        Assert.Equal("in.txt", File.ReadAllText(Path.Combine(folder, "a.txt")).Trim());
+        Assert.Equal("a-in", File.ReadAllText(Path.Combine(folder, "b.txt")).Trim());
+        Assert.False(File.Exists(Path.Combine(folder, "c.txt")));
     }
 
     [Fact]
