@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Specialized;
 using System.IO;
+using System.IO.Compression;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Xml;
@@ -39,7 +41,8 @@ public class ConversionServiceFixture : IDisposable
         QueueFolder = queueFolder;
         string bin = AppDomain.CurrentDomain.BaseDirectory;
         Directory.CreateDirectory(QueueFolder);
-        string config = File.ReadAllText(Path.Combine(bin, "data", "Conversion", "DallemexConfiguration.xml")).Replace("WorkDirectory=\"queue\"", "WorkDirectory=\"" + QueueFolder + "\" TypesDefaultDirectory=\"" + bin + "\"");
+        string config = File.ReadAllText(Path.Combine(bin, "data", "Conversion", "DallemexConfiguration.xml")).Replace("/tmp/dallemex/kt/queue", QueueFolder)
+            .Replace("<Conversions ", "<Conversions TypesDefaultDirectory=\"" + bin + "\" ").Replace("ReportTemplate.docx", Path.Combine(bin, "ReportTemplate.docx")).Replace("Print2Flash.exe", Path.Combine(bin, "Print2Flash.exe"));
         File.WriteAllText(Path.Combine(QueueFolder, "config.xml"), config);
         // The service reads AppSetting HNConfigurationFile, so it runs in its own application domain
         // with a configuration file that sets it, as RendaLor.exe.config does.
@@ -58,6 +61,14 @@ public class ConversionServiceFixture : IDisposable
         return path;
     }
 
+    /// <summary>A .docx with one paragraph of text.</summary>
+    public static void MakeDocx(string path, string text)
+    {
+        using (ZipArchive zip = ZipFile.Open(path, ZipArchiveMode.Create))
+        using (StreamWriter writer = new StreamWriter(zip.CreateEntry("word/document.xml").Open()))
+            writer.Write("<w:document xmlns:w='http://schemas.openxmlformats.org/wordprocessingml/2006/main'><w:body><w:p><w:r><w:t>" + text + "</w:t></w:r></w:p></w:body></w:document>");
+    }
+
     /// <summary>Queues a request for fileName (written by write) and waits for its final status.</summary>
     public string Run(string requestType, string fileName, string format, Action<string> write, string custom1 = "")
     {
@@ -70,7 +81,7 @@ public class ConversionServiceFixture : IDisposable
         request.RequestType = requestType;
         request.Priority = HNRequestPriority.High;
         request.FilePath = file;
-        request.Formats.Add(new HNFormat(format, format, ""));
+        foreach (string name in format.Split(',')) request.Formats.Add(new HNFormat(name, name, ""));
         request.Document.Custom1 = custom1;
         request.Serialize(folder);
         Queue.AddRequest(token, requestType, HNRequestPriority.High);
@@ -154,6 +165,54 @@ public class ConversionTests : IClassFixture<ConversionServiceFixture>
         Assert.True(mp3.Length > 1000 && (mp3[0] == 'I' || mp3[0] == 0xFF));
     }
 
+    // The Word stand-in (stubs/MsOffice) prepares the PDF and the native HTML, which is post-processed
+    [Fact]
+    public void Word_PreparedToPdfAndNativeHtml()
+    {
+        string folder = null;
+        string status = service.Run("Default", "memo.docx", "pdf,native", f => { ConversionServiceFixture.MakeDocx(f, "Quarterly memo"); folder = Path.GetDirectoryName(f); });
+        Assert.Equal("completed", status);
+        Assert.Equal(1, PageCount(Path.Combine(folder, "pdf", "memo.pdf")));
+        Assert.Contains("<p>Quarterly memo</p>", File.ReadAllText(Path.Combine(folder, "native", "memo.htm")));
+    }
+
+    // The report from the shipped template, queued as a compound PDF whose .docx goes to the Word conversion
+    [Fact]
+    public void Report_BuiltFromTemplateIntoCompoundPdf()
+    {
+        string attachment = Convert.ToBase64String(File.ReadAllBytes(ConversionServiceFixture.MakePdf(Path.Combine(service.QueueFolder, "att.pdf"), 2)));
+        string folder = null;
+        string status = service.Run("ReportItems", "report.xml", "pdf", f =>
+        {
+            File.WriteAllText(f, "<Report Title='Weekly' FileUrl='http://host/weekly.docx' Type='items'><Items><Item Url='http://host/1'><Fields><Field Name='Title'>First item</Field>" +
+                "<Field Name='Status'>Approved;#1;#Done</Field></Fields><Attachments Url='http://host/1/'><Attachment Name='att.pdf'>" + attachment + "</Attachment></Attachments></Item></Items></Report>");
+            folder = Path.GetDirectoryName(f);
+        });
+        Assert.Equal("completed", status);
+        Assert.Equal(3, PageCount(Path.Combine(folder, "report.pdf")));
+    }
+
+    // Only the task of the asked format runs. The Print2Flash stand-in: one frame a page, landscape as the task measured the first page
+    [Fact]
+    public void Pdf_MadeIntoFlash()
+    {
+        string folder = null;
+        string status = service.Run("Default", "slides.pdf", "flash", f =>
+        {
+            PdfSharp.Pdf.PdfDocument document = new PdfSharp.Pdf.PdfDocument();
+            for (int i = 0; i < 2; i++) document.AddPage().Orientation = PdfSharp.PageOrientation.Landscape;
+            document.Save(f);
+            folder = Path.GetDirectoryName(f);
+        });
+        Assert.Equal("completed", status);
+        Assert.False(File.Exists(Path.Combine(folder, "slides.pdftk.pdf")));
+        byte[] swf = File.ReadAllBytes(Path.Combine(folder, "slides.swf"));
+        Assert.Equal("FWS", System.Text.Encoding.ASCII.GetString(swf, 0, 3));
+        Assert.Equal(2, BitConverter.ToUInt16(swf, 19));
+        string frame = string.Concat(swf.Skip(8).Take(9).Select(b => Convert.ToString(b, 2).PadLeft(8, '0')));
+        Assert.True(Convert.ToInt32(frame.Substring(21, 16), 2) > Convert.ToInt32(frame.Substring(53, 16), 2));
+    }
+
     [Fact]
     public void FailingTask_FailsTheRequest_AndUnmatchedRequestFails()
     {
@@ -166,25 +225,49 @@ public class ConversionTests : IClassFixture<ConversionServiceFixture>
 // The engine's rules, on a conversion loaded by type name from configuration XML as the service loads it.
 public class ConversionEngineTests
 {
-    static HNConversionThreadStartInfo Convert(string onError, string taskTimeout, string command)
+    /// <summary>A command-line task writing {name}.txt in the request folder, with a property "label" and sub-tasks.</summary>
+    static string Task(string name, string formats, string timeout, string command, string subTasks = "")
+    {
+        return string.Format("<Task Name='{0}' Formats='{1}' Timeout='{2}' Type='DalleMex.Conversion.HNCommandLineTask, DalleMex.Conversion'><Properties>" +
+            "<Property Name='executableFile' Value='/bin/sh'/><Property Name='parameters' Value='-c \"{3}\"'/><Property Name='label' Value='{0}-{{request.FileNameWithoutExtension}}'/>" +
+            "<Property Name='outputFile' Value='{{request.FolderPath}}/{0}.txt'/></Properties><Tasks ProcessSequential='yes'>{4}</Tasks></Task>", name, formats, timeout, command, subTasks);
+    }
+
+    static HNConversionThreadStartInfo Convert(string onError, string tasks, out string folder)
     {
         XmlDocument cfg = new XmlDocument();
-        cfg.LoadXml(string.Format(
-            "<Conversion Name='c' Extensions='.txt' OnError='{0}' Type='DalleMex.Conversion.HNConversion, DalleMex.Conversion'><Tasks ProcessSequential='yes'>" +
-            "<Task Name='cmd' Formats='txt' Timeout='{1}' Type='DalleMex.Conversion.HNCommandLineTask, DalleMex.Conversion'><Properties>" +
-            "<Property Name='executableFile' Value='/bin/sh'/><Property Name='parameters' Value='-c \"{2}\"'/>" +
-            "<Property Name='outputFile' Value='{{request.FolderPath}}/out.txt'/></Properties></Task></Tasks></Conversion>", onError, taskTimeout, command));
-        string folder = Path.Combine(Path.GetTempPath(), "engine_" + Guid.NewGuid().ToString("n"));
+        cfg.LoadXml("<Conversion Name='c' Extensions='.txt' OnError='" + onError + "' Type='DalleMex.Conversion.HNConversion, DalleMex.Conversion'><Tasks ProcessSequential='yes'>" + tasks + "</Tasks></Conversion>");
+        folder = Path.Combine(Path.GetTempPath(), "engine_" + Guid.NewGuid().ToString("n"));
         Directory.CreateDirectory(folder);
         HNRequest request = new HNRequest("r");
         request.FilePath = Path.Combine(folder, "in.txt");
         request.Formats.Add(new HNFormat("txt", "txt", ""));
+        request.Formats.Add(new HNFormat("pdf", "pdf", "", 0, false, HNRevisionModes.Accept, HNTopicTypes.Binary, null, null));
         request.Serialize(folder);
         HNConversion conversion = HNConversion.LoadType(new CfgConversion(cfg.DocumentElement, new NameValueCollection()), null);
         HNConversionThreadStartInfo info = new HNConversionThreadStartInfo(folder);
         info.ConversionProcessWaitHandle = new AutoResetEvent(false);
         conversion.Convert(info);
         return info;
+    }
+
+    static HNConversionThreadStartInfo Convert(string onError, string taskTimeout, string command)
+    {
+        string folder;
+        return Convert(onError, Task("out", "txt", taskTimeout, command), out folder);
+    }
+
+    // A task runs for an enabled format of the request; a sub-task reads its parent's expanded properties
+    [Fact]
+    public void Tasks_RunForEnabledFormats_WithExpandedProperties()
+    {
+        string folder;
+        HNConversionThreadStartInfo info = Convert("stop", Task("a", "txt", "10000", "echo {request.FileName} > a.txt", Task("b", "pdf,txt", "10000", "echo {parent.Property.label} > b.txt"))
+            + Task("c", "pdf", "10000", "touch c.txt"), out folder);
+        Assert.Equal(HNProcessStatus.Success, info.ProcessStatus);
+        Assert.Equal("in.txt", File.ReadAllText(Path.Combine(folder, "a.txt")).Trim());
+        Assert.Equal("a-in", File.ReadAllText(Path.Combine(folder, "b.txt")).Trim());
+        Assert.False(File.Exists(Path.Combine(folder, "c.txt")));
     }
 
     [Fact]
