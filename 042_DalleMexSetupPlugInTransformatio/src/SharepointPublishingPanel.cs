@@ -144,7 +144,7 @@ namespace DalleMex.Setup.PlugIn.Transformation.KTServices {
         private void addField(string text, TextBox textBox, int y) {
             Label label = new Label();
             label.Location = new Point(35, y + 3);
-            label.Size = new Size(180, 13);
+            label.AutoSize = true;
             label.Text = text;
             textBox.Location = new Point(220, y);
             textBox.Size = new Size(350, 20);

@@ -76,7 +76,7 @@ namespace DalleMex.Setup.Controls {
         private void addLabel(string text, int y) {
             Label label = new Label();
             label.Location = new Point(35, y);
-            label.Size = new Size(180, 13);
+            label.AutoSize = true;
             label.Text = text;
             this.setupPanel.Controls.Add(label);
         }

@@ -43,7 +43,7 @@ namespace DalleMex.Setup.Controls {
         private TextBox addField(string text, int y) {
             Label label = new Label();
             label.Location = new Point(35, y + 3);
-            label.Size = new Size(180, 13);
+            label.AutoSize = true;
             label.Text = text;
             TextBox textBox = new TextBox();
             textBox.Location = new Point(220, y);
