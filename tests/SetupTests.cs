@@ -1,6 +1,7 @@
 using System;
 using System.Data.SqlClient;
 using System.IO;
+using System.Runtime.InteropServices;
 using DalleMex.Setup.Controls;
 using DalleMex.Setup.PlugIn;
 using DalleMex.Setup.PlugIn.Utilities;
@@ -104,6 +105,48 @@ namespace DalleMex.Tests
 			Assert.False(hnmiExists());
 			Assert.False(RegistryUtilities.DalleMexKeyExists("HNMI(Database)"));
 			Assert.Equal(SetupStates.RemoveAllRequested, PlugInContext.PlugIns[1].SetupState);
+		}
+
+		[Fact]
+		public void InstallAndRemoveAllWithTheKTServicesPlugIn()
+		{
+			// The machine this plug-in expects: the system PATH key, InstallUtil.exe in the runtime folder (.ci/run puts
+			// stubs/InstallUtil there) and a machine.config, which Save writes to and which is put back afterwards.
+			Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"System\CurrentControlSet\Control\Session Manager\Environment").Close();
+			string machineConfig = RuntimeEnvironment.SystemConfigurationFile;
+			string savedMachineConfig = File.ReadAllText(machineConfig);
+			try
+			{
+				PlugInConfigurationCollection plugIns = PlugInContext.PlugIns;
+				plugIns[1].SetupState = SetupStates.EntryRemove;
+				plugIns[3].SetupState = SetupStates.EntryInstall;
+				Assert.True(process());
+
+				// The zips are unpacked: the three services under bin\HN_KTServices, the service files into the folder.
+				string services = Path.Combine(fixture.InstallFolder, "bin", "HN_KTServices");
+				Assert.True(File.Exists(Path.Combine(services, "HN_KTInputService", "HN_KTInputService.exe")));
+				Assert.True(File.Exists(Path.Combine(services, "RendaLor", "RendaLor.exe")));
+				Assert.True(File.Exists(Path.Combine(services, "HN_KTOutputService", "HN_KTOutputService.exe")));
+				Assert.True(File.Exists(Path.Combine(fixture.InstallFolder, "mail", "Approval.xml")));
+				// The configuration is written from dallemexconfig_default.xml with the chosen SQL Server.
+				string config = File.ReadAllText(Path.Combine(fixture.InstallFolder, "dallemexconfig.xml"));
+				Assert.Contains("127.0.0.1," + fixture.Sql.Port, config);
+				Assert.Contains("HNHDS", config);
+				Assert.Equal(services, RegistryUtilities.GetDalleMexValue("Knowledge Transformation Services", "KTServicesFolder"));
+
+				// Remove all takes the services folder and the plug-in's registry key back.
+				PlugInContext.PlugIns = null;
+				PlugInContext.IsRemoveAllRequested = true;
+				Assert.Single(PlugInContext.PlugIns.PlugInsToInstallOrRemove);
+				Assert.True(process());
+				Assert.False(Directory.Exists(services));
+				Assert.False(RegistryUtilities.DalleMexKeyExists("Knowledge Transformation Services"));
+			}
+			finally
+			{
+				File.WriteAllText(machineConfig, savedMachineConfig);
+				System.Configuration.ConfigurationManager.RefreshSection("appSettings");
+			}
 		}
 
 		[Fact]
