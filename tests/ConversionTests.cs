@@ -42,7 +42,8 @@ public class ConversionServiceFixture : IDisposable
         string bin = AppDomain.CurrentDomain.BaseDirectory;
         Directory.CreateDirectory(QueueFolder);
         string config = File.ReadAllText(Path.Combine(bin, "data", "Conversion", "DallemexConfiguration.xml")).Replace("/tmp/dallemex/kt/queue", QueueFolder)
-            .Replace("<Conversions ", "<Conversions TypesDefaultDirectory=\"" + bin + "\" ").Replace("ReportTemplate.docx", Path.Combine(bin, "ReportTemplate.docx")).Replace("Print2Flash.exe", Path.Combine(bin, "Print2Flash.exe"));
+            .Replace("<Conversions ", "<Conversions TypesDefaultDirectory=\"" + bin + "\" ").Replace("ReportTemplate.docx", Path.Combine(bin, "ReportTemplate.docx")).Replace("Print2Flash.exe", Path.Combine(bin, "Print2Flash.exe"))
+            .Replace("CadPdf.exe", Path.Combine(bin, "CadPdf.exe"));
         File.WriteAllText(Path.Combine(QueueFolder, "config.xml"), config);
         // The service reads AppSetting HNConfigurationFile, so it runs in its own application domain
         // with a configuration file that sets it, as RendaLor.exe.config does.
@@ -211,6 +212,20 @@ public class ConversionTests : IClassFixture<ConversionServiceFixture>
         Assert.Equal(2, BitConverter.ToUInt16(swf, 19));
         string frame = string.Concat(swf.Skip(8).Take(9).Select(b => Convert.ToString(b, 2).PadLeft(8, '0')));
         Assert.True(Convert.ToInt32(frame.Substring(21, 16), 2) > Convert.ToInt32(frame.Substring(53, 16), 2));
+    }
+
+    // The CAD stand-in plots a DXF drawing in a temp subfolder; its PDF is copied beside the request
+    [Fact]
+    public void Drawing_PlottedToPdf()
+    {
+        string folder = null;
+        string status = service.Run("Default", "plan.dxf", "pdf", f =>
+        {
+            File.WriteAllText(f, "0\nSECTION\n2\nENTITIES\n0\nTEXT\n8\n0\n1\nGround floor\n0\nENDSEC\n0\nEOF\n");
+            folder = Path.GetDirectoryName(f);
+        });
+        Assert.Equal("completed", status);
+        Assert.Equal(1, PageCount(Path.Combine(folder, "plan.pdf")));
     }
 
     [Fact]
