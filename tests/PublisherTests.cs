@@ -277,6 +277,8 @@ namespace DalleMex.Tests
 			request.Serialize(folder);
 			HNConversionThreadStartInfo info = new HNConversionThreadStartInfo(folder);
 			info.ConversionProcessWaitHandle = new AutoResetEvent(false);
+			// as the service does from Conversions/@TypesDefaultDirectory
+			HNConversion.TypesDefaultDirectory = AppDomain.CurrentDomain.BaseDirectory;
 			HNConversion.LoadType(new CfgConversion(cfg.DocumentElement, new NameValueCollection()), null).Convert(info);
 			return info.ProcessStatus;
 		}
