@@ -150,6 +150,8 @@ namespace DalleMex.Tests
             Assert.NotEqual("", soap);
             b.Call("HNConfiguration/Header.aspx", "RemoteSave");
             Assert.Contains("Soap ", ConfigurationFile);
+            // The menu of the new last child, disabled, offers Move Up, Copy and Remove (indexes 0, 2, 5).
+            Assert.Contains("mShow(&#39;sMenu&#39;,&#39;" + soap + "&#39;,6,&#39;0;2;5;&#39;)", b.Get("HNConfiguration/Navigation.aspx"));
 
             nav = b.PostBack("HNConfiguration/Navigation.aspx", "sMenu", soap + "::Remove");
             Assert.DoesNotContain("SoapForm.aspx", nav);
