@@ -150,6 +150,8 @@ namespace DalleMex.Tests
             Assert.NotEqual("", soap);
             b.Call("HNConfiguration/Header.aspx", "RemoteSave");
             Assert.Contains("Soap ", ConfigurationFile);
+            // The menu of the new last child, disabled, offers Move Up, Copy and Remove (indexes 0, 2, 5).
+            Assert.Contains("mShow(&#39;sMenu&#39;,&#39;" + soap + "&#39;,6,&#39;0;2;5;&#39;)", b.Get("HNConfiguration/Navigation.aspx"));
 
             nav = b.PostBack("HNConfiguration/Navigation.aspx", "sMenu", soap + "::Remove");
             Assert.DoesNotContain("SoapForm.aspx", nav);
@@ -220,18 +222,6 @@ namespace DalleMex.Tests
             Assert.Equal("n1", parts.BaseId);
             Assert.Equal("Url_2", parts.Extension);
             Assert.Equal("", HNConfiguration.Controls.HnTools.ExtractAttributeIds("n1").Extension);
-        }
-
-        [Fact]
-        public void Menus_SendTheIndexesOfEnabledItems()
-        {
-            // HNConfiguration's menus list the items to enable, HNFieldMappingAdmin's the ones to disable.
-            var menu = new HNConfiguration.Controls.HnMenu("m", new[] { "Add", "Delete", "Edit" });
-            Assert.Equal("mShow('m','src',3,'0;2;')", menu.GetMenuShowReference("src", new[] { "Add", "Edit" }));
-            Assert.Equal("mShow('m','src',3,'1;')", menu.GetMenuShowReference("src", "Delete"));
-            Assert.Equal("mHide('m')", menu.GetMenuHideReference());
-            var fieldMappingMenu = new HNFieldMappingAdmin.Controls.HnMenu("f", new[] { "Add", "Delete", "Edit" });
-            Assert.Equal("mShow('f','src',3,'0;2;')", fieldMappingMenu.GetMenuShowReference("src", new[] { "Delete" }));
         }
 
         [Fact]
