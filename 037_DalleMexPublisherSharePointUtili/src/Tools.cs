@@ -1,13 +1,13 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Collections.Specialized;
 using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Security;
 using System.Text;
 using System.Xml;
+using DalleMex.Common.Utilities;
 
 namespace DalleMex.Publisher.SharePoint.Utilities
 {
@@ -41,51 +41,19 @@ namespace DalleMex.Publisher.SharePoint.Utilities
         }
 
         /// <summary>
-        /// Credentials for one URL: with authentication schemes (comma-separated) a cache with one
-        /// entry per scheme, else one credential. Without a user name the default network
-        /// credentials are used.
+        /// Credentials for url, as DalleMex.Common's WebUtilities makes them for the conversion tasks.
         /// </summary>
         public static ICredentials CreateCredentials(string url, string username, string password, string domain, string authenticationSchemes)
         {
-            ICredentials credential;
-            if (string.IsNullOrEmpty(username))
-                credential = CredentialCache.DefaultNetworkCredentials;
-            else if (string.IsNullOrEmpty(domain))
-                credential = new NetworkCredential(username, password);
-            else
-                credential = new NetworkCredential(username, password, domain);
-
-            StringCollection schemes = new StringCollection();
-            foreach (string scheme in (authenticationSchemes == null ? "" : authenticationSchemes).Split(','))
-            {
-                if (scheme.Trim() != "" && !schemes.Contains(scheme.Trim())) schemes.Add(scheme.Trim());
-            }
-            if (schemes.Count == 0) return credential;
-
-            CredentialCache cache = new CredentialCache();
-            foreach (string scheme in schemes)
-            {
-                cache.Add(new Uri(url), scheme, (NetworkCredential)credential);
-            }
-            return cache;
+            return WebUtilities.CreateCredentials(url, username, password, domain, authenticationSchemes);
         }
 
         /// <summary>
-        /// The proxy at url (and port), with its own user or the default network credentials;
-        /// null without a url.
+        /// The proxy at url (and port); null without a url.
         /// </summary>
         public static WebProxy CreateProxy(string url, string port, string username, string password, string domain)
         {
-            if (string.IsNullOrEmpty(url)) return null;
-
-            WebProxy webProxy = string.IsNullOrEmpty(port) ? new WebProxy(url) : new WebProxy(url, int.Parse(port));
-            if (string.IsNullOrEmpty(username))
-                webProxy.Credentials = CredentialCache.DefaultNetworkCredentials;
-            else if (string.IsNullOrEmpty(domain))
-                webProxy.Credentials = new NetworkCredential(username, password);
-            else
-                webProxy.Credentials = new NetworkCredential(username, password, domain);
-            return webProxy;
+            return WebUtilities.CreateProxy(url, port, username, password, domain);
         }
 
         /// <summary>
