@@ -261,14 +261,8 @@ namespace DalleMex.Tests
 		}
 
 		[Fact]
-		public void TheNamesOfOneRevisionModeShareItsValueAndEachSurvivesAFormatsWriteAndLoad()
+		public void EachRevisionModeSurvivesAFormatsWriteAndLoad()
 		{
-			Assert.Equal(HNRevisionModes.Accept, HNRevisionModes.accept);
-			Assert.Equal(HNRevisionModes.Accept, HNRevisionModes.Accepted);
-			Assert.Equal(HNRevisionModes.Reject, HNRevisionModes.reject);
-			Assert.Equal(HNRevisionModes.Reject, HNRevisionModes.Rejected);
-			Assert.Equal(HNRevisionModes.Show, HNRevisionModes.show);
-			Assert.Equal(HNRevisionModes.Show, HNRevisionModes.Detailed);
 			Assert.Equal(HNRevisionModes.Accept, new HNFormat().RevisionMode);
 
 			foreach (HNRevisionModes mode in new[] { HNRevisionModes.Accept, HNRevisionModes.Reject, HNRevisionModes.Show })

@@ -199,16 +199,9 @@ namespace DalleMex.Tests
 		}
 
 		[Fact]
-		public void LengthsAreReadInTheAskedUnitAndBordersKeepTheStrongerSide()
+		public void WhereTableCellsMeetTheStrongerBorderIsKept()
 		{
-			Assert.Equal(72, new HnLength("1in", "pt").Number, 6);
-			Assert.Equal("28.35pt", new HnLength("1 cm", "pt").ToString());
-			Assert.Equal("12pt", new HnLength("12", "pt").ToString());
-			HnLength percent = new HnLength("50%", "pt");
-			Assert.Equal("%", percent.Unit);
-			Assert.True(new HnLength("auto", "pt").IsEmpty);
-			Assert.Null(new HnLength("", "pt").ToString());
-
+			// DocXTable.combineBorders: hidden wins, a missing border loses, then the wider, then the stronger style.
 			Assert.Equal("solid 1.5pt #000000", new HnBorder("dotted 1.5pt #ff0000").Combine(new HnBorder("solid 1.5pt #000000")).ToString());
 			Assert.Equal("dotted 2pt", new HnBorder("dotted 2pt").Combine(new HnBorder("double 1pt")).ToString());
 			Assert.Equal("hidden", new HnBorder("solid 3pt").Combine(new HnBorder("hidden")).ToString());

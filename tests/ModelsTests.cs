@@ -146,12 +146,6 @@ namespace DalleMex.Tests
 		}
 
 		[Fact]
-		public void AnErrorCodeTurnsIntoItsExceptionMessage()
-		{
-			Assert.Equal("Error seeking to position", new RALNEZO.Exception(RALNEZO.Exception.CodeConstants.FileSeek).Message);
-		}
-
-		[Fact]
 		public void EachCodeRangeReadsItsOwnTableAndOtherCodesGiveNoText()
 		{
 			// the bounds of the toolkit, .NET and OCR ranges

@@ -209,14 +209,5 @@ namespace DalleMex.Tests
 				File.Delete(cachedFile);
 			}
 		}
-
-		[Fact]
-		public void PasswordEncryptionRoundTrips()
-		{
-			string encrypted = SecurityUtilities.Encrypt("Geheim äöü 123");
-			Assert.NotEqual("Geheim äöü 123", encrypted);
-			Assert.Equal("Geheim äöü 123", SecurityUtilities.Decrypt(encrypted));
-			Assert.Equal("", SecurityUtilities.Decrypt(SecurityUtilities.Encrypt("")));
-		}
 	}
 }

@@ -165,6 +165,7 @@ http {{ access_log off; client_body_temp_path {0}/tmp; fastcgi_temp_path {0}/tmp
 			XmlDocument view = site.Get(Admin + "QueueManagerService.asmx/GetQueueView?requestType=PendingCurrent&requestActionType=All&sortColumn=&currPage=1&pageSize=10");
 			Assert.Equal("1", view.DocumentElement.GetAttribute("TotalItemsInView"));
 			Assert.Null(view.SelectSingleNode("//TOTAL_COUNT"));
+			Assert.Equal("Title of DOCQ", view.SelectSingleNode("//PUB_TITLE").InnerText);
 			string key = view.SelectSingleNode("//KeyID").InnerText;
 			Assert.Equal("pending", site.Get(Admin + "MI_Main/StatusChecker.asmx/GetStatus?docID=DOCQ").DocumentElement.InnerText.ToLower());
 			Assert.Equal("", site.Get(Admin + "QueueManagerService.asmx/MarkQueueEntryAs?keys=" + Uri.EscapeDataString(key) + "&markEntryAs=Cancel").DocumentElement.InnerText);
@@ -191,7 +192,9 @@ http {{ access_log off; client_body_temp_path {0}/tmp; fastcgi_temp_path {0}/tmp
 			XmlDocument main = site.Get(Admin + "ContentIndexService.asmx/GetMasterIndexView?" + query + "MI_MAIN_VIEW");
 			Assert.Equal("3", main.DocumentElement.GetAttribute("TotalItemsInView"));
 			Assert.Equal("DOCC3", main.SelectSingleNode("//row/DOC_ID").InnerText);
-			Assert.Equal("Published", site.Get(Admin + "ContentIndexService.asmx/GetCurrentStatus?docID=DOCC1").SelectSingleNode("//STATUS_APP").InnerText);
+			XmlDocument status = site.Get(Admin + "ContentIndexService.asmx/GetCurrentStatus?docID=DOCC1");
+			Assert.Equal("Published", status.SelectSingleNode("//STATUS_APP").InnerText);
+			Assert.Equal("True", status.SelectSingleNode("//EFFECTIVE_APP").InnerText);
 			Assert.Equal("true", site.Get(Admin + "ContentIndexService.asmx/MarkDocumentAsDeleted?docID=DOCC2").DocumentElement.InnerText);
 			Assert.Equal("source of DOCC1", site.Text(Admin + "SourceDisplay.ashx?DOC_ID=DOCC1&BLOB=SOURCE&FILENAME=SOURCE_FILENAME"));
 		}
@@ -222,6 +225,7 @@ http {{ access_log off; client_body_temp_path {0}/tmp; fastcgi_temp_path {0}/tmp
 			Assert.NotNull(view.SelectSingleNode("/NewDataSet/MI_DTPROFILES[DOC_TYPE='default']"));
 			XmlDocument profile = site.Get(Admin + "DocumentTypeProfileService.asmx/GetProfile?profileName=default");
 			XmlElement row = (XmlElement)profile.SelectSingleNode("/HNMI_PROFILE/MI_DTPROFILES");
+			Assert.Equal("1", row.GetAttribute("EFFECTIVE_VERSION_MANAGEMENT"));
 			row.SetAttribute("DOC_TYPE", "manual");
 			Assert.Equal("<b>manual</b> - Inserted.<br>", site.Get(Admin + "DocumentTypeProfileService.asmx/InsertProfile?profile=" + Uri.EscapeDataString(profile.OuterXml)).DocumentElement.InnerText);
 			string url = site.Get(Admin + "DocumentTypeProfileService.asmx/ExportProfiles?profileNames=default,manual").DocumentElement.InnerText;

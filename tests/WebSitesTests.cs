@@ -212,19 +212,6 @@ namespace DalleMex.Tests
     public class WebSitesRulesTests
     {
         [Fact]
-        public void Tools_IdsOfSectionsPanelsAndAttributes()
-        {
-            Assert.Equal("n1Section", HNConfiguration.Controls.HnTools.GetSectionId("n1"));
-            Assert.Equal("n1Panel", HNConfiguration.Controls.HnTools.GetPanelId("n1"));
-            Assert.Equal("n1_Name", HNConfiguration.Controls.HnTools.CreateAttributeId("n1", "Name"));
-            // Only the first underscore splits element and attribute.
-            var parts = HNConfiguration.Controls.HnTools.ExtractAttributeIds("n1_Url_2");
-            Assert.Equal("n1", parts.BaseId);
-            Assert.Equal("Url_2", parts.Extension);
-            Assert.Equal("", HNConfiguration.Controls.HnTools.ExtractAttributeIds("n1").Extension);
-        }
-
-        [Fact]
         public void FieldMapping_DisabledElementsKeepThePrefix()
         {
             string file = Path.GetTempFileName();

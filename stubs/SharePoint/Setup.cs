@@ -300,7 +300,7 @@ namespace Microsoft.SharePoint.Administration
 
     public class SPIisSettings
     {
-        internal SPIisSettings(string serverComment, string path)
+        public SPIisSettings(string serverComment, string path)
         {
             ServerComment = serverComment;
             Path = new DirectoryInfo(path);
@@ -328,12 +328,6 @@ namespace Microsoft.SharePoint.Administration
 
         /// <summary>The IIS site of each zone; host: the default zone's is set by IisSettings[zone] = ...</summary>
         public Dictionary<SPUrlZone, SPIisSettings> IisSettings { get { return iisSettings; } }
-
-        /// <summary>host: the IIS site the web application answers in a zone.</summary>
-        public void SetIisSettings(SPUrlZone zone, string serverComment, string path)
-        {
-            iisSettings[zone] = new SPIisSettings(serverComment, path);
-        }
 
         public static SPWebApplication Lookup(Uri requestUri)
         {

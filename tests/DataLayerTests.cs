@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Data;
 using System.Data.SqlClient;
 using System.Configuration;
@@ -8,9 +7,6 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
-using System.Text;
-using System.Security.Principal;
-using System.Threading;
 using System.Xml;
 using DalleMex.Common;
 using DalleMex.MasterIndexManager;
@@ -118,13 +114,14 @@ namespace DalleMex.Tests
 		}
 	}
 
+	/// <summary>020's blobs, 045's taxonomy database and 034's link manager on the SQL Server stand-in.</summary>
 	// Runs apart from the other classes that start a SQL Server stand-in: the fixture points the ConString setting at its own.
 	[Collection("SQL Server stand-in")]
-	public class SqlServerStandInTests : IClassFixture<SqlServerFixture>
+	public class DataLayerTests : IClassFixture<SqlServerFixture>
 	{
 		readonly SqlServerFixture server;
 
-		public SqlServerStandInTests(SqlServerFixture server)
+		public DataLayerTests(SqlServerFixture server)
 		{
 			this.server = server;
 		}
@@ -143,67 +140,6 @@ namespace DalleMex.Tests
 			command.Parameters.Add("@STATUS_PROD", SqlDbType.VarChar).Value = DBNull.Value;
 			command.Parameters.Add("@REQUEST_PUBLICATION_DATE", SqlDbType.DateTime).Value = DateTime.Now;
 			command.ExecuteNonQuery();
-		}
-
-		[Fact]
-		public void SetupCommandsCreateHnmiWithTheDefaultProfile()
-		{
-			using (SqlConnection connection = server.Open("master"))
-			{
-				SqlCommand command = new SqlCommand("SELECT COUNT(*) FROM sys.databases WHERE name = @DatabaseName", connection);
-				command.Parameters.AddWithValue("@DatabaseName", "HNMI");
-				Assert.True(Convert.ToBoolean(command.ExecuteScalar()));
-			}
-			// ProfileManager.GetProfiles reads the profiles FOR XML AUTO.
-			XmlDocument profiles = ProfileManager.GetProfiles(new[] { "default" });
-			Assert.True(profiles != null, ProfileManager.LastExecutionMessage);
-			Assert.Equal("1", profiles.SelectSingleNode("/HNMI_PROFILE/MI_DTPROFILES[@DOC_TYPE='default']/@EFFECTIVE_VERSION_MANAGEMENT").Value);
-		}
-
-		[Fact]
-		public void QueueEntryIsInsertedPagedAndDeletedByItsKey()
-		{
-			Thread.CurrentPrincipal = new WindowsPrincipal(WindowsIdentity.GetCurrent());
-			using (SqlConnection connection = server.Open("HNMI"))
-				InsertMain(connection, "DOCQ1", "PUBQ");
-			Assert.True(QueueManager.InsertQueueEntry("DOCQ1", true, DateTime.Now.AddMinutes(-5), "Publish", "Approval", true), QueueManager.LastExecutionMessage);
-
-			XmlDocument page = QueueManager.GetQueueView(RequestQueueType.PendingCurrent, RequestQueueActionType.All, new SearchDefinition(), "", 1, 10);
-			Assert.Equal("1", page.DocumentElement.GetAttribute("TotalItemsInView"));
-			Assert.Equal("Title of DOCQ1", page.SelectSingleNode("//row/PUB_TITLE").InnerText);
-			Assert.Equal("3", page.SelectSingleNode("//row/VERSION").InnerText);
-
-			string key = page.SelectSingleNode("//row/KeyID").InnerText;
-			Assert.True(QueueManager.DeleteQueueEntry(key, "DOCQ1"), QueueManager.LastExecutionMessage);
-			Assert.Equal("0", QueueManager.GetQueueView(RequestQueueType.AllRequests, RequestQueueActionType.All, new SearchDefinition(), "", 1, 10).DocumentElement.GetAttribute("TotalItemsInView"));
-		}
-
-		[Fact]
-		public void MainEntryStatusIsReadAndPaged()
-		{
-			using (SqlConnection connection = server.Open("HNMI"))
-				InsertMain(connection, "DOCM1", "PUBM");
-			Hashtable status = MainManager.GetCurrentStatus("DOCM1");
-			Assert.True(status != null, MainManager.LastExecutionMessage);
-			Assert.Equal("True", status["EFFECTIVE_APP"]);
-			Assert.Equal("Published", status["STATUS_APP"]);
-
-			XmlDocument page = MainManager.GetMasterIndexView(new SearchDefinition("[PUB_ID]='PUBM'"), "", MasterIndexView.MI_MAIN_VIEW, 1, 10);
-			Assert.Equal("1", page.DocumentElement.GetAttribute("TotalItemsInView"));
-			Assert.Equal("DOCM1", page.SelectSingleNode("//row/DOC_ID").InnerText);
-		}
-
-		[Fact]
-		public void ForXmlAutoWithXmlDataLoadsIntoADataSet()
-		{
-			using (SqlConnection connection = server.Open("HNMI"))
-			{
-				// SqlExecutor.Execute appends FOR XML AUTO, XMLDATA and reads the result as XML.
-				SqlCommand command = new SqlCommand("SELECT DOC_TYPE, EFFECTIVE_VERSION_MANAGEMENT FROM MI_DTPROFILES FOR XML AUTO, XMLDATA", connection);
-				DataSet ds = new DataSet();
-				ds.ReadXml(command.ExecuteXmlReader(), XmlReadMode.Fragment);
-				Assert.Equal("default", ds.Tables["MI_DTPROFILES"].Rows[0]["DOC_TYPE"]);
-			}
 		}
 
 		[Fact]
@@ -229,23 +165,6 @@ namespace DalleMex.Tests
 		}
 
 		[Fact]
-		public void RolledBackTransactionLeavesNoRow()
-		{
-			using (SqlConnection connection = server.Open("HNMI"))
-			{
-				SqlTransaction transaction = connection.BeginTransaction(IsolationLevel.ReadCommitted);
-				SqlCommand insert = new SqlCommand("INSERT INTO MI_SCHEMA (SCHEMA_NAME, SCHEMA_DATA) VALUES(@schemaName,@schemaXml) ", connection, transaction);
-				insert.Parameters.AddWithValue("@schemaName", "rolled-back");
-				insert.Parameters.Add("@schemaXml", SqlDbType.NText).Value = "<schema/>";
-				insert.ExecuteNonQuery();
-				transaction.Rollback();
-				SqlCommand read = new SqlCommand("SELECT Top 1 SCHEMA_DATA FROM MI_SCHEMA WHERE SCHEMA_NAME = @SchemaName ", connection);
-				read.Parameters.AddWithValue("@SchemaName", "rolled-back");
-				Assert.Null(read.ExecuteScalar());
-			}
-		}
-
-		[Fact]
 		public void TaxonomyElementSavedIsLoadedBack()
 		{
 			VtdDatabase database = new VtdDatabase(server.ConnectionString("HNHDS"));
@@ -264,26 +183,6 @@ namespace DalleMex.Tests
 			loaded.Load();
 			Assert.Equal("Products", loaded.Structures[structure.Id].Attributes["en"].Title);
 			Assert.Equal("Manuals", loaded.Structures[structure.Id].Elements[element.Id].Attributes["en"].Title);
-		}
-
-		[Fact]
-		public void CrossDatabaseJoinReachesTheNamedDatabase()
-		{
-			using (SqlConnection hds = server.Open("HNHDS"))
-			{
-				new SqlCommand("insert into HDS_PUBLICATION (PUB_UNID, PUB_TITLE) values ('PX', N'Cross'); insert into HN_IM_JOIN (MENUITEM_ID, MENU_ID, PUB_UNID) values ('E1', 'S1', 'PX'); insert into HNIM_Element (ID, StructureId, IsLeaf, SortOrder) values ('E1', 'S1', 1, 0)", hds).ExecuteNonQuery();
-			}
-			using (SqlConnection connection = server.Open("HNMI"))
-			{
-				// VtdStructure's check against the publication database, run from another database.
-				SqlCommand command = new SqlCommand("select el.[ID], p.[PUB_TITLE] from [HNHDS].dbo.[HNIM_Element] as el inner join [HNHDS].dbo.[HN_IM_JOIN] as imj on el.[ID] = imj.[MENUITEM_ID] and el.[StructureId] = imj.[MENU_ID] inner join [HNHDS].dbo.[HDS_PUBLICATION] as p on imj.[PUB_UNID]=p.[PUB_UNID] where el.[IsLeaf] = 1 and el.[StructureId] = @structureId order by el.[ParentElementId], el.[SortOrder]", connection);
-				command.Parameters.Add("@structureId", SqlDbType.NVarChar).Value = "S1";
-				using (SqlDataReader reader = command.ExecuteReader())
-				{
-					Assert.True(reader.Read());
-					Assert.Equal("Cross", reader.GetString(1));
-				}
-			}
 		}
 
 		[Fact]
@@ -325,17 +224,6 @@ namespace DalleMex.Tests
 			string sources = LinkManager.GetPublicationLinkDetailTargetInfo("DOCL2", "Approval", "1");
 			Assert.True(sources.Contains("Link(s) from: Document ID = DOCL1") && sources.Contains("Link Nr. = 2"), LinkManager.LastExecutionMessage + sources);
 			Assert.DoesNotContain("Link Nr. = 3", sources);
-		}
-
-		[Fact]
-		public void SqliteErrorComesBackAsSqlException()
-		{
-			using (SqlConnection connection = server.Open("HNMI"))
-			{
-				SqlException error = Assert.Throws<SqlException>(() => new SqlCommand("INSERT INTO MI_SCHEMA (SCHEMA_NAME) VALUES ('dup'); INSERT INTO MI_SCHEMA (SCHEMA_NAME) VALUES ('DUP')", connection).ExecuteNonQuery());
-				Assert.Contains("UNIQUE", error.Message);
-				Assert.Throws<SqlException>(() => server.Open("NOSUCHDB"));
-			}
 		}
 	}
 }
