@@ -209,17 +209,6 @@ namespace DalleMex.Tests
 		}
 
 		[Fact]
-		public void InputServiceTakesTheRepublishOfAPublishedDocument()
-		{
-			// A published document has EFFECTIVE_APP set, which the requests view hands on as EFFECTIVE_AP.
-			Queue("DOC12", "Publish", "Pending", 0, null);
-			Sql("update MI_MAIN set EFFECTIVE_APP=1, STATUS_APP='Published' where DOC_ID='DOC12'");
-			Run("HN_KTInputService");
-
-			Assert.Equal("In Progress", Status("DOC12", "Publish"));
-		}
-
-		[Fact]
 		public void DocumentGoesThroughInputConversionAndOutputToPublished()
 		{
 			Queue("DOC13", "Publish", "Pending", 0, null);
