@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.Data.SqlClient;
 using System.IO;
 using System.Threading;
 using System.Xml;
@@ -8,6 +9,7 @@ using DalleMex.Common;
 using DalleMex.Common.Configuration.Conversions;
 using DalleMex.Common.Transformation;
 using DalleMex.Conversion;
+using DalleMex.Taxonomy.Data;
 using DalleMex.Transformation;
 using Xunit;
 
@@ -15,17 +17,20 @@ namespace DalleMex.Tests
 {
 	/// <summary>
 	/// The SharePoint publishers (036, 038) as the KT output stage loads them from the services' shipped
-	/// configuration, and 023's upload task, against the SharePoint stand-in that run-sites serves.
+	/// configuration, and 023's upload task, against the SharePoint stand-in that run-sites serves
+	/// (the taxonomy of the SharepointWS publisher in HNHDS on the SQL Server stand-in).
 	/// </summary>
-	public class PublisherTests : IClassFixture<SitesFixture>, IDisposable
+	public class PublisherTests : IClassFixture<SitesFixture>, IClassFixture<SqlServerFixture>, IDisposable
 	{
 		readonly SitesFixture sites;
+		readonly SqlServerFixture sql;
 		readonly string dir = Path.Combine(Path.GetTempPath(), "pub-" + Guid.NewGuid().ToString("N"));
 		readonly string site;
 
-		public PublisherTests(SitesFixture sites)
+		public PublisherTests(SitesFixture sites, SqlServerFixture sql)
 		{
 			this.sites = sites;
+			this.sql = sql;
 			site = Path.Combine(sites.Data, "SharePoint");
 			Directory.CreateDirectory(dir);
 		}
@@ -192,6 +197,58 @@ namespace DalleMex.Tests
 			Assert.False(Directory.Exists(Path.Combine(site, "Publications", "PUB2")));
 			Assert.Null(Item("Publications", "PUB2"));
 			Assert.Null(Item("Publications", "PUB2/" + Unid(1) + "/topic.aspx"));
+		}
+
+		// The request of Request, linked to the taxonomy's menu levels (the DMS's menu data, "structure:level;...").
+		string Linked(string pubId, string menuData)
+		{
+			string folder = Request(pubId, new[] { 1 });
+			HNRequest request = HNRequest.Deserialize(folder);
+			request.Document.VtmData = menuData;
+			request.Serialize(folder);
+			return folder;
+		}
+
+		// The publication links under a menu level of the library's taxonomyDB.xml: pub_id, pubUrl and title.
+		List<string> Links(string level)
+		{
+			XmlDocument taxonomy = new XmlDocument();
+			taxonomy.Load(Path.Combine(site, "Publications", "taxonomyDB.xml"));
+			List<string> links = new List<string>();
+			foreach (XmlElement link in taxonomy.SelectNodes("//Element[@id='" + level + "']/Publications/Publication"))
+				links.Add(link.GetAttribute("pub_id") + " " + link.GetAttribute("pubUrl") + " " + link.InnerText);
+			return links;
+		}
+
+		[Fact]
+		public void TaxonomyLinksFollowThePublicationsMenuDataOnPublishAndDelete()
+		{
+			// a structure with two menu levels in HNHDS
+			VtdDatabase vtd = new VtdDatabase(sql.ConnectionString("HNHDS"));
+			vtd.Load();
+			VtdStructure structure = new VtdStructure("en");
+			structure.Id = "S7";
+			vtd.Structures.Add(structure);
+			VtdElement pumps = new VtdElement("en"), valves = new VtdElement("en");
+			pumps.Id = "E7";
+			valves.Id = "E8";
+			structure.Elements.Add(pumps);
+			structure.Elements.Add(valves);
+			vtd.Save();
+			// VtdEnabled turned on as the README tells, against this stand-in's HNHDS
+			Func<string, string> vtdOn = c => c.Replace("VtdEnabled=\"false\"", "VtdEnabled=\"true\"").Replace("127.0.0.1,14330", "127.0.0.1," + sql.Port);
+
+			string pub7 = Linked("PUB7", "S7:E7");
+			Run(pub7, "SharepointWS", false, vtdOn);
+			Run(Linked("PUB8", "S7:E7;S7:E8;"), "SharepointWS", false, vtdOn);
+			string url = "/SharePoint/Publications/{0}/" + Unid(1) + "/topic.aspx";
+			Assert.Equal(new[] { "PUB7 " + string.Format(url, "PUB7") + " Manual PUB7", "PUB8 " + string.Format(url, "PUB8") + " Manual PUB8" }, Links("E7"));
+			Assert.Equal(new[] { "PUB8 " + string.Format(url, "PUB8") + " Manual PUB8" }, Links("E8"));
+
+			// deleting PUB7 drops its link and keeps PUB8's
+			Run(pub7, "SharepointWS", true, vtdOn);
+			Assert.Equal(new[] { "PUB8 " + string.Format(url, "PUB8") + " Manual PUB8" }, Links("E7"));
+			Assert.Equal(new[] { "PUB8 " + string.Format(url, "PUB8") + " Manual PUB8" }, Links("E8"));
 		}
 
 		const string ListFields = "<hn:metadata name='_hnlistfields' seqnum='1' type='Text'>&lt;Fields&gt;" +

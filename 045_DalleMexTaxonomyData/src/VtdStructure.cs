@@ -318,8 +318,8 @@ namespace DalleMex.Taxonomy.Data
 
 			command.CommandText = buf.ToString();
 			command.Parameters.Clear();
-			// The id is sent as a uniqueidentifier, so an id made by the Id getter, which is short
-			// hex rather than a GUID, will not convert here. This reads the field, not the getter.
+			// The id is sent as text, as the ID column holds it, so the short hex id made by the Id
+			// getter is stored as it is. This reads the field, not the getter.
 			command.Parameters.Add("@id", SqlDbType.VarChar).Value = this.id;
 			command.Parameters.Add("@isFlat", SqlDbType.Bit).Value = this.isFlat;
 			command.ExecuteNonQuery();
