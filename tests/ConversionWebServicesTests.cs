@@ -102,32 +102,51 @@ namespace DalleMex.Tests
 			}
 		}
 
-		[Fact]
-		public void SoapRequestIsConvertedAndFetchedAsZip()
+		/// <summary>A PDF request as the service's clients write it: a serialized HNRequest with its file in Document/SourceFile.</summary>
+		string PdfRequest(string token, string name)
 		{
-			string source = Convert.ToBase64String(File.ReadAllBytes(Pdf("k.pdf", 1)));
-			string token = "_soap_" + Guid.NewGuid().ToString("n");
-			// The request as the service's clients write it: a serialized HNRequest with its file in Document/SourceFile.
 			HNRequest request = new HNRequest(token);
 			request.RequestType = "Pdf";
-			request.FilePath = Path.Combine(site.Host.Data, "k.pdf");
+			request.FilePath = Path.Combine(site.Host.Data, name);
 			request.Formats.Add(new HNFormat("pdf", "pdf", ""));
 			request.Serialize(site.Host.Data);
 			XmlDocument xml = new XmlDocument();
 			xml.Load(Path.Combine(site.Host.Data, HNRequest.SerializedRequestFileName));
-			xml.DocumentElement.SelectSingleNode("Document").AppendChild(xml.CreateElement("SourceFile")).InnerText = source;
+			xml.DocumentElement.SelectSingleNode("Document").AppendChild(xml.CreateElement("SourceFile")).InnerText = Convert.ToBase64String(File.ReadAllBytes(Pdf(name, 1)));
+			return xml.DocumentElement.OuterXml;
+		}
+
+		/// <summary>Posts ConvertSoap and fetches the completed conversion's zip.</summary>
+		ZipArchive ConvertSoap(string xml, string token)
+		{
 			string soap = "<?xml version='1.0' encoding='utf-8'?><soap:Envelope xmlns:soap='http://schemas.xmlsoap.org/soap/envelope/'><soap:Body><ConvertSoap xmlns='http://www.lorriria.com/'><xml>"
-				+ xml.DocumentElement.OuterXml.Replace("<Request ", "<Request xmlns=\"\" ") + "</xml><priority>3</priority></ConvertSoap></soap:Body></soap:Envelope>";
+				+ xml + "</xml><priority>3</priority></ConvertSoap></soap:Body></soap:Envelope>";
 			StringContent content = new StringContent(soap, Encoding.UTF8, "text/xml");
 			content.Headers.Add("SOAPAction", "\"http://www.lorriria.com/ConvertSoap\"");
 			string posted = site.Host.Post(Site + "HNKTConversionWebService.asmx", content);
 			Assert.True(posted.Contains("Bill=\"accepted\""), posted);
 			Assert.Equal("completed", site.Track("HNKTConversionWebService", token).DocumentElement.GetAttribute("Status"));
 			byte[] zip = Convert.FromBase64String(site.Host.Get(Site + "HNKTConversionWebService.asmx/GetConversion?requestId=" + token).DocumentElement.InnerText);
-			using (ZipArchive archive = new ZipArchive(new MemoryStream(zip)))
+			return new ZipArchive(new MemoryStream(zip));
+		}
+
+		[Fact]
+		public void SoapRequestIsConvertedAndFetchedAsZip()
+		{
+			string token = "_soap_" + Guid.NewGuid().ToString("n");
+			using (ZipArchive archive = ConvertSoap(PdfRequest(token, "k.pdf").Replace("<Request ", "<Request xmlns=\"\" "), token))
 				Assert.NotNull(archive.GetEntry("k.pdftk.pdf"));
 			Assert.Equal("true", site.Host.Get(Site + "HNKTConversionWebService.asmx/RemoveConversion?requestId=" + token).DocumentElement.InnerText);
 			Assert.False(Directory.Exists(Path.Combine(site.Service.QueueFolder, token)));
+		}
+
+		// A batch completes once its sub-requests have, and comes back with their conversions
+		[Fact]
+		public void BatchOfRequestsCompletesWithItsSubRequests()
+		{
+			string token = "_batch_" + Guid.NewGuid().ToString("n"), sub = "_sub_" + Guid.NewGuid().ToString("n");
+			using (ZipArchive archive = ConvertSoap("<Requests xmlns=\"\" Token=\"" + token + "\">" + PdfRequest(sub, "m.pdf") + "</Requests>", token))
+				Assert.NotNull(archive.GetEntry(sub + "/m.pdftk.pdf"));
 		}
 	}
 }
