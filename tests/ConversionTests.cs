@@ -125,6 +125,10 @@ public class ConversionTests : IClassFixture<ConversionServiceFixture>
         Assert.Equal("completed", status);
         Assert.Equal(3, PageCount(output));
         Assert.True(new FileInfo(output).Length > new FileInfo(a).Length + new FileInfo(b).Length);
+        // each input's status, as Track shows it
+        XmlDocument files = new XmlDocument();
+        files.LoadXml(service.Queue.GetRequestStatus(Path.GetFileName(Path.GetDirectoryName(output))).InnerXml);
+        Assert.Equal(new[] { "completed", "completed" }, files.SelectNodes("/Files/File/@status").Cast<XmlNode>().Select(n => n.Value));
     }
 
     [Fact]

@@ -29,10 +29,20 @@ namespace DalleMex.Conversion.Pdf {
             String outputFilePath = properties["outputFile"];
 
             if (String.IsNullOrEmpty(inputFiles)) { throw new Exception("No input files specified"); }
+            HNCompoundPdfQueueInfo compoundQueueInfo = (HNCompoundPdfQueueInfo)queueInfo;
             SortedList pdfFiles = new SortedList();
             foreach (String inputFile in inputFiles.Split('|')) {
-                if (!File.Exists(inputFile)) { throw new Exception(String.Format("File '{0}' does not exist", inputFile)); }
-                pdfFiles.Add(pdfFiles.Count, Path.GetExtension(inputFile).ToLower() == ".pdf" ? inputFile : convertToPdf(inputFile, properties));
+                // each file's status in the queue, by its 1-based index
+                int index = pdfFiles.Count + 1;
+                compoundQueueInfo.OnFileStart(index);
+                try {
+                    if (!File.Exists(inputFile)) { throw new Exception(String.Format("File '{0}' does not exist", inputFile)); }
+                    pdfFiles.Add(pdfFiles.Count, Path.GetExtension(inputFile).ToLower() == ".pdf" ? inputFile : convertToPdf(inputFile, properties));
+                } catch (Exception ex) {
+                    compoundQueueInfo.OnFileEnd(index, "failed", ex.Message);
+                    throw;
+                }
+                compoundQueueInfo.OnFileEnd(index, "completed", "");
             }
             String outputFolderPath = Path.GetDirectoryName(outputFilePath);
             if (!Directory.Exists(outputFolderPath)) { Directory.CreateDirectory(outputFolderPath); }
