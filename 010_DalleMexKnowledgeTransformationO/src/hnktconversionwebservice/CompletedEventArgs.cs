@@ -1,6 +1,25 @@
-// The completed-event delegate and event-argument classes that the conversion web service client
-// (HNKTConversionWebService.cs) and its Delegates.cs name, in the form the client's generator writes them.
+// The SOAP header members, completed-event delegate and event-argument classes that the conversion web service
+// client (HNKTConversionWebService.cs) and its Delegates.cs name, in the form the client's generator writes them.
 namespace DalleMex.KnowledgeTransformation.OutputService.hnktconversionwebservice {
+    public partial class HNKTConversionWebService {
+        
+        /// <remarks/>
+        public hnSessionInfo hnSessionInfoValue;
+        
+        /// <remarks/>
+        public hnRequestInfo hnRequestInfoValue;
+    }
+    
+    /// <remarks/>
+    [System.Xml.Serialization.XmlRootAttribute(Namespace="http://www.lorriria.com/", IsNullable=false)]
+    public partial class hnSessionInfo : System.Web.Services.Protocols.SoapHeader {
+    }
+    
+    /// <remarks/>
+    [System.Xml.Serialization.XmlRootAttribute(Namespace="http://www.lorriria.com/", IsNullable=false)]
+    public partial class hnRequestInfo : System.Web.Services.Protocols.SoapHeader {
+    }
+    
     /// <remarks/>
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
     public delegate void TransformCompletedEventHandler(object sender, TransformCompletedEventArgs e);

@@ -79,6 +79,8 @@ namespace DalleMex.KnowledgeTransformation.OutputService.hnktconversionwebservic
         public event PingCompletedEventHandler PingCompleted;
         
         /// <remarks/>
+        [System.Web.Services.Protocols.SoapHeaderAttribute("hnSessionInfoValue", Direction=System.Web.Services.Protocols.SoapHeaderDirection.Out)]
+        [System.Web.Services.Protocols.SoapHeaderAttribute("hnRequestInfoValue")]
         [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.lorriria.com/Transform", RequestNamespace="http://www.lorriria.com/", ResponseNamespace="http://www.lorriria.com/", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
         public System.Xml.XmlElement Transform(System.Xml.XmlElement inputzip) {
             object[] results = this.Invoke("Transform", new object[] {
@@ -99,6 +101,8 @@ namespace DalleMex.KnowledgeTransformation.OutputService.hnktconversionwebservic
         }
         
         /// <remarks/>
+        [System.Web.Services.Protocols.SoapHeaderAttribute("hnSessionInfoValue", Direction=System.Web.Services.Protocols.SoapHeaderDirection.Out)]
+        [System.Web.Services.Protocols.SoapHeaderAttribute("hnRequestInfoValue")]
         [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.lorriria.com/Track", RequestNamespace="http://www.lorriria.com/", ResponseNamespace="http://www.lorriria.com/", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
         public System.Xml.XmlElement Track(string requestId) {
             object[] results = this.Invoke("Track", new object[] {
@@ -119,6 +123,8 @@ namespace DalleMex.KnowledgeTransformation.OutputService.hnktconversionwebservic
         }
         
         /// <remarks/>
+        [System.Web.Services.Protocols.SoapHeaderAttribute("hnSessionInfoValue", Direction=System.Web.Services.Protocols.SoapHeaderDirection.Out)]
+        [System.Web.Services.Protocols.SoapHeaderAttribute("hnRequestInfoValue")]
         [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.lorriria.com/GetConversion", RequestNamespace="http://www.lorriria.com/", ResponseNamespace="http://www.lorriria.com/", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
         public byte[] GetConversion(string requestId) {
             object[] results = this.Invoke("GetConversion", new object[] {
@@ -139,6 +145,8 @@ namespace DalleMex.KnowledgeTransformation.OutputService.hnktconversionwebservic
         }
         
         /// <remarks/>
+        [System.Web.Services.Protocols.SoapHeaderAttribute("hnSessionInfoValue", Direction=System.Web.Services.Protocols.SoapHeaderDirection.Out)]
+        [System.Web.Services.Protocols.SoapHeaderAttribute("hnRequestInfoValue")]
         [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.lorriria.com/SupportedFormats", RequestNamespace="http://www.lorriria.com/", ResponseNamespace="http://www.lorriria.com/", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
         public System.Xml.XmlElement SupportedFormats() {
             object[] results = this.Invoke("SupportedFormats", new object[0]);
@@ -157,6 +165,8 @@ namespace DalleMex.KnowledgeTransformation.OutputService.hnktconversionwebservic
         }
         
         /// <remarks/>
+        [System.Web.Services.Protocols.SoapHeaderAttribute("hnSessionInfoValue", Direction=System.Web.Services.Protocols.SoapHeaderDirection.Out)]
+        [System.Web.Services.Protocols.SoapHeaderAttribute("hnRequestInfoValue")]
         [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.lorriria.com/Ping", RequestNamespace="http://www.lorriria.com/", ResponseNamespace="http://www.lorriria.com/", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
         public void Ping() {
             this.Invoke("Ping", new object[0]);
