@@ -10,7 +10,8 @@ using Xunit;
 
 namespace DalleMex.Tests
 {
-	/// <summary>The KT conversion service on a queue folder of its own, and the conversion web services site queuing into it.</summary>
+	/// <summary>The KT conversion service on a queue folder of its own, the conversion web services site queuing into it and
+	/// the SharePoint stand-in.</summary>
 	public sealed class ConversionSiteFixture : IDisposable
 	{
 		public readonly ConversionServiceFixture Service = new ConversionServiceFixture();
@@ -18,7 +19,7 @@ namespace DalleMex.Tests
 
 		public ConversionSiteFixture()
 		{
-			Host = new SiteHost(new[] { "002_ASP/HNConversionWebServices" }, (config, url) => config
+			Host = new SiteHost(new[] { "002_ASP/HNConversionWebServices", "stubs/SharePointWebServices/SharePoint" }, (config, url) => config
 				.Replace("value=\"/tmp/dallemex/kt/queue\"", "value=\"" + Service.QueueFolder + "\"")
 				.Replace("http://127.0.0.1:8080/", url));
 		}

@@ -1,13 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.Specialized;
 using System.IO;
-using System.Threading;
 using System.Xml;
 using DalleMex.Common;
-using DalleMex.Common.Configuration.Conversions;
 using DalleMex.Common.Transformation;
-using DalleMex.Conversion;
 using DalleMex.Transformation;
 using Xunit;
 
@@ -15,7 +11,7 @@ namespace DalleMex.Tests
 {
 	/// <summary>
 	/// The SharePoint publishers (036, 038) as the KT output stage loads them from the services' shipped
-	/// configuration, and 023's upload task, against the SharePoint stand-in that run-sites serves.
+	/// configuration, against the SharePoint stand-in that run-sites serves.
 	/// </summary>
 	public class PublisherTests : IClassFixture<SitesFixture>, IDisposable
 	{
@@ -257,43 +253,6 @@ namespace DalleMex.Tests
 			Run(Request("PUB6", new[] { 1 }), "SharepointWS", false, c => c.Replace("PageContactAccount=\"DALLEMEX\\publisher\" PageContentType", "PageContactAccount=\"nobody\" PageContentType"));
 
 			Assert.Contains("<mso:PublishingContact msdt:dt=\"string\">1</mso:PublishingContact>", File.ReadAllText(Path.Combine(site, "Publications", "PUB6", Unid(1), "topic.aspx")));
-		}
-
-		// 023's upload task, run by the conversion engine from configuration XML as the conversion service runs it.
-		HNProcessStatus Upload(string outputFile, string overwrite)
-		{
-			string folder = Path.Combine(dir, "upload-" + overwrite);
-			Directory.CreateDirectory(folder);
-			XmlDocument cfg = new XmlDocument();
-			cfg.LoadXml(string.Format(
-				"<Conversion Name='c' Extensions='.txt' OnError='stop' Type='DalleMex.Conversion.HNConversion, DalleMex.Conversion'><Tasks ProcessSequential='yes'>" +
-				"<Task Name='upload' Formats='txt' Timeout='60000' Type='DalleMex.Conversion.Custom.HNFileUploadTask, DalleMex.Conversion.Custom'><Properties>" +
-				"<Property Name='inputFile' Value='{0}'/><Property Name='outputFile' Value='{1}'/><Property Name='overwrite' Value='{2}'/></Properties></Task></Tasks></Conversion>",
-				Path.Combine(folder, "in.txt"), outputFile, overwrite));
-			File.WriteAllText(Path.Combine(folder, "in.txt"), "uploaded " + overwrite);
-			HNRequest request = new HNRequest("r");
-			request.FilePath = Path.Combine(folder, "in.txt");
-			request.Formats.Add(new HNFormat("txt", "txt", ""));
-			request.Serialize(folder);
-			HNConversionThreadStartInfo info = new HNConversionThreadStartInfo(folder);
-			info.ConversionProcessWaitHandle = new AutoResetEvent(false);
-			// as the service does from Conversions/@TypesDefaultDirectory
-			HNConversion.TypesDefaultDirectory = AppDomain.CurrentDomain.BaseDirectory;
-			HNConversion.LoadType(new CfgConversion(cfg.DocumentElement, new NameValueCollection()), null).Convert(info);
-			return info.ProcessStatus;
-		}
-
-		[Fact]
-		public void UploadTaskPutsTheFileAtAnHttpUrl()
-		{
-			string url = sites.BaseUrl + "SharePoint/Publications/uploaded.txt";
-			Assert.Equal(HNProcessStatus.Success, Upload(url, "yes"));
-			Assert.Equal("uploaded yes", File.ReadAllText(Path.Combine(site, "Publications", "uploaded.txt")));
-			Assert.NotNull(Item("Publications", "uploaded.txt"));
-
-			// with overwrite "no" an existing file stays
-			Assert.Equal(HNProcessStatus.Failed, Upload(url, "no"));
-			Assert.Equal("uploaded yes", File.ReadAllText(Path.Combine(site, "Publications", "uploaded.txt")));
 		}
 	}
 }

@@ -74,7 +74,7 @@ namespace SharePointStandIn
 			return item;
 		}
 
-		static void SetField(XmlElement item, string name, string value)
+		internal static void SetField(XmlElement item, string name, string value)
 		{
 			XmlElement field = null;
 			foreach (XmlElement f in item.ChildNodes)

@@ -1,10 +1,10 @@
 // Stand-in for SharePoint's web services and document URLs (SharePoint can't be had here): the calls that the
 // SharePoint publishers' client (DalleMex.Publisher.SharePoint.Utilities) and the conversion engine's
-// HNCopyFileTask make. Lists.asmx (GetList, GetListItems, GetListContentTypes, UpdateListItems, UpdateList),
-// Webs.asmx (GetWebCollection), the FrontPage RPC "put document" of author.dll, and HTTP GET, HEAD and PUT of
-// documents. The site is kept in a folder on disk (the DataFolder app setting): webs and folders are
-// directories, documents are files, and each library's directory holds _list.xml with its fields, content types
-// and items (ID, path, field values). No authentication is asked for.
+// copy tasks make. Lists.asmx (GetList, GetListItems, GetListContentTypes, UpdateListItems, UpdateList),
+// Webs.asmx (GetWebCollection), Copy.asmx (CopyIntoItems), the FrontPage RPC "put document" of author.dll, and
+// HTTP GET, HEAD and PUT of documents. The site is kept in a folder on disk (the DataFolder app setting): webs and
+// folders are directories, documents are files, and each library's directory holds _list.xml with its fields,
+// content types and items (ID, path, field values). No authentication is asked for.
 using System;
 using System.Collections.Generic;
 using System.Configuration;
@@ -108,7 +108,7 @@ namespace SharePointStandIn
 			XmlDocument request = new XmlDocument();
 			request.Load(context.Request.InputStream);
 			XmlElement method = (XmlElement)request.SelectSingleNode("//*[local-name()='Body']/*");
-			string result;
+			string result, results = "";
 			try
 			{
 				if (!Directory.Exists(web) || Library.Find(root, appPath, web) != null) throw new Exception("There is no web at this address.");
@@ -119,6 +119,11 @@ namespace SharePointStandIn
 						if (Library.Find(root, appPath, dir) == null)
 							result += string.Format("<Web Title=\"{0}\" Url=\"{1}\" />", Escape(Path.GetFileName(dir)), Escape(context.Request.Url.GetLeftPart(UriPartial.Authority) + appPath + "/" + new Uri(root + "/").MakeRelativeUri(new Uri(dir))));
 					result += "</Webs>";
+				}
+				else if (method.LocalName == "CopyIntoItems")
+				{
+					result = "0";
+					results = "<Results>" + CopyIntoItems(method, root, appPath) + "</Results>";
 				}
 				else
 				{
@@ -134,7 +139,34 @@ namespace SharePointStandIn
 				Envelope(context, "<soap:Fault><faultcode>soap:Server</faultcode><faultstring>" + Escape(exc.Message) + "</faultstring></soap:Fault>");
 			}
 			if (result != null)
-				Envelope(context, string.Format("<{0}Response xmlns=\"{1}\"><{0}Result>{2}</{0}Result></{0}Response>", method.LocalName, Ns, result));
+				Envelope(context, string.Format("<{0}Response xmlns=\"{1}\"><{0}Result>{2}</{0}Result>{3}</{0}Response>", method.LocalName, Ns, result, results));
+		}
+
+		// Copy.asmx CopyIntoItems: the document (Stream) stored at each destination URL that lies in a folder of a
+		// library of this site, with the given fields and _CopySource; one CopyResult per destination.
+		static string CopyIntoItems(XmlElement method, string root, string appPath)
+		{
+			byte[] content = Convert.FromBase64String(Param(method, "Stream"));
+			StringBuilder results = new StringBuilder();
+			foreach (XmlNode destination in method.SelectNodes("*[local-name()='DestinationUrls']/*"))
+			{
+				string path = Uri.UnescapeDataString(new Uri(destination.InnerText).AbsolutePath);
+				string file = path.StartsWith(appPath + "/") ? Path.Combine(root, path.Substring(appPath.Length + 1)) : null;
+				Library library = file == null ? null : Library.Find(root, appPath, Path.GetDirectoryName(file));
+				if (library == null || !Directory.Exists(Path.GetDirectoryName(file)))
+				{
+					results.AppendFormat("<CopyResult ErrorCode=\"DestinationInvalid\" ErrorMessage=\"The destination is not a folder of a document library.\" DestinationUrl=\"{0}\" />", Escape(destination.InnerText));
+					continue;
+				}
+				File.WriteAllBytes(file, content);
+				XmlElement item = library.AddItem(library.Relative(file), false);
+				Library.SetField(item, "_CopySource", Param(method, "SourceUrl"));
+				foreach (XmlElement field in method.SelectNodes("*[local-name()='Fields']/*"))
+					Library.SetField(item, field.GetAttribute("InternalName"), field.GetAttribute("Value"));
+				library.Save();
+				results.AppendFormat("<CopyResult ErrorCode=\"Success\" DestinationUrl=\"{0}\" />", Escape(destination.InnerText));
+			}
+			return results.ToString();
 		}
 
 		static void Envelope(HttpContext context, string body)

@@ -12,10 +12,12 @@ using DalleMex.Conversion.transformservice;
 namespace DalleMex.Conversion
 {
 	/// <summary>
-	/// Hands the request and its file to another KT conversion web service (webServiceUrl, else the
-	/// configured default), polls it every sleepTimeout ms (default 5000) until it has finished
-	/// and writes the returned conversion to outputFile (default "{token}.zip" in the request
-	/// folder).
+	/// Hands the request and its file to a KT conversion web service (webServiceUrl, else the
+	/// configured default) as a request of its own there: a new token, the type requestType (else
+	/// the request's) and the priority requestPriority (high, low, else medium), so that a service
+	/// fed by that web service neither takes this request's folder nor hands it on again. Polls it
+	/// every sleepTimeout ms (default 5000) until it has finished and writes the returned
+	/// conversion to outputFile (default "{token}.zip" in the request folder).
 	/// </summary>
 	public class HNCopyRequestWebServiceTask : HNTask
 	{
@@ -37,7 +39,18 @@ namespace DalleMex.Conversion
 				if (!string.IsNullOrEmpty(properties["webServiceUrl"])) service.Url = properties["webServiceUrl"];
 				service.Credentials = HNCopyFileWebServiceTask.CreateCredentials(properties);
 
-				XmlNode result = service.ConvertBinary(File.ReadAllBytes(request.FilePath), request.SerializeToXml(), (int)request.Priority);
+				XmlDocument requestXml = request.SerializeToXml();
+				requestXml.DocumentElement.SetAttribute("Token", Guid.NewGuid().ToString("n"));
+				if (!string.IsNullOrEmpty(properties["requestType"])) requestXml.DocumentElement.SetAttribute("RequestType", properties["requestType"]);
+				HNRequestPriority priority;
+				switch ((properties["requestPriority"] ?? "").ToLower())
+				{
+					case "high": priority = HNRequestPriority.High; break;
+					case "low": priority = HNRequestPriority.Low; break;
+					default: priority = HNRequestPriority.Medium; break;
+				}
+
+				XmlNode result = service.ConvertBinary(File.ReadAllBytes(request.FilePath), requestXml, priority);
 				if (result is XmlDocument) result = ((XmlDocument)result).DocumentElement;
 				if (result.Attributes["Bill"].Value != "accepted")
 				{
