@@ -91,10 +91,6 @@ namespace DalleMex.WSS.WCMS {
                     tmpListUrl = thisSite.Url;
                 }
                 try {
-                    StreamWriter sw = new StreamWriter(@"c:\test.txt");
-                    sw.WriteLine("asaddf");
-                    sw.WriteLine(tmpListUrl);
-                    sw.Close();
                     SPWeb rootWeb = GetSPWeb(tmpListUrl);
                     try {
                         SPFile thisFile = rootWeb.GetFile(thisSite.Url + "/" + listName + "/" + pubId + "/" + topicId + "/topic.aspx");
@@ -120,10 +116,6 @@ namespace DalleMex.WSS.WCMS {
                 }
                 catch (Exception ex) {
                     this.Context.Response.Write("exception in the content webpart : " + ex.Message);
-                    StreamWriter sw = new StreamWriter(@"c:\testex.txt");
-                    sw.WriteLine("asaddf");
-                    sw.WriteLine(ex.Message);
-                    sw.Close();
                 }
             }
 

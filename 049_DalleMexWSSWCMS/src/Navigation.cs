@@ -24,7 +24,7 @@ namespace DalleMex.WSS.WCMS {
       
         protected override void OnPreRender(EventArgs e) {
             
-
+            LoadCtrlHtml();
             BindData();
         }
 

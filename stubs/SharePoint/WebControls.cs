@@ -17,7 +17,8 @@ namespace Microsoft.SharePoint.WebControls
 
     /// <summary>
     /// A control showing or editing one field of the item of the form page's SPContext. In Edit mode the item's
-    /// value is given to Value when the page first loads; UpdateFieldValueInItem writes Value back.
+    /// value is given to Value when the page first loads; UpdateFieldValueInItem writes Value back. In Display mode
+    /// it writes the item's value, as text.
     /// </summary>
     public class BaseFieldControl : SPControl
     {
@@ -40,6 +41,14 @@ namespace Microsoft.SharePoint.WebControls
             base.OnLoad(e);
             EnsureChildControls();
             if (ControlMode == SPControlMode.Edit && !Page.IsPostBack) Value = ListItemFieldValue;
+        }
+
+        protected override void Render(HtmlTextWriter writer)
+        {
+            if (ControlMode == SPControlMode.Display)
+                writer.Write(HttpUtility.HtmlEncode(Convert.ToString(ListItemFieldValue)));
+            else
+                base.Render(writer);
         }
 
         /// <summary>host: saves the edited value into the item.</summary>
