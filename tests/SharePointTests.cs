@@ -4,6 +4,7 @@ using System.Data.SqlClient;
 using System.IO;
 using System.Text;
 using System.Web;
+using System.Web.Hosting;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Xml;
@@ -391,8 +392,126 @@ namespace DalleMex.Tests
 			Assert.DoesNotContain("hnBreadCrumb", html);
 		}
 
+		/// <summary>A publication p1 in the library Pubs with the topic t1 (type topic) and its child t2 (a PDF).</summary>
+		static SPWeb Publication()
+		{
+			SPWeb web = NewSite();
+			SPList pubs = AddList(web, "Pubs", SPListTemplateType.DocumentLibrary, false);
+			foreach (string name in new[] { "PublicationFolderTitle", "PUB_ID", "DOC_UNID", "PARENT_DOC_UNID", "DOC_LEVEL", "DOC_HEADING", "PUB_TITLE", "PUB_CATEGORY",
+				"PUB_AUTHOR", "Comments", "LAST_MOD_BY", "DISPLAY_VERSION", "TOPIC_TYPE", "TRANSFORMED", "ATTACHMENT_NAME", "HNTransformedStyle", "URL_DMS" })
+				pubs.Fields.Add(name, SPFieldType.Text, false);
+			SPFolder publication = pubs.RootFolder.SubFolders.Add("p1");
+			publication.Item["PublicationFolderTitle"] = "Handbook";
+			foreach (string[] topic in new[] { new[] { "t1", "", "1", "Start", "topic", "<p>Welcome</p>", "" }, new[] { "t2", "t1", "2", "Details", "pdf", "", "Details.pdf" } })
+			{
+				SPListItem item = publication.SubFolders.Add(topic[0]).Files.Add("topic.aspx", new byte[] { 1 }).Item;
+				item["PUB_ID"] = "p1";
+				item["DOC_UNID"] = topic[0];
+				item["PARENT_DOC_UNID"] = topic[1];
+				item["DOC_LEVEL"] = topic[2];
+				item["DOC_HEADING"] = topic[3];
+				item["PUB_TITLE"] = "Handbook";
+				item["PUB_CATEGORY"] = "Guides";
+				item["TOPIC_TYPE"] = topic[4];
+				item["TRANSFORMED"] = topic[5];
+				item["ATTACHMENT_NAME"] = topic[6];
+				item.Update();
+			}
+			return web;
+		}
+
 		[Fact]
-		public void HtmlFieldIsEditedInTheEditorOnNewAndEditForms()
+		public void ContentWebPartShowsATopicsHtmlOrItsAttachment()
+		{
+			SPWeb web = Publication();
+			string html = Render(web.Url + "/Pubs/p1/t1/topic.aspx?tid=t1&pid=p1&listName=Pubs", new Content());
+			Assert.Contains("<div class=\"hnTopicContent\"><p>Welcome</p></div>", html);
+			Assert.DoesNotContain("<iframe", html);
+			Assert.DoesNotContain("<object", html);
+
+			html = Render(web.Url + "/Pubs/p1/t2/topic.aspx?tid=t2&pid=p1&listName=Pubs", new Content());
+			Assert.Contains("<iframe src=\"" + web.Url + "/Pubs/p1/t2/Details.pdf\"", html);
+			Assert.Contains("var ATTACHMENT_NAME ='Details.pdf';", html);
+			Assert.DoesNotContain("hnTopicContent", html);
+
+			SPListItem flash = web.GetFile("Pubs/p1/t2/topic.aspx").Item;
+			flash["TOPIC_TYPE"] = "flash";
+			flash.Update();
+			html = Render(web.Url + "/Pubs/p1/t2/topic.aspx?tid=t2&pid=p1&listName=Pubs", new Content());
+			Assert.Contains("<object type=\"application/x-shockwave-flash\" data=\"" + web.Url + "/Pubs/p1/t2/Details.pdf\"", html);
+			Assert.DoesNotContain("<iframe", html);
+		}
+
+		[Fact]
+		public void PortalPagesFillTheControlsOfTheirMasterPage()
+		{
+			// The test folder is the web application: its _catalogs/masterpage holds 049's page files, its bin the parts.
+			Portal portal = (Portal)ApplicationHost.CreateApplicationHost(typeof(Portal), "/", AppDomain.CurrentDomain.BaseDirectory);
+			string[] pages = portal.Run(PortalPages);
+
+			// The topic page of a PDF topic: the publication's title, no previous/next cell, the view's menu item chosen,
+			// and the web parts of the master page's web part manager given the topic.
+			Assert.Contains("<h1>Handbook</h1>", pages[0]);
+			Assert.Contains("<td id=\"ctl00_PlaceHolderMain_tdPubCategory\">Guides » Handbook » </td>", pages[0]);
+			Assert.Contains("id=\"ctl00_PlaceHolderMain_lnkFullScreen\" href=\"" + pages[4] + "/Pubs/p1/t2/topic.aspx?mode=fullscreen\"", pages[0]);
+			Assert.DoesNotContain("tdPrevNext", pages[0]);
+			Assert.Contains("<a class=\"level1 selected\" href=\"../../Intranet6/Publications/Pages/author.aspx\">Author</a>", pages[0]);
+			Assert.Contains("» <a href=\"" + pages[4] + "/Pubs/p1/t1/topic.aspx\">Start</a> » Details</div>", pages[0]);
+			Assert.Contains("<iframe src=\"" + pages[4] + "/Pubs/p1/t2/Details.pdf\"", pages[0]);
+			Assert.Contains("<div id=\"divTreeNavigation\"></div>", pages[0]);
+
+			// Full screen: the topic page sends the reader to hnfullscreenDefault.aspx, which hides the contents cell.
+			Assert.Contains(pages[4] + "/Pubs/p1/t2/hnfullscreenDefault.aspx", pages[1]);
+			Assert.Contains("<td id=\"ctl00_PlaceHolderMain_tdPubTitle\"><h4>Handbook</h4></td>", pages[2]);
+			Assert.Contains("<td id=\"ctl00_PlaceHolderMain_block4\" style=\"display:none;\"></td>", pages[2]);
+
+			Assert.Contains("\tDalleMex Help\n</title>", pages[3]);
+			Assert.Contains("id=\"ctl00_PlaceHolderMain_lStartPage\" href=\"" + pages[4] + "/intranet6/publications/pages/start.aspx\"", pages[3]);
+		}
+
+		/// <summary>In the web application: the pages for the topic t2 of Publication(), and the site's URL.</summary>
+		static string[] PortalPages()
+		{
+			SPWeb web = Publication();
+			string pages = web.Url + "/_catalogs/masterpage/", query = "?tid=t2&pid=p1&listName=Pubs";
+			return new[] { Portal.Get(pages + "defaultPage.aspx" + query + "&view=author"), Portal.Get(pages + "defaultPage.aspx" + query + "&mode=fullscreen"),
+				Portal.Get(pages + "hnfullscreenDefault.aspx" + query), Portal.Get(pages + "help.aspx" + query), web.Url };
+		}
+
+		/// <summary>A web application on the test folder, in an application domain of its own, as a web server runs one.</summary>
+		public class Portal : MarshalByRefObject
+		{
+			public string[] Run(Func<string[]> requests)
+			{
+				return requests();
+			}
+
+			/// <summary>Serves the request of the URL through ASP.NET; the response's HTML.</summary>
+			public static string Get(string url)
+			{
+				StringWriter output = new StringWriter();
+				HttpRuntime.ProcessRequest(new Request(new Uri(url), output));
+				return output.ToString();
+			}
+
+			class Request : SimpleWorkerRequest
+			{
+				readonly Uri url;
+
+				public Request(Uri url, TextWriter output) : base("", url.Query.TrimStart('?'), output) { this.url = url; }
+
+				public override string GetUriPath() { return url.AbsolutePath; }
+				public override string GetFilePath() { return url.AbsolutePath; }
+				public override string GetPathInfo() { return ""; }
+				public override string GetFilePathTranslated() { return Path.Combine(HttpRuntime.AppDomainAppPath, Uri.UnescapeDataString(url.AbsolutePath).TrimStart('/')); }
+				public override string GetServerName() { return url.Host; }
+				public override int GetLocalPort() { return url.Port; }
+				public override string GetKnownRequestHeader(int index) { return index == HeaderHost ? url.Authority : base.GetKnownRequestHeader(index); }
+			}
+		}
+
+		[Fact]
+		public void HtmlFieldIsEditedInTheEditorOnNewAndEditFormsAndShownOnDisplayForms()
 		{
 			SPWeb web = NewSite();
 			SPList pages = AddList(web, "Pages", SPListTemplateType.GenericList, false);
@@ -425,7 +544,9 @@ namespace DalleMex.Tests
 			Assert.Equal("<p>Bye</p>", item["Body"]);
 
 			Assert.Contains("></textarea>", render(SPControlMode.New, control(SPControlMode.New)));
-			Assert.DoesNotContain("textarea", render(SPControlMode.Display, control(SPControlMode.Display)));
+			string display = render(SPControlMode.Display, control(SPControlMode.Display));
+			Assert.DoesNotContain("textarea", display);
+			Assert.Contains("&lt;p&gt;Bye&lt;/p&gt;", display);
 		}
 	}
 }

@@ -2,7 +2,9 @@
 // more, for the SharePoint parts 031, 043, 044, 047, 048 and 049, and prints what they leave behind.
 // Usage: mono SharePointHost.exe [port]: with a port it uses the SQL Server stand-in listening there, else it
 // starts one itself. HNMI is created from SqlCommands.HNMI.xml where it is missing; the setup folder is this
-// program's folder, with the shipped dallemexconfig.xml pointed at the stand-in.
+// program's folder, with the shipped dallemexconfig.xml pointed at the stand-in. The parts run in a web application
+// on this folder, as a web server runs SharePoint's: 049's page files are in _catalogs/masterpage, the
+// assemblies in bin.
 using System;
 using System.Collections.Specialized;
 using System.Data.SqlClient;
@@ -12,12 +14,12 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Web;
+using System.Web.Hosting;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Xml;
 using DalleMex.SharePoint.Publishing.Fsm;
 using DalleMex.Wcms.Wss.CustomHTMLFields;
-using DalleMex.WSS.WCMS;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint.Navigation;
@@ -26,7 +28,7 @@ using Microsoft.SharePoint.WebControls;
 
 namespace SharePointHost
 {
-	class Program
+	public class Program : MarshalByRefObject
 	{
 		static readonly string folder = AppDomain.CurrentDomain.BaseDirectory;
 		static string connection;
@@ -50,7 +52,7 @@ namespace SharePointHost
 				connection = "Data Source=127.0.0.1," + port + ";Initial Catalog={0};User ID=sa;Password=standin";
 				if (Sql("master", "SELECT name FROM sys.databases WHERE name = 'HNMI'") == "")
 					CreateHnmi();
-				Run();
+				((Program)ApplicationHost.CreateApplicationHost(typeof(Program), "/", folder)).Run(connection);
 			}
 			finally
 			{
@@ -64,8 +66,9 @@ namespace SharePointHost
 			}
 		}
 
-		static void Run()
+		public void Run(string connectionString)
 		{
+			connection = connectionString;
 			// The setup folder holds what 043 and 031 ship for it; 043 writes to the master index named there.
 			string config = Path.Combine(folder, "TEMPLATE", "LAYOUTS", "dallemex", "dallemexconfig.xml");
 			XmlDocument document = new XmlDocument();
@@ -108,14 +111,16 @@ namespace SharePointHost
 			document1.Delete();
 			PrintMasterIndex("published, then deleted", pubId);
 
-			Console.WriteLine("== 049: a publication's topic page and 047's list view");
+			Console.WriteLine("== 049: the publication portal's pages for a publication's topics, with its web parts and 047's list view");
 			SPList pubs = root.Lists[root.Lists.Add("Pubs", "", SPListTemplateType.DocumentLibrary)];
 			foreach (string name in new[] { "PublicationFolderTitle", "PUB_ID", "PUB_START", "DOC_UNID", "PARENT_DOC_UNID", "DOC_LEVEL", "DOC_HEADING", "PUB_TITLE",
-				"PUB_CATEGORY", "PUB_AUTHOR", "Comments", "LAST_MOD_BY", "DISPLAY_VERSION" })
+				"PUB_CATEGORY", "PUB_AUTHOR", "Comments", "LAST_MOD_BY", "DISPLAY_VERSION", "TOPIC_TYPE", "TRANSFORMED", "ATTACHMENT_NAME", "HNTransformedStyle", "URL_DMS" })
 				pubs.Fields.Add(name, SPFieldType.Text, false);
 			SPFolder publication = pubs.RootFolder.SubFolders.Add("p1");
 			publication.Item["PublicationFolderTitle"] = "Handbook";
-			string[][] topics = { new[] { "t1", "", "1", "Start" }, new[] { "t2", "t1", "2", "Details" } };
+			// A topic of the type topic shows its transformed HTML; the PDF topic shows its attachment.
+			string[][] topics = { new[] { "t1", "", "1", "Start", "topic", "<p>Welcome to the handbook.</p>", "" },
+				new[] { "t2", "t1", "2", "Details", "pdf", "", "Details.pdf" } };
 			foreach (string[] topic in topics)
 			{
 				SPListItem item = publication.SubFolders.Add(topic[0]).Files.Add("topic.aspx", new byte[] { 1 }).Item;
@@ -128,13 +133,22 @@ namespace SharePointHost
 				item["PUB_CATEGORY"] = "Guides";
 				item["PUB_AUTHOR"] = "Ann";
 				item["PUB_START"] = topic[1] == "" ? "True" : "False";
+				item["TOPIC_TYPE"] = topic[4];
+				item["TRANSFORMED"] = topic[5];
+				item["ATTACHMENT_NAME"] = topic[6];
 				item.Update();
 			}
 			SPListItem guide = pubs.RootFolder.Files.Add("Guide.pdf", new byte[] { 1 }).Item;
 			guide["PUB_AUTHOR"] = "Ann & Bob";
 			guide.Update();
 			pubs.Views.Add("title", new StringCollection { "FileLeafRef", "PUB_AUTHOR" }, "", 15, false, true);
-			Console.WriteLine(Render(root.Url + "/Pubs/p1/t2/topic.aspx?tid=t2&pid=p1&listName=Pubs&view=title", null, new PubInfo(), new BCrumb(), new HnListView()));
+			foreach (string layout in new[] { "defaultPage", "hnfullscreenDefault", "start", "start2", "help", "view", "TopicContent", "TopicStructured" })
+				foreach (string topic in layout == "defaultPage" || layout == "hnfullscreenDefault" ? new[] { "t1", "t2" } : new[] { "t1" })
+				{
+					string url = root.Url + "/_catalogs/masterpage/" + layout + ".aspx?tid=" + topic + "&pid=p1&listName=Pubs&view=title";
+					Console.WriteLine("-- " + url);
+					Console.WriteLine(Get(url));
+				}
 
 			Console.WriteLine("== 048: the HTML field's control on an edit form");
 			SPList pages = root.Lists[root.Lists.Add("Pages", "", SPListTemplateType.GenericList)];
@@ -145,6 +159,10 @@ namespace SharePointHost
 			BaseFieldControl control = pages.Fields["Body"].FieldRenderingControl;
 			control.ControlMode = SPControlMode.Edit;
 			Console.WriteLine(Render(root.Url + "/Lists/Pages/EditForm.aspx", page, control));
+			Console.WriteLine("== 048: the HTML field's control on a display form");
+			control = pages.Fields["Body"].FieldRenderingControl;
+			control.ControlMode = SPControlMode.Display;
+			Console.WriteLine(Render(root.Url + "/Lists/Pages/DispForm.aspx", page, control));
 
 			Console.WriteLine("== 031 and 044 deactivated");
 			intranet.Features.Remove(customWeb);
@@ -224,6 +242,30 @@ namespace SharePointHost
 					command.ExecuteNonQuery();
 				}
 			}
+		}
+
+		/// <summary>Serves the request of the URL through ASP.NET, as the web server does; the response's HTML.</summary>
+		static string Get(string url)
+		{
+			StringWriter output = new StringWriter();
+			HttpRuntime.ProcessRequest(new Request(new Uri(url), output));
+			return output.ToString();
+		}
+
+		/// <summary>A request of a URL of the site for the file at its path in this web application.</summary>
+		class Request : SimpleWorkerRequest
+		{
+			readonly Uri url;
+
+			public Request(Uri url, TextWriter output) : base("", url.Query.TrimStart('?'), output) { this.url = url; }
+
+			public override string GetUriPath() { return url.AbsolutePath; }
+			public override string GetFilePath() { return url.AbsolutePath; }
+			public override string GetPathInfo() { return ""; }
+			public override string GetFilePathTranslated() { return Path.Combine(folder, Uri.UnescapeDataString(url.AbsolutePath).TrimStart('/')); }
+			public override string GetServerName() { return url.Host; }
+			public override int GetLocalPort() { return url.Port; }
+			public override string GetKnownRequestHeader(int index) { return index == HeaderHost ? url.Authority : base.GetKnownRequestHeader(index); }
 		}
 
 		/// <summary>Runs a page holding the controls for a request of the URL, as the web server does; with an item,
