@@ -140,6 +140,25 @@ namespace DalleMex.Tests
         }
 
         [Fact]
+        public void Configuration_NewKnowledgeTransformationEditedInItsForm()
+        {
+            var b = new Browser(sites.BaseUrl);
+            string publishing = Browser.NodeId(b.Get("HNConfiguration/Navigation.aspx"), "PublishingServerForm.aspx");
+            string nav = b.PostBack("HNConfiguration/Navigation.aspx", "pMenu", publishing + "::New KnowledgeTransformation");
+            string kt = Browser.NodeId(nav, "PublishingServer/KnowledgeTransformationForm.aspx");
+            string form = "HNConfiguration/PublishingServer/KnowledgeTransformationForm.aspx?nodeId=" + kt;
+            Assert.Contains("ccUpdateText(&#39;" + kt + "_ConversionUrl&#39;)", b.Get(form));
+
+            Assert.Equal("changed", b.Call(form, "RemoteUpdate", kt + "_WorkDirectory", "work"));
+            b.Call("HNConfiguration/Header.aspx", "RemoteSave");
+            var saved = new XmlDocument();
+            saved.LoadXml(ConfigurationFile);
+            // As the KT services read it.
+            var read = new DalleMex.Common.Configuration.PublishingServer.HNKnowledgeTransformation(saved.SelectSingleNode("//Disabled_KnowledgeTransformation"));
+            Assert.Equal("work", read.WorkDirectory);
+        }
+
+        [Fact]
         public void Configuration_NavigationAddsAndRemovesNode()
         {
             var b = new Browser(sites.BaseUrl);

@@ -111,8 +111,9 @@ public class KnowledgeTransformationForm : Page {
     hnTable.Rows.Add(new HnTableRowTextLabel(rootElement, "ServiceInterval", hnCssPanel, isEditMode, "ms<span class='Gap'>&nbsp;</span>" + HnTableRowTextLabel.MilliSecondsInfo(rootElement.ServiceInterval)));
     hnTable.Rows.Add(new HnTableRowTextLabel(rootElement, "Timeout", hnCssPanel, isEditMode, "ms<span class='Gap'>&nbsp;</span>" + HnTableRowTextLabel.MilliSecondsInfo(rootElement.Timeout)));
     hnTable.Rows.Add(new HnTableRowTextLabel(rootElement, "RetryFailedLimit", hnCssPanel, isEditMode, "times"));
-    hnTable.Rows.Add(new HnTableRowText(rootElement, "ConversionDirectory", hnCssPanel, isEditMode));
-    hnTable.Rows.Add(new HnTableRowText(rootElement, "PublishingDirectory", hnCssPanel, isEditMode));
+    hnTable.Rows.Add(new HnTableRowText(rootElement, "WorkDirectory", hnCssPanel, isEditMode));
+    hnTable.Rows.Add(new HnTableRowText(rootElement, "OutputDirectory", hnCssPanel, isEditMode));
+    hnTable.Rows.Add(new HnTableRowText(rootElement, "ConversionUrl", hnCssPanel, isEditMode));
     hnTable.Rows.Add(new HnTableRowCheck(rootElement, "WaitForAllFormats", hnCssPanel, "WaitForAllFormats", isEditMode, "WaitForAllFormats", "True", "False"));
     hnTable.Rows.Add(new HnTableRowCheck(rootElement, "ContinueOnFail", hnCssPanel, "ContinueOnFail", isEditMode, "ContinueOnFail", "True", "False"));
     hnTable.Rows.Add(new HnTableRowCheck(rootElement, "UseFileIO", hnCssPanel, "UseFileIO", isEditMode, "UseFileIO", "True", "False"));

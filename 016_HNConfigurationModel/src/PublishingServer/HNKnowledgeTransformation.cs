@@ -50,6 +50,7 @@ namespace HNConfiguration.Model.PublishingServer
 			this.attributes.Add(new HNAttribute("ContinueOnFail", false, @"(true|false)?", "false"));
 			this.attributes.Add(new HNAttribute("ConcurrentRequestsLimit", false, "[1-9][0-9]*", "2"));
 			this.attributes.Add(new HNAttribute("UseFileIO", false, @"(true|false)?", ""));
+			this.attributes.Add(new HNAttribute("WaitForAllFormats", false, @"(true|false)?", "true"));
 		}
 		
 		public HNKnowledgeTransformation(XmlNode cfgNode) : this()
