@@ -19,9 +19,14 @@ namespace DalleMex.Tests
     {
         public readonly string Root, Data, BaseUrl;
         readonly int port, fcgiPort;
+        readonly string setpriv;
 
-        public SitesFixture()
+        public SitesFixture() : this(null) { }
+
+        /// <summary>setpriv: the account the sites run as (setpriv's options), null for the one running the tests.</summary>
+        protected SitesFixture(string setpriv)
         {
+            this.setpriv = setpriv;
             Root = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(Root, "run-sites"))) Root = Path.GetDirectoryName(Root);
             Data = Path.Combine(Path.GetTempPath(), "dallemex-sites-" + Guid.NewGuid().ToString("N"));
@@ -45,7 +50,10 @@ namespace DalleMex.Tests
 
         void RunSites(string argument)
         {
-            var psi = new ProcessStartInfo("bash", "\"" + Path.Combine(Root, "run-sites") + "\" " + argument) { UseShellExecute = false };
+            string command = "\"" + Path.Combine(Root, "run-sites") + "\" " + argument;
+            var psi = setpriv == null || argument == "stop" ? new ProcessStartInfo("bash", command)
+                : new ProcessStartInfo("setpriv", setpriv + " bash " + command);
+            psi.UseShellExecute = false;
             psi.EnvironmentVariables["PORT"] = port.ToString();
             psi.EnvironmentVariables["FCGI_PORT"] = fcgiPort.ToString();
             psi.EnvironmentVariables["DATA"] = Data;
@@ -113,6 +121,12 @@ namespace DalleMex.Tests
         {
             return Regex.Match(html, Regex.Escape(form) + @"\?nodeId=(\w+)").Groups[1].Value;
         }
+    }
+
+    /// <summary>The sites run by nobody, an account in neither AdminGroup nor PowerUsersGroup.</summary>
+    public class NoGroupSitesFixture : SitesFixture
+    {
+        public NoGroupSitesFixture() : base("--reuid=nobody --regid=nogroup --clear-groups") { }
     }
 
     public class WebSitesTests : IClassFixture<SitesFixture>
@@ -222,6 +236,23 @@ namespace DalleMex.Tests
             saved.Load(copy);
             Assert.Equal("Edited title", saved.SelectSingleNode("/Configuration/Publication/Pub_Title").InnerText);
             Assert.DoesNotContain("Edited", File.ReadAllText(fsc));
+        }
+    }
+
+    public class WebSitesNoGroupTests : IClassFixture<NoGroupSitesFixture>
+    {
+        readonly SitesFixture sites;
+
+        public WebSitesNoGroupTests(NoGroupSitesFixture sites) { this.sites = sites; }
+
+        [Fact]
+        public void Configuration_UserInNoGroupSaves()
+        {
+            var b = new Browser(sites.BaseUrl);
+            string dms = Browser.NodeId(b.Get("HNConfiguration/Navigation.aspx"), "DmsServer/DocumentManagementSystemForm.aspx");
+            b.Call("HNConfiguration/DmsServer/DocumentManagementSystemForm.aspx?nodeId=" + dms, "RemoteUpdate", dms + "_PubInfoDirectory", "nobody");
+            Assert.Equal("", b.Call("HNConfiguration/Header.aspx", "RemoteSave"));
+            Assert.Contains("PubInfoDirectory=\"nobody\"", File.ReadAllText(Path.Combine(sites.Data, "DallemexConfiguration.xml")));
         }
     }
 }

@@ -31,7 +31,7 @@ namespace DalleMex.AdminManager
         /// (User, Operator, RestrictedAdmin, ReadOnly, Main, Configuration, Manager);
         /// GetCurrentSignedUserProfile gives none of them.
         /// </summary>
-	    User,
+	    User = Anonymous + 1,
 	    Operator,
 	    RestrictedAdmin,
 	    ReadOnly,
