@@ -136,9 +136,11 @@ namespace HNFieldMappingAdmin
 
 		protected void Application_AuthenticateRequest(Object sender, EventArgs e)
 		{
-			// No Windows authentication in this host: each request runs as the account that runs the
-			// site, whose groups decide the AdminGroup and PowerUsersGroup checks of the pages.
-			Context.User = new WindowsPrincipal(WindowsIdentity.GetCurrent());
+			// Where the host authenticated nobody (no Windows authentication, as under nginx and
+			// fastcgi-mono-server4), the request runs as the account that runs the site; the groups of
+			// the caller or of that account decide the AdminGroup and PowerUsersGroup checks of the pages.
+			if (Context.User == null || !Context.User.Identity.IsAuthenticated)
+				Context.User = new WindowsPrincipal(WindowsIdentity.GetCurrent());
 			Thread.CurrentPrincipal = Context.User;
 		}
 
