@@ -372,6 +372,18 @@ namespace DalleMex.Tests
 			Assert.Equal("Default.xsl", b.Value("HNS_XSLTDropDownList"));
 		}
 
+		[Fact]
+		public void LegacySchemaImportsAfterAFileOfAnotherKind()
+		{
+			HnsBrowser b = Open("HNS_SchemaInformationWebForm.aspx");
+			b.PostFile("HNS_SchemaInformationImportBtn", "File1", "Notes.txt", "x");
+			b.Get("HNS_SchemaInformationWebForm.aspx");
+			// An <lsm> schema has no description; the page shows again after the import.
+			b.PostFile("HNS_SchemaInformationImportBtn", "File1", "Legacy.xml", ImportedSchema.Replace("HNS>", "lsm>"));
+			b.Post(Nav + "TableOFContentsLinkButton");
+			Assert.Equal(new[] { "Style[Heading 1]," }, b.Items("HNS_TableOfContentsListBox"));
+		}
+
 		const string ImportedSchema = @"<?xml version='1.0'?>
 <HNS>
  <description schemadescription=""Imported schema"" />

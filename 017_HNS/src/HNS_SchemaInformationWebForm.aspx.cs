@@ -45,10 +45,6 @@ namespace HNS
                 HL_XML_SOURCE.Text = "View XML Source";
                 HL_XML_SOURCE.NavigateUrl = "HNS_ViewSRC.aspx?SN=" + Schema.openFile;
             }
-            if (!IsPostBack && Schema.SchemaDescription.SchemaImport != null && Schema.SchemaDescription.SchemaImport != "")
-            {
-                File1.Value = Schema.SchemaDescription.SchemaImport;
-            }
 		}
 
 		#region Web Form Designer generated code
