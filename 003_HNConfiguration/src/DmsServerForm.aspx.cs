@@ -35,6 +35,7 @@ namespace HNConfiguration
 
     #region WebForm RemoteScripting Services
 
+    [AMS.Web.RemoteMethod()]
     public string RemoteUpdate(string nodeId, string nodeValue)
     {
       configuration = (HNConfigAdmin)Session["AdminConfig"];

@@ -29,6 +29,7 @@ namespace HNConfiguration
 		
 		
 		#region RemoteScripting
+		[AMS.Web.RemoteMethod()]
 		public string RemoteSave()
 		{
 			HNConfigAdmin configuration = (HNConfigAdmin)Session["AdminConfig"];

@@ -46,6 +46,7 @@ namespace HNConfiguration.DmsServer
 		/// only "changed" or "unchanged", because no field on this page has derived display text to
 		/// refresh.
 		/// </summary>
+		[AMS.Web.RemoteMethod()]
 		public string RemoteUpdate(string nodeId, string nodeValue)
 		{
 			configuration = (HNConfigAdmin) Session["AdminConfig"];

@@ -57,6 +57,7 @@ namespace HNConfiguration.DmsServer
 		/// by "&lt;&gt;"-separated pairs of client element id and new text to refresh. For example,
 		/// a BaseDirectory edit returns "changed&lt;&gt;headerInfoId&lt;&gt;newPath".
 		/// </summary>
+		[AMS.Web.RemoteMethod()]
 		public string RemoteUpdate(string nodeId, string nodeValue)
 		{
 			configuration = (HNConfigAdmin) Session["AdminConfig"];

@@ -28,6 +28,7 @@ public class BrokenLinkForm : Page {
 	/// Same reply format as the other forms. Only OutsideLinkTimeout also returns a refreshed
 	/// milliseconds label.
 	/// </summary>
+	[AMS.Web.RemoteMethod()]
 	public string RemoteUpdate(string nodeId, string nodeValue) {
 
     // Get the user's configuration object.
@@ -59,6 +60,7 @@ public class BrokenLinkForm : Page {
 	/// Called from ccUpdateService with the schedule, weekday and time together, so the stored
 	/// start time is always rebuilt as a whole.
 	/// </summary>
+	[AMS.Web.RemoteMethod()]
 	public string RemoteUpdateService(string serviceScheduleId, string serviceScheduleValue, string serviceStartId, string serviceStartWeekdayValue, string serviceStartTimeValue) {
 
     // Get the user's configuration object.

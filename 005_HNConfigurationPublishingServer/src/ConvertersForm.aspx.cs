@@ -63,6 +63,7 @@ namespace HNConfiguration.PublishingServer
         /// AJAX entry point
         /// </summary>
         /// <returns>The modification state, followed for a case by the &lt;&gt; separated row header ids and texts.</returns>
+        [AMS.Web.RemoteMethod()]
         public string RemoteUpdate(string nodeId, string nodeValue)
         {
             // This runs through remote scripting without building the page, so only the session

@@ -37,6 +37,7 @@ namespace HNConfiguration.PublishingServer
 
         // Remote Scripting
         //
+        [AMS.Web.RemoteMethod()]
         public string RemoteUpdate(string nodeId, string nodeValue)
         {
             // This remote call reads the configuration from the session and edits one attribute in

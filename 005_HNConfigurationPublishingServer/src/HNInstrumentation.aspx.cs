@@ -29,6 +29,7 @@ namespace HNConfiguration.PublishingServer {
   // Remote Scripting methods
   //--------------------------------------------------------------
     #region Remote Scripting methods
+    [AMS.Web.RemoteMethod()]
     public string RemoteUpdate(string nodeId, string nodeValue) {
       configuration = (HNConfigAdmin) Session["AdminConfig"];
       // The posted id names an attribute: BaseId finds the node and Extension selects its

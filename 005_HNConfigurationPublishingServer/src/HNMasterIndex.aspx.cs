@@ -29,6 +29,7 @@ namespace HNConfiguration.PublishingServer {
   // Remote Scripting methods
   //--------------------------------------------------------------
     #region Remote Scripting methods
+    [AMS.Web.RemoteMethod()]
     public string RemoteUpdate(string nodeId, string nodeValue) {
       configuration = (HNConfigAdmin) Session["AdminConfig"];
       // BaseId locates the node and Extension names the attribute to overwrite.

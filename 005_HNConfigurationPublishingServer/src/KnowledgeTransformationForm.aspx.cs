@@ -38,6 +38,7 @@ public class KnowledgeTransformationForm : Page {
 	/// the client applies, e.g. "changed&lt;&gt;headerId&lt;&gt;srv2". A node that is not an
 	/// element gets an empty reply.
 	/// </summary>
+	[AMS.Web.RemoteMethod()]
 	public string RemoteUpdate(string nodeId, string nodeValue) {
 
     configuration = (HNConfigAdmin)Session["AdminConfig"];  // Get the user's configuration object.

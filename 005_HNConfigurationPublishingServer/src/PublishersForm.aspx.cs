@@ -68,6 +68,7 @@ namespace HNConfiguration.PublishingServer
 		/// Called from client script, not by a postback. Page_Load returns early for these calls,
 		/// so the configuration is read from the session here.
 		/// </summary>
+		[AMS.Web.RemoteMethod()]
 		public string RemoteUpdate( string nodeId, string nodeValue )
 		{
 			configuration = (HNConfigAdmin) Session[ "AdminConfig" ];

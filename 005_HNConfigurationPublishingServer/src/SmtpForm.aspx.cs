@@ -26,6 +26,7 @@ namespace HNConfiguration.PublishingServer
 		/// element id plus an attribute name, which HnTools splits apart. An id that doesn't
 		/// resolve to an HNElement returns an empty string and nothing is saved.
 		/// </summary>
+		[AMS.Web.RemoteMethod()]
 		public string RemoteUpdate( string nodeId, string nodeValue )
 		{
 			// Retreive current configuration element.

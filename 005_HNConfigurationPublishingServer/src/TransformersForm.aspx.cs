@@ -39,6 +39,7 @@ namespace HNConfiguration.PublishingServer
         /// so the client can retitle the panel. An empty string means the id did not resolve to an
         /// element.
         /// </summary>
+        [AMS.Web.RemoteMethod()]
         public string RemoteUpdate(string nodeId, string nodeValue)
         {
             // Page_Load returns before setting this field on remote calls, so it is read from the

@@ -23,6 +23,7 @@ namespace HNFieldMappingAdmin
 		/// element in the session document and the name of one of that element's attributes,
 		/// because the attribute is looked up by that name and overwritten with nodeValue.
 		/// </summary>
+		[AMS.Web.RemoteMethod()]
 		public string RemoteUpdate(string elementId, string nodeId, string nodeValue) 
 		{
 			HNDocument hnDocument = (HNDocument)Session["FieldMappingFile"];

@@ -40,6 +40,7 @@ namespace HNFieldMappingAdmin
         /// "unchanged", optionally followed by "&lt;&gt;" + element id + "&lt;&gt;" + new text for
         /// the client to patch into the page.
         /// </summary>
+        [AMS.Web.RemoteMethod()]
         public string RemoteUpdate(string elementId, string nodeId, string nodeValue)
         {
             HNDocument hnDocument = (HNDocument)Session["FieldMappingFile"];

@@ -19,6 +19,7 @@ namespace HNFieldMappingAdmin
     protected HtmlInputCheckBox saveAsFAHidden;
 		protected HtmlInputCheckBox saveAsFAReadOnly;
 		protected HtmlForm Form1;
+    [AMS.Web.RemoteMethod()]
     public string RemoteSaveAs(string filePath, string overrideExistingFile, string requiredFileAttributes)
     {
       HNDocument document = (HNDocument)Session["FieldMappingFile"];

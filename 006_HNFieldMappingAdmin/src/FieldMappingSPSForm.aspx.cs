@@ -34,6 +34,7 @@ namespace HNFieldMappingAdmin
         /// <param name="nodeId">Supplies the node Id</param>
         /// <param name="nodeValue">Supplies the node value</param>
         /// <returns>Returns return value for the client side callback call</returns>
+        [AMS.Web.RemoteMethod()]
         public string RemoteUpdate(string elementId, string nodeId, string nodeValue)
         {
             HNDocument hnDocument = (HNDocument)Session["FieldMappingFile"];

@@ -40,6 +40,7 @@ namespace HNFieldMappingAdmin
 
 
 		////////////////////////// RemoteStuff /////////////////////////
+		[AMS.Web.RemoteMethod()]
 		public string RemoteSave(string fileName)
 		{
 			HNDocument f = (HNDocument) Session["FieldMappingFile"];

@@ -28,6 +28,7 @@ namespace HNConfiguration.Transmission {
 		HNEventRouter			rootElement;
 		bool					isEditMode;
 
+		[AMS.Web.RemoteMethod()]
 		public string RemoteUpdate( string nodeId, string nodeValue ) {
 			configuration = (HNConfigAdmin)Session[ "AdminConfig" ];
 

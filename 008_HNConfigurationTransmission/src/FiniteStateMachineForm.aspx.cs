@@ -29,6 +29,7 @@ namespace HNConfiguration.Transmission {
 		HNFiniteStateMachine	rootElement;
 		bool					isEditMode;
 
+		[AMS.Web.RemoteMethod()]
 		public string RemoteUpdate( string nodeId, string nodeValue ) {
 			configuration = (HNConfigAdmin)Session[ "AdminConfig" ];
 

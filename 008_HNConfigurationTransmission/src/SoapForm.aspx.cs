@@ -38,6 +38,7 @@ namespace HNConfiguration.Transmission {
 		HnMenu					servicesMenu;
 		HnMenu					urlMenu;
 
+		[AMS.Web.RemoteMethod()]
 		public string RemoteUpdate( string nodeId, string nodeValue ) {
 			configuration = (HNConfigAdmin)Session[ "AdminConfig" ];
 

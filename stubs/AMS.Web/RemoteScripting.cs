@@ -1,7 +1,8 @@
 // Stand-in for AMS.Web remote scripting (the outside library can't be had here), written from its
 // callers: a page's Page_Load calls RemoteScripting.InvokeMethod(this); a client call made with the
 // script function rsCall(method, arg...) reaches the page as RS_METHOD and RS_P0..n in the query,
-// runs the page's public method of that name and answers with its result as plain text.
+// runs the page's public method of that name that carries [RemoteMethod] and answers with its result
+// as plain text.
 using System;
 using System.Reflection;
 using System.Text;
@@ -40,7 +41,7 @@ namespace AMS.Web
 			}
 
 			MethodInfo mi = page.GetType().GetMethod(method, BindingFlags.Public | BindingFlags.Instance);
-			if (mi == null)
+			if (mi == null || !mi.IsDefined(typeof(RemoteMethodAttribute), true))
 			{
 				throw new MissingMethodException(page.GetType().FullName, method);
 			}
