@@ -188,7 +188,7 @@ namespace SqlServerStandIn
 							lines.Add(line.Trim());
 					message = string.Join(" ", lines);
 				}
-				w.Error(message.Contains("no such table") ? 208 : message.Contains("UNIQUE") ? 2627 : 50000, message, 1);
+				w.Error(message.Contains("no such table") ? 208 : message.Contains("no such column") ? 207 : message.Contains("UNIQUE") ? 2627 : 50000, message, 1);
 				failed = true;
 			}
 			if (!rpc)

@@ -306,7 +306,8 @@ namespace SqlServerStandIn
 			{
 				switch (token.Kind)
 				{
-					case Kind.Name: sb.Append('"').Append(token.Text.Replace("\"", "\"\"")).Append('"'); break;
+					// In backquotes: SQLite reads an unknown "name" as a string, an unknown `name` is an error.
+					case Kind.Name: sb.Append('`').Append(token.Text.Replace("`", "``")).Append('`'); break;
 					case Kind.Hex: sb.Append("X'").Append(token.Text.Length % 2 == 1 ? "0" + token.Text : token.Text).Append("'"); break;
 					case Kind.String:
 						// A whole number quoted as a string compares as a number, as SQL Server converts it.
