@@ -86,7 +86,7 @@ namespace DalleMex.Administration.Web
 				{
 					return getPagedView(doc, String.Format("/NewDataSet/MI_MAIN[position() > {0} and position() <= {1}]", currPage * pageSize, (currPage * pageSize) + pageSize));
 				}
-				else if (doc.DocumentElement.ChildNodes.Count > 0 && currPage > 0 && pageSize > 0 && pageSize > doc.DocumentElement.ChildNodes.Count)
+				else if (doc.DocumentElement.ChildNodes.Count > 0 && currPage >= 0 && pageSize > 0 && pageSize >= doc.DocumentElement.ChildNodes.Count)
 				{
 					return doc;
 				}
