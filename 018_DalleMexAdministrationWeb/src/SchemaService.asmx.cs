@@ -92,7 +92,6 @@ namespace DalleMex.Administration.Web {
 						if( schemaXml.Length > 0 ) {
 
 							schemaXml = schemaXml.Replace( "%2B", "+" );
-							schemaXml = schemaXml.Replace( "'", "''" );
 
 							String returnSite = "";
 
