@@ -80,8 +80,8 @@ public class DocumentTypeProfileService : System.Web.Services.WebService
     {
         XmlDocument profiles = ProfileManager.GetProfiles(profileNames.Split(','));
         string filename = string.Format(@"profile_{0}.xml", DateTime.Now.ToLongTimeString().GetHashCode().ToString("x"));
-        string physicalPath = Server.MapPath(System.IO.Path.GetDirectoryName(this.Context.Request.Path));
-        physicalPath = System.IO.Path.Combine(physicalPath.Substring(0, physicalPath.LastIndexOf(System.IO.Path.DirectorySeparatorChar)), filename);
+        string physicalPath = Server.MapPath(System.IO.Path.GetDirectoryName(this.Context.Request.CurrentExecutionFilePath));
+        physicalPath = System.IO.Path.Combine(physicalPath, filename);
         profiles.Save(physicalPath);
         string virtualPath = System.IO.Path.GetDirectoryName(this.Context.Request.CurrentExecutionFilePath).Replace("\\", "/") + "/" + filename;
         return string.Format("http://{0}:{1}{2}", this.Context.Request.Url.Host, this.Context.Request.Url.Port, virtualPath);
