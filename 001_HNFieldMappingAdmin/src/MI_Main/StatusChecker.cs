@@ -178,7 +178,7 @@ namespace MI_Main
 			{
 				SearchDefinition searchParams = new SearchDefinition();
 				SearchItem search1 = new SearchItem("UPPER(REFERENCE_DMS)", "=", referenceDms.ToUpper(), 
-					"VARCHAR", "");
+					"VARCHAR", "AND");
 				// The date string is passed through unparsed and typed as DATETIME, so its format
 				// must be one the query layer accepts.
 				SearchItem search2 = new SearchItem("PUB_DATE", "=", datetime, 
