@@ -143,13 +143,14 @@ http {{ access_log off; client_body_temp_path {0}/tmp; fastcgi_temp_path {0}/tmp
 		{
 			using (SqlConnection connection = site.Sql.Open("HNMI"))
 			{
-				SqlCommand command = new SqlCommand("insert into MI_MAIN (DOC_ID, PUB_ID, PUB_TITLE, DOC_TYPE, VERSION, EFFECTIVE_APP, STATUS_APP, REQUEST_PUBLICATION_DATE, SOURCE, SOURCE_FILENAME, ADDITIONAL_FILE, PS) values (@DOC_ID, @PUB_ID, @PUB_TITLE, 'manual', 1, 1, @STATUS, @DATE, @SOURCE, 'source.txt', 0x, 0x)", connection);
+				SqlCommand command = new SqlCommand("insert into MI_MAIN (DOC_ID, PUB_ID, PUB_TITLE, DOC_TYPE, VERSION, EFFECTIVE_APP, STATUS_APP, REQUEST_PUBLICATION_DATE, SOURCE, SOURCE_FILENAME, ADDITIONAL_FILE, PS, REFERENCE_DMS) values (@DOC_ID, @PUB_ID, @PUB_TITLE, 'manual', 1, 1, @STATUS, @DATE, @SOURCE, 'source.txt', 0x, 0x, @REFERENCE)", connection);
 				command.Parameters.AddWithValue("@DOC_ID", docId);
 				command.Parameters.AddWithValue("@PUB_ID", pubId);
 				command.Parameters.AddWithValue("@PUB_TITLE", "Title of " + docId);
 				command.Parameters.AddWithValue("@STATUS", status);
 				command.Parameters.Add("@DATE", SqlDbType.DateTime).Value = DateTime.Now;
 				command.Parameters.Add("@SOURCE", SqlDbType.Image).Value = Encoding.ASCII.GetBytes("source of " + docId);
+				command.Parameters.AddWithValue("@REFERENCE", "/Sites/" + docId + ".docx");
 				command.ExecuteNonQuery();
 			}
 		}
@@ -167,6 +168,7 @@ http {{ access_log off; client_body_temp_path {0}/tmp; fastcgi_temp_path {0}/tmp
 			Assert.Null(view.SelectSingleNode("//TOTAL_COUNT"));
 			string key = view.SelectSingleNode("//KeyID").InnerText;
 			Assert.Equal("pending", site.Get(Admin + "MI_Main/StatusChecker.asmx/GetStatus?docID=DOCQ").DocumentElement.InnerText.ToLower());
+			Assert.Equal("pending", site.Get(Admin + "MI_Main/StatusChecker.asmx/GetQueueInfoByReferenceDmsAndDateTime?referenceDms=/sites/docq.docx&datetime=" + date.Replace('T', ' ')).DocumentElement.InnerText.ToLower());
 			Assert.Equal("", site.Get(Admin + "QueueManagerService.asmx/MarkQueueEntryAs?keys=" + Uri.EscapeDataString(key) + "&markEntryAs=Cancel").DocumentElement.InnerText);
 			Assert.Equal("Cancel", site.Get(Admin + "QueueManagerService.asmx/GetQueueView?requestType=AllRequests&requestActionType=All&sortColumn=&currPage=1&pageSize=10").SelectSingleNode("//STATUS").InnerText);
 			Assert.Equal("Logs", site.Get(Admin + "QueueManagerService.asmx/GetLogInfo?docID=DOCQ").DocumentElement.Name);
@@ -188,6 +190,7 @@ http {{ access_log off; client_body_temp_path {0}/tmp; fastcgi_temp_path {0}/tmp
 			XmlDocument details = site.Get(Admin + "ContentIndexService.asmx/GetMasterIndexView?" + query + "MI_MAIN_DETAILS_VIEW");
 			Assert.Equal("3", details.DocumentElement.GetAttribute("TotalItemsInView"));
 			Assert.Equal("DOCC3", details.SelectSingleNode("/NewDataSet/MI_MAIN/DOC_ID").InnerText);
+			Assert.Equal(3, site.Get(Admin + "ContentIndexService.asmx/GetMasterIndexView?" + query.Replace("currPage=2", "currPage=1").Replace("pageSize=2", "pageSize=3") + "MI_MAIN_DETAILS_VIEW").SelectNodes("/NewDataSet/MI_MAIN").Count);
 			XmlDocument main = site.Get(Admin + "ContentIndexService.asmx/GetMasterIndexView?" + query + "MI_MAIN_VIEW");
 			Assert.Equal("3", main.DocumentElement.GetAttribute("TotalItemsInView"));
 			Assert.Equal("DOCC3", main.SelectSingleNode("//row/DOC_ID").InnerText);
@@ -204,10 +207,11 @@ http {{ access_log off; client_body_temp_path {0}/tmp; fastcgi_temp_path {0}/tmp
 			Assert.Equal("true", site.Get(Admin + "SchemaService.asmx/UpdateSchema?schemaName=first&schemaXml=" + Uri.EscapeDataString("<HNS>c</HNS>")).DocumentElement.InnerText);
 			MultipartFormDataContent form = new MultipartFormDataContent();
 			form.Add(new StringContent("uploaded"), "schemaName");
-			form.Add(new ByteArrayContent(Encoding.UTF8.GetBytes("<HNS>d</HNS>")), "file", "schema.xml");
+			form.Add(new ByteArrayContent(Encoding.UTF8.GetBytes("<HNS>Owner's manual</HNS>")), "file", "schema.xml");
 			Assert.Contains("The schema was uploaded.", site.Post(Admin + "SchemaService.asmx/CopySchema", form));
 			XmlDocument schemas = site.Get(Admin + "SchemaService.asmx/GetAvailableSchemas");
 			Assert.NotNull(schemas.SelectSingleNode("//MI_SCHEMAS[SCHEMA_NAME='uploaded']"));
+			Assert.Equal("Owner's manual", site.Get(Admin + "SchemaService.asmx/GetSchema?schemaName=uploaded").DocumentElement.InnerText);
 			Assert.Equal("c", site.Get(Admin + "SchemaService.asmx/GetSchema?schemaName=first").DocumentElement.InnerText);
 			Assert.Equal("true", site.Get(Admin + "SchemaService.asmx/DeleteSchema?schemaName=first").DocumentElement.InnerText);
 			Assert.Equal("publication.xsl", site.Get(Admin + "SchemaService.asmx/GetRegisteredXslt").DocumentElement.InnerText);
@@ -224,7 +228,12 @@ http {{ access_log off; client_body_temp_path {0}/tmp; fastcgi_temp_path {0}/tmp
 			XmlElement row = (XmlElement)profile.SelectSingleNode("/HNMI_PROFILE/MI_DTPROFILES");
 			row.SetAttribute("DOC_TYPE", "manual");
 			Assert.Equal("<b>manual</b> - Inserted.<br>", site.Get(Admin + "DocumentTypeProfileService.asmx/InsertProfile?profile=" + Uri.EscapeDataString(profile.OuterXml)).DocumentElement.InnerText);
-			string url = site.Get(Admin + "DocumentTypeProfileService.asmx/ExportProfiles?profileNames=default,manual").DocumentElement.InnerText;
+			// Called by SOAP, as a web reference does: the request path is the .asmx file's own.
+			StringContent soap = new StringContent("<soap:Envelope xmlns:soap='http://schemas.xmlsoap.org/soap/envelope/'><soap:Body><ExportProfiles xmlns='http://www.lorriria.com/'><profileNames>default,manual</profileNames></ExportProfiles></soap:Body></soap:Envelope>", Encoding.UTF8, "text/xml");
+			soap.Headers.Add("SOAPAction", "\"http://www.lorriria.com/ExportProfiles\"");
+			XmlDocument exported = new XmlDocument();
+			exported.LoadXml(site.Post(Admin + "DocumentTypeProfileService.asmx", soap));
+			string url = exported.DocumentElement.InnerText;
 			Assert.Equal(2, site.Get(url.Substring(url.IndexOf("/HNAdminSOA/") + 1)).SelectNodes("//MI_DTPROFILES").Count);
 			site.Get(Admin + "DocumentTypeProfileService.asmx/DeleteProfile?profileNames=manual");
 			Assert.Null(site.Get(Admin + "DocumentTypeProfileService.asmx/GetProfilesView?currPage=1&pageSize=10").SelectSingleNode("//MI_DTPROFILES[DOC_TYPE='manual']"));
