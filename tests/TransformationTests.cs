@@ -14,17 +14,20 @@ namespace DalleMex.Tests
 {
 	/// <summary>
 	/// Knowledge transformation (046) as the KT input (012) and output (010) services run it: their timer
-	/// work is called directly (the licence check in OnStart stays in force), against the SQL Server stand-in.
+	/// work is called directly (the licence check in OnStart stays in force), against the SQL Server stand-in
+	/// and, for the shipped publishers, the SharePoint stand-in that run-sites serves.
 	/// </summary>
-	public class TransformationTests : IClassFixture<SqlServerFixture>, IDisposable
+	public class TransformationTests : IClassFixture<SqlServerFixture>, IClassFixture<SitesFixture>, IDisposable
 	{
 		readonly SqlServerFixture server;
+		readonly SitesFixture sites;
 		readonly string dir = Path.Combine(Path.GetTempPath(), "kt-" + Guid.NewGuid().ToString("N"));
 		static readonly DateTime QueueDate = new DateTime(2020, 1, 2, 3, 4, 5);
 
-		public TransformationTests(SqlServerFixture server)
+		public TransformationTests(SqlServerFixture server, SitesFixture sites)
 		{
 			this.server = server;
+			this.sites = sites;
 			Directory.CreateDirectory(Path.Combine(dir, "mail"));
 			Sql("delete from MI_QUEUE; delete from MI_MAIN; delete from MI_PUB_INFO; delete from MI_PUBLISHED_INFO; delete from MI_ACTIVE_KT_SERVER; delete from MI_SCHEMA");
 			Sql("insert into MI_SCHEMA (SCHEMA_NAME, SCHEMA_DATA) values ('default', '<HNS/>')");
@@ -47,7 +50,7 @@ namespace DalleMex.Tests
 		}
 
 		// A document in the master index with a queued request for it, as the DMS side leaves them.
-		void Queue(string docId, string pubAction, string status, int retryFailed, string ktServer)
+		void Queue(string docId, string pubAction, string status, int retryFailed, string ktServer, string audience = "Approval")
 		{
 			if (Sql("select count(*) from MI_MAIN where DOC_ID=@p0", docId).ToString() == "0")
 			{
@@ -61,8 +64,8 @@ namespace DalleMex.Tests
 					command.ExecuteNonQuery();
 				}
 			}
-			Sql("insert into MI_QUEUE (DOC_ID, PRIORITY, PUB_DATE, PUB_ACTION, AUDIENCE, EFFECTIVE, STATUS, KT_SERVER, RETRY_FAILED) values (@p0, 0, @p1, @p2, 'Approval', 1, @p3, @p4, @p5)",
-				docId, QueueDate, pubAction, status, (object)ktServer ?? DBNull.Value, retryFailed);
+			Sql("insert into MI_QUEUE (DOC_ID, PRIORITY, PUB_DATE, PUB_ACTION, AUDIENCE, EFFECTIVE, STATUS, KT_SERVER, RETRY_FAILED) values (@p0, 0, @p1, @p2, @p6, 1, @p3, @p4, @p5)",
+				docId, QueueDate, pubAction, status, (object)ktServer ?? DBNull.Value, retryFailed, audience);
 		}
 
 		string Status(string docId, string pubAction)
@@ -79,12 +82,18 @@ namespace DalleMex.Tests
 
 		// Writes the services' configuration (a DallemexConfiguration file and the app.config naming it and
 		// the mail pickup folder) and runs the timer work of HN_KTInputService or HN_KTOutputService in an
-		// application domain set up with it. Returns the publisher calls made.
-		string Run(string service, string onError = "break", bool failingPublisher = false, int retryLimit = 1, int concurrentRequestsLimit = 4)
+		// application domain set up with it. Returns the publisher calls made. With shipped, the configuration
+		// is the services' shipped one on this test's folders and the SQL Server and SharePoint stand-ins.
+		string Run(string service, string onError = "break", bool failingPublisher = false, int retryLimit = 1, int concurrentRequestsLimit = 4, bool shipped = false)
 		{
 			string publishers = Publisher("Ok", "RecordingPublisher", retryLimit) + (failingPublisher ? Publisher("Bad", "FailingPublisher", retryLimit) : "");
 			string configuration = Path.Combine(dir, "DallemexConfiguration.xml");
-			File.WriteAllText(configuration, string.Format(
+			string bin = AppDomain.CurrentDomain.BaseDirectory;
+			if (shipped)
+				File.WriteAllText(configuration, File.ReadAllText(Path.Combine(sites.Root, "012_DalleMex", "DallemexConfiguration.xml")).Replace("/tmp/dallemex/kt", dir)
+					.Replace("Data Source=127.0.0.1,14330;Initial Catalog=HNMI;User ID=sa;Password=x", server.ConnectionString("HNMI")).Replace("http://127.0.0.1:8080/", sites.BaseUrl)
+					.Replace("\"mail/", "\"" + Path.Combine(bin, "mail/")).Replace("\"breadCrumb.xsl\"", "\"" + Path.Combine(bin, "breadCrumb.xsl") + "\""));
+			else File.WriteAllText(configuration, string.Format(
 				"<DallemexConfiguration><PublishingServer><KnowledgeTransformation ServiceInterval='60000' Timeout='60000' WorkDirectory='{0}/work' OutputDirectory='{0}/output' ConversionUrl='{0}/queue' RetryFailedLimit='3' ConcurrentRequestsLimit='{1}' />" +
 				"<MasterIndex Connection='{2}' /><Smtp Server='localhost'><PublicationError From='kt@localhost' To='admin@localhost' DefinitionFile='{3}' /></Smtp>" +
 				"<Publishers>{4}</Publishers><Transformers><Transformer Name='*' ClassName='*' OnError='{5}'><PublishUsing PublisherName='Ok' />{6}</Transformer></Transformers>" +
@@ -196,15 +205,28 @@ namespace DalleMex.Tests
 		[Fact]
 		public void DeleteRequestRemovesThePublication()
 		{
-			Queue("DOC4", "Delete", "Pending", 0, null);
-			Sql("update MI_MAIN set STATUS_APP='Published' where DOC_ID='DOC4'");
-			Sql("insert into MI_PUB_INFO (DOC_ID, EFFECTIVE, AUDIENCE, DOC_UNID, TOPIC_TYPE) values ('DOC4', 1, 'Approval', 'U4', 'PDF')");
-			Run("HN_KTInputService");
-			string calls = Run("HN_KTOutputService");
+			// Published through the shipped SharePoint publishers, with the audience's mail after it.
+			Queue("DOC4", "Publish", "Pending", 0, null, "Production");
+			Sql("update MI_MAIN set FOLDER_PATH='http://dms.example/Docs/manual.pdf' where DOC_ID='DOC4'");
+			Run("HN_KTInputService", shipped: true);
+			Convert("DOC4_P1", "completed");
+			Run("HN_KTOutputService", shipped: true);
+			string folder = Path.Combine(sites.Data, "SharePoint", "Publications", "PUBDOC4");
+			Assert.Equal("Completed", Status("DOC4", "Publish"));
+			Assert.True(Directory.Exists(folder));
+			string[] mails = Directory.GetFiles(Path.Combine(dir, "mail"));
+			Assert.Single(mails);
+			Assert.Contains("A publication has been published", File.ReadAllText(mails[0]));
 
-			Assert.Equal("RecordingPublisher.Delete;RecordingPublisher.Finish(True);", calls);
+			// The output service's next pass clears the published request from its queue.
+			Run("HN_KTOutputService", shipped: true);
+			Queue("DOC4", "Delete", "Pending", 0, null, "Production");
+			Run("HN_KTInputService", shipped: true);
+			Run("HN_KTOutputService", shipped: true);
+
 			Assert.Equal("Completed", Status("DOC4", "Delete"));
-			Assert.Equal(false, Sql("select EFFECTIVE_APP from MI_MAIN where DOC_ID='DOC4'"));
+			Assert.False(Directory.Exists(folder));
+			Assert.Equal(false, Sql("select EFFECTIVE_PROD from MI_MAIN where DOC_ID='DOC4'"));
 			Assert.Equal(0, System.Convert.ToInt32(Sql("select count(*) from MI_PUB_INFO where DOC_ID='DOC4'")));
 		}
 

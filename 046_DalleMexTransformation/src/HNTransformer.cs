@@ -809,6 +809,8 @@ namespace DalleMex.Transformation
 								}
 								else
 								{
+									publication.ApplySettings(publisher, false);
+									
 									publishersImplementations[i] = HNPublisher.LoadType(publication, publisher);
 									
 									hasPendingTryStartDateReached = true;
@@ -1277,8 +1279,10 @@ namespace DalleMex.Transformation
 			{
 				SmtpClient smtp = new SmtpClient(smtpServer);
 				smtp.Credentials = CredentialCache.DefaultNetworkCredentials;
-				// A pickup folder set in system.net/mailSettings, which Mono's SmtpClient does not read itself.
-				System.Net.Configuration.SmtpSection smtpSettings = (System.Net.Configuration.SmtpSection)System.Configuration.ConfigurationManager.GetSection("system.net/mailSettings/smtp");
+				// A pickup folder set in system.net/mailSettings, which Mono's SmtpClient does not read itself. It is read
+				// from the application's configuration file: once System.Web's configuration has taken over
+				// ConfigurationManager (as a web-service client does in a service's domain), GetSection answers defaults.
+				System.Net.Configuration.SmtpSection smtpSettings = (System.Net.Configuration.SmtpSection)System.Configuration.ConfigurationManager.OpenExeConfiguration(System.Configuration.ConfigurationUserLevel.None).GetSection("system.net/mailSettings/smtp");
 				if (smtpSettings != null && smtpSettings.DeliveryMethod == SmtpDeliveryMethod.SpecifiedPickupDirectory)
 				{
 					smtp.DeliveryMethod = SmtpDeliveryMethod.SpecifiedPickupDirectory;

@@ -102,10 +102,11 @@ namespace DalleMex.Common.Configuration.PublishingServer
                 _Approval = new HNSmtp.HNAudience();
                 _Approval.Name = "Approval";
                 subNodeName = "Approval/@From";
-                // Approval, Production and BrokenLink read only From and DefinitionFile, so their
-                // To stays empty; only PublicationError reads To.
                 if (node.SelectSingleNode("Approval/@From") != null)
                     _Approval.From = node.SelectSingleNode("Approval/@From").Value;
+                subNodeName = "Approval/@To";
+                if (node.SelectSingleNode("Approval/@To") != null)
+                    _Approval.To = node.SelectSingleNode("Approval/@To").Value;
                 subNodeName = "Approval/@DefinitionFile";
                 if (node.SelectSingleNode("Approval/@DefinitionFile") != null)
                     _Approval.DefinitionFile = node.SelectSingleNode("Approval/@DefinitionFile").Value;
@@ -116,6 +117,9 @@ namespace DalleMex.Common.Configuration.PublishingServer
                 subNodeName = "Production/@From";
                 if (node.SelectSingleNode("Production/@From") != null)
                     _Production.From = node.SelectSingleNode("Production/@From").Value;
+                subNodeName = "Production/@To";
+                if (node.SelectSingleNode("Production/@To") != null)
+                    _Production.To = node.SelectSingleNode("Production/@To").Value;
                 // This label names Approval, so an error from the Production read below is
                 // reported under "Approval/@DefinitionFile".
                 subNodeName = "Approval/@DefinitionFile";
