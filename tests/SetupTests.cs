@@ -127,11 +127,18 @@ namespace DalleMex.Tests
 				Assert.True(File.Exists(Path.Combine(services, "HN_KTInputService", "HN_KTInputService.exe")));
 				Assert.True(File.Exists(Path.Combine(services, "RendaLor", "RendaLor.exe")));
 				Assert.True(File.Exists(Path.Combine(services, "HN_KTOutputService", "HN_KTOutputService.exe")));
-				Assert.True(File.Exists(Path.Combine(fixture.InstallFolder, "mail", "Approval.xml")));
+				Assert.True(File.Exists(Path.Combine(fixture.InstallFolder, "HNApprovalMail.xml")));
 				// The configuration is written from dallemexconfig_default.xml with the chosen SQL Server.
 				string config = File.ReadAllText(Path.Combine(fixture.InstallFolder, "dallemexconfig.xml"));
 				Assert.Contains("127.0.0.1," + fixture.Sql.Port, config);
 				Assert.Contains("HNHDS", config);
+				// The installed output service reads it: started with its folder's configuration file, its
+				// OnStart finds the chosen SQL Server through the setting the setup wrote into machine.config.
+				AppDomain domain = AppDomain.CreateDomain("HN_KTOutputService", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory,
+					ConfigurationFile = Path.Combine(services, "HN_KTOutputService", "HN_KTOutputService.exe.config") });
+				domain.DoCallBack(readServiceConfiguration);
+				Assert.Contains("127.0.0.1," + fixture.Sql.Port, (string)domain.GetData("MasterIndex"));
+				AppDomain.Unload(domain);
 				Assert.Equal(services, RegistryUtilities.GetDalleMexValue("Knowledge Transformation Services", "KTServicesFolder"));
 
 				// Remove all takes the services folder and the plug-in's registry key back.
@@ -140,6 +147,7 @@ namespace DalleMex.Tests
 				Assert.Single(PlugInContext.PlugIns.PlugInsToInstallOrRemove);
 				Assert.True(process());
 				Assert.False(Directory.Exists(services));
+				Assert.False(File.Exists(Path.Combine(fixture.InstallFolder, "HNApprovalMail.xml")));
 				Assert.False(RegistryUtilities.DalleMexKeyExists("Knowledge Transformation Services"));
 			}
 			finally
@@ -147,6 +155,11 @@ namespace DalleMex.Tests
 				File.WriteAllText(machineConfig, savedMachineConfig);
 				System.Configuration.ConfigurationManager.RefreshSection("appSettings");
 			}
+		}
+
+		static void readServiceConfiguration()
+		{
+			AppDomain.CurrentDomain.SetData("MasterIndex", new DalleMex.Common.HNConfigurationPublishingServer().MasterIndex.Connection);
 		}
 
 		[Fact]
