@@ -132,12 +132,15 @@ namespace DalleMex.Tests
 				string config = File.ReadAllText(Path.Combine(fixture.InstallFolder, "dallemexconfig.xml"));
 				Assert.Contains("127.0.0.1," + fixture.Sql.Port, config);
 				Assert.Contains("HNHDS", config);
-				// The installed output service reads it: started with its folder's configuration file, its
-				// OnStart finds the chosen SQL Server through the setting the setup wrote into machine.config.
+				// The installed services read it: started with its folder's configuration file, the output service's
+				// OnStart finds the chosen SQL Server and its publishers through the setting the setup wrote into
+				// machine.config, and the conversion service, reading the same setting, the conversion of a .pdf request.
 				AppDomain domain = AppDomain.CreateDomain("HN_KTOutputService", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory,
 					ConfigurationFile = Path.Combine(services, "HN_KTOutputService", "HN_KTOutputService.exe.config") });
 				domain.DoCallBack(readServiceConfiguration);
 				Assert.Contains("127.0.0.1," + fixture.Sql.Port, (string)domain.GetData("MasterIndex"));
+				Assert.Equal(new[] { "SharepointWS", "SharepointShadow" }, (string[])domain.GetData("Publishers"));
+				Assert.Equal("Pdf", (string)domain.GetData("PdfConversion"));
 				AppDomain.Unload(domain);
 				Assert.Equal(services, RegistryUtilities.GetDalleMexValue("Knowledge Transformation Services", "KTServicesFolder"));
 
@@ -159,7 +162,13 @@ namespace DalleMex.Tests
 
 		static void readServiceConfiguration()
 		{
-			AppDomain.CurrentDomain.SetData("MasterIndex", new DalleMex.Common.HNConfigurationPublishingServer().MasterIndex.Connection);
+			DalleMex.Common.HNConfigurationPublishingServer publishingServer = new DalleMex.Common.HNConfigurationPublishingServer();
+			AppDomain.CurrentDomain.SetData("MasterIndex", publishingServer.MasterIndex.Connection);
+			AppDomain.CurrentDomain.SetData("Publishers", publishingServer.Publishers.AllPublisherNames);
+			// the conversion a request goes to: the first whose extensions hold the file's
+			DalleMex.Common.Configuration.Conversions.CfgConversionCollection conversions = new DalleMex.Common.HNConfigurationConversions().Conversions;
+			for (int i = conversions.Count - 1; i >= 0; i--)
+				if (conversions[i].Extensions.Contains(".pdf")) AppDomain.CurrentDomain.SetData("PdfConversion", conversions[i].Name);
 		}
 
 		[Fact]
