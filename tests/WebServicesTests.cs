@@ -101,7 +101,7 @@ http {{ access_log off; client_body_temp_path {0}/tmp; fastcgi_temp_path {0}/tmp
 
 		public void Dispose()
 		{
-			try { Process.Start("kill", File.ReadAllText(Path.Combine(Data, "nginx.pid")).Trim()).WaitForExit(); } catch (IOException) { }
+			Process.Start("nginx", "-c " + Data + "/nginx.conf -s stop").WaitForExit();
 			host.Kill();
 			host.WaitForExit();
 			try { Directory.Delete(Data, true); } catch (IOException) { }
