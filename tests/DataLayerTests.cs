@@ -37,7 +37,7 @@ namespace DalleMex.Tests
 				RedirectStandardOutput = true,
 			});
 			process.StandardOutput.ReadLine();
-			CreateHnmi();
+			SharePointHost.Program.CreateHnmi(ConnectionString("master"), Data("SqlCommands.HNMI.xml"));
 			// 034 reads its connection string from the ConString app setting. Mono's ConfigurationManager
 			// keeps the application's configuration in its config system; the setting is added there.
 			Assert.NotNull(ConfigurationManager.AppSettings);
@@ -72,37 +72,6 @@ namespace DalleMex.Tests
 			SqlConnection connection = new SqlConnection(ConnectionString(database));
 			connection.Open();
 			return connection;
-		}
-
-		// The commands of SqlCommands.HNMI.xml, run as 041's PlugInSetup.Install runs them.
-		void CreateHnmi()
-		{
-			XmlDocument commands = new XmlDocument();
-			commands.Load(Data("SqlCommands.HNMI.xml"));
-			using (SqlConnection connection = Open("master"))
-			{
-				SqlCommand command = connection.CreateCommand();
-				foreach (XmlNode node in commands.SelectNodes("//command"))
-				{
-					command.Parameters.Clear();
-					command.CommandText = node.InnerText;
-					if (node.Attributes["type"] != null && node.Attributes["type"].Value == "HNMI_PROFILE")
-					{
-						XmlDocument profile = new XmlDocument();
-						profile.LoadXml(node.InnerText.Trim());
-						string columns = "", values = "";
-						int index = 0;
-						foreach (XmlAttribute attribute in profile.DocumentElement.FirstChild.Attributes)
-						{
-							columns += ", " + attribute.Name;
-							values += ", @p" + index;
-							command.Parameters.AddWithValue("@p" + index++, attribute.Value);
-						}
-						command.CommandText = String.Format("INSERT INTO [MI_DTPROFILES] ({0}) VALUES ({1})", columns.Substring(1), values.Substring(1));
-					}
-					command.ExecuteNonQuery();
-				}
-			}
 		}
 
 		public void Dispose()

@@ -474,8 +474,9 @@ namespace DalleMex.Tests
 		{
 			SPWeb web = Publication();
 			string pages = web.Url + "/_catalogs/masterpage/", query = "?tid=t2&pid=p1&listName=Pubs";
-			return new[] { Portal.Get(pages + "defaultPage.aspx" + query + "&view=author"), Portal.Get(pages + "defaultPage.aspx" + query + "&mode=fullscreen"),
-				Portal.Get(pages + "hnfullscreenDefault.aspx" + query), Portal.Get(pages + "help.aspx" + query), web.Url };
+			Func<string, string> get = SharePointHost.Program.Get;
+			return new[] { get(pages + "defaultPage.aspx" + query + "&view=author"), get(pages + "defaultPage.aspx" + query + "&mode=fullscreen"),
+				get(pages + "hnfullscreenDefault.aspx" + query), get(pages + "help.aspx" + query), web.Url };
 		}
 
 		/// <summary>A web application on the test folder, in an application domain of its own, as a web server runs one.</summary>
@@ -484,29 +485,6 @@ namespace DalleMex.Tests
 			public string[] Run(Func<string[]> requests)
 			{
 				return requests();
-			}
-
-			/// <summary>Serves the request of the URL through ASP.NET; the response's HTML.</summary>
-			public static string Get(string url)
-			{
-				StringWriter output = new StringWriter();
-				HttpRuntime.ProcessRequest(new Request(new Uri(url), output));
-				return output.ToString();
-			}
-
-			class Request : SimpleWorkerRequest
-			{
-				readonly Uri url;
-
-				public Request(Uri url, TextWriter output) : base("", url.Query.TrimStart('?'), output) { this.url = url; }
-
-				public override string GetUriPath() { return url.AbsolutePath; }
-				public override string GetFilePath() { return url.AbsolutePath; }
-				public override string GetPathInfo() { return ""; }
-				public override string GetFilePathTranslated() { return Path.Combine(HttpRuntime.AppDomainAppPath, Uri.UnescapeDataString(url.AbsolutePath).TrimStart('/')); }
-				public override string GetServerName() { return url.Host; }
-				public override int GetLocalPort() { return url.Port; }
-				public override string GetKnownRequestHeader(int index) { return index == HeaderHost ? url.Authority : base.GetKnownRequestHeader(index); }
 			}
 		}
 

@@ -51,7 +51,7 @@ namespace SharePointHost
 			{
 				connection = "Data Source=127.0.0.1," + port + ";Initial Catalog={0};User ID=sa;Password=standin";
 				if (Sql("master", "SELECT name FROM sys.databases WHERE name = 'HNMI'") == "")
-					CreateHnmi();
+					CreateHnmi(string.Format(connection, "master"), Path.Combine(folder, "PlugIns", "SqlCommands.HNMI.xml"));
 				((Program)ApplicationHost.CreateApplicationHost(typeof(Program), "/", folder)).Run(connection);
 			}
 			finally
@@ -212,12 +212,12 @@ namespace SharePointHost
 			}
 		}
 
-		// The commands of SqlCommands.HNMI.xml, run as 041's PlugInSetup.Install runs them.
-		static void CreateHnmi()
+		// The commands of SqlCommands.HNMI.xml, run as 041's PlugInSetup.Install runs them (the tests' SQL Server fixture too).
+		public static void CreateHnmi(string masterConnection, string commandsFile)
 		{
 			XmlDocument commands = new XmlDocument();
-			commands.Load(Path.Combine(folder, "PlugIns", "SqlCommands.HNMI.xml"));
-			using (SqlConnection sqlConnection = new SqlConnection(string.Format(connection, "master")))
+			commands.Load(commandsFile);
+			using (SqlConnection sqlConnection = new SqlConnection(masterConnection))
 			{
 				sqlConnection.Open();
 				SqlCommand command = sqlConnection.CreateCommand();
@@ -244,8 +244,9 @@ namespace SharePointHost
 			}
 		}
 
-		/// <summary>Serves the request of the URL through ASP.NET, as the web server does; the response's HTML.</summary>
-		static string Get(string url)
+		/// <summary>Serves the request of the URL through ASP.NET, as the web server does; the response's HTML (in the web
+		/// application's domain, also for the tests' portal).</summary>
+		public static string Get(string url)
 		{
 			StringWriter output = new StringWriter();
 			HttpRuntime.ProcessRequest(new Request(new Uri(url), output));
