@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
 using System.Text;
@@ -37,6 +38,12 @@ namespace DalleMex.Transformation
 		/// the same way.
 		/// </summary>
 		private Encoding nativeStartFileEncoding = Encoding.Default;
+		/// <summary>
+		/// Encoding detected for each resource file, kept so each rewritten resource is encoded
+		/// back the same way.
+		/// </summary>
+		private Dictionary<string, Encoding> nativeResourceEncodings = new Dictionary<string, Encoding>(StringComparer.OrdinalIgnoreCase);
+		private Encoding currentResourceEncoding = Encoding.Default;
 
 		public HNTopicNative(string docUnid, string nativeFile, string searchFile, string originalFilename, bool useFileIO, string heading, DalleMex.Common.Transformation.HNFormat format)
 		{
@@ -91,7 +98,9 @@ namespace DalleMex.Transformation
 						// Two subfolders with the same file name therefore fail the whole
 						// constructor at the resource stage.
 						nativeResourceFiles.Add(filename, files[i]);
-						nativeResourceContent.Add(filename, GetText(files[i]));
+						Encoding resourceEncoding = GetTextEncoding(files[i]);
+						nativeResourceEncodings[filename] = resourceEncoding;
+						nativeResourceContent.Add(filename, GetText(files[i], resourceEncoding));
 					}
 				}
 			}
@@ -130,6 +139,7 @@ namespace DalleMex.Transformation
 			int f=0;
 			foreach(string f0 in nativeResourceContent.Keys) {
 				HNFileAttachment fileAttachment;
+				currentResourceEncoding = nativeResourceEncodings[f0];
 				// filelist.xml is XML, so ampersands in the rules are escaped as &amp; to keep the
 				// file well-formed; the other resources get the rules unchanged.
 				if(f0 == "filelist.xml")
@@ -166,6 +176,7 @@ namespace DalleMex.Transformation
 				
 				int f=0;
 				foreach(string f0 in nativeResourceContent.Keys) {
+					currentResourceEncoding = nativeResourceEncodings[f0];
 					if(f0 == "filelist.xml")
 						topicFileAttachment[f++] = new HNFileAttachment(f0, applyConstructionRules(false, nativeResourceContent[f0], nativeStartFileRule.Replace("&", "&amp;"), nativeResourceRule.Replace("&", "&amp;"), nativeResourceRule.Replace("&", "&amp;")));
 					else
@@ -228,9 +239,8 @@ namespace DalleMex.Transformation
 				} else {
 					// Capacity is only a size hint; the stream grows as needed.
 					ms = new MemoryStream(content.Length*2);
-					// On .NET Framework Encoding.Default writes no byte order mark, so a resource
-					// read as UTF-8 through its meta tag is written back in the ANSI code page.
-					sw = new StreamWriter(ms, Encoding.Default);
+					// Each resource is written back with the encoding detected when it was loaded.
+					sw = new StreamWriter(ms, currentResourceEncoding);
 					sw.Write(content);
 					sw.Flush();
 				}
