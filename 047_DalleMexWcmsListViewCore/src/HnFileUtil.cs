@@ -14,15 +14,19 @@ namespace DalleMex.Wcms.ListView.Core
             bool IsCanRead = false;
             if (context != null)
             {
-                SPSite site = new SPSite(url);
-                SPWeb web = site.OpenWeb();
-                if(url.ToUpper().IndexOf(web.Url.ToUpper()) >= 0)//ignore case
-                    try
+                try
+                {
+                    using (SPSite site = new SPSite(url))
+                    using (SPWeb web = site.OpenWeb())
                     {
-                        result = web.GetFileAsString(url);
-                        IsCanRead = true;
+                        if(url.ToUpper().IndexOf(web.Url.ToUpper()) >= 0)//ignore case
+                        {
+                            result = web.GetFileAsString(url);
+                            IsCanRead = true;
+                        }
                     }
-                    catch (Exception) { }
+                }
+                catch (Exception) { }
                 
             }
             if(!IsCanRead)
