@@ -345,6 +345,17 @@ namespace DalleMex.Tests
 			Assert.Equal("2023", row.GroupBy);
 			Assert.Equal(2, model.Groups.Count);
 			Assert.Equal("2024", model.Groups[1].GroupBy);
+
+			// Grouped by a field whose internal name differs from its title, which the items, like a number and a date, leave empty.
+			pubs.Fields.Add("Pub Year", SPFieldType.Text, false);
+			pubs.Fields.Add("Pages", SPFieldType.Number, false);
+			pubs.Fields.Add("Due", SPFieldType.DateTime, false);
+			model = HnSPListUtil.GenerateListViewObjectModel(pubs.Views.Add("pubyear", new StringCollection { "ID", "Pages", "Due" },
+				"<GroupBy><FieldRef Name='Pub_x0020_Year'/></GroupBy>", 30, true, false));
+			Assert.Equal(new[] { "" }, Parts(model.Rows[0].RowValues[1]));
+			Assert.Equal(new[] { "" }, Parts(model.Rows[0].RowValues[2]));
+			Assert.Equal("", model.Rows[0].GroupBy);
+			Assert.Single(model.Groups);
 		}
 
 		static string[] Parts(HnLViewRowValue value)

@@ -52,8 +52,9 @@ namespace DalleMex.Wcms.ListView.Core
         }
         public static HnListViewUtil GenerateListViewObjectModel(SPView view,String groupStyle)
         {
-            groupStyleVal = groupStyle;
-            return GenerateListViewObjectModel(view);
+            HnListViewUtil viewUtil = GenerateListViewObjectModel(view);
+            viewUtil.GroupStyle = groupStyle;
+            return viewUtil;
         }
         /// <summary>
         /// Generates object model for a SharePoint List View
@@ -191,11 +192,11 @@ namespace DalleMex.Wcms.ListView.Core
                                     {
                                         lViewRow.FileUrl = "";
                                     }
-                                    if (itemFullList.ID == item.ID && fieldName.Trim() != "" && itemFullList.Fields[fieldName] != null)
+                                    if (itemFullList.ID == item.ID && fieldName.Trim() != "" && itemFullList.Fields.ContainsField(fieldName))
                                     {
-                                        String fieldValue = itemFullList[fieldName].ToString();
-                                        String fieldTypeAsString = itemFullList.Fields[fieldName].TypeAsString;
-                                        if (fieldTypeAsString.Equals("Calculated"))
+                                        String fieldValue = Convert.ToString(itemFullList[fieldName]);
+                                        String fieldTypeAsString = itemFullList.Fields.GetFieldByInternalName(fieldName).TypeAsString;
+                                        if (fieldTypeAsString.Equals("Calculated") && fieldValue != "")
                                         {
                                             string value = fieldValue.Split(new Char[] { '#' })[1];
                                             if (fieldValue.Split(new Char[] { '#' })[0].IndexOf("datetime") > -1)
@@ -223,11 +224,11 @@ namespace DalleMex.Wcms.ListView.Core
                         {
                             HnLViewField lViewField = viewUtil.Fields[viewFieldIdx];
  
-                            if (itemFullList.ID == item.ID && fieldName.Trim() != "" && itemFullList.Fields[fieldName] != null)
+                            if (itemFullList.ID == item.ID && fieldName.Trim() != "" && itemFullList.Fields.ContainsField(fieldName))
                             {
-                                String fieldValue = itemFullList[fieldName].ToString();
-                                String fieldTypeAsString = itemFullList.Fields[fieldName].TypeAsString;
-                                if (fieldTypeAsString.Equals("Calculated"))
+                                String fieldValue = Convert.ToString(itemFullList[fieldName]);
+                                String fieldTypeAsString = itemFullList.Fields.GetFieldByInternalName(fieldName).TypeAsString;
+                                if (fieldTypeAsString.Equals("Calculated") && fieldValue != "")
                                 {
                                     string value = fieldValue.Split(new Char[] { '#' })[1];
                                     if (fieldValue.Split(new Char[] { '#' })[0].IndexOf("datetime") > -1)
@@ -330,10 +331,15 @@ namespace DalleMex.Wcms.ListView.Core
                         lViewRowValueParts.Add(new HnLViewRowValuePart(string.Format("{0}", ((Int32)fieldValue))));
                         break;
                     case "Number":
-                        lViewRowValueParts.Add(new HnLViewRowValuePart(string.Format("{0}", (double)fieldValue)));
+                        lViewRowValueParts.Add(new HnLViewRowValuePart(string.Format("{0}", fieldValue)));
                         break;
                     case "DateTime":
                         DateTime fieldValueDateTime;
+                        if (fieldValue == null)
+                        {
+                            lViewRowValueParts.Add(new HnLViewRowValuePart());
+                            break;
+                        }
 
                         try
                         {
@@ -396,7 +402,7 @@ namespace DalleMex.Wcms.ListView.Core
                         string fieldValueString;
                         try
                         {
-                            fieldValueString = fieldValue != null ? (string)fieldValue : string.Empty;
+                            fieldValueString = fieldValue != null ? Convert.ToString(fieldValue) : string.Empty;
                         }
                         catch (NullReferenceException)
                         {
@@ -559,8 +565,8 @@ namespace DalleMex.Wcms.ListView.Core
                     view = web.GetViewFromUrl(viewUrl);
                     break;
                 }
-                catch (ArgumentException) { }
-                catch (SPException) { }
+                catch (ArgumentException) { web.Dispose(); }
+                catch (SPException) { web.Dispose(); }
             }
 
             return view;
