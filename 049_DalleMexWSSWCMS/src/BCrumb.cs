@@ -208,7 +208,11 @@ namespace DalleMex.WSS.WCMS {
                     }
                     finally {
                         if (rootWeb != null) {
+                            SPSite rootWebSite = rootWeb.Site;
                             rootWeb.Dispose();
+                            if (rootWebSite != null && rootWebSite != SPContext.Current.Site) {
+                                rootWebSite.Dispose();
+                            }
                         }
                     }
 
@@ -285,6 +289,9 @@ namespace DalleMex.WSS.WCMS {
                 return thisSite.OpenWeb();
             }
             catch (Exception ex) {
+                if (thisSite != null) {
+                    thisSite.Dispose();
+                }
                 thisSite = SPContext.Current.Site;
                 return thisSite.OpenWeb();
             }
