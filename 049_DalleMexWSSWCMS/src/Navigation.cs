@@ -23,6 +23,7 @@ namespace DalleMex.WSS.WCMS {
         public string topicFileUrl = "";
       
         protected override void OnPreRender(EventArgs e) {
+            base.OnPreRender(e);
             
             LoadCtrlHtml();
             BindData();
@@ -39,7 +40,8 @@ namespace DalleMex.WSS.WCMS {
             }
 
 
-            using (SPSite thisSite = SPContext.Current.Site) {
+            SPSite thisSite = SPContext.Current.Site;
+            {
                 using (SPWeb thisWeb = thisSite.OpenWeb("/subsite/")) {
                     SPSiteDataQuery objSiteData = new SPSiteDataQuery();
                 }
