@@ -162,6 +162,7 @@ namespace DalleMex.WSS.WCMS.Pages
                 try
                 {
                     using (SPWeb web = GetSPWeb(sitePath))
+                    using (SPSite ownedSite = !object.ReferenceEquals(web.Site, SPContext.Current.Site) ? web.Site : null)
                     {
                         if (siteCollectionUrl.Trim('/') == "")
                         {
@@ -232,7 +233,7 @@ namespace DalleMex.WSS.WCMS.Pages
                                     if (item["HNTransformedStyle"] != null)
                                     {
                                         transformedStyle = "<style type=\"text/css\">";
-                                        transformedStyle += item["HNTransformedStyle"].ToString();
+                                        transformedStyle += item["HNTransformedStyle"].ToString().Replace("</", "<\\/");
                                         transformedStyle += "</style>";
                                         Page.Header.Controls.Add(new System.Web.UI.LiteralControl(transformedStyle));
                                         Page.Header.Controls.Add(new System.Web.UI.LiteralControl("\r\n"));
@@ -307,6 +308,7 @@ namespace DalleMex.WSS.WCMS.Pages
 
         protected override void OnPreRender(EventArgs e)
         {
+            base.OnPreRender(e);
             var  PlaceHolderMain = (System.Web.UI.WebControls.ContentPlaceHolder)Page.Master.FindControl("PlaceHolderMain");
             try
             {
