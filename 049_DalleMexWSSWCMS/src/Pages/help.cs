@@ -110,9 +110,15 @@ namespace DalleMex.WSS.WCMS.Pages
                     }
 
 
-                    // This web is never disposed, and only its Url is used.
+                    // Only the Url of this web is used; it is disposed straight after.
                     SPWeb oWebsite = GetSPWeb(webUrl);
                     linkRootUrl = oWebsite.Url;
+                    SPSite oSite = oWebsite.Site;
+                    oWebsite.Dispose();
+                    if (oSite != SPContext.Current.Site)
+                    {
+                        oSite.Dispose();
+                    }
 
                 }
 
@@ -151,6 +157,7 @@ namespace DalleMex.WSS.WCMS.Pages
 
         protected override void OnPreRender(EventArgs e)
         {
+            base.OnPreRender(e);
             // Every link below is optional: an anchor missing from the markup is simply skipped.
             ContentPlaceHolder theform = (ContentPlaceHolder)this.Page.Master.FindControl("PlaceHolderMain");
             if (theform != null)
