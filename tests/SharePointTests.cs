@@ -475,6 +475,8 @@ namespace DalleMex.Tests
 			Assert.Contains(pages[4] + "/Pubs/p1/t2/hnfullscreenDefault.aspx", pages[1]);
 			Assert.Contains("<td id=\"ctl00_PlaceHolderMain_tdPubTitle\"><h4>Handbook</h4></td>", pages[2]);
 			Assert.Contains("<td id=\"ctl00_PlaceHolderMain_block4\" style=\"display:none;\"></td>", pages[2]);
+			// The site collection is the root of its host: the script's root path is empty, as on the topic page.
+			Assert.Contains("var rootUrl ='';", pages[2]);
 
 			Assert.Contains("\tDalleMex Help\n</title>", pages[3]);
 			Assert.Contains("id=\"ctl00_PlaceHolderMain_lStartPage\" href=\"" + pages[4] + "/intranet6/publications/pages/start.aspx\"", pages[3]);

@@ -188,7 +188,7 @@ namespace DalleMex.WSS.WCMS.Pages
                             if (topicItem["HNTransformedStyle"] != null)
                             {
                                 String hnStyleText = "<style type=\"text/css\">";
-                                hnStyleText += topicItem["HNTransformedStyle"].ToString();
+                                hnStyleText += topicItem["HNTransformedStyle"].ToString().Replace("</", "<\\/");
                                 hnStyleText += "</style>";
                                 this.Page.Header.Controls.Add(new LiteralControl(hnStyleText));
                                 this.Page.Header.Controls.Add(new LiteralControl("\r\n"));
@@ -213,7 +213,12 @@ namespace DalleMex.WSS.WCMS.Pages
                 }
                 finally
                 {
-                    if (web != null) { web.Dispose(); }
+                    if (web != null)
+                    {
+                        SPSite webOwnerSite = web.Site;
+                        web.Dispose();
+                        if (webOwnerSite != null && webOwnerSite != webSite) { webOwnerSite.Dispose(); }
+                    }
 
                 }
                 scriptVars = scriptVars + "<script type=\"text/javascript\">";
@@ -223,8 +228,9 @@ namespace DalleMex.WSS.WCMS.Pages
                 scriptVars = scriptVars + "\r\n var DOC_UNID = '" + SPHttpUtility.EcmaScriptStringLiteralEncode(topicId) + "';";
                 try
                 {
-                    linkRootUrl = linkRootUrl.Replace("http://", "");
+                    linkRootUrl = linkRootUrl.Replace("http://", "").Replace("https://", "");
                     int indexOfSlash = linkRootUrl.IndexOf("/");
+                    if (indexOfSlash < 0) { indexOfSlash = linkRootUrl.Length; }
                     int remStrLen = linkRootUrl.Length - indexOfSlash;
                     linkRootUrl = linkRootUrl.Substring(indexOfSlash, remStrLen);
                 }
@@ -250,6 +256,7 @@ namespace DalleMex.WSS.WCMS.Pages
         }
         protected override void OnPreRender(EventArgs e)
         {
+            base.OnPreRender(e);
             ContentPlaceHolder cp = (ContentPlaceHolder)Page.Master.FindControl("PlaceHolderMain");
             if (cp != null)
             {
