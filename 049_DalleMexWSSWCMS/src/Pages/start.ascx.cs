@@ -91,8 +91,14 @@ namespace DalleMex.WSS.WCMS.Pages
                         headerVariables += "\n <link rel=\"stylesheet\" type=\"text/css\" href=\"" + siteCollectionUrl + "/Intranet6/Style Library/HNWCMS/navigationStyle.css\" />";
                         headerVariables += "\n <link rel=\"stylesheet\" type=\"text/css\" href=\"" + siteCollectionUrl + "/Intranet6/Style Library/HNWCMS/HNContent.css\" />";
                     }
-                    SPWeb web = GetSPWeb(siteUrl);
-                    helpLinkUrl = web.Url;
+                    using (SPWeb web = GetSPWeb(siteUrl))
+                    {
+                        helpLinkUrl = web.Url;
+                        if (web.Site != SPContext.Current.Site)
+                        {
+                            web.Site.Dispose();
+                        }
+                    }
                 }
             }                  
             catch
@@ -116,6 +122,7 @@ namespace DalleMex.WSS.WCMS.Pages
         }
         protected override void OnPreRender(EventArgs e)
         {
+            base.OnPreRender(e);
             ContentPlaceHolder cp = (ContentPlaceHolder)Page.Master.FindControl("PlaceHolderMain");
 
             if (cp != null)
