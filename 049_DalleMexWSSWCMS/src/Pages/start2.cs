@@ -106,9 +106,21 @@ namespace DalleMex.WSS.WCMS.Pages
                     }
 
 
-                    // This web is never disposed; only its Url is kept for the help link.
+                    // Only the web's Url is kept for the help link; the web and its own site are released.
                     SPWeb oWebsite = GetSPWeb(webUrl);
-                    helpLinkUrl = oWebsite.Url;
+                    SPSite oSite = oWebsite.Site;
+                    try
+                    {
+                        helpLinkUrl = oWebsite.Url;
+                    }
+                    finally
+                    {
+                        oWebsite.Dispose();
+                        if (oSite != SPContext.Current.Site)
+                        {
+                            oSite.Dispose();
+                        }
+                    }
 
                 }
 
@@ -145,6 +157,7 @@ namespace DalleMex.WSS.WCMS.Pages
 
         protected override void OnPreRender(EventArgs e)
         {
+            base.OnPreRender(e);
             ContentPlaceHolder theform = (ContentPlaceHolder)this.Page.Master.FindControl("PlaceHolderMain");
             if (theform != null)
             {
