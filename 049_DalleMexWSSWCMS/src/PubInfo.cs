@@ -125,6 +125,7 @@ namespace DalleMex.WSS.WCMS
                     // Any failure while loading the file or its item is swallowed by the catch
                     // below, and every field then renders as an empty placeholder value.
                     using (SPWeb oWebsite = GetSPWeb(webUrl))
+                    using (oWebsite.Site != current ? oWebsite.Site : null)
                     {
 
                         var docFile = oWebsite.GetFile(topicFileUrl);
@@ -233,6 +234,10 @@ namespace DalleMex.WSS.WCMS
             }
             catch
             {
+                if (site != null)
+                {
+                    site.Dispose();
+                }
                 site = SPContext.Current.Site;
                 return site.OpenWeb();
             }
