@@ -51,6 +51,9 @@ namespace DalleMex.WSS.WCMS {
                 return thisSite.OpenWeb();
             }
             catch (Exception ex) {
+                if (thisSite != null) {
+                    thisSite.Dispose();
+                }
                 thisSite = SPContext.Current.Site;
                 return thisSite.OpenWeb();
             }
@@ -109,8 +112,13 @@ namespace DalleMex.WSS.WCMS {
                         filePath = thisSite.Url + "/" + listName + "/" + pubId + "/" + DOC_UNID + "/" + ATTACHMENT_NAME;
                     }
                     finally {
-                        if (rootWeb != null)
+                        if (rootWeb != null) {
+                            SPSite rootWebSite = rootWeb.Site;
                             rootWeb.Dispose();
+                            if (rootWebSite != null && rootWebSite != SPContext.Current.Site) {
+                                rootWebSite.Dispose();
+                            }
+                        }
                     }
 
                 }
