@@ -1,4 +1,4 @@
-<%@ Page Language="c#" AutoEventWireup="false" Codebehind="HNS_ContentClassificationWebForm.aspx.cs" Inherits="HNS.HNS_ContentClassificationsWebForm" %>
+<%@ Page Language="c#" AutoEventWireup="false" Codebehind="HNS_ContentClassificationsWebForm.aspx.cs" Inherits="HNS.HNS_ContentClassificationsWebForm" %>
 <%@ Register TagPrefix="uc1" TagName="WebUserControl1" Src="WebUserControl1.ascx" %>
 <%@ Register TagPrefix="uc1" TagName="WebUserControl2" Src="WebUserControl2.ascx" %>
 <!DOCTYPE HTML PUBLIC "-//W3C//DTD HTML 4.0 Transitional//EN">

@@ -1,4 +1,4 @@
-<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="DocumentManagementSystemForm.cs.aspx.cs" Inherits="HNConfiguration.DmsServer.DocumentManagementSystemForm" %>
+<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="DocumentManagementSystemForm.aspx.cs" Inherits="HNConfiguration.DmsServer.DocumentManagementSystemForm" %>
 <%@ Register TagPrefix="hn" TagName="SmartNav" Src="~/Controls/SmartNavControl.ascx" %>
 <html>
 <head runat="server">

@@ -1,4 +1,4 @@
-<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="FilesystemConnectorForm.cs.aspx.cs" Inherits="HNConfiguration.DmsServer.FilesystemConnectorForm" %>
+<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="FilesystemConnectorForm.aspx.cs" Inherits="HNConfiguration.DmsServer.FilesystemConnectorForm" %>
 <%@ Register TagPrefix="hn" TagName="SmartNav" Src="~/Controls/SmartNavControl.ascx" %>
 <html>
 <head runat="server">

@@ -1,4 +1,4 @@
-<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="HNInstrumentation.aspx.cs" Inherits="HNConfiguration.PublishingServer.InstrumentationForm" %>
+<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="InstrumentationForm.aspx.cs" Inherits="HNConfiguration.PublishingServer.InstrumentationForm" %>
 <%@ Register TagPrefix="hn" TagName="SmartNav" Src="~/Controls/SmartNavControl.ascx" %>
 <html>
 <head runat="server">

@@ -1,4 +1,4 @@
-<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="HNMasterIndex.aspx.cs" Inherits="HNConfiguration.PublishingServer.MasterIndexForm" %>
+<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="MasterIndexForm.aspx.cs" Inherits="HNConfiguration.PublishingServer.MasterIndexForm" %>
 <%@ Register TagPrefix="hn" TagName="SmartNav" Src="~/Controls/SmartNavControl.ascx" %>
 <html>
 <head runat="server">

@@ -152,7 +152,7 @@ namespace DalleMex.Taxonomy.Data {
     [XmlIgnoreAttribute()]
     public string[] AllLcids {
       get {
-        return (string[])this.BaseGetAllKeys();
+        return this.BaseGetAllKeys();
       }
     }
     [XmlIgnoreAttribute()]
