@@ -1027,7 +1027,7 @@ namespace DalleMex.Conversion.Hypertext.DocXParser
 					// attributes are left out of the emitted VML.
 					if (attr.Prefix == "" && attr.Name != "xmlns")
 					{
-						attrs.Append(String.Format(" {0}='{1}'", attr.Name, JalneTor.encode(attr.Value)));
+						attrs.Append(String.Format(" {0}='{1}'", attr.Name, HnTools.encode(attr.Value)));
 					}
 				}
 

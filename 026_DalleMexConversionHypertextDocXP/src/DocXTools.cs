@@ -576,10 +576,10 @@ namespace DalleMex.Conversion.Hypertext.DocXParser
             switch (numFmt)
             {
                 case "upper-roman":
-                    text.Append(JalneTor.ArabicToRoman(index).ToUpper());
+                    text.Append(HnTools.ArabicToRoman(index).ToUpper());
                     break;
                 case "lower-roman":
-                    text.Append(JalneTor.ArabicToRoman(index).ToLower());
+                    text.Append(HnTools.ArabicToRoman(index).ToLower());
                     break;
                 case "upper-letter":
                 case "lower-letter":

@@ -77,7 +77,7 @@ namespace DalleMex.Conversion.Hypertext.Parser
 				attributeName = char.ToUpper(attributeName[0]) + attributeName.Substring(1);
 
 			StringBuilder sb = new StringBuilder();
-			sb.Append(" ").Append(prefix).Append(attributeName).Append("=\"").Append(JalneTor.encode(this.value)).Append("\"");
+			sb.Append(" ").Append(prefix).Append(attributeName).Append("=\"").Append(HnTools.encode(this.value)).Append("\"");
 			return sb.ToString();
 		}
 	}

@@ -66,9 +66,9 @@ namespace DalleMex.Conversion.Hypertext.Parser
 			StringBuilder sb = new StringBuilder();
 			sb.Append("<").Append(FullQualifiedTagName).Append(">");
 				sb.Append("<term>").Append(term.ToHnXml()).Append("</term>");
-				// The definition goes through JalneTor.decode and is placed right after the term
+				// The definition goes through HnTools.decode and is placed right after the term
 				// element, not inside an attribute, despite the field comment.
-				sb.Append(JalneTor.decode(definition));
+				sb.Append(HnTools.decode(definition));
 			sb.Append("</").Append(FullQualifiedTagName).Append(">");
 			return sb.ToString();
 		}

@@ -147,9 +147,9 @@ namespace DalleMex.Conversion.Hypertext.Parser
       // Add its items.
       for (int i = 0, j = items.Count; i < j;  i++)
       {
-        // Each value is passed through JalneTor.encode before being written; values are numbered
+        // Each value is passed through HnTools.encode before being written; values are numbered
         // from 1, for example two items get seqnum 1 and 2.
-        selfString.Append(innerIndent).Append("<value seqnum='").Append(i+1).Append("'>").Append(JalneTor.encode(items[i])).Append("</value>").Append(Environment.NewLine);
+        selfString.Append(innerIndent).Append("<value seqnum='").Append(i+1).Append("'>").Append(HnTools.encode(items[i])).Append("</value>").Append(Environment.NewLine);
       }
 
       // Close the element tag.

@@ -102,7 +102,7 @@ namespace DalleMex.Conversion.Hypertext.Parser
       // and 3.
       for (int i = 0, j = readerList.Count; i < j;  i++)
       {
-        // Reader names are written without JalneTor.encode, unlike meta info values, so they go
+        // Reader names are written without HnTools.encode, unlike meta info values, so they go
         // into the markup exactly as stored.
         selfString.Append(innerIndent).Append("<value seqnum='").Append(i+1).Append("'>").Append(readerList[i]).Append("</value>").Append(Environment.NewLine);
       }

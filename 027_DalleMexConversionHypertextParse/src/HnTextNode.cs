@@ -43,7 +43,7 @@ namespace DalleMex.Conversion.Hypertext.Parser
 
 		public override string ToHnXml(string indent)
 		{
-			return JalneTor.encode(this.text);
+			return HnTools.encode(this.text);
 		}
 	}
 }

@@ -4,9 +4,9 @@ using System.Text;
 namespace DalleMex.Conversion.Hypertext.Parser
 {
 	/// <summary>
-	/// Summary description for JalneTor.
+	/// Summary description for HnTools.
 	/// </summary>
-	public class JalneTor
+	public class HnTools
 	{
 		/// <summary>
 		/// One twip is 1/20 point, so 1440 twips gives 72 points and 30 twips gives 1.5 points.
@@ -121,7 +121,7 @@ namespace DalleMex.Conversion.Hypertext.Parser
 			return roman.ToString();
 		}
 
-		public JalneTor()
+		public HnTools()
 		{
 		}
 	}
