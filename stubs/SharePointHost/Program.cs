@@ -1,4 +1,4 @@
-// Example of issue 9: does SharePoint's part (a host program that can't be had) on the SharePoint stand-in, and no
+// Example: does SharePoint's part (a host program that can't be had) on the SharePoint stand-in, and no
 // more, for the SharePoint parts 031, 043, 044, 047, 048 and 049, and prints what they leave behind.
 // Usage: mono SharePointHost.exe [port]: with a port it uses the SQL Server stand-in listening there, else it
 // starts one itself. HNMI is created from SqlCommands.HNMI.xml where it is missing; the setup folder is this

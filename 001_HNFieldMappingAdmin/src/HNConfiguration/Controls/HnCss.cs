@@ -12,7 +12,7 @@ namespace HNConfiguration.Controls
 		Level2, 
 		Level3, 
 		Level4,
-		// The names the pages of 003-008 use: Indent1-4 stand for Level1-4, the others give their own name.
+		// The names the HNConfiguration pages use: Indent1-4 stand for Level1-4, the others give their own name.
 		None,
 		Indent1,
 		Indent2,
@@ -35,7 +35,7 @@ namespace HNConfiguration.Controls
 		Body2,
 		Body3,
 		Body4,
-		// The names the pages of 003-008 use; each gives its own name as the style part of the CSS class.
+		// The names the HNConfiguration pages use; each gives its own name as the style part of the CSS class.
 		// Table, SubComponent, Start and End have bits of their own, as the pages OR them in pairs.
 		FormCaption, StationType, None, WatchFolder, Default, Normal, Odd, Content, Padding, Auto, AutoSettings,
 		Settings, Level0, Level3, Level4, WhiteBack, WhiteBackPanel, WhiteAndBackPanel, WhiteAndWhiteFormPanel,
