@@ -111,14 +111,14 @@ public class HNKTConversionWebService : System.Web.Services.WebService
 			fs.Write(fileContent, 0, fileContent.Length);
 		}
 
-		HNRequestPriority reqasspriority = HNRequestPriority.Medium;
+		HNRequestPriority requestPriority = HNRequestPriority.Medium;
 		switch (priority)
 		{
-			case 3: reqasspriority = HNRequestPriority.High; break;
-			case 2: reqasspriority = HNRequestPriority.Medium; break;
-			default: reqasspriority = HNRequestPriority.Low; break;
+			case 3: requestPriority = HNRequestPriority.High; break;
+			case 2: requestPriority = HNRequestPriority.Medium; break;
+			default: requestPriority = HNRequestPriority.Low; break;
 		}
-		queue.AddRequest(request.Token, request.RequestType, reqasspriority);
+		queue.AddRequest(request.Token, request.RequestType, requestPriority);
 	}
 
 	[System.Web.Services.WebMethod]

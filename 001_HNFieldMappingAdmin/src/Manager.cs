@@ -47,7 +47,7 @@ public class Manager : System.Web.Services.WebService
 				client.Url = stamperUrls[i].Url;
 				client.Timeout = timeout;
 				client.Credentials = stamperUrls[i].Credentials;
-				client.Proxy = (System.Net.IWebProxy)stamperUrls[i].Proxy;
+				client.Proxy = stamperUrls[i].Proxy;
 				performanceIndex = client.PerformanceIndex();
 				if(log.IsDebugEnabled) log.DebugFormat("performanceIndex[{0}]: [{1}]", stamperUrls[i].Url, performanceIndex);
 				if (performanceIndex < bestPerformanceIndex)

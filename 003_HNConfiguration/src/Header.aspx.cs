@@ -115,7 +115,7 @@ namespace HNConfiguration
 					}
 					
 					configAdmin = (HNConfigAdmin)Session["AdminConfig"];
-					string checkInfoXml = ((HNElement)configAdmin).CheckInfoXml;
+					string checkInfoXml = configAdmin.CheckInfoXml;
 					XmlDocument xmlDoc = new XmlDocument();
 					xmlDoc.XmlResolver = null;
 					xmlDoc.LoadXml(checkInfoXml);

@@ -242,7 +242,7 @@ namespace HNConfiguration {
 
                     isClipboardItemParent = (clipboard.StartsWith(xpath) && -1 == clipboard.Substring(xpath.Length+1).IndexOf("/"));
 
-                    subElements = ((HNElement)dmsServerElement).AllChildren;
+                    subElements = dmsServerElement.AllChildren;
 
                     for(int j = 0, jmax = subElements.Length; j < jmax; j++) {
                         subElement = subElements[j];
@@ -277,7 +277,7 @@ namespace HNConfiguration {
                             if(!subElement.IsEnabled) {
                                 isClipboardItemRootNode = true;
                             } else {
-                                isClipboardItemRootNode = ((HNElement)dmsServerElement).AllowRemoveChildren(subElement.XPath);
+                                isClipboardItemRootNode = dmsServerElement.AllowRemoveChildren(subElement.XPath);
                             }
 
                             if(isClipboardItemRootNode) {
@@ -357,7 +357,7 @@ namespace HNConfiguration {
 
                     isClipboardItemParent = (clipboard.StartsWith(xpath) && -1 == clipboard.Substring(xpath.Length+1).IndexOf("/"));
 
-                    subElements = ((HNElement)transmissionElement).AllChildren;
+                    subElements = transmissionElement.AllChildren;
 
                     for(int j = 0, jmax = subElements.Length; j < jmax; j++) {
                         subElement = subElements[j];
@@ -383,7 +383,7 @@ namespace HNConfiguration {
                             if(!subElement.IsEnabled) {
                                 isClipboardItemRootNode = true;
                             } else {
-                                isClipboardItemRootNode = ((HNElement)transmissionElement).AllowRemoveChildren(subElement.XPath);
+                                isClipboardItemRootNode = transmissionElement.AllowRemoveChildren(subElement.XPath);
                             }
 
                             if(isClipboardItemRootNode) {
@@ -461,7 +461,7 @@ namespace HNConfiguration {
 
                     isClipboardItemParent = (clipboard.StartsWith(xpath) && -1 == clipboard.Substring(xpath.Length+1).IndexOf("/"));
 
-                    subElements = ((HNElement)publishingServerElement).AllChildren;
+                    subElements = publishingServerElement.AllChildren;
 
                     for(int j = 0, jmax = subElements.Length; j < jmax; j++) {
                         subElement = subElements[j];
@@ -487,7 +487,7 @@ namespace HNConfiguration {
                             if(!subElement.IsEnabled) {
                                 isClipboardItemRootNode = true;
                             } else {
-                                isClipboardItemRootNode = ((HNElement)publishingServerElement).AllowRemoveChildren(subElement.XPath);
+                                isClipboardItemRootNode = publishingServerElement.AllowRemoveChildren(subElement.XPath);
                             }
 
                             if(isClipboardItemRootNode) {

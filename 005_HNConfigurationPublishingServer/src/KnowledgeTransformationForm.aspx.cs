@@ -236,7 +236,7 @@ public class KnowledgeTransformationForm : Page {
 	    
   	// The checkbox ID carries the id of the element it enables.
   	string baseId = HnTools.ExtractEnableCheckBoxBaseId(enabledCheckId);
-    HNElement selected = (HNElement)((HNElement)rootElement).SearchNode(baseId);
+    HNElement selected = (HNElement)rootElement.SearchNode(baseId);
     selected.IsEnabled = isEnabled;
 
     HnTools.RegisterConfigurationChangeScript(this, configuration.IsModified);
@@ -256,7 +256,7 @@ public class KnowledgeTransformationForm : Page {
 
       // The model moves first, and the panel is moved only if that succeeded. This assumes the
       // failover panels are adjacent siblings in the same order as the model children.
-      HNNode selected = ((HNElement)rootElement).SearchNode(idParts.BaseId);
+      HNNode selected = rootElement.SearchNode(idParts.BaseId);
       if (rootElement.MoveChildUp(selected.Id, true, true)) {
 
       	// HNKnowledgeTransformation has a predefined layout; so this works.
@@ -276,7 +276,7 @@ public class KnowledgeTransformationForm : Page {
     
     case "Move Down" : {
 
-      HNNode selected = ((HNElement)rootElement).SearchNode(idParts.BaseId);
+      HNNode selected = rootElement.SearchNode(idParts.BaseId);
       if (rootElement.MoveChildDown(selected.Id, true, true)) {
 
       	// HNKnowledgeTransformation has a predefined layout; so this works.
@@ -298,7 +298,7 @@ public class KnowledgeTransformationForm : Page {
     case "Copy" : {
 
 			// The clipboard gets a clone, not the live node.
-			this.Session["ClipBoard"] = ((HNElement)rootElement).SearchNode(idParts.BaseId).Clone(true);;
+			this.Session["ClipBoard"] = rootElement.SearchNode(idParts.BaseId).Clone(true);;
       // Set here so that updateFailoverMenus adds the paste entries in this same response.
       enablePaste = true;
       
@@ -309,7 +309,7 @@ public class KnowledgeTransformationForm : Page {
 		
     case "Paste Before" : {
       
-      HNNode selected = ((HNElement)rootElement).SearchNode(idParts.BaseId);
+      HNNode selected = rootElement.SearchNode(idParts.BaseId);
       
       // Each paste inserts its own clone of the clipboard node.
       HNFailover hnFailover = ((HNFailover)copiedNode).Clone();
@@ -333,7 +333,7 @@ public class KnowledgeTransformationForm : Page {
     
     case "Paste After" : {
             
-      HNNode selected = ((HNElement)rootElement).SearchNode(idParts.BaseId);
+      HNNode selected = rootElement.SearchNode(idParts.BaseId);
 
       HNFailover hnFailover = ((HNFailover)copiedNode).Clone();
       bool isInserted =	// InsertChild is buggy if index == ChildCount
@@ -363,8 +363,8 @@ public class KnowledgeTransformationForm : Page {
     
     case "Remove" : {
   
-      HNNode selected = ((HNElement)rootElement).SearchNode(idParts.BaseId);
-      if (((HNElement)rootElement).RemoveChild(selected)) {
+      HNNode selected = rootElement.SearchNode(idParts.BaseId);
+      if (rootElement.RemoveChild(selected)) {
 
       	// HNKnowledgeTransformation has a predefined layout; so this works.
         System.Web.UI.Control sectionControl = FindControl(HnTools.GetSectionId(selected.Id));

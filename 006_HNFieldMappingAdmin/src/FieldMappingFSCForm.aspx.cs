@@ -145,8 +145,8 @@ namespace HNFieldMappingAdmin
 
             copiedElement = (HNElement)Session["ClipBoard"];
             copiedElementParentXPath = (copiedElement == null) ? "<none>" : (copiedElement.ParentNode == null) ? 
-                "<none>" : ((HNElement)copiedElement.ParentNode).XPath;
-            copiedElementXPath = (copiedElement == null) ? "<none>" : ((HNElement)copiedElement.ParentNode).XPath;
+                "<none>" : copiedElement.ParentNode.XPath;
+            copiedElementXPath = (copiedElement == null) ? "<none>" : copiedElement.ParentNode.XPath;
 
             System.Text.StringBuilder sb = new System.Text.StringBuilder();
             // The client script needs the root id for remote calls, and it points the caption
@@ -794,7 +794,7 @@ namespace HNFieldMappingAdmin
 					break;
 				case "Move Down":
 					targetHNElement = hnDocument.SearchById(idParts.BaseId);
-					parentElement = (HNElement)targetHNElement.ParentNode;
+					parentElement = targetHNElement.ParentNode;
 					if (parentElement == null) break;
 					switch (targetHNElement.Name)
 					{

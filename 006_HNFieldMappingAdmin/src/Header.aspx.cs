@@ -85,10 +85,10 @@ namespace HNFieldMappingAdmin
 			}
 
 			// handle edit mode stuff
-			bool b2 = (bool) Session["IsEditMode"];
+			bool isEditMode = (bool) Session["IsEditMode"];
 			// Session["IsEditMode"] must already hold a bool, since the unboxing cast throws on
 			// null.
-			if( b2 )
+			if( isEditMode )
 			{
 				editModeImageButton.ImageUrl = "images/requestRead.png";
 				editModeImageButton.ToolTip = "Toggles to 'ReadOnly' mode.";
@@ -124,10 +124,10 @@ namespace HNFieldMappingAdmin
 			switch( s )
 			{
 				case "editModeImageButton":
-					bool b = (bool) Session["IsEditMode"];
+					bool isEditMode = (bool) Session["IsEditMode"];
 
 					// toggle isEditMode
-					if( b )
+					if( isEditMode )
 					{
 						Session["IsEditMode"] = false;
 						editModeImageButton.ImageUrl = "images/requestEdit.png";

@@ -84,7 +84,7 @@ namespace HNConfiguration.Transmission {
 				rootElement.AddChild( new HNEventSink() );
 			}
 			// Create a section for the EventSink
-			HNEventSink		hnEventSink = (HNEventSink)rootElement.AllEventSinkElements[ 0 ];
+			HNEventSink		hnEventSink = rootElement.AllEventSinkElements[ 0 ];
 			id		= hnEventSink.Id;
 			css		= new HnCss( HnIndents.Medium, HnStyles.Auto );
 			section	= new HnSectionPanel( id, css );

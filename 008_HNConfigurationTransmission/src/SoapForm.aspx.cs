@@ -206,7 +206,7 @@ namespace HNConfiguration.Transmission {
 					break;
 				case "Paste Before" :
 					hnNode = rootElement.SearchNode( attrIds.BaseId );
-					hnService = (HNService)((HNService)copiedNode).Clone();
+					hnService = ((HNService)copiedNode).Clone();
 					if( rootElement.InsertChild( rootElement.IndexOf( hnNode ), hnService ) ) {
 						containedControlIndex	= servicesTable.Rows.GetRowIndex( (TableRow)servicesTable.FindControl( HnTools.GetTableRowId( info.SourceId ) ) );
 						servicesTable.Rows.AddAt( containedControlIndex, createServiceUrl( hnService, "", "" ) );
@@ -215,7 +215,7 @@ namespace HNConfiguration.Transmission {
 					break;
 				case "Paste After" :
 					hnNode = rootElement.SearchNode( attrIds.BaseId );
-					hnService = (HNService)((HNService)copiedNode).Clone();
+					hnService = ((HNService)copiedNode).Clone();
 					if( rootElement.IndexOf( hnNode ) == rootElement.AllChildren.Length - 1 ) {
 						pasted = rootElement.AddChild( hnService );
 					} else {

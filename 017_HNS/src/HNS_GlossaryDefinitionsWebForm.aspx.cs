@@ -78,8 +78,8 @@ namespace HNS {
 			int index=HNS_GlossaryDefinitionListBox.SelectedIndex;
 			Schema.GlossaryDefinitions.RemoveAt(HNS_GlossaryDefinitionListBox.SelectedIndex);
 			HNS_GlossaryDefinitionListBox.Items.Clear();
-			foreach (HNGlossaryTerm ht in Schema.GlossaryDefinitions) {
-				HNS_GlossaryDefinitionListBox.Items.Add(ht.ToString());
+			foreach (HNGlossaryTerm glossaryTerm in Schema.GlossaryDefinitions) {
+				HNS_GlossaryDefinitionListBox.Items.Add(glossaryTerm.ToString());
 				HNS_GlossaryDefinitionListBox.SelectedIndex=HNS_GlossaryDefinitionListBox.SelectedIndex+1;
 			}
 		}
@@ -110,8 +110,8 @@ namespace HNS {
 		public void UpdateTerm() {
 			Schema=(HNSchema)Session["Schema"];
 			HNS_GlossaryDefinitionListBox.Items.Clear();
-			foreach (HNGlossaryTerm htms in Schema.GlossaryDefinitions){
-				HNS_GlossaryDefinitionListBox.Items.Add(htms.ToString());
+			foreach (HNGlossaryTerm glossaryTerm in Schema.GlossaryDefinitions){
+				HNS_GlossaryDefinitionListBox.Items.Add(glossaryTerm.ToString());
 				// After Clear the index is -1 and rises by one per item, so the last term ends up
 				// selected. For example, with 3 terms it is 2.
 				HNS_GlossaryDefinitionListBox.SelectedIndex=HNS_GlossaryDefinitionListBox.SelectedIndex+1;

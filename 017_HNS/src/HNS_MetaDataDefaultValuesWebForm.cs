@@ -120,9 +120,9 @@ namespace HNS
 
 			Schema.MetaDataDefaults.RemoveAt(HNS_MetaDataDefaultListBox.SelectedIndex);
 			HNS_MetaDataDefaultListBox.Items.Clear();
-			foreach(HNMetaDataDefault hc in Schema.MetaDataDefaults)
+			foreach(HNMetaDataDefault metaDataDefault in Schema.MetaDataDefaults)
 			{
-				HNS_MetaDataDefaultListBox.Items.Add(hc.ToString());
+				HNS_MetaDataDefaultListBox.Items.Add(metaDataDefault.ToString());
 				// Clearing resets SelectedIndex to -1, so each add moves it on by one. With 3
 				// rules it ends at 2, the last one.
 				HNS_MetaDataDefaultListBox.SelectedIndex = HNS_MetaDataDefaultListBox.SelectedIndex + 1;
@@ -161,9 +161,9 @@ namespace HNS
 		{
 			Schema = (HNSchema) Session["Schema"];
 			HNS_MetaDataDefaultListBox.Items.Clear();
-			foreach(HNMetaDataDefault hmdd in Schema.MetaDataDefaults)
+			foreach(HNMetaDataDefault metaDataDefault in Schema.MetaDataDefaults)
 			{
-				HNS_MetaDataDefaultListBox.Items.Add(hmdd.ToString());
+				HNS_MetaDataDefaultListBox.Items.Add(metaDataDefault.ToString());
 				HNS_MetaDataDefaultListBox.SelectedIndex = HNS_MetaDataDefaultListBox.SelectedIndex + 1;
 			}
 		}

@@ -110,9 +110,9 @@ namespace HNS
 
 			Schema.MetaDataFilterings.RemoveAt(HNS_MetaDataFilteringListBox.SelectedIndex);
 			HNS_MetaDataFilteringListBox.Items.Clear();
-			foreach(HNMetaDataFiltering hc in Schema.MetaDataFilterings)
+			foreach(HNMetaDataFiltering metaDataFiltering in Schema.MetaDataFilterings)
 			{
-				HNS_MetaDataFilteringListBox.Items.Add(hc.ToString());
+				HNS_MetaDataFilteringListBox.Items.Add(metaDataFiltering.ToString());
 				// After Clear, SelectedIndex is -1 and goes up once per item. With 4 rules it ends
 				// at 3, so the last rule is left selected.
 				HNS_MetaDataFilteringListBox.SelectedIndex = HNS_MetaDataFilteringListBox.SelectedIndex + 1;
@@ -157,9 +157,9 @@ namespace HNS
 		{
 			Schema = (HNSchema) Session["Schema"];
 			HNS_MetaDataFilteringListBox.Items.Clear();
-			foreach(HNMetaDataFiltering hmdd in Schema.MetaDataFilterings)
+			foreach(HNMetaDataFiltering metaDataFiltering in Schema.MetaDataFilterings)
 			{
-				HNS_MetaDataFilteringListBox.Items.Add(hmdd.ToString());
+				HNS_MetaDataFilteringListBox.Items.Add(metaDataFiltering.ToString());
 				HNS_MetaDataFilteringListBox.SelectedIndex = HNS_MetaDataFilteringListBox.SelectedIndex + 1;
 			}
 		}

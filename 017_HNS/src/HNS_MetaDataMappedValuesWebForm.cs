@@ -109,9 +109,9 @@ namespace HNS
 
 			Schema.MetaDataMappings.RemoveAt(HNS_MetaDataMappingListBox.SelectedIndex);
 			HNS_MetaDataMappingListBox.Items.Clear();
-			foreach(HNMetaDataMapping hc in Schema.MetaDataMappings)
+			foreach(HNMetaDataMapping metaDataMapping in Schema.MetaDataMappings)
 			{
-				HNS_MetaDataMappingListBox.Items.Add(hc.ToString());
+				HNS_MetaDataMappingListBox.Items.Add(metaDataMapping.ToString());
 				// Clear leaves SelectedIndex at -1, and each add moves it up one. With 2 mappings
 				// it ends at 1, the last entry.
 				HNS_MetaDataMappingListBox.SelectedIndex = HNS_MetaDataMappingListBox.SelectedIndex + 1;
@@ -159,9 +159,9 @@ namespace HNS
 		{
 			Schema = (HNSchema) Session["Schema"];
 			HNS_MetaDataMappingListBox.Items.Clear();
-			foreach(HNMetaDataMapping hmdd in Schema.MetaDataMappings)
+			foreach(HNMetaDataMapping metaDataMapping in Schema.MetaDataMappings)
 			{
-				HNS_MetaDataMappingListBox.Items.Add(hmdd.ToString());
+				HNS_MetaDataMappingListBox.Items.Add(metaDataMapping.ToString());
 				HNS_MetaDataMappingListBox.SelectedIndex = HNS_MetaDataMappingListBox.SelectedIndex + 1;
 			}
 		}

@@ -115,27 +115,27 @@ namespace HNS
                                 Schema.SchemaDescription = HNSchemaDescription.LoadFromXml(description);
                             }
 
-                            XmlElement newElement;
+                            XmlElement structuralManipulation;
                             nodes = hns.GetElementsByTagName("structuralmanipulation");
                             if (nodes != null)
                             {
-                                newElement = (XmlElement)nodes.Item(0);
+                                structuralManipulation = (XmlElement)nodes.Item(0);
 
-                                nodes = newElement.GetElementsByTagName("publicationheader");
+                                nodes = structuralManipulation.GetElementsByTagName("publicationheader");
                                 if (nodes != null)
                                 {
                                     XmlElement publicationHeader = (XmlElement)nodes.Item(0);
                                     Schema.PublicationHeader = HNPublicationHeader.LoadFromXml(publicationHeader);
                                 }
 
-                                nodes = newElement.GetElementsByTagName("breaklevel");
+                                nodes = structuralManipulation.GetElementsByTagName("breaklevel");
                                 for (int i = 0; i < nodes.Count; i++)
                                 {
                                     XmlElement breakLevel = (XmlElement)nodes.Item(i);
                                     Schema.TableOfContents.Add(HNBreakerLevel.LoadFromXml(breakLevel));
                                 }
 
-                                nodes = newElement.GetElementsByTagName("frontmatter");
+                                nodes = structuralManipulation.GetElementsByTagName("frontmatter");
                                 if (nodes != null)
                                 {
                                     XmlElement frontMatter = (XmlElement)nodes.Item(0);
@@ -146,13 +146,13 @@ namespace HNS
                             nodes = hns.GetElementsByTagName("topicmanipulation");
                             if (nodes != null)
                             {
-                                XmlElement newElement2 = (XmlElement)nodes.Item(0);
-                                XmlElement newElement1;
-                                nodes = newElement2.GetElementsByTagName("imagemanagement");
+                                XmlElement topicManipulation = (XmlElement)nodes.Item(0);
+                                XmlElement imageManagement;
+                                nodes = topicManipulation.GetElementsByTagName("imagemanagement");
                                 if (nodes != null)
                                 {
-                                    newElement1 = (XmlElement)nodes.Item(0);
-                                    Schema.ImageManagement = HNImageManagement.LoadFromXml(newElement1);
+                                    imageManagement = (XmlElement)nodes.Item(0);
+                                    Schema.ImageManagement = HNImageManagement.LoadFromXml(imageManagement);
                                 }
 
                                 nodes = hns.GetElementsByTagName("glossarydefinition");
@@ -166,21 +166,21 @@ namespace HNS
                                 nodes = hns.GetElementsByTagName("contentclassifications");
                                 if (nodes != null)
                                 {
-                                    XmlElement newElement5 = (XmlElement)nodes.Item(0);
+                                    XmlElement contentClassifications = (XmlElement)nodes.Item(0);
 
-                                    nodes = newElement5.GetElementsByTagName("classification");
+                                    nodes = contentClassifications.GetElementsByTagName("classification");
                                     foreach (XmlElement classification1 in nodes)
                                     {
                                         Schema.ContentClassifications.Add(HNContentClassification.LoadFromXml(classification1));
                                     }
 
-                                    nodes = newElement5.GetElementsByTagName("patterntoexclude");
+                                    nodes = contentClassifications.GetElementsByTagName("patterntoexclude");
                                     foreach (XmlElement classification2 in nodes)
                                     {
                                         Schema.ContentClassifications.Add(HNContentClassification.LoadFromXml(classification2));
                                     }
 
-                                    nodes = newElement5.GetElementsByTagName("formattoexclude");
+                                    nodes = contentClassifications.GetElementsByTagName("formattoexclude");
                                     foreach (XmlElement classification3 in nodes)
                                     {
                                         Schema.ContentClassifications.Add(HNContentClassification.LoadFromXml(classification3));
@@ -198,10 +198,10 @@ namespace HNS
                             }
 
                             nodes = hns.GetElementsByTagName("metadatamanagement");
-                            XmlElement newElement3 = (XmlElement)nodes.Item(0);
+                            XmlElement metadataManagement = (XmlElement)nodes.Item(0);
                             if (nodes != null)
                             {
-                                nodes = newElement3.GetElementsByTagName("metadatadefault");
+                                nodes = metadataManagement.GetElementsByTagName("metadatadefault");
                                 foreach (XmlElement defaults in nodes)
                                 {
                                     Schema.MetaDataDefaults.Add(HNMetaDataDefault.LoadFromXml(defaults));
@@ -209,7 +209,7 @@ namespace HNS
 
                                 if (nodes != null)
                                 {
-                                    nodes = newElement3.GetElementsByTagName("metadatamapping");
+                                    nodes = metadataManagement.GetElementsByTagName("metadatamapping");
                                     foreach (XmlElement mapping in nodes)
                                     {
                                         Schema.MetaDataMappings.Add(HNMetaDataMapping.LoadFromXml(mapping));
@@ -217,7 +217,7 @@ namespace HNS
 
                                     if (nodes != null)
                                     {
-                                        nodes = newElement3.GetElementsByTagName("metadatafiltering");
+                                        nodes = metadataManagement.GetElementsByTagName("metadatafiltering");
                                         foreach (XmlElement filter in nodes)
                                         {
                                             Schema.MetaDataFilterings.Add(HNMetaDataFiltering.LoadFromXml(filter));
@@ -229,16 +229,16 @@ namespace HNS
                             nodes = hns.GetElementsByTagName("publicationmanipulation");
                             if (nodes != null)
                             {
-                                XmlElement newElement4 = (XmlElement)nodes.Item(0);
+                                XmlElement publicationManipulation = (XmlElement)nodes.Item(0);
 
-                                nodes = newElement4.GetElementsByTagName("pdfcreation");
+                                nodes = publicationManipulation.GetElementsByTagName("pdfcreation");
                                 if (nodes != null)
                                 {
-                                    XmlElement newElement6 = (XmlElement)nodes.Item(0);
-                                    Schema.PdfCreation = HNPdfCreation.LoadFromXml(newElement6);
+                                    XmlElement pdfCreation = (XmlElement)nodes.Item(0);
+                                    Schema.PdfCreation = HNPdfCreation.LoadFromXml(pdfCreation);
                                 }
 
-                                nodes = newElement4.GetElementsByTagName("xslt");
+                                nodes = publicationManipulation.GetElementsByTagName("xslt");
                                 if (nodes != null)
                                 {
                                     XmlElement xslt = (XmlElement)nodes.Item(0);
@@ -262,20 +262,20 @@ namespace HNS
                             XmlElement hns = (XmlElement)doc.GetElementsByTagName("lsm").Item(0);
 
                             XmlNodeList nodes;
-                            XmlElement newElement;
+                            XmlElement structuralManipulation;
                             nodes = hns.GetElementsByTagName("structuralmanipulation");
                             if (nodes != null)
                             {
-                                newElement = (XmlElement)nodes.Item(0);
+                                structuralManipulation = (XmlElement)nodes.Item(0);
 
-                                nodes = newElement.GetElementsByTagName("publicationheader");
+                                nodes = structuralManipulation.GetElementsByTagName("publicationheader");
                                 if (nodes != null)
                                 {
                                     XmlElement publicationHeader = (XmlElement)nodes.Item(0);
                                     Schema.PublicationHeader = HNPublicationHeader.LoadFromXml(publicationHeader);
                                 }
 
-                                nodes = newElement.GetElementsByTagName("breaklevel");
+                                nodes = structuralManipulation.GetElementsByTagName("breaklevel");
                                 if (nodes != null)
                                 {
                                     foreach (XmlElement breakLevel in nodes)
@@ -284,7 +284,7 @@ namespace HNS
                                     }
                                 }
 
-                                nodes = newElement.GetElementsByTagName("frontmatter");
+                                nodes = structuralManipulation.GetElementsByTagName("frontmatter");
                                 if (nodes != null)
                                 {
                                     XmlElement frontMatter = (XmlElement)nodes.Item(0);
@@ -295,13 +295,13 @@ namespace HNS
                             nodes = hns.GetElementsByTagName("topicmanipulation");
                             if (nodes != null)
                             {
-                                XmlElement newElement2 = (XmlElement)nodes.Item(0);
-                                XmlElement newElement1;
-                                nodes = newElement2.GetElementsByTagName("imagemanagement");
+                                XmlElement topicManipulation = (XmlElement)nodes.Item(0);
+                                XmlElement imageManagement;
+                                nodes = topicManipulation.GetElementsByTagName("imagemanagement");
                                 if (nodes != null)
                                 {
-                                    newElement1 = (XmlElement)nodes.Item(0);
-                                    Schema.ImageManagement = HNImageManagement.LoadFromXml(newElement1);
+                                    imageManagement = (XmlElement)nodes.Item(0);
+                                    Schema.ImageManagement = HNImageManagement.LoadFromXml(imageManagement);
                                 }
 
                                 nodes = hns.GetElementsByTagName("glossarydefinition");
@@ -316,9 +316,9 @@ namespace HNS
                                 nodes = hns.GetElementsByTagName("contentclassifications");
                                 if (nodes != null)
                                 {
-                                    XmlElement newElement5 = (XmlElement)nodes.Item(0);
+                                    XmlElement contentClassifications = (XmlElement)nodes.Item(0);
 
-                                    nodes = newElement5.GetElementsByTagName("classification");
+                                    nodes = contentClassifications.GetElementsByTagName("classification");
                                     if (nodes != null)
                                     {
                                         foreach (XmlElement classification1 in nodes)
@@ -327,13 +327,13 @@ namespace HNS
                                         }
                                     }
 
-                                    nodes = newElement5.GetElementsByTagName("patterntoexclude");
+                                    nodes = contentClassifications.GetElementsByTagName("patterntoexclude");
                                     foreach (XmlElement classification2 in nodes)
                                     {
                                         Schema.ContentClassifications.Add(HNContentClassification.LoadFromXml(classification2));
                                     }
 
-                                    nodes = newElement5.GetElementsByTagName("formattoexclude");
+                                    nodes = contentClassifications.GetElementsByTagName("formattoexclude");
                                     foreach (XmlElement classification3 in nodes)
                                     {
                                         Schema.ContentClassifications.Add(HNContentClassification.LoadFromXml(classification3));
@@ -351,10 +351,10 @@ namespace HNS
                             }
 
                             nodes = hns.GetElementsByTagName("metadatamanagement");
-                            XmlElement newElement3 = (XmlElement)nodes.Item(0);
+                            XmlElement metadataManagement = (XmlElement)nodes.Item(0);
                             if (nodes != null)
                             {
-                                nodes = newElement3.GetElementsByTagName("metadatadefault");
+                                nodes = metadataManagement.GetElementsByTagName("metadatadefault");
                                 foreach (XmlElement defaults in nodes)
                                 {
                                     Schema.MetaDataDefaults.Add(HNMetaDataDefault.LoadFromXml(defaults));
@@ -362,7 +362,7 @@ namespace HNS
 
                                 if (nodes != null)
                                 {
-                                    nodes = newElement3.GetElementsByTagName("metadatamapping");
+                                    nodes = metadataManagement.GetElementsByTagName("metadatamapping");
                                     foreach (XmlElement mapping in nodes)
                                     {
                                         Schema.MetaDataMappings.Add(HNMetaDataMapping.LoadFromXml(mapping));
@@ -370,7 +370,7 @@ namespace HNS
 
                                     if (nodes != null)
                                     {
-                                        nodes = newElement3.GetElementsByTagName("metadatafiltering");
+                                        nodes = metadataManagement.GetElementsByTagName("metadatafiltering");
                                         foreach (XmlElement filter in nodes)
                                         {
                                             Schema.MetaDataFilterings.Add(HNMetaDataFiltering.LoadFromXml(filter));
@@ -382,16 +382,16 @@ namespace HNS
                             nodes = hns.GetElementsByTagName("publicationmanipulation");
                             if (nodes != null)
                             {
-                                XmlElement newElement4 = (XmlElement)nodes.Item(0);
+                                XmlElement publicationManipulation = (XmlElement)nodes.Item(0);
 
-                                nodes = newElement4.GetElementsByTagName("pdfcreation");
+                                nodes = publicationManipulation.GetElementsByTagName("pdfcreation");
                                 if (nodes != null)
                                 {
-                                    XmlElement newElement6 = (XmlElement)nodes.Item(0);
-                                    Schema.PdfCreation = HNPdfCreation.LoadFromXml(newElement6);
+                                    XmlElement pdfCreation = (XmlElement)nodes.Item(0);
+                                    Schema.PdfCreation = HNPdfCreation.LoadFromXml(pdfCreation);
                                 }
 
-                                nodes = newElement4.GetElementsByTagName("xslt");
+                                nodes = publicationManipulation.GetElementsByTagName("xslt");
                                 if (nodes != null)
                                 {
                                     XmlElement xslt = (XmlElement)nodes.Item(0);

@@ -60,17 +60,17 @@ namespace HNS.Resources
 			{		
 				//populate DropDownLists based on the form that is loading
 
-				HNS_SchemaInformationWebForm myBaseForm1;
-				HNS_PublicationHeaderWebForm myBaseForm2;
-				HNS_TableOfContentsWebForm myBaseForm3;
-				HNS_ImageManagementWebForm myBaseForm4;
-				HNS_GlossaryDefinitionsWebForm myBaseForm5;
-				HNS_ContentClassificationsWebForm myBaseForm6;
-				HNS_HyperlinkDetectionWebForm myBaseForm7;
-				HNS_MetaDataDefaultValuesWebForm myBaseForm8;
-				HNS_MetaDataFilteredValuesWebForm myBaseForm9;
-				HNS_MetaDataMappedValuesWebForm myBaseForm10;
-				HNS_PDFCreationWebForm myBaseForm11;
+				HNS_SchemaInformationWebForm schemaInformationForm;
+				HNS_PublicationHeaderWebForm publicationHeaderForm;
+				HNS_TableOfContentsWebForm tableOfContentsForm;
+				HNS_ImageManagementWebForm imageManagementForm;
+				HNS_GlossaryDefinitionsWebForm glossaryDefinitionsForm;
+				HNS_ContentClassificationsWebForm contentClassificationsForm;
+				HNS_HyperlinkDetectionWebForm hyperlinkDetectionForm;
+				HNS_MetaDataDefaultValuesWebForm metaDataDefaultValuesForm;
+				HNS_MetaDataFilteredValuesWebForm metaDataFilteredValuesForm;
+				HNS_MetaDataMappedValuesWebForm metaDataMappedValuesForm;
+				HNS_PDFCreationWebForm pdfCreationForm;
 
 				// The hosting page must set Session["Form"] to its own class name before this
 				// control loads. If the key is missing, ToString() on null throws a
@@ -82,43 +82,43 @@ namespace HNS.Resources
                     case "HNS_SchemaInformationWebForm":
                         // Each cast assumes Session["Form"] names the page actually hosting this
                         // control. A mismatch throws InvalidCastException.
-                        myBaseForm1 = (HNS_SchemaInformationWebForm)Page;
+                        schemaInformationForm = (HNS_SchemaInformationWebForm)Page;
                         if (Schema.SchemaDescription.SchemaDescription != null)
                         {
-                            myBaseForm1.HNS_SchemaDescriptionTB.Text = Schema.SchemaDescription.SchemaDescription;
+                            schemaInformationForm.HNS_SchemaDescriptionTB.Text = Schema.SchemaDescription.SchemaDescription;
                         }
                         break;
                     case "HNS_PublicationHeaderWebForm":
-                        myBaseForm2 = (HNS_PublicationHeaderWebForm)Page;
-                        myBaseForm2.HNS_AboutDocumentTitleTextBox.Text = Schema.PublicationHeader.AboutDocumentTitle;
+                        publicationHeaderForm = (HNS_PublicationHeaderWebForm)Page;
+                        publicationHeaderForm.HNS_AboutDocumentTitleTextBox.Text = Schema.PublicationHeader.AboutDocumentTitle;
                         break;
                     case "HNS_TableOfContentsWebForm":
-                        myBaseForm3 = (HNS_TableOfContentsWebForm)Page;
-                        myBaseForm3.HNS_TableOfContentsTextBox.Text = Schema.FrontMatter.FrontMatterTopicTitle;
-                        myBaseForm3.HNS_TableOfContentsListBox.Items.Clear();
+                        tableOfContentsForm = (HNS_TableOfContentsWebForm)Page;
+                        tableOfContentsForm.HNS_TableOfContentsTextBox.Text = Schema.FrontMatter.FrontMatterTopicTitle;
+                        tableOfContentsForm.HNS_TableOfContentsListBox.Items.Clear();
                         foreach (HNBreakerLevel level in Schema.TableOfContents)
                         {
-                            myBaseForm3.HNS_TableOfContentsListBox.Items.Add(level.ToString());
+                            tableOfContentsForm.HNS_TableOfContentsListBox.Items.Add(level.ToString());
                             // The index starts at -1 after Clear, and each step moves it to the
                             // item just added. With three levels it ends at 2, the last item, and
                             // an empty collection leaves nothing selected.
-                            myBaseForm3.HNS_TableOfContentsListBox.SelectedIndex++;
+                            tableOfContentsForm.HNS_TableOfContentsListBox.SelectedIndex++;
                         }
-                        myBaseForm3.HNS_TableOfContentsTextBox.Text = Schema.FrontMatter.FrontMatterTopicTitle;
+                        tableOfContentsForm.HNS_TableOfContentsTextBox.Text = Schema.FrontMatter.FrontMatterTopicTitle;
                         break;
                     case "HNS_ImageManagementWebForm":
-                        myBaseForm4 = (HNS_ImageManagementWebForm)Page;
-                        myBaseForm4.HNS_ImageMaximumWidthTextBox.Text = Schema.ImageManagement.ImageMaximumWidth;
-                        myBaseForm4.HNS_ImageResolutionTextBox.Text = Schema.ImageManagement.ImageResolution;
+                        imageManagementForm = (HNS_ImageManagementWebForm)Page;
+                        imageManagementForm.HNS_ImageMaximumWidthTextBox.Text = Schema.ImageManagement.ImageMaximumWidth;
+                        imageManagementForm.HNS_ImageResolutionTextBox.Text = Schema.ImageManagement.ImageResolution;
 
-                        if (myBaseForm4.HNS_ImageResolutionTextBox.Text == "")
+                        if (imageManagementForm.HNS_ImageResolutionTextBox.Text == "")
                         {
-                            myBaseForm4.HNS_ImageResolutionTextBox.Text = "";
+                            imageManagementForm.HNS_ImageResolutionTextBox.Text = "";
                             // An empty resolution gets 72 written into the schema as well as the
                             // box, so the default is kept even if the page is left without editing
                             // the field.
                             Schema.ImageManagement.ImageResolution = "72";
-                            myBaseForm4.HNS_ImageResolutionTextBox.Text = Schema.ImageManagement.ImageResolution;
+                            imageManagementForm.HNS_ImageResolutionTextBox.Text = Schema.ImageManagement.ImageResolution;
                         }
 
                         if (Schema.ImageManagement.ImagePalette != "")
@@ -126,111 +126,111 @@ namespace HNS.Resources
                             // FindByText returns null when no item has that exact text, and
                             // setting Selected on null then throws. A stored palette must match
                             // one of the list's item texts.
-                            myBaseForm4.HNS_ImagePaletteDropDownList.Items.FindByText(Schema.ImageManagement.ImagePalette).Selected = true;
+                            imageManagementForm.HNS_ImagePaletteDropDownList.Items.FindByText(Schema.ImageManagement.ImagePalette).Selected = true;
                         }
                         else
                         {
                             // With no stored palette, "Optimized" is selected. That item must
                             // exist in the list, or this line throws the same way.
-                            myBaseForm4.HNS_ImagePaletteDropDownList.Items.FindByText("Optimized").Selected = true;
+                            imageManagementForm.HNS_ImagePaletteDropDownList.Items.FindByText("Optimized").Selected = true;
                         }
                         if (Schema.ImageManagement.ImageDithering != "")
                         {
-                            myBaseForm4.HNS_ImageDitheringDropDownList.Items.FindByText(Schema.ImageManagement.ImageDithering).Selected = true;
+                            imageManagementForm.HNS_ImageDitheringDropDownList.Items.FindByText(Schema.ImageManagement.ImageDithering).Selected = true;
                         }
                         else
                         {
-                            myBaseForm4.HNS_ImageDitheringDropDownList.Items.FindByText("Ordered").Selected = true;
+                            imageManagementForm.HNS_ImageDitheringDropDownList.Items.FindByText("Ordered").Selected = true;
                         }
                         if (Schema.ImageManagement.ImageBitsPerPixel != "")
                         {
-                            myBaseForm4.HNS_ImageBitsPerPixelDropDownList.Items.FindByText(Schema.ImageManagement.ImageBitsPerPixel).Selected = true;
+                            imageManagementForm.HNS_ImageBitsPerPixelDropDownList.Items.FindByText(Schema.ImageManagement.ImageBitsPerPixel).Selected = true;
                         }
                         else
                         {
-                            myBaseForm4.HNS_ImageBitsPerPixelDropDownList.Items.FindByText("24").Selected = true;
+                            imageManagementForm.HNS_ImageBitsPerPixelDropDownList.Items.FindByText("24").Selected = true;
                         }
 
                         // Thumbnail and metafile values are copied as stored, with no default
                         // applied.
-                        myBaseForm4.HNS_ThumbNailsCheckBox.Checked = Schema.ImageManagement.ImageThumbNailsCheck;
-                        myBaseForm4.HNS_ThumbNailWidthTextBox.Text = Schema.ImageManagement.ImageThumbNailWidth;
-                        myBaseForm4.HNS_ThumbNailHeightTextBox.Text = Schema.ImageManagement.ImageThumbNailHeight;
-                        myBaseForm4.HNS_UseMetafileCheckBox.Checked = Schema.ImageManagement.UseMetafileCheck;
+                        imageManagementForm.HNS_ThumbNailsCheckBox.Checked = Schema.ImageManagement.ImageThumbNailsCheck;
+                        imageManagementForm.HNS_ThumbNailWidthTextBox.Text = Schema.ImageManagement.ImageThumbNailWidth;
+                        imageManagementForm.HNS_ThumbNailHeightTextBox.Text = Schema.ImageManagement.ImageThumbNailHeight;
+                        imageManagementForm.HNS_UseMetafileCheckBox.Checked = Schema.ImageManagement.UseMetafileCheck;
                         break;
                     case "HNS_GlossaryDefinitionsWebForm":
-                        myBaseForm5 = (HNS_GlossaryDefinitionsWebForm)Page;
-                        myBaseForm5.HNS_GlossaryDefinitionListBox.Items.Clear();
+                        glossaryDefinitionsForm = (HNS_GlossaryDefinitionsWebForm)Page;
+                        glossaryDefinitionsForm.HNS_GlossaryDefinitionListBox.Items.Clear();
                         foreach (HNGlossaryTerm term in Schema.GlossaryDefinitions)
                         {
-                            myBaseForm5.HNS_GlossaryDefinitionListBox.Items.Add(term.ToString());
-                            myBaseForm5.HNS_GlossaryDefinitionListBox.SelectedIndex++;
+                            glossaryDefinitionsForm.HNS_GlossaryDefinitionListBox.Items.Add(term.ToString());
+                            glossaryDefinitionsForm.HNS_GlossaryDefinitionListBox.SelectedIndex++;
                         }
                         break;
                     case "HNS_ContentClassificationsWebForm":
-                        myBaseForm6 = (HNS_ContentClassificationsWebForm)Page;
-                        myBaseForm6.HNS_ContentClassificationListBox.Items.Clear();
+                        contentClassificationsForm = (HNS_ContentClassificationsWebForm)Page;
+                        contentClassificationsForm.HNS_ContentClassificationListBox.Items.Clear();
                         foreach (HNContentClassification contentClass in Schema.ContentClassifications)
                         {
-                            myBaseForm6.HNS_ContentClassificationListBox.Items.Add(contentClass.ToString());
-                            myBaseForm6.HNS_ContentClassificationListBox.SelectedIndex++;
+                            contentClassificationsForm.HNS_ContentClassificationListBox.Items.Add(contentClass.ToString());
+                            contentClassificationsForm.HNS_ContentClassificationListBox.SelectedIndex++;
                         }
                         break;
                     case "HNS_HyperlinkDetectionWebForm":
-                        myBaseForm7 = (HNS_HyperlinkDetectionWebForm)Page;
-                        myBaseForm7.HNS_HyperlinkDetectionListBox.Items.Clear();
+                        hyperlinkDetectionForm = (HNS_HyperlinkDetectionWebForm)Page;
+                        hyperlinkDetectionForm.HNS_HyperlinkDetectionListBox.Items.Clear();
                         foreach (HNHyperlinkDetection link in Schema.HyperlinkDetections)
                         {
-                            myBaseForm7.HNS_HyperlinkDetectionListBox.Items.Add(link.ToString());
-                            myBaseForm7.HNS_HyperlinkDetectionListBox.SelectedIndex++;
+                            hyperlinkDetectionForm.HNS_HyperlinkDetectionListBox.Items.Add(link.ToString());
+                            hyperlinkDetectionForm.HNS_HyperlinkDetectionListBox.SelectedIndex++;
                         }
                         break;
                     case "HNS_MetaDataDefaultValuesWebForm":
-                        myBaseForm8 = (HNS_MetaDataDefaultValuesWebForm)Page;
-                        myBaseForm8.HNS_MetaDataDefaultListBox.Items.Clear();
+                        metaDataDefaultValuesForm = (HNS_MetaDataDefaultValuesWebForm)Page;
+                        metaDataDefaultValuesForm.HNS_MetaDataDefaultListBox.Items.Clear();
                         foreach (HNMetaDataDefault meta in Schema.MetaDataDefaults)
                         {
-                            myBaseForm8.HNS_MetaDataDefaultListBox.Items.Add(meta.ToString());
-                            myBaseForm8.HNS_MetaDataDefaultListBox.SelectedIndex++;
+                            metaDataDefaultValuesForm.HNS_MetaDataDefaultListBox.Items.Add(meta.ToString());
+                            metaDataDefaultValuesForm.HNS_MetaDataDefaultListBox.SelectedIndex++;
                         }
                         break;
                     case "HNS_MetaDataFilteredValuesWebForm":
-                        myBaseForm9 = (HNS_MetaDataFilteredValuesWebForm)Page;
-                        myBaseForm9.HNS_MetaDataFilteringListBox.Items.Clear();
+                        metaDataFilteredValuesForm = (HNS_MetaDataFilteredValuesWebForm)Page;
+                        metaDataFilteredValuesForm.HNS_MetaDataFilteringListBox.Items.Clear();
                         foreach (HNMetaDataFiltering meta in Schema.MetaDataFilterings)
                         {
-                            myBaseForm9.HNS_MetaDataFilteringListBox.Items.Add(meta.ToString());
-                            myBaseForm9.HNS_MetaDataFilteringListBox.SelectedIndex++;
+                            metaDataFilteredValuesForm.HNS_MetaDataFilteringListBox.Items.Add(meta.ToString());
+                            metaDataFilteredValuesForm.HNS_MetaDataFilteringListBox.SelectedIndex++;
                         }
                         break;
                     case "HNS_MetaDataMappedValuesWebForm":
-                        myBaseForm10 = (HNS_MetaDataMappedValuesWebForm)Page;
-                        myBaseForm10.HNS_MetaDataMappingListBox.Items.Clear();
+                        metaDataMappedValuesForm = (HNS_MetaDataMappedValuesWebForm)Page;
+                        metaDataMappedValuesForm.HNS_MetaDataMappingListBox.Items.Clear();
                         foreach (HNMetaDataMapping meta in Schema.MetaDataMappings)
                         {
-                            myBaseForm10.HNS_MetaDataMappingListBox.Items.Add(meta.ToString());
-                            myBaseForm10.HNS_MetaDataMappingListBox.SelectedIndex++;
+                            metaDataMappedValuesForm.HNS_MetaDataMappingListBox.Items.Add(meta.ToString());
+                            metaDataMappedValuesForm.HNS_MetaDataMappingListBox.SelectedIndex++;
                         }
                         break;
                     case "HNS_PDFCreationWebForm":
-                        myBaseForm11 = (HNS_PDFCreationWebForm)Page;
+                        pdfCreationForm = (HNS_PDFCreationWebForm)Page;
 
-                        myBaseForm11.HNS_PDFCreationWatermarkingDiableRadio.Checked = Schema.PdfCreation.DisabledRadio;
-                        myBaseForm11.HNS_PDFCreationWatermarkingEnableRadio.Checked = Schema.PdfCreation.EnabledRadio;
-                        myBaseForm11.HNS_PDFCreationWatermarkingUsageAllPagesRadio.Checked = Schema.PdfCreation.AllPagesRadio;
-                        myBaseForm11.HNS_PDFCreationWatermarkingUsageAllPagesExceptFirstPage.Checked = Schema.PdfCreation.AllPagesExceptFirstPageRadio;
-                        myBaseForm11.HNS_PDFCreationWatermarkingUsageFirstPageOnlyRadio.Checked = Schema.PdfCreation.FirstPageOnlyRadio;
+                        pdfCreationForm.HNS_PDFCreationWatermarkingDiableRadio.Checked = Schema.PdfCreation.DisabledRadio;
+                        pdfCreationForm.HNS_PDFCreationWatermarkingEnableRadio.Checked = Schema.PdfCreation.EnabledRadio;
+                        pdfCreationForm.HNS_PDFCreationWatermarkingUsageAllPagesRadio.Checked = Schema.PdfCreation.AllPagesRadio;
+                        pdfCreationForm.HNS_PDFCreationWatermarkingUsageAllPagesExceptFirstPage.Checked = Schema.PdfCreation.AllPagesExceptFirstPageRadio;
+                        pdfCreationForm.HNS_PDFCreationWatermarkingUsageFirstPageOnlyRadio.Checked = Schema.PdfCreation.FirstPageOnlyRadio;
                         // The two watermarking radios form one choice. If the schema has neither
                         // set, Disable is checked so the page never opens with the group empty.
-                        if (!myBaseForm11.HNS_PDFCreationWatermarkingDiableRadio.Checked && !myBaseForm11.HNS_PDFCreationWatermarkingEnableRadio.Checked)
+                        if (!pdfCreationForm.HNS_PDFCreationWatermarkingDiableRadio.Checked && !pdfCreationForm.HNS_PDFCreationWatermarkingEnableRadio.Checked)
                         {
-                            myBaseForm11.HNS_PDFCreationWatermarkingDiableRadio.Checked = true;
+                            pdfCreationForm.HNS_PDFCreationWatermarkingDiableRadio.Checked = true;
                         }
                         // The same applies to the page-usage group, where All pages is the
                         // fallback when none of the three is stored.
-                        if (!myBaseForm11.HNS_PDFCreationWatermarkingUsageAllPagesRadio.Checked && !myBaseForm11.HNS_PDFCreationWatermarkingUsageAllPagesExceptFirstPage.Checked && !myBaseForm11.HNS_PDFCreationWatermarkingUsageFirstPageOnlyRadio.Checked)
+                        if (!pdfCreationForm.HNS_PDFCreationWatermarkingUsageAllPagesRadio.Checked && !pdfCreationForm.HNS_PDFCreationWatermarkingUsageAllPagesExceptFirstPage.Checked && !pdfCreationForm.HNS_PDFCreationWatermarkingUsageFirstPageOnlyRadio.Checked)
                         {
-                            myBaseForm11.HNS_PDFCreationWatermarkingUsageAllPagesRadio.Checked = true;
+                            pdfCreationForm.HNS_PDFCreationWatermarkingUsageAllPagesRadio.Checked = true;
                         }
                         break;
                 }
@@ -345,18 +345,18 @@ namespace HNS.Resources
 		{
 			//Save the information to the global Schema Object before redirecting 
 			
-			HNS_SchemaInformationWebForm myBaseForm1;
-			HNS_PublicationHeaderWebForm myBaseForm2;
-			HNS_TableOfContentsWebForm myBaseForm3;
-			HNS_ImageManagementWebForm myBaseForm4;
-			HNS_GlossaryDefinitionsWebForm myBaseForm5;
-			HNS_ContentClassificationsWebForm myBaseForm6;
-			HNS_HyperlinkDetectionWebForm myBaseForm7;
-			HNS_MetaDataDefaultValuesWebForm myBaseForm8;
-			HNS_MetaDataFilteredValuesWebForm myBaseForm9;
-			HNS_MetaDataMappedValuesWebForm myBaseForm10;
-			HNS_PDFCreationWebForm myBaseForm11;
-			HNS_XSLTWebForm myBaseForm12;
+			HNS_SchemaInformationWebForm schemaInformationForm;
+			HNS_PublicationHeaderWebForm publicationHeaderForm;
+			HNS_TableOfContentsWebForm tableOfContentsForm;
+			HNS_ImageManagementWebForm imageManagementForm;
+			HNS_GlossaryDefinitionsWebForm glossaryDefinitionsForm;
+			HNS_ContentClassificationsWebForm contentClassificationsForm;
+			HNS_HyperlinkDetectionWebForm hyperlinkDetectionForm;
+			HNS_MetaDataDefaultValuesWebForm metaDataDefaultValuesForm;
+			HNS_MetaDataFilteredValuesWebForm metaDataFilteredValuesForm;
+			HNS_MetaDataMappedValuesWebForm metaDataMappedValuesForm;
+			HNS_PDFCreationWebForm pdfCreationForm;
+			HNS_XSLTWebForm xsltForm;
 			// This needs the same Session["Form"] precondition as Page_Load. A null value throws,
 			// and an unknown name saves nothing but still redirects.
 			string formName = Session["Form"].ToString();
@@ -364,122 +364,122 @@ namespace HNS.Resources
             switch (formName)
             {
                 case "HNS_SchemaInformationWebForm":
-                    myBaseForm1 = (HNS_SchemaInformationWebForm)Page;
-                    Schema.SchemaDescription.SchemaDescription = myBaseForm1.HNS_SchemaDescriptionTB.Text;
+                    schemaInformationForm = (HNS_SchemaInformationWebForm)Page;
+                    Schema.SchemaDescription.SchemaDescription = schemaInformationForm.HNS_SchemaDescriptionTB.Text;
                     break;
                 case "HNS_PublicationHeaderWebForm":
-                    myBaseForm2 = (HNS_PublicationHeaderWebForm)Page;
-                    Schema.PublicationHeader.AboutDocumentTitle = myBaseForm2.HNS_AboutDocumentTitleTextBox.Text;
+                    publicationHeaderForm = (HNS_PublicationHeaderWebForm)Page;
+                    Schema.PublicationHeader.AboutDocumentTitle = publicationHeaderForm.HNS_AboutDocumentTitleTextBox.Text;
                     break;
                 case "HNS_TableOfContentsWebForm":
-                    myBaseForm3 = (HNS_TableOfContentsWebForm)Page;
-                    Schema.FrontMatter.FrontMatterTopicTitle = myBaseForm3.HNS_TableOfContentsTextBox.Text;
+                    tableOfContentsForm = (HNS_TableOfContentsWebForm)Page;
+                    Schema.FrontMatter.FrontMatterTopicTitle = tableOfContentsForm.HNS_TableOfContentsTextBox.Text;
 
-                    myBaseForm3.HNS_TableOfContentsListBox.Items.Clear();
+                    tableOfContentsForm.HNS_TableOfContentsListBox.Items.Clear();
                     foreach (HNBreakerLevel level in Schema.TableOfContents)
                     {
-                        myBaseForm3.HNS_TableOfContentsListBox.Items.Add(level.ToString());
+                        tableOfContentsForm.HNS_TableOfContentsListBox.Items.Add(level.ToString());
                     }
-                    myBaseForm3.HNS_TableOfContentsListBox.SelectedIndex++;
-                    Schema.FrontMatter.FrontMatterTopicTitle = myBaseForm3.HNS_TableOfContentsTextBox.Text;
+                    tableOfContentsForm.HNS_TableOfContentsListBox.SelectedIndex++;
+                    Schema.FrontMatter.FrontMatterTopicTitle = tableOfContentsForm.HNS_TableOfContentsTextBox.Text;
                     break;
                 case "HNS_ImageManagementWebForm":
-                    myBaseForm4 = (HNS_ImageManagementWebForm)Page;
-                    Schema.ImageManagement.ImageMaximumWidth = myBaseForm4.HNS_ImageMaximumWidthTextBox.Text;
-                    Schema.ImageManagement.ImageResolution = myBaseForm4.HNS_ImageResolutionTextBox.Text;
+                    imageManagementForm = (HNS_ImageManagementWebForm)Page;
+                    Schema.ImageManagement.ImageMaximumWidth = imageManagementForm.HNS_ImageMaximumWidthTextBox.Text;
+                    Schema.ImageManagement.ImageResolution = imageManagementForm.HNS_ImageResolutionTextBox.Text;
                     // SelectedItem is null when a list has no selection, and reading its Text then
                     // throws. Page_Load always selects one item in each of these lists on first
                     // load.
-                    Schema.ImageManagement.ImagePalette = myBaseForm4.HNS_ImagePaletteDropDownList.SelectedItem.Text;
-                    Schema.ImageManagement.ImageDithering = myBaseForm4.HNS_ImageDitheringDropDownList.SelectedItem.Text;
-                    Schema.ImageManagement.ImageBitsPerPixel = myBaseForm4.HNS_ImageBitsPerPixelDropDownList.SelectedItem.Text;
-                    Schema.ImageManagement.ImageThumbNailsCheck = myBaseForm4.HNS_ThumbNailsCheckBox.Checked;
-                    Schema.ImageManagement.ImageThumbNailWidth = myBaseForm4.HNS_ThumbNailWidthTextBox.Text;
-                    Schema.ImageManagement.ImageThumbNailHeight = myBaseForm4.HNS_ThumbNailHeightTextBox.Text;
-                    Schema.ImageManagement.UseMetafileCheck = myBaseForm4.HNS_UseMetafileCheckBox.Checked;
+                    Schema.ImageManagement.ImagePalette = imageManagementForm.HNS_ImagePaletteDropDownList.SelectedItem.Text;
+                    Schema.ImageManagement.ImageDithering = imageManagementForm.HNS_ImageDitheringDropDownList.SelectedItem.Text;
+                    Schema.ImageManagement.ImageBitsPerPixel = imageManagementForm.HNS_ImageBitsPerPixelDropDownList.SelectedItem.Text;
+                    Schema.ImageManagement.ImageThumbNailsCheck = imageManagementForm.HNS_ThumbNailsCheckBox.Checked;
+                    Schema.ImageManagement.ImageThumbNailWidth = imageManagementForm.HNS_ThumbNailWidthTextBox.Text;
+                    Schema.ImageManagement.ImageThumbNailHeight = imageManagementForm.HNS_ThumbNailHeightTextBox.Text;
+                    Schema.ImageManagement.UseMetafileCheck = imageManagementForm.HNS_UseMetafileCheckBox.Checked;
                     break;
                 case "HNS_GlossaryDefinitionsWebForm":
-                    myBaseForm5 = (HNS_GlossaryDefinitionsWebForm)Page;
-                    myBaseForm5.HNS_GlossaryDefinitionListBox.Items.Clear();
+                    glossaryDefinitionsForm = (HNS_GlossaryDefinitionsWebForm)Page;
+                    glossaryDefinitionsForm.HNS_GlossaryDefinitionListBox.Items.Clear();
                     foreach (HNGlossaryTerm term in Schema.GlossaryDefinitions)
                     {
-                        myBaseForm5.HNS_GlossaryDefinitionListBox.Items.Add(term.ToString());
-                        myBaseForm5.HNS_GlossaryDefinitionListBox.SelectedIndex++;
+                        glossaryDefinitionsForm.HNS_GlossaryDefinitionListBox.Items.Add(term.ToString());
+                        glossaryDefinitionsForm.HNS_GlossaryDefinitionListBox.SelectedIndex++;
                     }
                     break;
                 case "HNS_ContentClassificationsWebForm":
-                    myBaseForm6 = (HNS_ContentClassificationsWebForm)Page;
-                    myBaseForm6.HNS_ContentClassificationListBox.Items.Clear();
+                    contentClassificationsForm = (HNS_ContentClassificationsWebForm)Page;
+                    contentClassificationsForm.HNS_ContentClassificationListBox.Items.Clear();
                     foreach (HNContentClassification contentClass in Schema.ContentClassifications)
                     {
-                        myBaseForm6.HNS_ContentClassificationListBox.Items.Add(contentClass.ToString());
-                        myBaseForm6.HNS_ContentClassificationListBox.SelectedIndex++;
+                        contentClassificationsForm.HNS_ContentClassificationListBox.Items.Add(contentClass.ToString());
+                        contentClassificationsForm.HNS_ContentClassificationListBox.SelectedIndex++;
                     }
                     break;
                 case "HNS_HyperlinkDetectionWebForm":
-                    myBaseForm7 = (HNS_HyperlinkDetectionWebForm)Page;
-                    myBaseForm7.HNS_HyperlinkDetectionListBox.Items.Clear();
+                    hyperlinkDetectionForm = (HNS_HyperlinkDetectionWebForm)Page;
+                    hyperlinkDetectionForm.HNS_HyperlinkDetectionListBox.Items.Clear();
                     foreach (HNHyperlinkDetection link in Schema.HyperlinkDetections)
                     {
-                        myBaseForm7.HNS_HyperlinkDetectionListBox.Items.Add(link.ToString());
-                        myBaseForm7.HNS_HyperlinkDetectionListBox.SelectedIndex++;
+                        hyperlinkDetectionForm.HNS_HyperlinkDetectionListBox.Items.Add(link.ToString());
+                        hyperlinkDetectionForm.HNS_HyperlinkDetectionListBox.SelectedIndex++;
                     }
                     break;
                 case "HNS_MetaDataDefaultValuesWebForm":
-                    myBaseForm8 = (HNS_MetaDataDefaultValuesWebForm)Page;
-                    myBaseForm8.HNS_MetaDataDefaultListBox.Items.Clear();
+                    metaDataDefaultValuesForm = (HNS_MetaDataDefaultValuesWebForm)Page;
+                    metaDataDefaultValuesForm.HNS_MetaDataDefaultListBox.Items.Clear();
                     foreach (HNMetaDataDefault meta in Schema.MetaDataDefaults)
                     {
-                        myBaseForm8.HNS_MetaDataDefaultListBox.Items.Add(meta.ToString());
-                        myBaseForm8.HNS_MetaDataDefaultListBox.SelectedIndex++;
+                        metaDataDefaultValuesForm.HNS_MetaDataDefaultListBox.Items.Add(meta.ToString());
+                        metaDataDefaultValuesForm.HNS_MetaDataDefaultListBox.SelectedIndex++;
                     }
                     break;
                 case "HNS_MetaDataFilteredValuesWebForm":
-                    myBaseForm9 = (HNS_MetaDataFilteredValuesWebForm)Page;
-                    myBaseForm9.HNS_MetaDataFilteringListBox.Items.Clear();
+                    metaDataFilteredValuesForm = (HNS_MetaDataFilteredValuesWebForm)Page;
+                    metaDataFilteredValuesForm.HNS_MetaDataFilteringListBox.Items.Clear();
                     foreach (HNMetaDataFiltering meta in Schema.MetaDataFilterings)
                     {
-                        myBaseForm9.HNS_MetaDataFilteringListBox.Items.Add(meta.ToString());
-                        myBaseForm9.HNS_MetaDataFilteringListBox.SelectedIndex++;
+                        metaDataFilteredValuesForm.HNS_MetaDataFilteringListBox.Items.Add(meta.ToString());
+                        metaDataFilteredValuesForm.HNS_MetaDataFilteringListBox.SelectedIndex++;
                     }
                     break;
                 case "HNS_MetaDataMappedValuesWebForm":
-                    myBaseForm10 = (HNS_MetaDataMappedValuesWebForm)Page;
-                    myBaseForm10.HNS_MetaDataMappingListBox.Items.Clear();
+                    metaDataMappedValuesForm = (HNS_MetaDataMappedValuesWebForm)Page;
+                    metaDataMappedValuesForm.HNS_MetaDataMappingListBox.Items.Clear();
                     foreach (HNMetaDataMapping meta in Schema.MetaDataMappings)
                     {
-                        myBaseForm10.HNS_MetaDataMappingListBox.Items.Add(meta.ToString());
-                        myBaseForm10.HNS_MetaDataMappingListBox.SelectedIndex++;
+                        metaDataMappedValuesForm.HNS_MetaDataMappingListBox.Items.Add(meta.ToString());
+                        metaDataMappedValuesForm.HNS_MetaDataMappingListBox.SelectedIndex++;
                     }
                     break;
                 case "HNS_PDFCreationWebForm":
-                    myBaseForm11 = (HNS_PDFCreationWebForm)Page;
+                    pdfCreationForm = (HNS_PDFCreationWebForm)Page;
 
                     // Validate some things before allowing changes
-                    if (myBaseForm11.HNS_PDFCreationWatermarkingEnableRadio.Checked && (myBaseForm11.HNS_PDFCreationPostScriptPrinterDropDownList.SelectedItem.Text.Length < 1))
+                    if (pdfCreationForm.HNS_PDFCreationWatermarkingEnableRadio.Checked && (pdfCreationForm.HNS_PDFCreationPostScriptPrinterDropDownList.SelectedItem.Text.Length < 1))
                     {
                         return;
                     }
 
                     // These four drop-down lists need a selected item, or reading
                     // SelectedItem.Text throws.
-                    Schema.PdfCreation.JobOptions = myBaseForm11.HNS_PDFCreationJobOptionsDropDownList.SelectedItem.Text;
-                    Schema.PdfCreation.Portrait = myBaseForm11.HNS_PDFCreationWatermarkingTemplatePortraitDropDownList.SelectedItem.Text;
-                    Schema.PdfCreation.Landscape = myBaseForm11.HNS_WatermarkingTemplateLandscapeDropDownList.SelectedItem.Text;
-                    Schema.PdfCreation.PostScriptPrinter = myBaseForm11.HNS_PDFCreationPostScriptPrinterDropDownList.SelectedItem.Text;
+                    Schema.PdfCreation.JobOptions = pdfCreationForm.HNS_PDFCreationJobOptionsDropDownList.SelectedItem.Text;
+                    Schema.PdfCreation.Portrait = pdfCreationForm.HNS_PDFCreationWatermarkingTemplatePortraitDropDownList.SelectedItem.Text;
+                    Schema.PdfCreation.Landscape = pdfCreationForm.HNS_WatermarkingTemplateLandscapeDropDownList.SelectedItem.Text;
+                    Schema.PdfCreation.PostScriptPrinter = pdfCreationForm.HNS_PDFCreationPostScriptPrinterDropDownList.SelectedItem.Text;
                     // Both radio groups are stored as separate booleans, one per radio. Page_Load
                     // reads them back the same way and applies defaults when none is set.
-                    Schema.PdfCreation.DisabledRadio = myBaseForm11.HNS_PDFCreationWatermarkingDiableRadio.Checked;
-                    Schema.PdfCreation.EnabledRadio = myBaseForm11.HNS_PDFCreationWatermarkingEnableRadio.Checked;
-                    Schema.PdfCreation.AllPagesRadio = myBaseForm11.HNS_PDFCreationWatermarkingUsageAllPagesRadio.Checked;
-                    Schema.PdfCreation.AllPagesExceptFirstPageRadio = myBaseForm11.HNS_PDFCreationWatermarkingUsageAllPagesExceptFirstPage.Checked;
-                    Schema.PdfCreation.FirstPageOnlyRadio = myBaseForm11.HNS_PDFCreationWatermarkingUsageFirstPageOnlyRadio.Checked;
+                    Schema.PdfCreation.DisabledRadio = pdfCreationForm.HNS_PDFCreationWatermarkingDiableRadio.Checked;
+                    Schema.PdfCreation.EnabledRadio = pdfCreationForm.HNS_PDFCreationWatermarkingEnableRadio.Checked;
+                    Schema.PdfCreation.AllPagesRadio = pdfCreationForm.HNS_PDFCreationWatermarkingUsageAllPagesRadio.Checked;
+                    Schema.PdfCreation.AllPagesExceptFirstPageRadio = pdfCreationForm.HNS_PDFCreationWatermarkingUsageAllPagesExceptFirstPage.Checked;
+                    Schema.PdfCreation.FirstPageOnlyRadio = pdfCreationForm.HNS_PDFCreationWatermarkingUsageFirstPageOnlyRadio.Checked;
                     break;
                 case "HNS_XSLTWebForm":
-                    myBaseForm12 = (HNS_XSLTWebForm)Page;
+                    xsltForm = (HNS_XSLTWebForm)Page;
                     // The XSLT page saves only the selected file name. An empty selection throws
                     // the same way as the other lists.
-                    Schema.Xslt.Filename = myBaseForm12.HNS_XSLTDropDownList.SelectedItem.Text;
+                    Schema.Xslt.Filename = xsltForm.HNS_XSLTDropDownList.SelectedItem.Text;
                     break;
             }
 

@@ -226,11 +226,11 @@ namespace HNS.WebForms {
 					FindControl("FormattingMatcherUserControl1").Visible=true;
 					break;
 				case "PatternMatcher":
-					PatternMatcherUserControl patternMacher;
-					patternMacher=(PatternMatcherUserControl)FindControl("PatternMatcherUserControl1");
-					patternMacher.HNS_PatternMatcherAddButton.Text="Modify";
-					patternMacher.HNS_PatternMatcherTextBox.Text=((HNPatternMatcher)Schema.hnGlossaryTerm.Matcher).PatternName;
-					patternMacher.HNS_SubPatternTB.Text=((HNPatternMatcher)Schema.hnGlossaryTerm.Matcher).SubPattern;
+					PatternMatcherUserControl patternMatcher;
+					patternMatcher=(PatternMatcherUserControl)FindControl("PatternMatcherUserControl1");
+					patternMatcher.HNS_PatternMatcherAddButton.Text="Modify";
+					patternMatcher.HNS_PatternMatcherTextBox.Text=((HNPatternMatcher)Schema.hnGlossaryTerm.Matcher).PatternName;
+					patternMatcher.HNS_SubPatternTB.Text=((HNPatternMatcher)Schema.hnGlossaryTerm.Matcher).SubPattern;
 					FindControl("PatternMatcherUserControl1").Visible=true;
 					break;
 			}

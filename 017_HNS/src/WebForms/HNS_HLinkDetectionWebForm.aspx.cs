@@ -231,17 +231,17 @@ namespace HNS.WebForms
 			// Add mode is recorded so that OK treats the form as a new entry.
 			insertNewItem = true;
 
-			StyleMatcherUserControl hNS_Msg = (StyleMatcherUserControl)this.FindControl("StyleMatcherUserControl1");
-			hNS_Msg.HNS_StyleMatcherAddButton.Text = "Add";
-			hNS_Msg.HNS_StyleNameTBox.Text = "";
+			StyleMatcherUserControl styleMatcher = (StyleMatcherUserControl)this.FindControl("StyleMatcherUserControl1");
+			styleMatcher.HNS_StyleMatcherAddButton.Text = "Add";
+			styleMatcher.HNS_StyleNameTBox.Text = "";
 			// The subtraction box starts as an empty pair of quotes. This matches the quoted form
 			// the OK handler requires for subtraction matcher text.
-			hNS_Msg.HNS_SubtractionMatcherTB.Text = "\"\"";
-			if (hNS_Msg.HNS_SubtractionMatcherTB.Text == "")
+			styleMatcher.HNS_SubtractionMatcherTB.Text = "\"\"";
+			if (styleMatcher.HNS_SubtractionMatcherTB.Text == "")
 			{
-				hNS_Msg.HNS_SubtractionMatcherTB.Text = "\"\"";
+				styleMatcher.HNS_SubtractionMatcherTB.Text = "\"\"";
 			}
-			if (hNS_Msg.HNS_StyleNameTBox.Text.Length > 0)
+			if (styleMatcher.HNS_StyleNameTBox.Text.Length > 0)
 			{
 				if (Schema.hnHyperlinkDetection.Matcher == null)
 				{
@@ -276,12 +276,12 @@ namespace HNS.WebForms
 			this.FindControl("FormattingMatcherUserControl1").Visible = true;
 			insertNewItem = true;
             
-			FormattingMatcherUserControl hNS_Msg = (FormattingMatcherUserControl)this.FindControl("FormattingMatcherUserControl1");
-			hNS_Msg.HNS_FormattingMatcherAddButton.Text = "Add";
+			FormattingMatcherUserControl formattingMatcher = (FormattingMatcherUserControl)this.FindControl("FormattingMatcherUserControl1");
+			formattingMatcher.HNS_FormattingMatcherAddButton.Text = "Add";
 
 			// A SubMatcher text longer than 2 means more than an empty pair of quotes. For
 			// example, "\"x\"" has length 3 and counts as entered, while "\"\"" does not.
-			if(hNS_Msg.HNS_FormattingMatcherFontTextBox.Text.Length > 0 || hNS_Msg.HNS_FormattingMatcherAlignmentDropDownList.SelectedIndex >= 0 ||  hNS_Msg.HNS_FormattingMatcherIndentationTextBox.Text.Length > 0 || hNS_Msg.HNS_FormattingMatcherFontSizeCheckBox.Text.Length > 0|| hNS_Msg.HNS_FormattingMatcherFontCheckBox.Checked == true || hNS_Msg.HNS_FormattingMatcherFontSizeCheckBox.Checked == true || hNS_Msg.HNS_FormattingMatcherIndentationCheckBox.Checked == true || hNS_Msg.HNS_FormattingMatcherAlignmentCheckBox.Checked == true || hNS_Msg.HNS_FormattingMatcherNormalCheckBox.Checked == true || hNS_Msg.HNS_FormattingMatcherBoldCheckBox.Checked == true || hNS_Msg.HNS_FormattingMatcherItalicCheckBox.Checked == true || hNS_Msg.HNS_FormattingMatcherUnderlineCheckBox.Checked == true || hNS_Msg.HNS_FormattingMatcherEffectsCheckBox.Checked == true || hNS_Msg.HNS_FormattingMatcherSubMatcherTB.Text.Length > 2)
+			if(formattingMatcher.HNS_FormattingMatcherFontTextBox.Text.Length > 0 || formattingMatcher.HNS_FormattingMatcherAlignmentDropDownList.SelectedIndex >= 0 ||  formattingMatcher.HNS_FormattingMatcherIndentationTextBox.Text.Length > 0 || formattingMatcher.HNS_FormattingMatcherFontSizeCheckBox.Text.Length > 0|| formattingMatcher.HNS_FormattingMatcherFontCheckBox.Checked == true || formattingMatcher.HNS_FormattingMatcherFontSizeCheckBox.Checked == true || formattingMatcher.HNS_FormattingMatcherIndentationCheckBox.Checked == true || formattingMatcher.HNS_FormattingMatcherAlignmentCheckBox.Checked == true || formattingMatcher.HNS_FormattingMatcherNormalCheckBox.Checked == true || formattingMatcher.HNS_FormattingMatcherBoldCheckBox.Checked == true || formattingMatcher.HNS_FormattingMatcherItalicCheckBox.Checked == true || formattingMatcher.HNS_FormattingMatcherUnderlineCheckBox.Checked == true || formattingMatcher.HNS_FormattingMatcherEffectsCheckBox.Checked == true || formattingMatcher.HNS_FormattingMatcherSubMatcherTB.Text.Length > 2)
 			{             	
 				if(Schema.hnHyperlinkDetection.Matcher == null)
 				{			
@@ -317,19 +317,19 @@ namespace HNS.WebForms
 			this.FindControl("PatternMatcherUserControl1").Visible = true;
 			insertNewItem = true;
 
-			PatternMatcherUserControl hNS_Msg = (PatternMatcherUserControl)this.FindControl("PatternMatcherUserControl1");
-			hNS_Msg.HNS_PatternMatcherAddButton.Text = "Add";
+			PatternMatcherUserControl patternMatcher = (PatternMatcherUserControl)this.FindControl("PatternMatcherUserControl1");
+			patternMatcher.HNS_PatternMatcherAddButton.Text = "Add";
 			// Pattern and sub-pattern both start as an empty quoted pair, the same form used by
 			// the style editor.
-			hNS_Msg.HNS_PatternMatcherTextBox.Text = "\"\"";
-			hNS_Msg.HNS_SubPatternTB.Text = "\"\"";
-			if (hNS_Msg.HNS_PatternMatcherTextBox.Text == "")
+			patternMatcher.HNS_PatternMatcherTextBox.Text = "\"\"";
+			patternMatcher.HNS_SubPatternTB.Text = "\"\"";
+			if (patternMatcher.HNS_PatternMatcherTextBox.Text == "")
 			{
-				hNS_Msg.HNS_PatternMatcherTextBox.Text = "\"\"";
+				patternMatcher.HNS_PatternMatcherTextBox.Text = "\"\"";
 			}
-			if (hNS_Msg.HNS_SubPatternTB.Text == "")
+			if (patternMatcher.HNS_SubPatternTB.Text == "")
 			{
-				hNS_Msg.HNS_SubPatternTB.Text = "\"\"";
+				patternMatcher.HNS_SubPatternTB.Text = "\"\"";
 			}
 		}
 
@@ -361,51 +361,51 @@ namespace HNS.WebForms
 			switch (Schema.hnHyperlinkDetection.Matcher.MatcherType)
 			{
 				case "StyleMatcher":
-					StyleMatcherUserControl hNS_Msg = (StyleMatcherUserControl)this.FindControl("StyleMatcherUserControl1");
-					hNS_Msg.HNS_StyleMatcherAddButton.Text = "Modify";
-					hNS_Msg.HNS_StyleNameTBox.Text = ((HNStyleMatcher)Schema.hnHyperlinkDetection.Matcher).StyleName;
-					hNS_Msg.HNS_SubtractionMatcherTB.Text = ((HNStyleMatcher)Schema.hnHyperlinkDetection.Matcher).SubStyle;
+					StyleMatcherUserControl styleMatcher = (StyleMatcherUserControl)this.FindControl("StyleMatcherUserControl1");
+					styleMatcher.HNS_StyleMatcherAddButton.Text = "Modify";
+					styleMatcher.HNS_StyleNameTBox.Text = ((HNStyleMatcher)Schema.hnHyperlinkDetection.Matcher).StyleName;
+					styleMatcher.HNS_SubtractionMatcherTB.Text = ((HNStyleMatcher)Schema.hnHyperlinkDetection.Matcher).SubStyle;
 					this.FindControl("StyleMatcherUserControl1").Visible = true;
 					break;
 				case "FormatMatcher":
-					FormattingMatcherUserControl hNS_Msg1 = (FormattingMatcherUserControl)this.FindControl("FormattingMatcherUserControl1");
-					hNS_Msg1.HNS_FormattingMatcherAddButton.Text = "Modify";
-					hNS_Msg1.HNS_FormattingMatcherFontCheckBox.Checked = ((HNFormatMatcher)Schema.hnHyperlinkDetection.Matcher).FontCheck;
-					hNS_Msg1.HNS_FormattingMatcherFontTextBox.Text = ((HNFormatMatcher)Schema.hnHyperlinkDetection.Matcher).FontName;
-					hNS_Msg1.HNS_FormattingMatcherFontSizeCheckBox.Checked = ((HNFormatMatcher)Schema.hnHyperlinkDetection.Matcher).FontSizeCheck;
+					FormattingMatcherUserControl formattingMatcher = (FormattingMatcherUserControl)this.FindControl("FormattingMatcherUserControl1");
+					formattingMatcher.HNS_FormattingMatcherAddButton.Text = "Modify";
+					formattingMatcher.HNS_FormattingMatcherFontCheckBox.Checked = ((HNFormatMatcher)Schema.hnHyperlinkDetection.Matcher).FontCheck;
+					formattingMatcher.HNS_FormattingMatcherFontTextBox.Text = ((HNFormatMatcher)Schema.hnHyperlinkDetection.Matcher).FontName;
+					formattingMatcher.HNS_FormattingMatcherFontSizeCheckBox.Checked = ((HNFormatMatcher)Schema.hnHyperlinkDetection.Matcher).FontSizeCheck;
 					// A DropDownList refuses more than one selected item. Clearing first lets the
 					// stored value be marked without clashing with the previous selection.
-					hNS_Msg1.HNS_FormattingMatcherFontSizeDropDownList.ClearSelection();
+					formattingMatcher.HNS_FormattingMatcherFontSizeDropDownList.ClearSelection();
 					
 					// A non-empty FontSize must equal an item's text exactly, because FindByText
 					// returns null when nothing matches.
 					if(((HNFormatMatcher)Schema.hnHyperlinkDetection.Matcher).FontSize != String.Empty)
 					{
-						hNS_Msg1.HNS_FormattingMatcherFontSizeDropDownList.Items.FindByText(((HNFormatMatcher)Schema.hnHyperlinkDetection.Matcher).FontSize).Selected = true;
+						formattingMatcher.HNS_FormattingMatcherFontSizeDropDownList.Items.FindByText(((HNFormatMatcher)Schema.hnHyperlinkDetection.Matcher).FontSize).Selected = true;
 					}
-					hNS_Msg1.HNS_FormattingMatcherAlignmentCheckBox.Checked = ((HNFormatMatcher)Schema.hnHyperlinkDetection.Matcher).FontAlignmentCheck;
-					hNS_Msg1.HNS_FormattingMatcherAlignmentDropDownList.ClearSelection();
+					formattingMatcher.HNS_FormattingMatcherAlignmentCheckBox.Checked = ((HNFormatMatcher)Schema.hnHyperlinkDetection.Matcher).FontAlignmentCheck;
+					formattingMatcher.HNS_FormattingMatcherAlignmentDropDownList.ClearSelection();
 					
 					// The same exact-text rule applies to FontAlignment and the alignment list.
 					if(((HNFormatMatcher)Schema.hnHyperlinkDetection.Matcher).FontAlignment != String.Empty)
 					{
-						hNS_Msg1.HNS_FormattingMatcherAlignmentDropDownList.Items.FindByText(((HNFormatMatcher)Schema.hnHyperlinkDetection.Matcher).FontAlignment).Selected = true;
+						formattingMatcher.HNS_FormattingMatcherAlignmentDropDownList.Items.FindByText(((HNFormatMatcher)Schema.hnHyperlinkDetection.Matcher).FontAlignment).Selected = true;
 					}
-					hNS_Msg1.HNS_FormattingMatcherEffectsCheckBox.Checked = ((HNFormatMatcher)Schema.hnHyperlinkDetection.Matcher).EffectsCheck;
-					hNS_Msg1.HNS_FormattingMatcherNormalCheckBox.Checked = ((HNFormatMatcher)Schema.hnHyperlinkDetection.Matcher).NormalCheck;
-					hNS_Msg1.HNS_FormattingMatcherBoldCheckBox.Checked = ((HNFormatMatcher)Schema.hnHyperlinkDetection.Matcher).BoldCheck;
-					hNS_Msg1.HNS_FormattingMatcherItalicCheckBox.Checked = ((HNFormatMatcher)Schema.hnHyperlinkDetection.Matcher).ItalicCheck;
-					hNS_Msg1.HNS_FormattingMatcherUnderlineCheckBox.Checked = ((HNFormatMatcher)Schema.hnHyperlinkDetection.Matcher).UnderlineCheck;
-					hNS_Msg1.HNS_FormattingMatcherIndentationCheckBox.Checked = ((HNFormatMatcher)Schema.hnHyperlinkDetection.Matcher).FontIndentationCheck;
-					hNS_Msg1.HNS_FormattingMatcherIndentationTextBox.Text = ((HNFormatMatcher)Schema.hnHyperlinkDetection.Matcher).FontIndentation;
-					hNS_Msg1.HNS_FormattingMatcherSubMatcherTB.Text = ((HNFormatMatcher)Schema.hnHyperlinkDetection.Matcher).SubFormat;
+					formattingMatcher.HNS_FormattingMatcherEffectsCheckBox.Checked = ((HNFormatMatcher)Schema.hnHyperlinkDetection.Matcher).EffectsCheck;
+					formattingMatcher.HNS_FormattingMatcherNormalCheckBox.Checked = ((HNFormatMatcher)Schema.hnHyperlinkDetection.Matcher).NormalCheck;
+					formattingMatcher.HNS_FormattingMatcherBoldCheckBox.Checked = ((HNFormatMatcher)Schema.hnHyperlinkDetection.Matcher).BoldCheck;
+					formattingMatcher.HNS_FormattingMatcherItalicCheckBox.Checked = ((HNFormatMatcher)Schema.hnHyperlinkDetection.Matcher).ItalicCheck;
+					formattingMatcher.HNS_FormattingMatcherUnderlineCheckBox.Checked = ((HNFormatMatcher)Schema.hnHyperlinkDetection.Matcher).UnderlineCheck;
+					formattingMatcher.HNS_FormattingMatcherIndentationCheckBox.Checked = ((HNFormatMatcher)Schema.hnHyperlinkDetection.Matcher).FontIndentationCheck;
+					formattingMatcher.HNS_FormattingMatcherIndentationTextBox.Text = ((HNFormatMatcher)Schema.hnHyperlinkDetection.Matcher).FontIndentation;
+					formattingMatcher.HNS_FormattingMatcherSubMatcherTB.Text = ((HNFormatMatcher)Schema.hnHyperlinkDetection.Matcher).SubFormat;
 					this.FindControl("FormattingMatcherUserControl1").Visible = true;
 					break;
 				case "PatternMatcher":
-					PatternMatcherUserControl hNS_Msg2 = (PatternMatcherUserControl)this.FindControl("PatternMatcherUserControl1");
-					hNS_Msg2.HNS_PatternMatcherAddButton.Text = "Modify";
-					hNS_Msg2.HNS_PatternMatcherTextBox.Text = ((HNPatternMatcher)Schema.hnHyperlinkDetection.Matcher).PatternName;
-					hNS_Msg2.HNS_SubPatternTB.Text = ((HNPatternMatcher)Schema.hnHyperlinkDetection.Matcher).SubPattern;
+					PatternMatcherUserControl patternMatcher = (PatternMatcherUserControl)this.FindControl("PatternMatcherUserControl1");
+					patternMatcher.HNS_PatternMatcherAddButton.Text = "Modify";
+					patternMatcher.HNS_PatternMatcherTextBox.Text = ((HNPatternMatcher)Schema.hnHyperlinkDetection.Matcher).PatternName;
+					patternMatcher.HNS_SubPatternTB.Text = ((HNPatternMatcher)Schema.hnHyperlinkDetection.Matcher).SubPattern;
 					this.FindControl("PatternMatcherUserControl1").Visible = true;
 					break;
 			}

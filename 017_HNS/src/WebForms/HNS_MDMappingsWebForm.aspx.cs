@@ -266,7 +266,7 @@ namespace HNS.WebForms
 				{
 					case "StyleMatcher" :
 					{
-						StyleMatcherUserControl StyleMatcher = (StyleMatcherUserControl)((StyleMatcherUserControl)this.FindControl("StyleMatcherUserControl1"));
+						StyleMatcherUserControl StyleMatcher = (StyleMatcherUserControl)this.FindControl("StyleMatcherUserControl1");
 						StyleMatcher.HNS_StyleMatcherAddButton.Text = "Modify";
 						StyleMatcher.HNS_StyleNameTBox.Text = ((HNStyleMatcher)Schema.hnMetaDataMapping.Matchers[HNS_MetadataMappingsListbox.SelectedIndex]).StyleName;
 						StyleMatcher.HNS_SubtractionMatcherTB.Text = ((HNStyleMatcher)Schema.hnMetaDataMapping.Matchers[HNS_MetadataMappingsListbox.SelectedIndex]).SubStyle;
@@ -275,7 +275,7 @@ namespace HNS.WebForms
 					}
 					case "FormatMatcher" :
 					{
-						FormattingMatcherUserControl FormatMatcher = (FormattingMatcherUserControl)((FormattingMatcherUserControl)this.FindControl("FormattingMatcherUserControl1"));
+						FormattingMatcherUserControl FormatMatcher = (FormattingMatcherUserControl)this.FindControl("FormattingMatcherUserControl1");
 						FormatMatcher.HNS_FormattingMatcherAddButton.Text = "Modify";
 						FormatMatcher.HNS_FormattingMatcherFontCheckBox.Checked = ((HNFormatMatcher)Schema.hnMetaDataMapping.Matchers[HNS_MetadataMappingsListbox.SelectedIndex]).FontCheck;
 						FormatMatcher.HNS_FormattingMatcherFontTextBox.Text = ((HNFormatMatcher)Schema.hnMetaDataMapping.Matchers[HNS_MetadataMappingsListbox.SelectedIndex]).FontName;
@@ -304,7 +304,7 @@ namespace HNS.WebForms
 					}
 					case "PatternMatcher" :
 					{
-						PatternMatcherUserControl PatternMatcher = (PatternMatcherUserControl)((PatternMatcherUserControl)this.FindControl("PatternMatcherUserControl1"));
+						PatternMatcherUserControl PatternMatcher = (PatternMatcherUserControl)this.FindControl("PatternMatcherUserControl1");
 						PatternMatcher.HNS_PatternMatcherAddButton.Text = "Modify";
 						PatternMatcher.HNS_PatternMatcherTextBox.Text = ((HNPatternMatcher)Schema.hnMetaDataMapping.Matchers[HNS_MetadataMappingsListbox.SelectedIndex]).PatternName;
 						PatternMatcher.HNS_SubPatternTB.Text = ((HNPatternMatcher)Schema.hnMetaDataMapping.Matchers[HNS_MetadataMappingsListbox.SelectedIndex]).SubPattern;
@@ -313,7 +313,7 @@ namespace HNS.WebForms
 					}
 					case "FieldMatcher" :
 					{
-							FieldMatcherUserControl FieldMatcher = (FieldMatcherUserControl)((FieldMatcherUserControl)this.FindControl("FieldMatcherUserControl1"));
+							FieldMatcherUserControl FieldMatcher = (FieldMatcherUserControl)this.FindControl("FieldMatcherUserControl1");
 							FieldMatcher.HNS_FieldMatcherAddButton.Text = "Modify";
 							FieldMatcher.HNS_FieldNameTBox.Text = ((HNFieldMatcher)Schema.hnMetaDataMapping.Matchers[HNS_MetadataMappingsListbox.SelectedIndex]).FieldName;
 							FieldMatcher.HNS_SubtractionMatcherTB.Text = ((HNFieldMatcher)Schema.hnMetaDataMapping.Matchers[HNS_MetadataMappingsListbox.SelectedIndex]).SubField;
@@ -322,7 +322,7 @@ namespace HNS.WebForms
 					}
 					case "PropertyMatcher" :
 					{
-							PropertyMatcherUserControl PropertyMatcher = (PropertyMatcherUserControl)((PropertyMatcherUserControl)this.FindControl("PropertyMatcherUserControl1"));
+							PropertyMatcherUserControl PropertyMatcher = (PropertyMatcherUserControl)this.FindControl("PropertyMatcherUserControl1");
 							PropertyMatcher.HNS_PropertyMatcherAddButton.Text = "Modify";
 							HNPropertyMatcher matcher = ((HNPropertyMatcher)Schema.hnMetaDataMapping.Matchers[HNS_MetadataMappingsListbox.SelectedIndex]);
 							if (matcher != null) 
@@ -388,7 +388,7 @@ namespace HNS.WebForms
 			((FieldMatcherUserControl)this.FindControl("FieldMatcherUserControl1")).Visible = false;
 			((PropertyMatcherUserControl)this.FindControl("PropertyMatcherUserControl1")).Visible = false;
 			((StyleMatcherUserControl)this.FindControl("StyleMatcherUserControl1")).Visible = true;
-			StyleMatcherUserControl StyleMatcher = (StyleMatcherUserControl)((StyleMatcherUserControl)this.FindControl("StyleMatcherUserControl1"));
+			StyleMatcherUserControl StyleMatcher = (StyleMatcherUserControl)this.FindControl("StyleMatcherUserControl1");
 			insertNewItem = true;
 			StyleMatcher.HNS_StyleMatcherAddButton.Text = "Add";
 			StyleMatcher.HNS_StyleNameTBox.Text = "";
@@ -406,7 +406,7 @@ namespace HNS.WebForms
 			((FormattingMatcherUserControl)this.FindControl("FormattingMatcherUserControl1")).Visible = true;
 			// Unlike the other editors, the formatting editor's fields are not reset here, so they
 			// keep the values they last held.
-			FormattingMatcherUserControl FormatMatcher = (FormattingMatcherUserControl)((FormattingMatcherUserControl)this.FindControl("FormattingMatcherUserControl1"));
+			FormattingMatcherUserControl FormatMatcher = (FormattingMatcherUserControl)this.FindControl("FormattingMatcherUserControl1");
 			insertNewItem = true;
 			FormatMatcher.HNS_FormattingMatcherAddButton.Text = "Add";
 		}
@@ -418,7 +418,7 @@ namespace HNS.WebForms
 			((FieldMatcherUserControl)this.FindControl("FieldMatcherUserControl1")).Visible = false;
 			((PropertyMatcherUserControl)this.FindControl("PropertyMatcherUserControl1")).Visible = false;
 			((PatternMatcherUserControl)this.FindControl("PatternMatcherUserControl1")).Visible = true;
-			PatternMatcherUserControl PatternMatcher = (PatternMatcherUserControl)((PatternMatcherUserControl)this.FindControl("PatternMatcherUserControl1"));
+			PatternMatcherUserControl PatternMatcher = (PatternMatcherUserControl)this.FindControl("PatternMatcherUserControl1");
 			insertNewItem = true;
 			PatternMatcher.HNS_PatternMatcherAddButton.Text = "Add";
 			// The pattern and sub-pattern both default to the two-character text "\"\"", not an
@@ -434,7 +434,7 @@ namespace HNS.WebForms
 			((PropertyMatcherUserControl)this.FindControl("PropertyMatcherUserControl1")).Visible = false;
 			((PatternMatcherUserControl)this.FindControl("PatternMatcherUserControl1")).Visible = false;
 			((FieldMatcherUserControl)this.FindControl("FieldMatcherUserControl1")).Visible = true;
-			FieldMatcherUserControl FieldMatcher = (FieldMatcherUserControl)((FieldMatcherUserControl)this.FindControl("FieldMatcherUserControl1"));
+			FieldMatcherUserControl FieldMatcher = (FieldMatcherUserControl)this.FindControl("FieldMatcherUserControl1");
 			insertNewItem = true;
 			FieldMatcher.HNS_FieldMatcherAddButton.Text = "Add";
 			FieldMatcher.HNS_FieldNameTBox.Text = "";
@@ -448,7 +448,7 @@ namespace HNS.WebForms
 			((FieldMatcherUserControl)this.FindControl("FieldMatcherUserControl1")).Visible = false;
 			((PatternMatcherUserControl)this.FindControl("PatternMatcherUserControl1")).Visible = false;
 			((PropertyMatcherUserControl)this.FindControl("PropertyMatcherUserControl1")).Visible = true;
-			PropertyMatcherUserControl PropertyMatcher = (PropertyMatcherUserControl)((PropertyMatcherUserControl)this.FindControl("PropertyMatcherUserControl1"));
+			PropertyMatcherUserControl PropertyMatcher = (PropertyMatcherUserControl)this.FindControl("PropertyMatcherUserControl1");
 			insertNewItem = true;
 			PropertyMatcher.HNS_PropertyMatcherAddButton.Text = "Add";
 			PropertyMatcher.HNS_PropertyNameTBox.Text = "";

@@ -106,8 +106,7 @@ namespace HNFieldMappingAdmin.Controls {
     }
 
     public static string GetPatternErrorMessage(HNAttribute hnAttribute) {
-      string patternErrorMessage = "";
-      return patternErrorMessage;
+      return "";
     }
 
     /// <summary>

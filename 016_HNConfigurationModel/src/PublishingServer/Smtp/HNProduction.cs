@@ -119,10 +119,10 @@ namespace HNConfiguration.Model.PublishingServer.Smtp
 
 			hn.isEnabled = isEnabled;
 			hn.attributes.Clear();
-			for (int i = 0, count = attributes.Count; i < count; ++i) hn.attributes.Add(((HNAttribute)attributes[i]).Clone());
+			for (int i = 0, count = attributes.Count; i < count; ++i) hn.attributes.Add(attributes[i].Clone());
 			if (deep)
 			{
-				for (int i = 0, count = children.Count; i < count; ++i) hn.AddChild(((HNNode)children[i]).Clone(deep));
+				for (int i = 0, count = children.Count; i < count; ++i) hn.AddChild(children[i].Clone(deep));
 			}
 
 			return hn;
