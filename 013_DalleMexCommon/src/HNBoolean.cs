@@ -17,8 +17,7 @@ namespace DalleMex.Common
         {
             get
             {
-                string fValue = _fIsNull ? null : _fValue.ToString(CultureInfo.InvariantCulture);
-                return fValue;
+                return _fIsNull ? null : _fValue.ToString(CultureInfo.InvariantCulture);
             }
             set
             {

@@ -43,20 +43,20 @@ namespace DalleMex.Common {
 
                     // The source is bound to the Application log; both values are used by the
                     // checks below.
-                    EventSourceCreationData EventSourceCreationData = new EventSourceCreationData(EventLogSourceName, EventLogName);
+                    EventSourceCreationData sourceCreationData = new EventSourceCreationData(EventLogSourceName, EventLogName);
 
                     // Creating or deleting an event source needs administrative rights; without
                     // them the exception is swallowed and SystemLog stays null.
                     if (EventLog.SourceExists(EventLogSourceName, MachineName) == false) {
                         // local source not found, create new source
-                        EventLog.CreateEventSource(EventSourceCreationData);
+                        EventLog.CreateEventSource(sourceCreationData);
                     }
                     else if (EventLogName != EventLog.LogNameFromSourceName(EventLogSourceName, MachineName)) {
                         // delete and recreate local source
                         EventLog.DeleteEventSource(EventLogSourceName, MachineName);
                         // A source can belong to only one log, so a source registered under
                         // another log must be deleted before it is re-created here.
-                        EventLog.CreateEventSource(EventSourceCreationData);
+                        EventLog.CreateEventSource(sourceCreationData);
                     }
                     
                     this.SystemLog = new EventLog(EventLogName, MachineName, EventLogSourceName);

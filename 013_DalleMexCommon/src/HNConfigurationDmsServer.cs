@@ -39,28 +39,28 @@ namespace DalleMex.Common {
             public readonly string ExternalServerName;
 
             public HNCDocumentManagementSystem(string xpathElement, XmlNode root) {
-                string Node = "";
+                string key = "";
 
                 try {
-                    Node = "/@PubInfoDirectory";
+                    key = "/@PubInfoDirectory";
 
                     // Every attribute is required; a missing one gives a null node, and the
-                    // exception is reported under the attribute then held in Node.
-                    this.PubInfoDirectory = root.SelectSingleNode(xpathElement + Node).Value;
+                    // exception is reported under the attribute then held in key.
+                    this.PubInfoDirectory = root.SelectSingleNode(xpathElement + key).Value;
 
-                    Node = "/@FieldMappingFile";
+                    key = "/@FieldMappingFile";
 
-                    this.FieldMappingFile = root.SelectSingleNode(xpathElement + Node).Value;
+                    this.FieldMappingFile = root.SelectSingleNode(xpathElement + key).Value;
 
-                    Node = "/@InternalServerName";
+                    key = "/@InternalServerName";
 
-                    this.InternalServerName = root.SelectSingleNode(xpathElement + Node).Value;
+                    this.InternalServerName = root.SelectSingleNode(xpathElement + key).Value;
 
-                    Node = "/@ExternalServerName";
+                    key = "/@ExternalServerName";
 
-                    this.ExternalServerName = root.SelectSingleNode(xpathElement + Node).Value;
+                    this.ExternalServerName = root.SelectSingleNode(xpathElement + key).Value;
                 } catch {
-                    throw new ArgumentException(string.Format("Invalid or missing configuration settings for '{0}{1}'.", xpathElement, Node), xpathElement + Node);
+                    throw new ArgumentException(string.Format("Invalid or missing configuration settings for '{0}{1}'.", xpathElement, key), xpathElement + key);
                 }
             }
         }
@@ -71,15 +71,15 @@ namespace DalleMex.Common {
             public readonly int ServiceInterval;
 
             public HNCEventRouter(string xpathElement, XmlNode root) {
-                string Node = "";
+                string key = "";
 
                 try {
-                    Node = "/@EventLogName";
+                    key = "/@EventLogName";
 
                     // A missing EventLogName is not an error and falls back to the shared default
                     // name.
                     try {
-                        this.EventLogName = root.SelectSingleNode(xpathElement + Node).Value;
+                        this.EventLogName = root.SelectSingleNode(xpathElement + key).Value;
                     }
                     catch {
                         if (string.IsNullOrEmpty(this.EventLogName)) {
@@ -87,24 +87,24 @@ namespace DalleMex.Common {
                         }
                     }
 
-                    Node = "/@EventLogLevel";
+                    key = "/@EventLogLevel";
 
-                    var XmlNode = root.SelectSingleNode(xpathElement + Node);
+                    var level = root.SelectSingleNode(xpathElement + key);
 
                     // A missing EventLogLevel gives 1, but a non-integer value throws.
-                    this.EventLogLevel = (XmlNode != null) ? XmlConvert.ToInt32(XmlNode.Value) : 1;
+                    this.EventLogLevel = (level != null) ? XmlConvert.ToInt32(level.Value) : 1;
 
-                    Node = "/@ServiceInterval";
+                    key = "/@ServiceInterval";
 
                     // ServiceInterval is required and must be an integer.
-                    this.ServiceInterval = Convert.ToInt32(root.SelectSingleNode(xpathElement + Node).Value);
+                    this.ServiceInterval = Convert.ToInt32(root.SelectSingleNode(xpathElement + key).Value);
 
                     // Also catches an attribute that is present but empty.
                     if (string.IsNullOrEmpty(this.EventLogName)) {
                         this.EventLogName = HNConfigurationDmsServer._DefaultEventLogName;
                     }
                 } catch {
-                    throw new ArgumentException(string.Format("Invalid or missing configuration settings for '{0}{1}'.", xpathElement, Node), xpathElement + Node);
+                    throw new ArgumentException(string.Format("Invalid or missing configuration settings for '{0}{1}'.", xpathElement, key), xpathElement + key);
                 }
             }
         }
@@ -116,13 +116,13 @@ namespace DalleMex.Common {
             public readonly HNFilesystemConnector.WatchFolders WatchFolder;
 
             public HNFilesystemConnector(string xpathElement, XmlNode root) {
-                string Node = "";
+                string key = "";
 
                 try {
-                    Node = "/@EventLogName";
+                    key = "/@EventLogName";
 
                     try {
-                        this.EventLogName = root.SelectSingleNode(xpathElement + Node).Value;
+                        this.EventLogName = root.SelectSingleNode(xpathElement + key).Value;
                     }
                     catch {
                         if (string.IsNullOrEmpty(this.EventLogName)) {
@@ -130,27 +130,27 @@ namespace DalleMex.Common {
                         }
                     }
 
-                    Node = "/@EventLogLevel";
+                    key = "/@EventLogLevel";
 
-                    var XmlNode = root.SelectSingleNode(xpathElement + Node);
+                    var level = root.SelectSingleNode(xpathElement + key);
                     
                     // Same default of 1 as in HNCEventRouter.
-                    this.EventLogLevel = XmlNode == null ? 
+                    this.EventLogLevel = level == null ? 
                         1 : 
-                        XmlConvert.ToInt32(XmlNode.Value);
+                        XmlConvert.ToInt32(level.Value);
 
-                    Node = "/@ServiceInterval";
+                    key = "/@ServiceInterval";
 
-                    this.ServiceInterval = Convert.ToInt32(root.SelectSingleNode(xpathElement + Node).Value);
+                    this.ServiceInterval = Convert.ToInt32(root.SelectSingleNode(xpathElement + key).Value);
 
-                    Node = "/WatchFolder";
+                    key = "/WatchFolder";
 
                     // Zero WatchFolder elements are allowed and give an empty collection.
-                    XmlNodeList XmlNodeList = root.SelectNodes(xpathElement + Node);
+                    XmlNodeList nodes = root.SelectNodes(xpathElement + key);
 
-                    this.WatchFolder = new HNFilesystemConnector.WatchFolders(XmlNodeList);
+                    this.WatchFolder = new HNFilesystemConnector.WatchFolders(nodes);
                 } catch {
-                    throw new ArgumentException(string.Format("Invalid or missing configuration settings for '{0}{1}'.", xpathElement, Node), xpathElement + Node);
+                    throw new ArgumentException(string.Format("Invalid or missing configuration settings for '{0}{1}'.", xpathElement, key), xpathElement + key);
                 }
             }
 
@@ -160,8 +160,8 @@ namespace DalleMex.Common {
                 public WatchFolders(XmlNodeList list) {
                     ArrayList arrayList = new ArrayList(8);
 
-                    foreach (XmlNode XmlNode in list) {
-                        arrayList.Add(new HNFilesystemConnector.WatchFolders.Folder(XmlNode));
+                    foreach (XmlNode node in list) {
+                        arrayList.Add(new HNFilesystemConnector.WatchFolders.Folder(node));
                     }
 
                     this._data = (HNFilesystemConnector.WatchFolders.Folder[])arrayList.ToArray(typeof(HNFilesystemConnector.WatchFolders.Folder));
@@ -185,16 +185,12 @@ namespace DalleMex.Common {
 
                 public int Count {
                     get {
-                        int num = this._data.Length;
-                        
-                        return num;
+                        return this._data.Length;
                     }
                 }
 
                 public IEnumerator GetEnumerator() {
-                    IEnumerator result = this._data.GetEnumerator();
-                    
-                    return result;
+                    return this._data.GetEnumerator();
                 }
 
                 public class Folder {
@@ -205,70 +201,62 @@ namespace DalleMex.Common {
 
                     public string WatchFolder {
                         get {
-                            string watchFolder = this._watchFolder;
-
-                            return watchFolder;
+                            return this._watchFolder;
                         }
                     }
 
                     public string BookkeepingFile {
                         get {
-                            string bookkeepingFile = this._bookkeepingFile;
-                            
-                            return bookkeepingFile;
+                            return this._bookkeepingFile;
                         }
                     }
 
                     public string FieldmappingFolder {
                         get {
-                            string fieldmappingFolder = this._fieldmappingFolder;
-                            
-                            return fieldmappingFolder;
+                            return this._fieldmappingFolder;
                         }
                     }
 
                     public string ExternalServerName {
                         get {
-                            string externalServerName = this._externalServerName;
-                            
-                            return externalServerName;
+                            return this._externalServerName;
                         }
                     }
 
                     public Folder(XmlNode data) {
-                        string Node = "";
+                        string key = "";
 
                         try {
                             // A node that is not an element gives null here and then a
                             // NullReferenceException, reported as an ArgumentException for
                             // BaseDirectory.
-                            XmlElement XmlElement = data as XmlElement;
+                            XmlElement element = data as XmlElement;
 
-                            Node = "BaseDirectory";
+                            key = "BaseDirectory";
 
                             // GetAttribute returns an empty string for a missing attribute, so
                             // BaseDirectory, BookkeepingFile and ExternalServerName are never
                             // null.
-                            this._watchFolder = XmlElement.GetAttribute(Node);
+                            this._watchFolder = element.GetAttribute(key);
 
-                            Node = "BookkeepingFile";
+                            key = "BookkeepingFile";
 
-                            this._bookkeepingFile = XmlElement.GetAttribute(Node);
+                            this._bookkeepingFile = element.GetAttribute(key);
 
-                            Node = "FieldmappingDirectory";
+                            key = "FieldmappingDirectory";
 
                             // Without FieldmappingDirectory the watch folder itself is used, so a
                             // folder with BaseDirectory "D:\in" also takes its field mappings from
                             // "D:\in".
-                            this._fieldmappingFolder = XmlElement.HasAttribute(Node) ?
-                                XmlElement.GetAttribute(Node) :
+                            this._fieldmappingFolder = element.HasAttribute(key) ?
+                                element.GetAttribute(key) :
                                 this._watchFolder;
 
-                            Node = "ExternalServerName";
+                            key = "ExternalServerName";
 
-                            this._externalServerName = XmlElement.GetAttribute(Node);
+                            this._externalServerName = element.GetAttribute(key);
                         } catch (Exception innerException) {
-                            throw new ArgumentException(string.Format("Invalid or missing configuration settings for attribute '{0}'.", Node), innerException);
+                            throw new ArgumentException(string.Format("Invalid or missing configuration settings for attribute '{0}'.", key), innerException);
                         }
                     }
                 }
@@ -281,28 +269,28 @@ namespace DalleMex.Common {
             public readonly StringCollection ServiceUrls = new StringCollection();
             
             public HNCSoap(string xpathElement, XmlNode root) {
-                string Node = "";
+                string key = "";
 
                 try {
-                    Node = "/@QueueDirectory";
+                    key = "/@QueueDirectory";
 
-                    this.QueueDirectory = root.SelectSingleNode(xpathElement + Node).Value;
+                    this.QueueDirectory = root.SelectSingleNode(xpathElement + key).Value;
 
-                    Node = "/@AttachmentChunkSize";
+                    key = "/@AttachmentChunkSize";
 
                     // AttachmentChunkSize is required; a missing or non-numeric value throws.
-                    this.AttachmentChunkSize = Convert.ToInt32(root.SelectSingleNode(xpathElement + Node).Value);
+                    this.AttachmentChunkSize = Convert.ToInt32(root.SelectSingleNode(xpathElement + key).Value);
 
-                    Node = "/Service/@Url";
+                    key = "/Service/@Url";
 
-                    XmlNodeList XmlNodeList = root.SelectNodes(xpathElement + Node);
+                    XmlNodeList nodes = root.SelectNodes(xpathElement + key);
 
                     // Zero Service elements leave ServiceUrls empty without an error.
-                    foreach (XmlNode ServiceNode in XmlNodeList) {
+                    foreach (XmlNode ServiceNode in nodes) {
                         this.ServiceUrls.Add(ServiceNode.Value);
                     }
                 } catch {
-                    throw new ArgumentException(string.Format("Invalid or missing configuration settings for '{0}{1}'.", xpathElement, Node), xpathElement + Node);
+                    throw new ArgumentException(string.Format("Invalid or missing configuration settings for '{0}{1}'.", xpathElement, key), xpathElement + key);
                 }
             }
         }
@@ -323,9 +311,7 @@ namespace DalleMex.Common {
             public static string Search_DocumentManagementSystem(string key) {
                 // Selects the DocumentManagementSystem element whose Typ attribute equals key; a
                 // key containing a double quote would break the XPath.
-                string result = string.Format("/DallemexConfiguration/DmsServer/DocumentManagementSystem[@Typ=\"{0}\"]", key);
-                
-                return result;
+                return string.Format("/DallemexConfiguration/DmsServer/DocumentManagementSystem[@Typ=\"{0}\"]", key);
             }
         }
 
@@ -337,38 +323,38 @@ namespace DalleMex.Common {
         public HNConfigurationDmsServer(HNConfigurationSection Section) {
             // Null when the base constructor failed; the first lookup then throws and is reported
             // as an ArgumentException.
-            XmlNode outer = this.ConfigurationXmlDocument;
+            XmlNode root = this.ConfigurationXmlDocument;
 
-            XmlNode XmlNode;
+            XmlNode searchResult;
 
             string Name = "dms";
 
-            string Node = "";
+            string key = "";
 
             try {
-                Node = "@DefaultEventLogName";
+                key = "@DefaultEventLogName";
 
-                XmlNode = outer.SelectSingleNode("/DallemexConfiguration/DmsServer/@DefaultEventLogName");
+                searchResult = root.SelectSingleNode("/DallemexConfiguration/DmsServer/@DefaultEventLogName");
 
-                if (XmlNode != null) {
+                if (searchResult != null) {
                     // Static, so this value is shared by every instance and by the default name
                     // used in HNCEventRouter and HNFilesystemConnector.
-                    HNConfigurationDmsServer._DefaultEventLogName = XmlNode.Value;
+                    HNConfigurationDmsServer._DefaultEventLogName = searchResult.Value;
                 }
 
-                Node = "@DefaultEventLogLevel";
+                key = "@DefaultEventLogLevel";
 
-                XmlNode = outer.SelectSingleNode("/DallemexConfiguration/DmsServer/@DefaultEventLogLevel");
+                searchResult = root.SelectSingleNode("/DallemexConfiguration/DmsServer/@DefaultEventLogLevel");
 
-                if (XmlNode != null) {
-                    HNConfigurationDmsServer._DefaultEventLogLevel = System.Int32.Parse(XmlNode.Value);
+                if (searchResult != null) {
+                    HNConfigurationDmsServer._DefaultEventLogLevel = System.Int32.Parse(searchResult.Value);
                 }
             } catch {
                 string XPath = "/DallemexConfiguration/DmsServer";
 
                 throw new ArgumentException(
                     string.Format(
-                        "Invalid or missing configuration settings for {0}: " + Node + System.Environment.NewLine + "'" + XPath + "'.",
+                        "Invalid or missing configuration settings for {0}: " + key + System.Environment.NewLine + "'" + XPath + "'.",
                         Name),
                     XPath);
             }

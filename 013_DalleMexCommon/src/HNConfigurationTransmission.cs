@@ -111,20 +111,20 @@ namespace DalleMex.Common {
             : base() {
             // Null when the base constructor failed; the first SelectSingleNode then throws and is
             // reported as an ArgumentException about @DefaultEventLogName.
-            XmlNode left = this.ConfigurationXmlDocument;
+            XmlNode root = this.ConfigurationXmlDocument;
 
             XmlNode node;
 
             string Name = "transmission";
 
-            string Node = "";
+            string key = "";
 
             try {
-                // Node records the attribute being read so the error message names the one that
+                // key records the attribute being read so the error message names the one that
                 // failed.
-                Node = "@DefaultEventLogName";
+                key = "@DefaultEventLogName";
 
-                node = left.SelectSingleNode("/DallemexConfiguration/Transmission/@DefaultEventLogName");
+                node = root.SelectSingleNode("/DallemexConfiguration/Transmission/@DefaultEventLogName");
 
                 if (node != null) {
                     // Writes a static value, so building a new instance changes the default seen
@@ -132,9 +132,9 @@ namespace DalleMex.Common {
                     _DefaultEventLogName = node.Value;
                 }
 
-                Node = "@DefaultEventLogLevel";
+                key = "@DefaultEventLogLevel";
 
-                node = left.SelectSingleNode("/DallemexConfiguration/Transmission/@DefaultEventLogLevel");
+                node = root.SelectSingleNode("/DallemexConfiguration/Transmission/@DefaultEventLogLevel");
 
                 if (node != null) {
                     // A non-numeric value throws and is reported as an invalid
@@ -142,9 +142,9 @@ namespace DalleMex.Common {
                     _DefaultEventLogLevel = Int32.Parse(node.Value);
                 }
 
-                Node = "@Mode";
+                key = "@Mode";
 
-                node = left.SelectSingleNode("/DallemexConfiguration/Transmission/@Mode");
+                node = root.SelectSingleNode("/DallemexConfiguration/Transmission/@Mode");
 
                 // Mode is required: a missing attribute gives a null node, throws and is reported
                 // as an invalid @Mode.
@@ -155,26 +155,26 @@ namespace DalleMex.Common {
 
                 throw new ArgumentException(
                     string.Format(
-                        "Invalid or missing configuration settings for {0}: " + Node + System.Environment.NewLine + "'" + XPath + "'.",
+                        "Invalid or missing configuration settings for {0}: " + key + System.Environment.NewLine + "'" + XPath + "'.",
                         Name),
                     XPath);
             }
             
             // The EventRouter, Soap and FiniteStateMachine subsections are optional, and their
             // properties stay null when absent.
-            node = left.SelectSingleNode("/DallemexConfiguration/Transmission/EventRouter");
+            node = root.SelectSingleNode("/DallemexConfiguration/Transmission/EventRouter");
 
             if (node != null) {
                 _EventRouter = new HNEventRouter(node);
             }
 
-            node = left.SelectSingleNode("/DallemexConfiguration/Transmission/Soap");
+            node = root.SelectSingleNode("/DallemexConfiguration/Transmission/Soap");
             
             if (node != null) {
                 _Soap = new HNSoap(node);
             }
             
-            node = left.SelectSingleNode("/DallemexConfiguration/Transmission/FiniteStateMachine");
+            node = root.SelectSingleNode("/DallemexConfiguration/Transmission/FiniteStateMachine");
             
             if (node != null) {
                 _FiniteStateMachine = new HNFiniteStateMachine(node);

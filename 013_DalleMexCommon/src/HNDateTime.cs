@@ -26,8 +26,7 @@ public class HNDateTime
 	public string XmlValue
 	{
 		get
-		{	string o = ((_fIsNull)?(null):(_fValue.ToUniversalTime().ToString(DateTimeFormatInfo.InvariantInfo)));
-			return o;
+		{	return ((_fIsNull)?(null):(_fValue.ToUniversalTime().ToString(DateTimeFormatInfo.InvariantInfo)));
 		}
 		set
 		{ 
@@ -106,8 +105,7 @@ public class HNDateTime
 		try
 		{	String sCulture = System.Globalization.CultureInfo.CurrentCulture.Name;
 			IFormatProvider iFormatProvider = new CultureInfo(sCulture, true);
-			DateTime dt = DateTime.Parse(Value, iFormatProvider, DateTimeStyles.None);
-			return dt;
+			return DateTime.Parse(Value, iFormatProvider, DateTimeStyles.None);
 		}
 		catch
 		{
@@ -150,8 +148,7 @@ public class HNDateTime
 	/// <returns></returns>
 	public override string  ToString()
 	{
-		string s = (IsNull==true ? "<null>" : _fValue.ToString(DateTimeFormatInfo.InvariantInfo));
-		return s;
+		return (IsNull==true ? "<null>" : _fValue.ToString(DateTimeFormatInfo.InvariantInfo));
 	}
 
 	/// <summary>

@@ -153,7 +153,7 @@ namespace DalleMex.Common
             // The cast to short happens before Math.Min, so the 32767 cap never reduces anything.
             // An array of 40000 elements casts to -25536, the loop then runs zero times, and
             // nothing is added.
-            short len = Math.Min( (short)MDValue.Length, (short)32767 );
+            short len = Math.Min( (short)MDValue.Length, Int16.MaxValue );
             for ( short sn = 1; sn <= len; sn++ )
             {
                 HNBoolean iMDValue = MDValue[ sn - 1 ];
@@ -171,7 +171,7 @@ namespace DalleMex.Common
         {
             if ( this.metaDataList.ContainsKey( MDName + "_1" ) )
                 return;
-            short len = Math.Min( (short)MDValue.Length, (short)32767 );
+            short len = Math.Min( (short)MDValue.Length, Int16.MaxValue );
             for ( short sn = 1; sn <= len; sn++ )
             {
                 HNInt16 iMDValue = MDValue[ sn - 1 ];
@@ -189,7 +189,7 @@ namespace DalleMex.Common
         {
             if ( this.metaDataList.ContainsKey( MDName + "_1" ) )
                 return;
-            short len = Math.Min( (short)MDValue.Length, (short)32767 );
+            short len = Math.Min( (short)MDValue.Length, Int16.MaxValue );
             for ( short sn = 1; sn <= len; sn++ )
             {
                 HNInt32 iMDValue = MDValue[ sn - 1 ];
@@ -207,7 +207,7 @@ namespace DalleMex.Common
         {
             if ( this.metaDataList.ContainsKey( MDName + "_1" ) )
                 return;
-            short len = Math.Min( (short)MDValue.Length, (short)32767 );
+            short len = Math.Min( (short)MDValue.Length, Int16.MaxValue );
             for ( short sn = 1; sn <= len; sn++ )
             {
                 HNInt64 iMDValue = MDValue[ sn - 1 ];
@@ -225,7 +225,7 @@ namespace DalleMex.Common
         {
             if ( this.metaDataList.ContainsKey( MDName + "_1" ) )
                 return;
-            short len = Math.Min( (short)MDValue.Length, (short)32767 );
+            short len = Math.Min( (short)MDValue.Length, Int16.MaxValue );
             for ( short sn = 1; sn <= len; sn++ )
             {
                 HNDouble iMDValue = MDValue[ sn - 1 ];
@@ -243,7 +243,7 @@ namespace DalleMex.Common
         {
             if ( this.metaDataList.ContainsKey( MDName + "_1" ) )
                 return;
-            short len = Math.Min( (short)MDValue.Length, (short)32767 );
+            short len = Math.Min( (short)MDValue.Length, Int16.MaxValue );
             for ( short sn = 1; sn <= len; sn++ )
             {
                 HNDateTime iMDValue = MDValue[ sn - 1 ];
@@ -261,7 +261,7 @@ namespace DalleMex.Common
         {
             if ( this.metaDataList.ContainsKey( MDName + "_1" ) )
                 return;
-            short len = Math.Min( (short)MDValue.Length, (short)32767 );
+            short len = Math.Min( (short)MDValue.Length, Int16.MaxValue );
             for ( short sn = 1; sn <= len; sn++ )
             {
                 HNString iMDValue = MDValue[ sn - 1 ];
@@ -403,7 +403,7 @@ namespace DalleMex.Common
         {
             if ( this.metaDataList.ContainsKey( MDName + "_1" ) )
                 return;
-            short len = Math.Min( (short)MDValue.Length, (short)32767 );
+            short len = Math.Min( (short)MDValue.Length, Int16.MaxValue );
             switch ( Type )
             {
                 case "boolean": {

@@ -16,8 +16,7 @@ namespace DalleMex.Common
         {
             get
             {
-                string fValue = _fIsNull ? null : _fValue.ToString(NumberFormatInfo.InvariantInfo);
-                return fValue;
+                return _fIsNull ? null : _fValue.ToString(NumberFormatInfo.InvariantInfo);
             }
             set
             {

@@ -27,8 +27,7 @@ public class HNInt64
 		get
 		{ 
 			// Null is returned so that XmlSerializer writes no text for a null value.
-			string o = ((_fIsNull)?(null):(_fValue.ToString(NumberFormatInfo.InvariantInfo)));
-			return o;
+			return ((_fIsNull)?(null):(_fValue.ToString(NumberFormatInfo.InvariantInfo)));
 		}
 		set
 		{ 

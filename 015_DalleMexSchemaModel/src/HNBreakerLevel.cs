@@ -71,7 +71,7 @@ namespace DalleMex.Schema.Model
                 return new HNBreakerLevel(); // empty
 			}
 
-            HNBreakerLevel istr = new HNBreakerLevel();
+            HNBreakerLevel hnBreakerLevel = new HNBreakerLevel();
 
             XmlNodeList subnods = node.SelectNodes("matcher");
             foreach (XmlNode subnode in subnods)
@@ -82,18 +82,18 @@ namespace DalleMex.Schema.Model
                 switch (subnode.Attributes["type"].Value)
                 {
                     case "style":
-                        istr.Matchers.Add(HNStyleMatcher.LoadFromXml(subnode));
+                        hnBreakerLevel.Matchers.Add(HNStyleMatcher.LoadFromXml(subnode));
                         break;
                     case "format":
-                        istr.Matchers.Add(HNFormatMatcher.LoadFromXml(subnode));
+                        hnBreakerLevel.Matchers.Add(HNFormatMatcher.LoadFromXml(subnode));
                         break;
                     case "pattern":
-                        istr.Matchers.Add(HNPatternMatcher.LoadFromXml(subnode));
+                        hnBreakerLevel.Matchers.Add(HNPatternMatcher.LoadFromXml(subnode));
                         break;
                 }
             }
 
-            return istr;
+            return hnBreakerLevel;
 		}
 
 	} // public class HNBreakerLevel

@@ -29,8 +29,7 @@ namespace DalleMex.Schema.Model
 		public override string ToString()
 		{
             // A missing matcher shows as an empty string before the separator.
-            string istr = ((Matcher == null) ? "" : Matcher.ToString()) + " : " + CssClassification;
-            return istr;
+            return ((Matcher == null) ? "" : Matcher.ToString()) + " : " + CssClassification;
 		}
 		/// <summary>
 		/// Create XML from the class.
@@ -64,11 +63,11 @@ namespace DalleMex.Schema.Model
                 return new HNContentClassification(); // empty
 			}
 
-            HNContentClassification istr = new HNContentClassification();
+            HNContentClassification hnContentClassification = new HNContentClassification();
 
             // Only a style matcher is restored. Any other matcher type under the element is
             // ignored on load, so a format or pattern matcher set here does not round-trip.
-            istr.CssClassification = HNSchema.DecodeAttributeValue(node.Attributes["cssclassification"]);
+            hnContentClassification.CssClassification = HNSchema.DecodeAttributeValue(node.Attributes["cssclassification"]);
 
             XmlNode subnode = node.SelectSingleNode("matcher");
             if (subnode != null)
@@ -77,12 +76,12 @@ namespace DalleMex.Schema.Model
                 switch (subnode.Attributes["type"].Value)
                 {
                     case "style":
-                        istr.Matcher = HNStyleMatcher.LoadFromXml(subnode);
+                        hnContentClassification.Matcher = HNStyleMatcher.LoadFromXml(subnode);
                         break;
                 }
             }
 
-            return istr;
+            return hnContentClassification;
 		}
 
 	} // public class HNContentClassification

@@ -62,10 +62,10 @@ namespace DalleMex.Schema.Model
                 return new HNFieldMatcher(); // empty
 			}
 
-            HNFieldMatcher istr = new HNFieldMatcher();
-            istr.FieldName = HNSchema.DecodeAttributeValue(node.Attributes["name"]);
-            istr.SubField = HNSchema.DecodeAttributeValue(node.Attributes["matchersubtractors"]);
-            return istr;
+            HNFieldMatcher hnFieldMatcher = new HNFieldMatcher();
+            hnFieldMatcher.FieldName = HNSchema.DecodeAttributeValue(node.Attributes["name"]);
+            hnFieldMatcher.SubField = HNSchema.DecodeAttributeValue(node.Attributes["matchersubtractors"]);
+            return hnFieldMatcher;
 		}
 
 	} // public class HNFieldMatcher

@@ -104,28 +104,28 @@ namespace DalleMex.Schema.Model
                 return new HNFormatMatcher() ; // empty
 			}
 
-            HNFormatMatcher istr = new HNFormatMatcher();
+            HNFormatMatcher hnFormatMatcher = new HNFormatMatcher();
 
             // Each flag is true only for the exact lower-case text "true". A missing attribute or
             // any other text such as "True" gives false.
-            istr.FontCheck = (node.Attributes["fontchecked"] == null) ? false : (node.Attributes["fontchecked"].Value == "true") ? true : false;
-            istr.FontName = HNSchema.DecodeAttributeValue(node.Attributes["fontname"]);
-            istr.FontSizeCheck = (node.Attributes["fontsizechecked"] == null) ? false : (node.Attributes["fontsizechecked"].Value == "true") ? true : false;
-            istr.FontSize = HNSchema.DecodeAttributeValue(node.Attributes["fontsize"]);
-            istr.FontIndentationCheck = (node.Attributes["fontindentationchecked"] == null) ? false : (node.Attributes["fontindentationchecked"].Value == "true") ? true : false ;
-            istr.FontIndentation = HNSchema.DecodeAttributeValue(node.Attributes["fontindentation"]);
-            istr.FontAlignmentCheck = (node.Attributes["fontalignmentchecked"] == null) ? false : (node.Attributes["fontalignmentchecked"].Value == "true") ? true : false ;
-            istr.FontAlignment = HNSchema.DecodeAttributeValue(node.Attributes["fontalignment"]);
-            istr.EffectsCheck = (node.Attributes["fonteffectschecked"] == null) ? false : (node.Attributes["fonteffectschecked"].Value == "true") ? true : false ;
-            istr.NormalCheck = (node.Attributes["normalchecked"] == null) ? false : (node.Attributes["normalchecked"].Value == "true") ? true : false ;
-            istr.BoldCheck = (node.Attributes["boldchecked"] == null) ? false : (node.Attributes["boldchecked"].Value == "true") ? true : false ;
-            istr.ItalicCheck = (node.Attributes["italicchecked"] == null) ? false : (node.Attributes["italicchecked"].Value == "true") ? true : false ;
-            istr.UnderlineCheck = (node.Attributes["underlinechecked"] == null) ? false : (node.Attributes["underlinechecked"].Value == "true") ? true : false ;
+            hnFormatMatcher.FontCheck = (node.Attributes["fontchecked"] == null) ? false : (node.Attributes["fontchecked"].Value == "true") ? true : false;
+            hnFormatMatcher.FontName = HNSchema.DecodeAttributeValue(node.Attributes["fontname"]);
+            hnFormatMatcher.FontSizeCheck = (node.Attributes["fontsizechecked"] == null) ? false : (node.Attributes["fontsizechecked"].Value == "true") ? true : false;
+            hnFormatMatcher.FontSize = HNSchema.DecodeAttributeValue(node.Attributes["fontsize"]);
+            hnFormatMatcher.FontIndentationCheck = (node.Attributes["fontindentationchecked"] == null) ? false : (node.Attributes["fontindentationchecked"].Value == "true") ? true : false ;
+            hnFormatMatcher.FontIndentation = HNSchema.DecodeAttributeValue(node.Attributes["fontindentation"]);
+            hnFormatMatcher.FontAlignmentCheck = (node.Attributes["fontalignmentchecked"] == null) ? false : (node.Attributes["fontalignmentchecked"].Value == "true") ? true : false ;
+            hnFormatMatcher.FontAlignment = HNSchema.DecodeAttributeValue(node.Attributes["fontalignment"]);
+            hnFormatMatcher.EffectsCheck = (node.Attributes["fonteffectschecked"] == null) ? false : (node.Attributes["fonteffectschecked"].Value == "true") ? true : false ;
+            hnFormatMatcher.NormalCheck = (node.Attributes["normalchecked"] == null) ? false : (node.Attributes["normalchecked"].Value == "true") ? true : false ;
+            hnFormatMatcher.BoldCheck = (node.Attributes["boldchecked"] == null) ? false : (node.Attributes["boldchecked"].Value == "true") ? true : false ;
+            hnFormatMatcher.ItalicCheck = (node.Attributes["italicchecked"] == null) ? false : (node.Attributes["italicchecked"].Value == "true") ? true : false ;
+            hnFormatMatcher.UnderlineCheck = (node.Attributes["underlinechecked"] == null) ? false : (node.Attributes["underlinechecked"].Value == "true") ? true : false ;
             // An absent attribute is read through DecodeAttributeValue, so the constructor default
             // of a quote pair is replaced by whatever that returns.
-            istr.SubFormat = HNSchema.DecodeAttributeValue(node.Attributes["matchersubtractors"]);
+            hnFormatMatcher.SubFormat = HNSchema.DecodeAttributeValue(node.Attributes["matchersubtractors"]);
 
-            return istr;
+            return hnFormatMatcher;
 		}
 
 	} // public class HNFormatMatcher

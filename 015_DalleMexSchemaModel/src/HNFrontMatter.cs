@@ -24,8 +24,7 @@ namespace DalleMex.Schema.Model
 		/// <returns></returns>
 		public override string ToString()
 		{
-            string istr = FrontMatterTopicTitle;
-            return istr;
+            return FrontMatterTopicTitle;
 		}
 		/// <summary>
 		/// Create XML from the class.
@@ -48,9 +47,9 @@ namespace DalleMex.Schema.Model
 		public static HNFrontMatter LoadFromXml(XmlNode node)
 		{
             // Unlike the other loaders, there is no null check. A null node throws here.
-            HNFrontMatter istr = new HNFrontMatter();
-            istr.FrontMatterTopicTitle = HNSchema.DecodeAttributeValue(node.Attributes["frontmattertopictitle"]);
-            return istr;
+            HNFrontMatter hnFrontMatter = new HNFrontMatter();
+            hnFrontMatter.FrontMatterTopicTitle = HNSchema.DecodeAttributeValue(node.Attributes["frontmattertopictitle"]);
+            return hnFrontMatter;
 		}
 	} // public class HNFrontMatter
 

@@ -45,8 +45,7 @@ namespace DalleMex.Schema.Model
 		/// <returns></returns>
 		public override string ToString()
 		{
-            string istr = Name;
-            return istr;
+            return Name;
 		}
 		/// <summary>
 		/// Create XML from the class.
@@ -88,17 +87,17 @@ namespace DalleMex.Schema.Model
                 return new HNGlossaryTerm(); // empty
 			}
 
-            HNGlossaryTerm istr = new HNGlossaryTerm();
+            HNGlossaryTerm hnGlossaryTerm = new HNGlossaryTerm();
 
             // term takes precedence over name. Saving always writes name, so a term attribute is
             // not kept after a round trip.
             if (node.Attributes["term"] != null)
             {
-                istr.Name = HNSchema.DecodeAttributeValue(node.Attributes["term"]);
+                hnGlossaryTerm.Name = HNSchema.DecodeAttributeValue(node.Attributes["term"]);
             }
             else
             {
-                istr.Name = HNSchema.DecodeAttributeValue(node.Attributes["name"]);
+                hnGlossaryTerm.Name = HNSchema.DecodeAttributeValue(node.Attributes["name"]);
             }
 
 
@@ -106,11 +105,11 @@ namespace DalleMex.Schema.Model
             // which is written out empty and then reads back as empty, not static.
             if (node.Attributes["type"] != null)
             {
-                istr.Type = HNSchema.DecodeAttributeValue(node.Attributes["type"]);
+                hnGlossaryTerm.Type = HNSchema.DecodeAttributeValue(node.Attributes["type"]);
             }
             else
             {
-                istr.Type = "static";
+                hnGlossaryTerm.Type = "static";
             }
 
 
@@ -118,41 +117,41 @@ namespace DalleMex.Schema.Model
             // written.
             if (node.Attributes["definitions"] != null)
             {
-                istr.Definition = HNSchema.DecodeAttributeValue(node.Attributes["definitions"]);
+                hnGlossaryTerm.Definition = HNSchema.DecodeAttributeValue(node.Attributes["definitions"]);
             }
             else if (node.Attributes["definition"] != null)
             {
-                istr.Definition = HNSchema.DecodeAttributeValue(node.Attributes["definition"]);
+                hnGlossaryTerm.Definition = HNSchema.DecodeAttributeValue(node.Attributes["definition"]);
             }
 
             if (node.Attributes["titlesubtractors"] != null)
             {
-                istr.TitleSubtractors = HNSchema.DecodeAttributeValue(node.Attributes["titlesubtractors"]);
+                hnGlossaryTerm.TitleSubtractors = HNSchema.DecodeAttributeValue(node.Attributes["titlesubtractors"]);
             }
 
             if (node.Attributes["publication"] != null)
             {
-                istr.Publication = HNSchema.DecodeAttributeValue(node.Attributes["publication"]);
+                hnGlossaryTerm.Publication = HNSchema.DecodeAttributeValue(node.Attributes["publication"]);
             }
 
             if (node.Attributes["database"] != null)
             {
-                istr.DatabaseToSearch = HNSchema.DecodeAttributeValue(node.Attributes["database"]);
+                hnGlossaryTerm.DatabaseToSearch = HNSchema.DecodeAttributeValue(node.Attributes["database"]);
             }
 
             if (node.Attributes["linkhandler"] != null)
             {
-                istr.LinkHandler = HNSchema.DecodeAttributeValue(node.Attributes["linkhandler"]);
+                hnGlossaryTerm.LinkHandler = HNSchema.DecodeAttributeValue(node.Attributes["linkhandler"]);
             }
 
             if (node.Attributes["linkparameters"] != null)
             {
-                istr.LinkParameters = HNSchema.DecodeAttributeValue(node.Attributes["linkparameters"]);
+                hnGlossaryTerm.LinkParameters = HNSchema.DecodeAttributeValue(node.Attributes["linkparameters"]);
             }
 
             if (node.Attributes["frame"] != null)
             {
-                istr.Frame = HNSchema.DecodeAttributeValue(node.Attributes["frame"]);
+                hnGlossaryTerm.Frame = HNSchema.DecodeAttributeValue(node.Attributes["frame"]);
             }
 
             XmlNode subnode = node.SelectSingleNode("matcher");
@@ -162,18 +161,18 @@ namespace DalleMex.Schema.Model
                 switch (subnode.Attributes["type"].Value)
                 {
                     case "style":
-                        istr.Matcher = HNStyleMatcher.LoadFromXml(subnode);
+                        hnGlossaryTerm.Matcher = HNStyleMatcher.LoadFromXml(subnode);
                         break;
                     case "format":
-                        istr.Matcher = HNFormatMatcher.LoadFromXml(subnode);
+                        hnGlossaryTerm.Matcher = HNFormatMatcher.LoadFromXml(subnode);
                         break;
                     case "pattern":
-                        istr.Matcher = HNPatternMatcher.LoadFromXml(subnode);
+                        hnGlossaryTerm.Matcher = HNPatternMatcher.LoadFromXml(subnode);
                         break;
                 }
             }
 
-            return istr;
+            return hnGlossaryTerm;
 		}
 	} // public class HNGlossaryTerm
 } // DalleMex.

@@ -38,8 +38,7 @@ namespace DalleMex.Schema.Model
 		/// <returns></returns>
 		public override string ToString()
 		{
-            string istr = Name;
-            return istr;
+            return Name;
 		}
 		/// <summary>
 		/// Create XML from the class.
@@ -88,20 +87,20 @@ namespace DalleMex.Schema.Model
                 return new HNHyperlinkDetection(); // empty
 			}
 
-            HNHyperlinkDetection istr = new HNHyperlinkDetection();
+            HNHyperlinkDetection hnHyperlinkDetection = new HNHyperlinkDetection();
 
-            istr.Name = HNSchema.DecodeAttributeValue(node.Attributes["name"]);
-            istr.SubtractionMatchersProducingTargetTopicTitle = HNSchema.DecodeAttributeValue(node.Attributes["titlesubtractors"]);
-            istr.SearchForTargetTopics = HNSchema.DecodeAttributeValue(node.Attributes["searchfortargettopics"]);
-            istr.SubtractionMatchersProducingPublicationTitle = HNSchema.DecodeAttributeValue(node.Attributes["publicationsubtractors"]);
-            istr.Frame = HNSchema.DecodeAttributeValue(node.Attributes["frame"]);
+            hnHyperlinkDetection.Name = HNSchema.DecodeAttributeValue(node.Attributes["name"]);
+            hnHyperlinkDetection.SubtractionMatchersProducingTargetTopicTitle = HNSchema.DecodeAttributeValue(node.Attributes["titlesubtractors"]);
+            hnHyperlinkDetection.SearchForTargetTopics = HNSchema.DecodeAttributeValue(node.Attributes["searchfortargettopics"]);
+            hnHyperlinkDetection.SubtractionMatchersProducingPublicationTitle = HNSchema.DecodeAttributeValue(node.Attributes["publicationsubtractors"]);
+            hnHyperlinkDetection.Frame = HNSchema.DecodeAttributeValue(node.Attributes["frame"]);
             // The field name does not match the attribute. TargetTopicTitle is stored as
             // searchparameterstargettopictitle.
-            istr.TargetTopicTitle = HNSchema.DecodeAttributeValue(node.Attributes["searchparameterstargettopictitle"]);
-            istr.PublicationTitle = HNSchema.DecodeAttributeValue(node.Attributes["searchparameterspublicationtitle"]);
-            istr.DatabaseToSearch = HNSchema.DecodeAttributeValue(node.Attributes["database"]);
-            istr.LinkResolutionASPX = HNSchema.DecodeAttributeValue(node.Attributes["linkresolutionaspx"]);
-            istr.AdditionalParameters = HNSchema.DecodeAttributeValue(node.Attributes["additionalparameters"]);
+            hnHyperlinkDetection.TargetTopicTitle = HNSchema.DecodeAttributeValue(node.Attributes["searchparameterstargettopictitle"]);
+            hnHyperlinkDetection.PublicationTitle = HNSchema.DecodeAttributeValue(node.Attributes["searchparameterspublicationtitle"]);
+            hnHyperlinkDetection.DatabaseToSearch = HNSchema.DecodeAttributeValue(node.Attributes["database"]);
+            hnHyperlinkDetection.LinkResolutionASPX = HNSchema.DecodeAttributeValue(node.Attributes["linkresolutionaspx"]);
+            hnHyperlinkDetection.AdditionalParameters = HNSchema.DecodeAttributeValue(node.Attributes["additionalparameters"]);
 
             XmlNode subnode = node.SelectSingleNode("matcher");
             if (subnode != null)
@@ -110,18 +109,18 @@ namespace DalleMex.Schema.Model
                 switch (subnode.Attributes["type"].Value)
                 {
                     case "style":
-                        istr.Matcher = HNStyleMatcher.LoadFromXml(subnode);
+                        hnHyperlinkDetection.Matcher = HNStyleMatcher.LoadFromXml(subnode);
                         break;
                     case "format":
-                        istr.Matcher = HNFormatMatcher.LoadFromXml(subnode);
+                        hnHyperlinkDetection.Matcher = HNFormatMatcher.LoadFromXml(subnode);
                         break;
                     case "pattern":
-                        istr.Matcher = HNPatternMatcher.LoadFromXml(subnode);
+                        hnHyperlinkDetection.Matcher = HNPatternMatcher.LoadFromXml(subnode);
                         break;
                 }
             }
 
-            return istr;
+            return hnHyperlinkDetection;
 		}
 
 	} // public class HNHyperlinkDetection

@@ -72,19 +72,19 @@ namespace DalleMex.Schema.Model
                 return new HNImageManagement(); // empty
 			}
 
-            HNImageManagement istr = new HNImageManagement();
-            istr.ImageMaximumWidth = HNSchema.DecodeAttributeValue(node.Attributes["width"]);
-            istr.ImageResolution = HNSchema.DecodeAttributeValue(node.Attributes["resolution"]);
-            istr.ImageBitsPerPixel = HNSchema.DecodeAttributeValue(node.Attributes["bitsperpixel"]);
-            istr.ImagePalette = HNSchema.DecodeAttributeValue(node.Attributes["imagepalette"]);
-            istr.ImageDithering = HNSchema.DecodeAttributeValue(node.Attributes["dithering"]);
-            istr.ImageThumbNailWidth = HNSchema.DecodeAttributeValue(node.Attributes["thumbnailwidth"]);
-            istr.ImageThumbNailHeight = HNSchema.DecodeAttributeValue(node.Attributes["thumbnailheight"]);
+            HNImageManagement hnImageManagement = new HNImageManagement();
+            hnImageManagement.ImageMaximumWidth = HNSchema.DecodeAttributeValue(node.Attributes["width"]);
+            hnImageManagement.ImageResolution = HNSchema.DecodeAttributeValue(node.Attributes["resolution"]);
+            hnImageManagement.ImageBitsPerPixel = HNSchema.DecodeAttributeValue(node.Attributes["bitsperpixel"]);
+            hnImageManagement.ImagePalette = HNSchema.DecodeAttributeValue(node.Attributes["imagepalette"]);
+            hnImageManagement.ImageDithering = HNSchema.DecodeAttributeValue(node.Attributes["dithering"]);
+            hnImageManagement.ImageThumbNailWidth = HNSchema.DecodeAttributeValue(node.Attributes["thumbnailwidth"]);
+            hnImageManagement.ImageThumbNailHeight = HNSchema.DecodeAttributeValue(node.Attributes["thumbnailheight"]);
             // Only the exact text "true" sets a flag. Anything else, or a missing attribute, gives
             // false.
-            istr.ImageThumbNailsCheck = (node.Attributes["publishchecked"] == null) ? false : (node.Attributes["publishchecked"].Value == "true") ? true : false;
-            istr.UseMetafileCheck = (node.Attributes["usemetafile"] == null) ? false : (node.Attributes["usemetafile"].Value == "true") ? true : false;
-            return istr;
+            hnImageManagement.ImageThumbNailsCheck = (node.Attributes["publishchecked"] == null) ? false : (node.Attributes["publishchecked"].Value == "true") ? true : false;
+            hnImageManagement.UseMetafileCheck = (node.Attributes["usemetafile"] == null) ? false : (node.Attributes["usemetafile"].Value == "true") ? true : false;
+            return hnImageManagement;
 		}
 
 	} // public class HNImageManagement

@@ -29,8 +29,7 @@ namespace DalleMex.Schema.Model
 		{
             // Unlike the subclasses, this appends no newline. The type "none" is not recognised by
             // any loader shown, so it is skipped on reload.
-            string ostr = indent + "<matcher type=\"none\" />";
-            return ostr;
+            return indent + "<matcher type=\"none\" />";
 		}
 
 	    public HNMatcher()

@@ -60,13 +60,13 @@ namespace DalleMex.Schema.Model
                 return new HNMetaDataDefault(); // empty
 			}
 
-            HNMetaDataDefault istr = new HNMetaDataDefault();
-            istr.Name = HNSchema.DecodeAttributeValue(node.Attributes["name"]);
-            istr.Type = HNSchema.DecodeAttributeValue(node.Attributes["type"]);
-            istr.Value = HNSchema.DecodeAttributeValue(node.Attributes["value"]);
+            HNMetaDataDefault hnMetaDataDefault = new HNMetaDataDefault();
+            hnMetaDataDefault.Name = HNSchema.DecodeAttributeValue(node.Attributes["name"]);
+            hnMetaDataDefault.Type = HNSchema.DecodeAttributeValue(node.Attributes["type"]);
+            hnMetaDataDefault.Value = HNSchema.DecodeAttributeValue(node.Attributes["value"]);
             // Only the exact text "true" sets the flag. A missing attribute gives false.
-            istr.PublishValuesCheck = (node.Attributes["publishvaluescheck"] == null) ? false : (node.Attributes["publishvaluescheck"].Value == "true") ? true : false;
-            return istr;
+            hnMetaDataDefault.PublishValuesCheck = (node.Attributes["publishvaluescheck"] == null) ? false : (node.Attributes["publishvaluescheck"].Value == "true") ? true : false;
+            return hnMetaDataDefault;
 		}
 
 	} // public class HNMetaDataDefault

@@ -60,14 +60,14 @@ namespace DalleMex.Schema.Model
                 return new HNMetaDataFiltering(); // empty
 			}
 
-            HNMetaDataFiltering istr = new HNMetaDataFiltering();
-            istr.InputName = HNSchema.DecodeAttributeValue(node.Attributes["inputname"]);
-            istr.Type = HNSchema.DecodeAttributeValue(node.Attributes["type"]);
-            istr.OutputName = HNSchema.DecodeAttributeValue(node.Attributes["outputname"]);
+            HNMetaDataFiltering hnMetaDataFiltering = new HNMetaDataFiltering();
+            hnMetaDataFiltering.InputName = HNSchema.DecodeAttributeValue(node.Attributes["inputname"]);
+            hnMetaDataFiltering.Type = HNSchema.DecodeAttributeValue(node.Attributes["type"]);
+            hnMetaDataFiltering.OutputName = HNSchema.DecodeAttributeValue(node.Attributes["outputname"]);
             // Only the exact text "true" sets the flag. A missing attribute gives false.
-            istr.PublishValuesCheck = (node.Attributes["publishvaluescheck"] == null) ? false : (node.Attributes["publishvaluescheck"].Value == "true") ? true : false ;
+            hnMetaDataFiltering.PublishValuesCheck = (node.Attributes["publishvaluescheck"] == null) ? false : (node.Attributes["publishvaluescheck"].Value == "true") ? true : false ;
 
-            return istr;
+            return hnMetaDataFiltering;
 		}
 
 	} // public class HNMetaDataFiltering

@@ -42,8 +42,7 @@ namespace DalleMex.Schema.Model
 		/// <returns></returns>
 		public override string ToString()
 		{
-            string istr = FieldName; ;
-            return istr;
+            return FieldName;
 		}
 		/// <summary>
 		/// Create XML from the class.
@@ -86,17 +85,17 @@ namespace DalleMex.Schema.Model
                 return new HNMetaDataMapping(); // empty
 			}
 
-            HNMetaDataMapping istr = new HNMetaDataMapping();
+            HNMetaDataMapping hnMetaDataMapping = new HNMetaDataMapping();
 
-            istr.FieldName = HNSchema.DecodeAttributeValue(node.Attributes["fieldname"]);
-            istr.Type = HNSchema.DecodeAttributeValue(node.Attributes["fieldtype"]);
+            hnMetaDataMapping.FieldName = HNSchema.DecodeAttributeValue(node.Attributes["fieldname"]);
+            hnMetaDataMapping.Type = HNSchema.DecodeAttributeValue(node.Attributes["fieldtype"]);
             // Each flag is true only for the exact text "true". A missing attribute gives false.
-            istr.CollectMultipleValues = (node.Attributes["collectmultiplevalues"] == null) ? false : (node.Attributes["collectmultiplevalues"].Value == "true") ? true : false;
-            istr.PublishValuesAsList = (node.Attributes["publishvaluesaslist"] == null) ? false : (node.Attributes["publishvaluesaslist"].Value == "true") ? true : false;
-            istr.InheritValueWhenNotMapped = (node.Attributes["inheritvaluewhennotmapped"] == null) ? false : (node.Attributes["inheritvaluewhennotmapped"].Value == "true") ? true : false;
-            istr.DataIsInNextNonEmptyParagraph = (node.Attributes["dataisinnextnonemptyparagraph"] == null) ? false : (node.Attributes["dataisinnextnonemptyparagraph"].Value == "true") ? true : false;
-            istr.PublishConstantValuecheckBox = (node.Attributes["publishconstantvaluecheck"] == null) ? false : (node.Attributes["publishconstantvaluecheck"].Value == "true") ? true : false;
-            istr.PublishConstantValue = HNSchema.DecodeAttributeValue(node.Attributes["publishconstantvalue"]);
+            hnMetaDataMapping.CollectMultipleValues = (node.Attributes["collectmultiplevalues"] == null) ? false : (node.Attributes["collectmultiplevalues"].Value == "true") ? true : false;
+            hnMetaDataMapping.PublishValuesAsList = (node.Attributes["publishvaluesaslist"] == null) ? false : (node.Attributes["publishvaluesaslist"].Value == "true") ? true : false;
+            hnMetaDataMapping.InheritValueWhenNotMapped = (node.Attributes["inheritvaluewhennotmapped"] == null) ? false : (node.Attributes["inheritvaluewhennotmapped"].Value == "true") ? true : false;
+            hnMetaDataMapping.DataIsInNextNonEmptyParagraph = (node.Attributes["dataisinnextnonemptyparagraph"] == null) ? false : (node.Attributes["dataisinnextnonemptyparagraph"].Value == "true") ? true : false;
+            hnMetaDataMapping.PublishConstantValuecheckBox = (node.Attributes["publishconstantvaluecheck"] == null) ? false : (node.Attributes["publishconstantvaluecheck"].Value == "true") ? true : false;
+            hnMetaDataMapping.PublishConstantValue = HNSchema.DecodeAttributeValue(node.Attributes["publishconstantvalue"]);
 
             XmlNodeList subnods = node.SelectNodes("matcher");
             foreach (XmlNode subnode in subnods)
@@ -106,24 +105,24 @@ namespace DalleMex.Schema.Model
                 switch (subnode.Attributes["type"].Value)
                 {
                     case "style":
-                        istr.Matchers.Add(HNStyleMatcher.LoadFromXml(subnode));
+                        hnMetaDataMapping.Matchers.Add(HNStyleMatcher.LoadFromXml(subnode));
                         break;
                     case "format":
-                        istr.Matchers.Add(HNFormatMatcher.LoadFromXml(subnode));
+                        hnMetaDataMapping.Matchers.Add(HNFormatMatcher.LoadFromXml(subnode));
                         break;
                     case "pattern":
-                        istr.Matchers.Add(HNPatternMatcher.LoadFromXml(subnode));
+                        hnMetaDataMapping.Matchers.Add(HNPatternMatcher.LoadFromXml(subnode));
                         break;
                     case "field":
-                        istr.Matchers.Add(HNFieldMatcher.LoadFromXml(subnode));
+                        hnMetaDataMapping.Matchers.Add(HNFieldMatcher.LoadFromXml(subnode));
                         break;
                     case "property":
-                        istr.Matchers.Add(HNPropertyMatcher.LoadFromXml(subnode));
+                        hnMetaDataMapping.Matchers.Add(HNPropertyMatcher.LoadFromXml(subnode));
                         break;
                 }
             }
 
-            return istr;
+            return hnMetaDataMapping;
 		}
 
 	} // public class HNMetaDataMapping

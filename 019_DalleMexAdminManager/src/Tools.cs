@@ -14,21 +14,21 @@ namespace DalleMex.AdminManager
 		{ 
 			string[] resources = sender.GetType().Assembly.GetManifestResourceNames();
   
-			string reader = "";
+			string resource = "";
 			// The first resource whose name contains resname wins, so a short name can match a
 			// longer resource listed earlier.
 			foreach (string r in resources) 
 			{ 
 				if (r.IndexOf(resname)>-1) 
 				{ 
-					reader = r;  
+					resource = r;  
 					break; 
 				}                    
 			}
   
-			if (reader.Length > 0) 
+			if (resource.Length > 0) 
 			{ 
-				Stream stream = sender.GetType().Assembly.GetManifestResourceStream(reader); 
+				Stream stream = sender.GetType().Assembly.GetManifestResourceStream(resource); 
 				int len = (int)stream.Length; 
 				byte[] data = new byte[len]; 
 				stream.Read(data, 0, len); 

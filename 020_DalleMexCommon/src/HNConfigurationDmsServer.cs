@@ -226,15 +226,13 @@ namespace DalleMex.Common
 				public int Count
 				{
 					get {
-						int retVal = _data.Length;
-						return retVal;
+						return _data.Length;
 					}
 				}
 
 				public System.Collections.IEnumerator GetEnumerator()
 				{
-					System.Collections.IEnumerator retVal = _data.GetEnumerator();
-					return retVal;
+					return _data.GetEnumerator();
 				}
 
 				/// <summary> Folder is one particular watch-folder.</summary>
@@ -275,10 +273,10 @@ namespace DalleMex.Common
 						}
 					}
 
-					public string WatchFolder { get { string retVal = _watchFolder; return retVal; } }
-					public string BookkeepingFile { get { string retVal = _bookkeepingFile; return retVal; } }
-					public string FieldmappingFolder { get { string retVal = _fieldmappingFolder; return retVal; } }
-					public string ExternalServerName { get { string retVal = _externalServerName; return retVal; } }
+					public string WatchFolder { get { return _watchFolder; } }
+					public string BookkeepingFile { get { return _bookkeepingFile; } }
+					public string FieldmappingFolder { get { return _fieldmappingFolder; } }
+					public string ExternalServerName { get { return _externalServerName; } }
 				}
 				#endregion
 			}
@@ -395,8 +393,7 @@ namespace DalleMex.Common
             public static string Search_DocumentManagementSystem(string key) {
                 // Double quotes delimit the XPath literal, so the key must contain no double
                 // quote.
-                string path = string.Format("{0}[@Typ=\"{1}\"]", Path_DocumentManagementSystem, key);
-                return path;
+                return string.Format("{0}[@Typ=\"{1}\"]", Path_DocumentManagementSystem, key);
             }
         }
         private static string _DefaultEventLogName = "LogDalleMex";

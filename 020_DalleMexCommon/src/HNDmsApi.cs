@@ -1665,8 +1665,7 @@ namespace DalleMex.Common
 				// caller can fall back.
 				string cultureString = System.Globalization.CultureInfo.CurrentCulture.Name;
 				IFormatProvider culture = new System.Globalization.CultureInfo( cultureString, true );
-				DateTime result = DateTime.Parse( Value, culture, System.Globalization.DateTimeStyles.None );
-				return result;
+				return DateTime.Parse( Value, culture, System.Globalization.DateTimeStyles.None );
 			}
 			catch 
 			{
@@ -1775,8 +1774,7 @@ namespace DalleMex.Common
 		{
 			// A null object prints as an empty string. Otherwise the value is written in the
 			// invariant format, and milliseconds are not kept here, unlike XmlValue.
-			string Return = ( IsNull ? "" : _fValue.ToString( System.Globalization.DateTimeFormatInfo.InvariantInfo ) );
-			return Return;
+			return ( IsNull ? "" : _fValue.ToString( System.Globalization.DateTimeFormatInfo.InvariantInfo ) );
 		}//ToString
 
 		/// <summary>

@@ -61,8 +61,7 @@ namespace DalleMex.Common
 		{
 			get 
 			{ 
-				string val = _fIsNull? null : _fValue.ToString(NumberFormatInfo.InvariantInfo);
-				return val; 
+				return _fIsNull? null : _fValue.ToString(NumberFormatInfo.InvariantInfo);
 			}
 			set 
 			{ 

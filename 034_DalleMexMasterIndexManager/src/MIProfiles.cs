@@ -34,8 +34,7 @@ namespace DalleMex.MasterIndexManager
         private Stream getProfileXsd()
         {
             Assembly a = this.GetType().Assembly;
-            Stream s = a.GetManifestResourceStream(a.GetName().Name + ".profiles.xsd");
-            return s;
+            return a.GetManifestResourceStream(a.GetName().Name + ".profiles.xsd");
         }
 
     }//class

@@ -153,9 +153,9 @@ namespace DalleMex.MasterIndexManager
             	SortField = sf;
             }
 		}
-		catch (Exception z2)
+		catch (Exception ex)
 		{
-			LastExecutionMessage = "ERROR: " + z2.ToString();
+			LastExecutionMessage = "ERROR: " + ex.ToString();
 		}
 		finally
 		{

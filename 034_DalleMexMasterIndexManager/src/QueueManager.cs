@@ -833,18 +833,18 @@ namespace DalleMex.MasterIndexManager
 
 			SqlConnection MyConnection = new SqlConnection(ConnectionString);
 			int iIndexFound = key.IndexOf("$$");
-			string docId2 = key.Substring(0, iIndexFound);
+			string docId = key.Substring(0, iIndexFound);
 			int keyLength = key.Length;
 			string tmpstr = key.Substring(iIndexFound + 2, keyLength - iIndexFound - 2);
 			iIndexFound = tmpstr.IndexOf("$$");
-			string DateTime = tmpstr.Substring(0, iIndexFound);
+			string pubDate = tmpstr.Substring(0, iIndexFound);
 			tmpstr = tmpstr.Substring(iIndexFound + 2, tmpstr.Length - iIndexFound - 2);
 			iIndexFound = tmpstr.IndexOf("$$");
 			string Action = tmpstr.Substring(0, iIndexFound);
 			tmpstr = tmpstr.Substring(iIndexFound + 2, tmpstr.Length - iIndexFound - 2);
 			iIndexFound = tmpstr.IndexOf("$$");
 			string Audience = tmpstr.Substring(0, iIndexFound);
-			string effective2 = tmpstr.Substring(iIndexFound + 2, tmpstr.Length - iIndexFound - 2);
+			string effective = tmpstr.Substring(iIndexFound + 2, tmpstr.Length - iIndexFound - 2);
 
 			strSQLStatement = "Select STATUS, PUB_ID from MI_QUEUE_VIEW Where KeyID=@KEY";
 			myCommand = new SqlCommand(strSQLStatement, MyConnection);
@@ -881,7 +881,7 @@ namespace DalleMex.MasterIndexManager
 					{
 						strSQLStatement = "Update MI_QUEUE SET STATUS = 'Pending', KT_SERVER = Null Where DOC_ID=@DOC_ID And Convert( VARCHAR,PUB_DATE,121)=@PUB_DATE And PUB_ACTION=@PUB_ACTION And AUDIENCE=@AUDIENCE And EFFECTIVE =@EFFECTIVE";
 						myCommand = new SqlCommand(strSQLStatement, MyConnection);
-						addQueueEntryParameters(myCommand, docId2, DateTime, Action, Audience, effective2);
+						addQueueEntryParameters(myCommand, docId, pubDate, Action, Audience, effective);
 						
 						try
 						{
@@ -921,7 +921,7 @@ namespace DalleMex.MasterIndexManager
 					{
 						LastExecutionMessage = LastExecutionMessage + "ERROR: Could not update record. Because the current Status is " + status + "!";
 					}
-                    data = GetFormattedPublicationMetadata(docId2);
+                    data = GetFormattedPublicationMetadata(docId);
                     message = string.Format("{0} has republished the following entry {1}", GetCurrentSignedUser(), data);
                     try { System.Diagnostics.EventLog.WriteEntry("DalleMex HNMI - Republish Evt", message, System.Diagnostics.EventLogEntryType.Information); }
                     catch { }
@@ -932,7 +932,7 @@ namespace DalleMex.MasterIndexManager
 					{
 						strSQLStatement = "Update MI_QUEUE SET STATUS = 'Cancel' Where DOC_ID=@DOC_ID And Convert( VARCHAR,PUB_DATE,121)=@PUB_DATE And PUB_ACTION=@PUB_ACTION And AUDIENCE=@AUDIENCE And EFFECTIVE =@EFFECTIVE";
 						myCommand = new SqlCommand(strSQLStatement, MyConnection);
-						addQueueEntryParameters(myCommand, docId2, DateTime, Action, Audience, effective2);
+						addQueueEntryParameters(myCommand, docId, pubDate, Action, Audience, effective);
 						
 						try
 						{
@@ -953,7 +953,7 @@ namespace DalleMex.MasterIndexManager
 					{
 						LastExecutionMessage = LastExecutionMessage + "ERROR: Could not update record. Because the current Status is " + status + "!";
 					}
-                    data = GetFormattedPublicationMetadata(docId2);
+                    data = GetFormattedPublicationMetadata(docId);
                     message = string.Format("{0} has canceled the following entry {1}", GetCurrentSignedUser(), data);
 
                     try { EventLog.WriteEntry("DalleMex HNMI - Cancel Evt", message, EventLogEntryType.Information); }
@@ -965,7 +965,7 @@ namespace DalleMex.MasterIndexManager
 					{
 						strSQLStatement = "DELETE FROM MI_QUEUE Where DOC_ID=@DOC_ID And Convert( VARCHAR,PUB_DATE,121)=@PUB_DATE And PUB_ACTION=@PUB_ACTION And AUDIENCE=@AUDIENCE And EFFECTIVE =@EFFECTIVE";
 						myCommand = new SqlCommand(strSQLStatement, MyConnection);
-						addQueueEntryParameters(myCommand, docId2, DateTime, Action, Audience, effective2);
+						addQueueEntryParameters(myCommand, docId, pubDate, Action, Audience, effective);
 						
 						try
 						{
@@ -986,7 +986,7 @@ namespace DalleMex.MasterIndexManager
 					{
 						LastExecutionMessage = LastExecutionMessage + "ERROR: Could not update record. Because the current Status is " + status + "!";
 					}
-                    data = GetFormattedPublicationMetadata(docId2);
+                    data = GetFormattedPublicationMetadata(docId);
                     message = string.Format("{0} has deleted the following entry {1}", GetCurrentSignedUser(), data);
                     try { System.Diagnostics.EventLog.WriteEntry("DalleMex HNMI - Delete Evt", message, System.Diagnostics.EventLogEntryType.Information); }
                     catch { }

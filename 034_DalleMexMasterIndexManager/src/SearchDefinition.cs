@@ -31,8 +31,7 @@ namespace DalleMex.MasterIndexManager
 		/// <returns>converted value</returns>
 		private string getDateTimeFormat(string value)
 		{
-			string strResult = String.Format("( CONVERT(VARCHAR,CONVERT(DATETIME,'{0}',120),120) )",value.Replace("'","''"));
-			return strResult;
+			return String.Format("( CONVERT(VARCHAR,CONVERT(DATETIME,'{0}',120),120) )",value.Replace("'","''"));
 		}
 
 		public override string ToString()

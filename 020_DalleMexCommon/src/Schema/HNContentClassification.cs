@@ -37,8 +37,7 @@ namespace DalleMex.Common.Schema
 
 		public override string ToString()
 		{
-			string returnString = Matcher.ToString() + " : " + CssClassification;
-			return returnString;
+			return Matcher.ToString() + " : " + CssClassification;
 		}
 
 

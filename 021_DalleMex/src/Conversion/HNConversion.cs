@@ -610,13 +610,11 @@ namespace DalleMex.Conversion
 				// whatever ClassName says.
 				if (ass.FullName == Assembly.GetExecutingAssembly().FullName)
 				{
-					HNConversion conversion = new HNConversion(cfgConversion, queue);
-					return conversion;
+					return new HNConversion(cfgConversion, queue);
 				}
 				else
 				{
-					HNConversion conversion = (HNConversion)ass.CreateInstance(className, false, BindingFlags.CreateInstance, null, new object[] { cfgConversion, queue }, null, null);
-					return conversion;
+					return (HNConversion)ass.CreateInstance(className, false, BindingFlags.CreateInstance, null, new object[] { cfgConversion, queue }, null, null);
 				}
 
 			}

@@ -305,10 +305,10 @@ namespace DalleMex.MasterIndexManager.WebControls{
 			{
 				if(attScope.Value.ToUpper().GetHashCode() == "ANY".GetHashCode())
 					return true;
-				if((int)this._userProfile == (int)MasterIndexUserProfile.Administrator &&
+				if(this._userProfile == MasterIndexUserProfile.Administrator &&
 					attScope.Value.ToUpper().GetHashCode() == "AdminGroup".ToUpper().GetHashCode())
 					return true;
-				if((this._userProfile == MasterIndexUserProfile.PowerUser || (int)this._userProfile == (int)MasterIndexUserProfile.Administrator) &&
+				if((this._userProfile == MasterIndexUserProfile.PowerUser || this._userProfile == MasterIndexUserProfile.Administrator) &&
 					attScope.Value.ToUpper().GetHashCode() == "PowerUsersGroup".ToUpper().GetHashCode())
 					return true;
 				return false;

@@ -114,8 +114,7 @@ namespace RALNEZO.Drawing.Drawing2D
 		/// <returns>The structure RegionXForm.</returns>
 		public static RegionXForm Default(ViewPerspective viewPerspective)
 		{
-			RegionXForm xForm = new RegionXForm(viewPerspective);
-			return xForm;
+			return new RegionXForm(viewPerspective);
 		}
 
 		/// <summary>
