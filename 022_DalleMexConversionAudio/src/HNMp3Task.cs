@@ -137,7 +137,7 @@ namespace DalleMex.Conversion.Audio {
                 log.InfoFormat("Starting process [{0} {1}]...", lameExecutableFile, lameParameters);
                 if ( lameProcess.Start() ) {
                     // Waiting for the process to exit or time-out before continuing
-                    if ( !lameProcess.WaitForExit(( int )configuration.Timeout) ) {
+                    if ( !lameProcess.WaitForExit(configuration.Timeout) ) {
                         throw new Exception("Process timed out");
                     }
 

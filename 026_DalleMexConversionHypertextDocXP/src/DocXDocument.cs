@@ -151,9 +151,9 @@ namespace DalleMex.Conversion.Hypertext.DocXParser {
           oversizedTopicCount = 1; 
           log.Debug("Apply break levels.");
           tocDetectors = new DocXTocDetector(Schema.TableOfContents, 
-              ((DocXTopic)MainTopic).TopicElement.Styles,
+              MainTopic.TopicElement.Styles,
               this.docXSettings,
-              ((DocXTopic)MainTopic).xmlNamespaceManager);
+              MainTopic.xmlNamespaceManager);
           // The first pass splits by heading styles only. If no heading matched at all, the body
           // is rebuilt and scanned again with size-based splitting as well, so the content still
           // ends up in several topics.

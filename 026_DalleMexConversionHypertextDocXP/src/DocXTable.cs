@@ -544,8 +544,7 @@ namespace DalleMex.Conversion.Hypertext.DocXParser {
             HnBorder border1 = new HnBorder(borderAttribute1);
             HnBorder border2 = new HnBorder(borderAttribute2);
 
-            string r = border1.Combine(border2).ToString();
-            return r;
+            return border1.Combine(border2).ToString();
         }
 
         private static readonly log4net.ILog log = log4net.LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);

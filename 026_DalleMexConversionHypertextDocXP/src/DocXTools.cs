@@ -558,8 +558,7 @@ namespace DalleMex.Conversion.Hypertext.DocXParser
                 float width = rect.Width - rect.X;
                 // Converts pixels to points with 72/96, assuming 96 DPI. For example 96 px gives
                 // 72 pt. Any failure, including a null text or font, gives NaN.
-                double length = width * 72 / 96;
-                return length;
+                return width * 72 / 96;
             }
             catch
             {

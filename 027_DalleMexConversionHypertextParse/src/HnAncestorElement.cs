@@ -195,8 +195,7 @@ namespace DalleMex.Conversion.Hypertext.Parser
     internal override HnNode Clone(bool deep)
     {
       // Deep and shallow clones are the same: the element has no children, only copied attributes.
-      HnAncestorElement c = new HnAncestorElement(this);
-      return (c);
+      return new HnAncestorElement(this);
     }
 
     ///-------------------------------------------------------------------------

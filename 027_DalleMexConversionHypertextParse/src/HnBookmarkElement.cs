@@ -87,8 +87,7 @@ namespace DalleMex.Conversion.Hypertext.Parser
 
 		internal override HnNode Clone(bool deep)
 		{
-			HnBookmarkElement hnElement = new HnBookmarkElement(this);
-			return hnElement;
+			return new HnBookmarkElement(this);
 		}
 
 		/// <summary>

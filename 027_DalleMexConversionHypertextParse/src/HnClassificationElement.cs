@@ -40,8 +40,7 @@ namespace DalleMex.Conversion.Hypertext.Parser
 		
 		internal override HnNode Clone(bool deep)
 		{
-			HnClassificationElement result = new HnClassificationElement(this);
-			return result;
+			return new HnClassificationElement(this);
 		}
 
 

@@ -87,8 +87,7 @@ namespace DalleMex.Conversion.Hypertext.Parser
         internal override HnNode Clone(bool deep)
         {
             // The deep flag has no effect because a comment has no children to copy.
-            HnCommentElement tmpNode = new HnCommentElement(this);
-            return tmpNode;
+            return new HnCommentElement(this);
         }
 
 

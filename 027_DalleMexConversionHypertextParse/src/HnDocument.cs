@@ -333,7 +333,7 @@ namespace DalleMex.Conversion.Hypertext.Parser
 			foreach (DictionaryEntry link in topic.allUnresolvedInternalLinkElements)
 			{
 				string reference = (string)link.Key;
-				HnLinkElementCollection linkElements = (HnLinkElementCollection)topic.allUnresolvedInternalLinkElements[reference];
+				HnLinkElementCollection linkElements = topic.allUnresolvedInternalLinkElements[reference];
 					
 				if (reference != "")
 					resolvedReference = resolveLink(reference, true);

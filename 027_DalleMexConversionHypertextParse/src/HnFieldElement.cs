@@ -49,9 +49,7 @@ namespace DalleMex.Conversion.Hypertext.Parser
 		/// <include file='Documentation/DocMain.xml' path='DocMain/Class[@name="HnFieldElement"]/Member[@name="Clone"]/*' />
 		internal override HnNode Clone(bool deep)
 		{
-			HnFieldElement rc = new HnFieldElement(this);
-
-			return rc;
+			return new HnFieldElement(this);
 		}
 
 

@@ -51,8 +51,7 @@ namespace DalleMex.Conversion.Hypertext.Parser
 		
 		internal override HnNode Clone(bool deep)
 		{
-			HnGlossaryElement clone = new HnGlossaryElement(this);
-			return clone;
+			return new HnGlossaryElement(this);
 		}
 		
 		/// <summary>

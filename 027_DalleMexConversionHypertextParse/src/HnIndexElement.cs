@@ -38,8 +38,7 @@ namespace DalleMex.Conversion.Hypertext.Parser
 		
 		internal override HnNode Clone( bool deep )
 		{		
-			HnIndexElement hnIdxXe = new HnIndexElement( this );
-			return hnIdxXe;
+			return new HnIndexElement( this );
 		}
 
 		/// <summary>

@@ -35,8 +35,7 @@ namespace DalleMex.Conversion.Hypertext.Parser
 		
 		internal override HnNode Clone(bool deep)
 		{
-			HnListItemBulletElement result = new HnListItemBulletElement(this);
-			return result;
+			return new HnListItemBulletElement(this);
 		}
 
 

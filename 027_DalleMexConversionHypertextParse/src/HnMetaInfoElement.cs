@@ -112,8 +112,7 @@ namespace DalleMex.Conversion.Hypertext.Parser
     {
       // Deep and shallow clones are the same: the copy constructor already copies attributes and
       // items.
-      HnMetaInfoElement c = new HnMetaInfoElement(this);
-      return (c);
+      return new HnMetaInfoElement(this);
     }
 
     ///-------------------------------------------------------------------------

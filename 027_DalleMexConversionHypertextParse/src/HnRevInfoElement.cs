@@ -60,8 +60,7 @@ namespace DalleMex.Conversion.Hypertext.Parser
 
 		internal override HnNode Clone(bool deep)
 		{
-			HnRevInfoElement clone = new HnRevInfoElement(this);
-			return clone;
+			return new HnRevInfoElement(this);
 		}
 			
 		/// <summary>

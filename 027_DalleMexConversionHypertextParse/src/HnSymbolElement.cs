@@ -52,8 +52,7 @@ namespace DalleMex.Conversion.Hypertext.Parser
 		
 		internal override HnNode Clone( bool deep )
 		{		
-			HnSymbolElement hnSmblXe = new HnSymbolElement( this );
-			return hnSmblXe;
+			return new HnSymbolElement( this );
 		}
 
 		/// <summary>

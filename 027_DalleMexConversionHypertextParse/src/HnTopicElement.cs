@@ -232,7 +232,7 @@ namespace DalleMex.Conversion.Hypertext.Parser
             {
                 if (blockContents[i] is HnParagraphElement || blockContents[i] is HnListElement)
                 {
-                    switch (((HnNode)blockContents[i]).TagName)
+                    switch (blockContents[i].TagName)
                     {
                         case "para":
                             HnParagraphElement p = (HnParagraphElement)blockContents[i];

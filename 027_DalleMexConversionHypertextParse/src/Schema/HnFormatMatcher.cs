@@ -328,9 +328,9 @@ namespace DalleMex.Conversion.Hypertext.Parser.Schema
 						matchedContentsFromFirst = new HnInlineContents();
 
 						if (allMatchedNodes.Count == 0)
-							newChildNodes.Add((HnNode)childNode);
+							newChildNodes.Add(childNode);
 						else
-							newToLast.Add((HnNode)childNode);
+							newToLast.Add(childNode);
 					}
 					else
 					{
@@ -339,7 +339,7 @@ namespace DalleMex.Conversion.Hypertext.Parser.Schema
 							// A partly matched child is split: shallow clones of it hold its
 							// leading and trailing runs, and the original keeps the unmatched
 							// middle.
-							IHnParentElement clonedNode = (IHnParentElement)((HnNode)childNode).Clone(false);
+							IHnParentElement clonedNode = (IHnParentElement)childNode.Clone(false);
 							clonedNode.Children = matchedContentsFromFirst.AllNodes;
 							matchedContentsFromFirst = new HnInlineContents();
 
@@ -365,11 +365,11 @@ namespace DalleMex.Conversion.Hypertext.Parser.Schema
 						}
 
 						if (((IHnParentElement)childNode).Children.Length > 0)
-							allMatchedNodes.Add((HnNode)childNode);
+							allMatchedNodes.Add(childNode);
 
 						if (matchedContentsToLast.Count > 0)
 						{
-							IHnParentElement clonedNode = (IHnParentElement)((HnNode)childNode).Clone(false);
+							IHnParentElement clonedNode = (IHnParentElement)childNode.Clone(false);
 							clonedNode.Children = matchedContentsToLast.AllNodes;
 							matchedContentsToLast = new HnInlineContents();
 
@@ -385,9 +385,9 @@ namespace DalleMex.Conversion.Hypertext.Parser.Schema
 					if (childIsMatched)
 					{
 						if (allMatchedNodes.Count == 0)
-							newChildNodes.Add((HnNode)childNode);
+							newChildNodes.Add(childNode);
 						else
-							newToLast.Add((HnNode)childNode);
+							newToLast.Add(childNode);
 					}
 					else
 					{
@@ -404,7 +404,7 @@ namespace DalleMex.Conversion.Hypertext.Parser.Schema
 							newToLast = new HnInlineContents();
 						}
 
-						allMatchedNodes.Add((HnNode)childNode);
+						allMatchedNodes.Add(childNode);
 
 						fullMatchHere = false;
 					}
@@ -412,7 +412,7 @@ namespace DalleMex.Conversion.Hypertext.Parser.Schema
 
 				// Every child is detached as it is processed; the whole child list is rebuilt
 				// after the loop.
-				parentElement.RemoveChild((HnNode)childNode);
+				parentElement.RemoveChild(childNode);
 			}
 
 			// Results go up through the instance fields: the caller reads the leading and trailing

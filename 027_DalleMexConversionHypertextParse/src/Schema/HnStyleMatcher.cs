@@ -542,7 +542,7 @@ namespace DalleMex.Conversion.Hypertext.Parser.Schema
 						// keeps the unmatched middle.
 						if (matchedContentsFromFirst.Count > 0)
 						{
-							matchingNode = (HnNode)childNode.Clone(false);
+							matchingNode = childNode.Clone(false);
 							((IHnParentElement)matchingNode).Children = matchedContentsFromFirst.AllNodes;
 							matchedContentsFromFirst = new HnInlineContents();
 
@@ -568,7 +568,7 @@ namespace DalleMex.Conversion.Hypertext.Parser.Schema
 
 						if (matchedContentsToLast.Count > 0)
 						{
-							matchingNode = (HnNode)childNode.Clone(false);
+							matchingNode = childNode.Clone(false);
 							((IHnParentElement)matchingNode).Children = matchedContentsToLast.AllNodes;
 							matchedContentsToLast = new HnInlineContents();
 

@@ -727,12 +727,12 @@ namespace DalleMex.Conversion.Pdf.Prozessor
               pRefFirst = rootOutline.Reference;
               if (!poe.Elements.ContainsKey("/Next"))
               {
-                pRefLast = ((PdfDictionary)poeClone).Reference;
-                pdLast = (PdfDictionary)poeClone;
+                pRefLast = poeClone.Reference;
+                pdLast = poeClone;
               }
               if (!poe.Elements.ContainsKey("/Prev"))
               {
-                parRef = ((PdfDictionary)poeClone).Reference;
+                parRef = poeClone.Reference;
               }
             }
             poeClone.Elements["/Parent"] = pRefFirst;
