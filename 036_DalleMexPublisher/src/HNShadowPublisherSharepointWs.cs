@@ -630,7 +630,7 @@ public class HNShadowPublisherSharepointWs : HNPublisher
 							if(isDisplayPublish)
 							{
 								//update publish field of shadowPublication
-								hnFieldInfoExisting = (DalleMex.Publisher.SharePoint.Utilities.HnFieldInformation)binaryAttributesInfoList[sListFieldDisplayNames.IndexOf(hnFieldInfo.InternalName)];
+								hnFieldInfoExisting = binaryAttributesInfoList[sListFieldDisplayNames.IndexOf(hnFieldInfo.InternalName)];
 								hnFieldInfoExisting.InternalName = hnFieldInfo.InternalName;
 							}
 
@@ -652,7 +652,7 @@ public class HNShadowPublisherSharepointWs : HNPublisher
 									// looked up by internal name, since later entries are
 									// registered under their internal names; the two must agree or
 									// IndexOf returns -1 and the lookup throws.
-									hnFieldInfoExisting = (DalleMex.Publisher.SharePoint.Utilities.HnFieldInformation)binaryAttributesInfoList[sListFieldDisplayNames.IndexOf(hnFieldInfo.InternalName)];
+									hnFieldInfoExisting = binaryAttributesInfoList[sListFieldDisplayNames.IndexOf(hnFieldInfo.InternalName)];
 									// A repeated field becomes one multi-value entry, e.g. "A"
 									// then "B" gives "A;#B".
 									hnFieldInfoExisting.Value = hnFieldInfoExisting.Value + ";#" + hnFieldInfo.Value;

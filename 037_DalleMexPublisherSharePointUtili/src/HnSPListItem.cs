@@ -204,9 +204,7 @@ namespace DalleMex.Publisher.SharePoint.Utilities
                     }
                     else
                     {
-                        Exception myexp = new Exception("The value with index [" + index + "] does not exist");
-
-                        throw myexp;
+                        throw new Exception("The value with index [" + index + "] does not exist");
                     }
 
                 }

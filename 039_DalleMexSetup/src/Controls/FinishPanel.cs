@@ -295,7 +295,7 @@ namespace DalleMex.Setup.Controls
 
             // True for codes 0 and 1, which are the removal outcomes. The titles and tab choice
             // below are keyed on this flag.
-            bool install = processSuccess < 2;
+            bool uninstall = processSuccess < 2;
 
             if (feedbackEnabled)
             {
@@ -303,7 +303,7 @@ namespace DalleMex.Setup.Controls
                 descriptionLabel.Text = Locales.GetText("finish_description");
 
                 // Install status
-                setupTabControlPage99.Text = install ? Locales.GetText("finish_Status_group_title_uninstall") : Locales.GetText("finish_Status_group_title_install");
+                setupTabControlPage99.Text = uninstall ? Locales.GetText("finish_Status_group_title_uninstall") : Locales.GetText("finish_Status_group_title_install");
                 switch (processSuccess)
                 {
                     case 0:
@@ -346,7 +346,7 @@ namespace DalleMex.Setup.Controls
 
                 // Guidance Info
                 setupTabControlPage2.Text = Locales.GetText("finish_Guidance_group_title");
-                guidanceDescriptionLabel.Text = install ? Locales.GetText("finish_Guidance_description_uninstall") : Locales.GetText("finish_Guidance_description_install");
+                guidanceDescriptionLabel.Text = uninstall ? Locales.GetText("finish_Guidance_description_uninstall") : Locales.GetText("finish_Guidance_description_install");
                 guidanceNameLabel.Text = Locales.GetText("finish_Guidance_Name_label");
                 guidancePhoneLabel.Text = Locales.GetText("finish_Guidance_Phone_label");
                 guidanceEmailLabel.Text = Locales.GetText("finish_Guidance_Email_label");
@@ -366,7 +366,7 @@ namespace DalleMex.Setup.Controls
                 footerLabel.Text = Locales.GetText("finish_footer");
 
                 // Remove not used controls
-                if (install)
+                if (uninstall)
                 {
                     // The indexes follow the order the pages are added in InitializeComponent: 0
                     // optional info, 1 guidance, 2 reason for install, 3 reason for uninstall, 4

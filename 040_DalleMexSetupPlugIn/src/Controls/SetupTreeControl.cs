@@ -138,14 +138,14 @@ namespace DalleMex.Setup.PlugIn.Controls
                 // Slot order defines the icon indices. If a load throws, the later slots stay
                 // null, and nodes in those states draw text without an icon. The menu texts are
                 // also left null.
-                this.iconList[0] = PlugInContext.EmbeddedImageResource("icon-group-installall.png");
-                this.iconList[1] = PlugInContext.EmbeddedImageResource("icon-group-installpart.png");
-                this.iconList[2] = PlugInContext.EmbeddedImageResource("icon-group-removeall.png");
-                this.iconList[3] = PlugInContext.EmbeddedImageResource("icon-group-removeallfixed.png");
-                this.iconList[4] = PlugInContext.EmbeddedImageResource("icon-entry-install.png");
-                this.iconList[5] = PlugInContext.EmbeddedImageResource("icon-entry-installrequired.png");
-                this.iconList[6] = PlugInContext.EmbeddedImageResource("icon-entry-remove.png");
-                this.iconList[7] = PlugInContext.EmbeddedImageResource("icon-entry-removefixed.png");
+                this.iconList[SetupTreeControl.icons.groupInstallAll] = PlugInContext.EmbeddedImageResource("icon-group-installall.png");
+                this.iconList[SetupTreeControl.icons.groupInstallPart] = PlugInContext.EmbeddedImageResource("icon-group-installpart.png");
+                this.iconList[SetupTreeControl.icons.groupRemoveAll] = PlugInContext.EmbeddedImageResource("icon-group-removeall.png");
+                this.iconList[SetupTreeControl.icons.groupRemoveAllFixed] = PlugInContext.EmbeddedImageResource("icon-group-removeallfixed.png");
+                this.iconList[SetupTreeControl.icons.entryInstall] = PlugInContext.EmbeddedImageResource("icon-entry-install.png");
+                this.iconList[SetupTreeControl.icons.entryInstallRequired] = PlugInContext.EmbeddedImageResource("icon-entry-installrequired.png");
+                this.iconList[SetupTreeControl.icons.entryRemove] = PlugInContext.EmbeddedImageResource("icon-entry-remove.png");
+                this.iconList[SetupTreeControl.icons.entryRemoveFixed] = PlugInContext.EmbeddedImageResource("icon-entry-removefixed.png");
 
                 // get the context menu contents
                 this.nodeContextMenuTextInstallAll = Locales.GetText("selection_tree_contextmenu_installall", "Install All");

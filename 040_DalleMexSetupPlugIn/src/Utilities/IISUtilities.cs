@@ -206,8 +206,7 @@ namespace DalleMex.Setup.PlugIn.Utilities
                     string binding = (string)bindings[0];
                     binding = binding.Substring(binding.IndexOf(":")+1);
                     binding = binding.Substring(0, binding.IndexOf(":"));
-                    int port = Int32.Parse(binding);
-                    return port;
+                    return Int32.Parse(binding);
                 }
             }
             catch (Exception) { }
@@ -319,7 +318,7 @@ namespace DalleMex.Setup.PlugIn.Utilities
                 // left unchanged.
                 if (hnAppPool == null)
                 {
-                    hnAppPool = (DirectoryEntry)root.Children.Add(hnAppPoolName, "IIsApplicationPool");
+                    hnAppPool = root.Children.Add(hnAppPoolName, "IIsApplicationPool");
                     #region set to SQL user
                     // Failing to set the identity is ignored, and the pool is still committed with
                     // its default identity.
@@ -457,7 +456,7 @@ namespace DalleMex.Setup.PlugIn.Utilities
 
                 if (appPool == null)
                 {
-                    appPool = (DirectoryEntry)root.Children.Add(appPoolName, "IIsApplicationPool");
+                    appPool = root.Children.Add(appPoolName, "IIsApplicationPool");
 
                     try
                     {
@@ -820,7 +819,7 @@ namespace DalleMex.Setup.PlugIn.Utilities
 
                 if (appPool == null)
                 {
-                    appPool = (DirectoryEntry)root.Children.Add(appPoolName, "IIsApplicationPool");
+                    appPool = root.Children.Add(appPoolName, "IIsApplicationPool");
 
                     try
                     {

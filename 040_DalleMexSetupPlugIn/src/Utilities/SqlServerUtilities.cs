@@ -601,13 +601,13 @@ namespace DalleMex.Setup.PlugIn.Utilities
                 short inSize;
                 short outSizeNeeded = 0;
                 inSize = (short)inString.Length;
-                if ((0 == SQLAllocHandle(SQL_HANDLE_ENV, inputHandle, out inputHandle)))
-                    if ((0 == SQLSetEnvAttr(inputHandle, SQL_ATTR_ODBC_VERSION,
+                if ((SQL_SUCCESS == SQLAllocHandle(SQL_HANDLE_ENV, inputHandle, out inputHandle)))
+                    if ((SQL_SUCCESS == SQLSetEnvAttr(inputHandle, SQL_ATTR_ODBC_VERSION,
                     (IntPtr)SQL_OV_ODBC3, 0)))
-                        if ((0 == SQLAllocHandle(SQL_HANDLE_DBC, inputHandle,
+                        if ((SQL_SUCCESS == SQLAllocHandle(SQL_HANDLE_DBC, inputHandle,
                         out outputHandle)))
-                            if ((0 == SQLSetConnectAttr(outputHandle,
-                            SQL_COPT_SS_BROWSE_CONNECT, (IntPtr)1, 0)))
+                            if ((SQL_SUCCESS == SQLSetConnectAttr(outputHandle,
+                            SQL_COPT_SS_BROWSE_CONNECT, (IntPtr)SQL_MORE_INFO_YES, 0)))
                                 if (SQL_NEED_DATA == SQLBrowseConnect(outputHandle,
                                 inString, inSize, outString, DEFAULT_RESULT_SIZE,
                                 out outSizeNeeded))
