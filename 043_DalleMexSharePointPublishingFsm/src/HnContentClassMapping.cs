@@ -75,21 +75,21 @@ namespace DalleMex.SharePoint.Publishing.Fsm
                         // Only direct children named Nothing, Delete, Publish and MetaOnly are
                         // recognised. Each one's value attribute holds the DMS value that stands
                         // for that action.
-                        System.Xml.XmlNode _mytTagItem = wrkTag.SelectSingleNode("child::Nothing");
-                        if (_mytTagItem != null)
-                            this.Fields.MaintainExternalPublication.NothingValue = _mytTagItem.Attributes["value"].Value;
+                        System.Xml.XmlNode actionTag = wrkTag.SelectSingleNode("child::Nothing");
+                        if (actionTag != null)
+                            this.Fields.MaintainExternalPublication.NothingValue = actionTag.Attributes["value"].Value;
                         
-                        _mytTagItem = wrkTag.SelectSingleNode("child::Delete");
-                        if (_mytTagItem != null)
-                            this.Fields.MaintainExternalPublication.DeleteValue = _mytTagItem.Attributes["value"].Value;
+                        actionTag = wrkTag.SelectSingleNode("child::Delete");
+                        if (actionTag != null)
+                            this.Fields.MaintainExternalPublication.DeleteValue = actionTag.Attributes["value"].Value;
                         
-                        _mytTagItem = wrkTag.SelectSingleNode("child::Publish");
-                        if (_mytTagItem != null)
-                            this.Fields.MaintainExternalPublication.PublishValue = _mytTagItem.Attributes["value"].Value;
+                        actionTag = wrkTag.SelectSingleNode("child::Publish");
+                        if (actionTag != null)
+                            this.Fields.MaintainExternalPublication.PublishValue = actionTag.Attributes["value"].Value;
                         
-                        _mytTagItem = wrkTag.SelectSingleNode("child::MetaOnly");
-                        if (_mytTagItem != null)
-                            this.Fields.MaintainExternalPublication.MetaOnlyValue = _mytTagItem.Attributes["value"].Value;
+                        actionTag = wrkTag.SelectSingleNode("child::MetaOnly");
+                        if (actionTag != null)
+                            this.Fields.MaintainExternalPublication.MetaOnlyValue = actionTag.Attributes["value"].Value;
                     }
                 }
             }

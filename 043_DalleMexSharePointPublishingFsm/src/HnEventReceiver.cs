@@ -1257,12 +1257,12 @@ namespace DalleMex.SharePoint.Publishing.Fsm
 
 							    // The web that was just left is closed after its parent has been
 							    // read, because each web opened here must be released.
-							    Microsoft.SharePoint.SPWeb closeELIM_WebObject = spCurrentWeb;
+							    Microsoft.SharePoint.SPWeb webToClose = spCurrentWeb;
 							    spCurrentWeb = spCurrentWeb.ParentWeb;
 							    try
 							    {
-								    closeELIM_WebObject.Close();
-								    closeELIM_WebObject.Dispose();
+								    webToClose.Close();
+								    webToClose.Dispose();
 							    }
 							    catch {}
 						    }

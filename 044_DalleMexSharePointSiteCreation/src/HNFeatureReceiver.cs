@@ -427,15 +427,15 @@ namespace DalleMex.SharePoint.SiteCreation
                                 // Fallback lookup by relative URL through all webs of the site
                                 // collection when the root's Webs collection did not return the
                                 // subsite.
-                                SPWeb docLibWeb1 = siteCollection.AllWebs["Intranet6"];
+                                SPWeb intranetFromAllWebs = siteCollection.AllWebs["Intranet6"];
 
-                                if(docLibWeb1 != null)
+                                if(intranetFromAllWebs != null)
                                 {
 
                                     try
                                     {
                                         //delete the document library web
-                                        docLibWeb1.Webs["DocumentLibraries"].Delete();
+                                        intranetFromAllWebs.Webs["DocumentLibraries"].Delete();
                                     }
                                     catch
                                     {
@@ -653,14 +653,14 @@ namespace DalleMex.SharePoint.SiteCreation
                                 }
                                 // Relative-URL lookup across the whole site collection when the
                                 // root's Webs did not return the subsite.
-                                SPWeb docLibWeb1 = siteCollection.AllWebs["Intranet6"];
+                                SPWeb intranetFromAllWebs = siteCollection.AllWebs["Intranet6"];
 
-                                if(docLibWeb1 != null)
+                                if(intranetFromAllWebs != null)
                                 {
                                     try
                                     {
                                         // Child first, for the same reason as above.
-                                        docLibWeb1.Webs["DocumentLibraries"].Delete();
+                                        intranetFromAllWebs.Webs["DocumentLibraries"].Delete();
                                     }
                                     catch(Exception ex)
                                     {

@@ -155,27 +155,27 @@ namespace DalleMex.SharePoint.SiteCreation
 
                                     // now add dallemex specific areas
                                     // add the document library webs.
-                                    SPWeb libwebs = spNewWeb.Webs.Add("DocumentLibraries", "Document Libraries", "Document Libraries", rootWeb.Language, "STS#0", false, false);
+                                    SPWeb documentLibrariesWeb = spNewWeb.Webs.Add("DocumentLibraries", "Document Libraries", "Document Libraries", rootWeb.Language, "STS#0", false, false);
 
                                     // The child webs inherit the Intranet6 top bar, so the menu
                                     // built here also shows on them.
-                                    libwebs.Navigation.UseShared = true;
+                                    documentLibrariesWeb.Navigation.UseShared = true;
 
-                                    authoringSiteUrl = libwebs.Url;
+                                    authoringSiteUrl = documentLibrariesWeb.Url;
 
-                                    SPWeb hnAdminWebClamp = null;
+                                    SPWeb hnAdminWeb = null;
                                     // A missing web here reads as Exists == false rather than
                                     // null, so an existing hnadmin web is reused, not added again.
                                     if (!spNewWeb.Webs["hnadmin"].Exists)
                                     {
-                                        hnAdminWebClamp = spNewWeb.Webs.Add("hnadmin", "DalleMex", "DalleMex", rootWeb.Language, "STS#0", false, false);
+                                        hnAdminWeb = spNewWeb.Webs.Add("hnadmin", "DalleMex", "DalleMex", rootWeb.Language, "STS#0", false, false);
 
-                                        hnAdminWebClamp.Navigation.UseShared = true;
+                                        hnAdminWeb.Navigation.UseShared = true;
                                     }
                                     else
                                     {
-                                        hnAdminWebClamp = spNewWeb.Webs["hnadmin"];
-                                        hnAdminWebClamp.Navigation.UseShared = true;
+                                        hnAdminWeb = spNewWeb.Webs["hnadmin"];
+                                        hnAdminWeb.Navigation.UseShared = true;
                                     }
 
                                     spNewWeb.Update();

@@ -291,7 +291,7 @@ namespace DalleMex.Transformation
                 // The output order follows the order of request.Formats, not the order of the
                 // checks above. Each completed format adds a ";Name" segment, so the string starts
                 // with ';' when it is not empty.
-                for (int i = 0, n = ((NameObjectCollectionBase)this.request.Formats).Count; i < n; i++)
+                for (int i = 0, n = this.request.Formats.Count; i < n; i++)
                 {
                     format = this.request.Formats[i];
                     if (format.Status == "completed")

@@ -1247,7 +1247,7 @@ namespace DalleMex.Transformation
 				//write toc
                 itemName = "Topics";
 				writer.WriteStartElement("Topics");
-				HNTopic cad;
+				HNTopic topic;
 				HNFileAttachment[] fileAttachments;
 				HNIndex[] indexes;
 				string path;
@@ -1256,39 +1256,39 @@ namespace DalleMex.Transformation
                 itemName = "Hypertext topics";
                 for (int i = 0, j=this.HnxmlTopics.Count; i < j; i++)
 				{
-					cad = (HNTopic) this.HnxmlTopics[i];
+					topic = (HNTopic) this.HnxmlTopics[i];
 					writer.WriteStartElement("Topic");
-					writer.WriteAttributeString("TopicType", cad.Topic_Type.XmlValue);
+					writer.WriteAttributeString("TopicType", topic.Topic_Type.XmlValue);
 
-					writer.WriteAttributeString("ParentDocUnid", cad.Parent_Doc_Unid.XmlValue);
-					writer.WriteAttributeString("DocUnid", cad.Doc_Unid.XmlValue);
+					writer.WriteAttributeString("ParentDocUnid", topic.Parent_Doc_Unid.XmlValue);
+					writer.WriteAttributeString("DocUnid", topic.Doc_Unid.XmlValue);
 					// Doc_Rev_Unid not needed
-					writer.WriteAttributeString("DocHeading", cad.Doc_Heading.XmlValue);
-					writer.WriteAttributeString("DocSorterHeading", cad.Doc_Sorter_Heading.XmlValue);
-					writer.WriteAttributeString("DocNumber", cad.Doc_Number.XmlValue);
-					writer.WriteAttributeString("DocLevel", cad.Doc_Level.XmlValue);
-					writer.WriteAttributeString("DocChildren", cad.Doc_Children.XmlValue);
-					writer.WriteAttributeString("Content", cad.Content.XmlValue);
+					writer.WriteAttributeString("DocHeading", topic.Doc_Heading.XmlValue);
+					writer.WriteAttributeString("DocSorterHeading", topic.Doc_Sorter_Heading.XmlValue);
+					writer.WriteAttributeString("DocNumber", topic.Doc_Number.XmlValue);
+					writer.WriteAttributeString("DocLevel", topic.Doc_Level.XmlValue);
+					writer.WriteAttributeString("DocChildren", topic.Doc_Children.XmlValue);
+					writer.WriteAttributeString("Content", topic.Content.XmlValue);
 				
 					// Relocate topic files from "hnxml" folder to "hypertext" folder: 
-					string hypertopFolder = Path.Combine(request.FolderPath, string.Format("hypertext\\{0}", cad.Doc_Number.Value));
+					string hypertopFolder = Path.Combine(request.FolderPath, string.Format("hypertext\\{0}", topic.Doc_Number.Value));
 					if (!Directory.Exists(hypertopFolder)) Directory.CreateDirectory(hypertopFolder);
 					// Paths here are written with backslashes and Doc_Number, unlike ToXml(),
 					// which uses Doc_Sorter_Heading with no subfolder; readers of the manifest
 					// must know which overload produced it.
-					string relativeFolder = string.Format("hypertext\\{0}\\hnxml.xml", cad.Doc_Number.Value);
+					string relativeFolder = string.Format("hypertext\\{0}\\hnxml.xml", topic.Doc_Number.Value);
 					writer.WriteAttributeString("HnxmlFilePath", relativeFolder);
 					// The hnxml file is looked up by Doc_Unid but stored under Doc_Number, so the
 					// manifest path and the file on disk agree only after this move; a duplicate
 					// Doc_Number across topics would make two topics share one folder.
-					FSUtilities.MoveFile(Path.Combine(request.FolderPath, string.Format("hnxml\\{0}.xml", cad.Doc_Unid.Value)), Path.Combine(hypertopFolder, "hnxml.xml"));
-                    relativeFolder = string.Format("hypertext\\{0}\\topic.htm", cad.Doc_Number.Value);
+					FSUtilities.MoveFile(Path.Combine(request.FolderPath, string.Format("hnxml\\{0}.xml", topic.Doc_Unid.Value)), Path.Combine(hypertopFolder, "hnxml.xml"));
+                    relativeFolder = string.Format("hypertext\\{0}\\topic.htm", topic.Doc_Number.Value);
 					writer.WriteAttributeString("FilePath", relativeFolder);
-					FSUtilities.MoveFile(Path.Combine(request.FolderPath, string.Format("hypertext\\{0}.htm", cad.Doc_Unid.Value)), Path.Combine(hypertopFolder, "topic.htm"));
+					FSUtilities.MoveFile(Path.Combine(request.FolderPath, string.Format("hypertext\\{0}.htm", topic.Doc_Unid.Value)), Path.Combine(hypertopFolder, "topic.htm"));
 
 					// TopicFiles
 					writer.WriteStartElement("Files");
-					fileAttachments = cad.FileAttachment;
+					fileAttachments = topic.FileAttachment;
 					if (fileAttachments != null)
 					{
 						for (int x = 0; x < fileAttachments.Length; x++)
@@ -1304,7 +1304,7 @@ namespace DalleMex.Transformation
 
 					// TopicKeywords
 					writer.WriteStartElement("Index");
-					indexes = cad.Index;
+					indexes = topic.Index;
 					if (indexes != null)
 					{
 						for (int x = 0; x < indexes.Length; x++)
@@ -1328,15 +1328,15 @@ namespace DalleMex.Transformation
                 itemName = "EPub topics";
                 for (int i = 0, j=this.EPubTopics.Count; i < j; i++)
 				{
-					cad = (HNTopic) this.EPubTopics[i];
+					topic = (HNTopic) this.EPubTopics[i];
 					writer.WriteStartElement("Topic");
-					writer.WriteAttributeString("TopicType", cad.Topic_Type.XmlValue);
+					writer.WriteAttributeString("TopicType", topic.Topic_Type.XmlValue);
 
-					writer.WriteAttributeString("DocUnid", cad.Doc_Unid.XmlValue);
-					writer.WriteAttributeString("DocHeading", cad.Doc_Heading.XmlValue);
-					writer.WriteAttributeString("DocSorterHeading", cad.Doc_Sorter_Heading.XmlValue);
-					writer.WriteAttributeString("AttachmentName", cad.Attachment_Name.XmlValue);
-					writer.WriteAttributeString("FilePath", string.Format("epub\\{0}",cad.Attachment_Name.XmlValue));
+					writer.WriteAttributeString("DocUnid", topic.Doc_Unid.XmlValue);
+					writer.WriteAttributeString("DocHeading", topic.Doc_Heading.XmlValue);
+					writer.WriteAttributeString("DocSorterHeading", topic.Doc_Sorter_Heading.XmlValue);
+					writer.WriteAttributeString("AttachmentName", topic.Attachment_Name.XmlValue);
+					writer.WriteAttributeString("FilePath", string.Format("epub\\{0}",topic.Attachment_Name.XmlValue));
 					writer.WriteEndElement();
 				}
 				
@@ -1344,14 +1344,14 @@ namespace DalleMex.Transformation
                 itemName = "Audio topics";
                 for (int i = 0, j=this.AudioTopics.Count; i < j; i++)
 				{
-					cad = (HNTopic) this.AudioTopics[i];
+					topic = (HNTopic) this.AudioTopics[i];
 					writer.WriteStartElement("Topic");
-					writer.WriteAttributeString("TopicType", cad.Topic_Type.XmlValue);
-					writer.WriteAttributeString("DocUnid", cad.Doc_Unid.XmlValue);
-					writer.WriteAttributeString("DocHeading", cad.Doc_Heading.XmlValue);
-					writer.WriteAttributeString("DocSorterHeading", cad.Doc_Sorter_Heading.XmlValue);
-					writer.WriteAttributeString("AttachmentName", cad.Attachment_Name.XmlValue);
-					writer.WriteAttributeString("FilePath", string.Format("audio\\{0}",cad.Attachment_Name.XmlValue));
+					writer.WriteAttributeString("TopicType", topic.Topic_Type.XmlValue);
+					writer.WriteAttributeString("DocUnid", topic.Doc_Unid.XmlValue);
+					writer.WriteAttributeString("DocHeading", topic.Doc_Heading.XmlValue);
+					writer.WriteAttributeString("DocSorterHeading", topic.Doc_Sorter_Heading.XmlValue);
+					writer.WriteAttributeString("AttachmentName", topic.Attachment_Name.XmlValue);
+					writer.WriteAttributeString("FilePath", string.Format("audio\\{0}",topic.Attachment_Name.XmlValue));
 					writer.WriteEndElement();
 				}
 
@@ -1359,14 +1359,14 @@ namespace DalleMex.Transformation
                 itemName = "Flash topics";
                 for (int i = 0, j=this.FlashTopics.Count; i < j; i++)
 				{
-					cad = (HNTopic) this.FlashTopics[i];
+					topic = (HNTopic) this.FlashTopics[i];
 					writer.WriteStartElement("Topic");
-					writer.WriteAttributeString("TopicType", cad.Topic_Type.XmlValue);
-					writer.WriteAttributeString("DocUnid", cad.Doc_Unid.XmlValue);
-					writer.WriteAttributeString("DocHeading", cad.Doc_Heading.XmlValue);
-					writer.WriteAttributeString("DocSorterHeading", cad.Doc_Sorter_Heading.XmlValue);
-					writer.WriteAttributeString("AttachmentName", cad.Attachment_Name.XmlValue);
-					writer.WriteAttributeString("FilePath", string.Format("flash\\{0}",cad.Attachment_Name.XmlValue));
+					writer.WriteAttributeString("TopicType", topic.Topic_Type.XmlValue);
+					writer.WriteAttributeString("DocUnid", topic.Doc_Unid.XmlValue);
+					writer.WriteAttributeString("DocHeading", topic.Doc_Heading.XmlValue);
+					writer.WriteAttributeString("DocSorterHeading", topic.Doc_Sorter_Heading.XmlValue);
+					writer.WriteAttributeString("AttachmentName", topic.Attachment_Name.XmlValue);
+					writer.WriteAttributeString("FilePath", string.Format("flash\\{0}",topic.Attachment_Name.XmlValue));
 					writer.WriteEndElement();
 				}				
 				
@@ -1374,14 +1374,14 @@ namespace DalleMex.Transformation
                 itemName = "Pdf topics";
                 for (int i = 0, j=this.PdfTopics.Count; i < j; i++)
 				{
-					cad = (HNTopic) this.PdfTopics[i];
+					topic = (HNTopic) this.PdfTopics[i];
 					writer.WriteStartElement("Topic");
-					writer.WriteAttributeString("TopicType", cad.Topic_Type.XmlValue);
-					writer.WriteAttributeString("DocUnid", cad.Doc_Unid.XmlValue);
-					writer.WriteAttributeString("DocHeading", cad.Doc_Heading.XmlValue);
-					writer.WriteAttributeString("DocSorterHeading", cad.Doc_Sorter_Heading.XmlValue);
-					writer.WriteAttributeString("AttachmentName", cad.Attachment_Name.XmlValue);
-					writer.WriteAttributeString("FilePath", string.Format("pdf\\{0}",cad.Attachment_Name.XmlValue));
+					writer.WriteAttributeString("TopicType", topic.Topic_Type.XmlValue);
+					writer.WriteAttributeString("DocUnid", topic.Doc_Unid.XmlValue);
+					writer.WriteAttributeString("DocHeading", topic.Doc_Heading.XmlValue);
+					writer.WriteAttributeString("DocSorterHeading", topic.Doc_Sorter_Heading.XmlValue);
+					writer.WriteAttributeString("AttachmentName", topic.Attachment_Name.XmlValue);
+					writer.WriteAttributeString("FilePath", string.Format("pdf\\{0}",topic.Attachment_Name.XmlValue));
 					writer.WriteEndElement();
 				}
 				
@@ -1389,19 +1389,19 @@ namespace DalleMex.Transformation
                 itemName = "Native topics";
                 for (int i = 0, j=this.NativeHtmlTopics.Count; i < j; i++)
 				{
-					cad = (HNTopic) this.NativeHtmlTopics[i];
+					topic = (HNTopic) this.NativeHtmlTopics[i];
 					writer.WriteStartElement("Topic");
-					writer.WriteAttributeString("TopicType", cad.Topic_Type.XmlValue);
-					writer.WriteAttributeString("DocUnid", cad.Doc_Unid.XmlValue);
-					writer.WriteAttributeString("DocHeading", cad.Doc_Heading.XmlValue);
-					writer.WriteAttributeString("DocSorterHeading", cad.Doc_Sorter_Heading.XmlValue);
-					writer.WriteAttributeString("AttachmentName", cad.Attachment_Name.XmlValue);
-					path = String.Format("native\\{0}", cad.Attachment_Name.XmlValue);
+					writer.WriteAttributeString("TopicType", topic.Topic_Type.XmlValue);
+					writer.WriteAttributeString("DocUnid", topic.Doc_Unid.XmlValue);
+					writer.WriteAttributeString("DocHeading", topic.Doc_Heading.XmlValue);
+					writer.WriteAttributeString("DocSorterHeading", topic.Doc_Sorter_Heading.XmlValue);
+					writer.WriteAttributeString("AttachmentName", topic.Attachment_Name.XmlValue);
+					path = String.Format("native\\{0}", topic.Attachment_Name.XmlValue);
 					writer.WriteAttributeString("FilePath", path);
 
 					// NativeFiles
 					writer.WriteStartElement("Files");
-					fileAttachments = cad.FileAttachment;
+					fileAttachments = topic.FileAttachment;
 					if (fileAttachments != null)
 					{
 						try
@@ -1442,14 +1442,14 @@ namespace DalleMex.Transformation
                 itemName = "Source topics";
                 for (int i = 0, j=this.SourceTopics.Count; i < j; i++)
 				{
-					cad = (HNTopic) this.SourceTopics[i];
+					topic = (HNTopic) this.SourceTopics[i];
 					writer.WriteStartElement("Topic");
-					writer.WriteAttributeString("TopicType", cad.Topic_Type.XmlValue);
-					writer.WriteAttributeString("DocUnid", cad.Doc_Unid.XmlValue);
-					writer.WriteAttributeString("DocHeading", cad.Doc_Heading.XmlValue);
-					writer.WriteAttributeString("DocSorterHeading", cad.Doc_Sorter_Heading.XmlValue);
-					writer.WriteAttributeString("AttachmentName", cad.Attachment_Name.XmlValue);
-					writer.WriteAttributeString("FilePath", string.Format("source\\{0}", cad.Attachment_Name.XmlValue));
+					writer.WriteAttributeString("TopicType", topic.Topic_Type.XmlValue);
+					writer.WriteAttributeString("DocUnid", topic.Doc_Unid.XmlValue);
+					writer.WriteAttributeString("DocHeading", topic.Doc_Heading.XmlValue);
+					writer.WriteAttributeString("DocSorterHeading", topic.Doc_Sorter_Heading.XmlValue);
+					writer.WriteAttributeString("AttachmentName", topic.Attachment_Name.XmlValue);
+					writer.WriteAttributeString("FilePath", string.Format("source\\{0}", topic.Attachment_Name.XmlValue));
 					writer.WriteEndElement();
 				}
 
@@ -1564,7 +1564,7 @@ namespace DalleMex.Transformation
 				//write toc
                 itemName = "Topics";
                 writer.WriteStartElement("Topics");
-				HNTopic cad;
+				HNTopic topic;
 				HNFileAttachment[] fileAttachments;
 				HNIndex[] indexes;
 				
@@ -1572,29 +1572,29 @@ namespace DalleMex.Transformation
                 itemName = "Hypertext topics";
                 for (int i = 0, j=this.HnxmlTopics.Count; i < j; i++)
 				{
-					cad = (HNTopic) this.HnxmlTopics[i];
+					topic = (HNTopic) this.HnxmlTopics[i];
 					writer.WriteStartElement("Topic");
-					writer.WriteAttributeString("TopicType", cad.Topic_Type.XmlValue);
+					writer.WriteAttributeString("TopicType", topic.Topic_Type.XmlValue);
 					
-					writer.WriteAttributeString("ParentDocUnid", cad.Parent_Doc_Unid.XmlValue);
-					writer.WriteAttributeString("DocUnid", cad.Doc_Unid.XmlValue);
-					writer.WriteAttributeString("DocSorterHeading", cad.Doc_Sorter_Heading.XmlValue);
-					writer.WriteAttributeString("DocNumber", cad.Doc_Number.XmlValue);
-					writer.WriteAttributeString("DocLevel", cad.Doc_Level.XmlValue);
-					writer.WriteAttributeString("DocHeading", cad.Doc_Heading.XmlValue);
-					writer.WriteAttributeString("DocChildren", cad.Doc_Children.XmlValue);
-					writer.WriteAttributeString("Content", cad.Content.XmlValue);
+					writer.WriteAttributeString("ParentDocUnid", topic.Parent_Doc_Unid.XmlValue);
+					writer.WriteAttributeString("DocUnid", topic.Doc_Unid.XmlValue);
+					writer.WriteAttributeString("DocSorterHeading", topic.Doc_Sorter_Heading.XmlValue);
+					writer.WriteAttributeString("DocNumber", topic.Doc_Number.XmlValue);
+					writer.WriteAttributeString("DocLevel", topic.Doc_Level.XmlValue);
+					writer.WriteAttributeString("DocHeading", topic.Doc_Heading.XmlValue);
+					writer.WriteAttributeString("DocChildren", topic.Doc_Children.XmlValue);
+					writer.WriteAttributeString("Content", topic.Content.XmlValue);
 
 					// These names must match the zip entry names in ToZip, e.g. sorter heading 3
 					// gives "hypertext\hnxml3.xml" and "hypertext\transformed3.htm".
-					string relativePath = string.Format("hypertext\\hnxml{0}.xml", cad.Doc_Sorter_Heading.Value.ToString());
+					string relativePath = string.Format("hypertext\\hnxml{0}.xml", topic.Doc_Sorter_Heading.Value.ToString());
 					writer.WriteAttributeString("HnxmlFilePath", relativePath);
-					relativePath = string.Format("hypertext\\transformed{0}.htm", cad.Doc_Sorter_Heading.Value.ToString());
+					relativePath = string.Format("hypertext\\transformed{0}.htm", topic.Doc_Sorter_Heading.Value.ToString());
 					writer.WriteAttributeString("TransformedFilePath", relativePath);
 
 					// TopicFiles
 					writer.WriteStartElement("Files");
-					fileAttachments = cad.FileAttachment;
+					fileAttachments = topic.FileAttachment;
 					if (fileAttachments != null)
 					{
 						for (int x = 0; x < fileAttachments.Length; x++)
@@ -1608,7 +1608,7 @@ namespace DalleMex.Transformation
 
 					// TopicKeywords
 					writer.WriteStartElement("Index");
-					indexes = cad.Index;
+					indexes = topic.Index;
 					if (indexes != null)
 					{
 						for (int x = 0; x < indexes.Length; x++)
@@ -1627,18 +1627,18 @@ namespace DalleMex.Transformation
                 itemName = "EPub topics";
                 for (int i = 0, j=this.EPubTopics.Count; i < j; i++)
 				{
-					cad = (HNTopic) this.EPubTopics[i];
+					topic = (HNTopic) this.EPubTopics[i];
 					writer.WriteStartElement("Topic");
-					writer.WriteAttributeString("TopicType", cad.Topic_Type.XmlValue);
+					writer.WriteAttributeString("TopicType", topic.Topic_Type.XmlValue);
 					
-					writer.WriteAttributeString("DocUnid", cad.Doc_Unid.XmlValue);
-					writer.WriteAttributeString("DocSorterHeading", cad.Doc_Sorter_Heading.XmlValue);
-					writer.WriteAttributeString("AttachmentName", cad.Attachment_Name.XmlValue);
+					writer.WriteAttributeString("DocUnid", topic.Doc_Unid.XmlValue);
+					writer.WriteAttributeString("DocSorterHeading", topic.Doc_Sorter_Heading.XmlValue);
+					writer.WriteAttributeString("AttachmentName", topic.Attachment_Name.XmlValue);
 					// Each non-hypertext format is stored as "publication" plus the attachment
 					// extension, e.g. "manual.pdf" becomes "pdf\publication.pdf"; this matches the
 					// entry names written by ToZip, and two topics of one format would map to the
 					// same path.
-					writer.WriteAttributeString("AttachmentFilePath", string.Format("epub\\publication{0}",Path.GetExtension(cad.Attachment_Name.XmlValue)));
+					writer.WriteAttributeString("AttachmentFilePath", string.Format("epub\\publication{0}",Path.GetExtension(topic.Attachment_Name.XmlValue)));
 					writer.WriteEndElement();
 				}
 				
@@ -1646,14 +1646,14 @@ namespace DalleMex.Transformation
                 itemName = "Audio topics";
                 for (int i = 0, j=this.AudioTopics.Count; i < j; i++)
 				{
-					cad = (HNTopic) this.AudioTopics[i];
+					topic = (HNTopic) this.AudioTopics[i];
 					writer.WriteStartElement("Topic");
-					writer.WriteAttributeString("TopicType", cad.Topic_Type.XmlValue);
+					writer.WriteAttributeString("TopicType", topic.Topic_Type.XmlValue);
 					
-					writer.WriteAttributeString("DocUnid", cad.Doc_Unid.XmlValue);
-					writer.WriteAttributeString("DocSorterHeading", cad.Doc_Sorter_Heading.XmlValue);
-					writer.WriteAttributeString("AttachmentName", cad.Attachment_Name.XmlValue);
-					writer.WriteAttributeString("AttachmentFilePath", string.Format("audio\\publication{0}",Path.GetExtension(cad.Attachment_Name.XmlValue)));
+					writer.WriteAttributeString("DocUnid", topic.Doc_Unid.XmlValue);
+					writer.WriteAttributeString("DocSorterHeading", topic.Doc_Sorter_Heading.XmlValue);
+					writer.WriteAttributeString("AttachmentName", topic.Attachment_Name.XmlValue);
+					writer.WriteAttributeString("AttachmentFilePath", string.Format("audio\\publication{0}",Path.GetExtension(topic.Attachment_Name.XmlValue)));
 					
 					writer.WriteEndElement();
 				}
@@ -1662,14 +1662,14 @@ namespace DalleMex.Transformation
                 itemName = "Flash topics";
                 for (int i = 0, j=this.FlashTopics.Count; i < j; i++)
 				{
-					cad = (HNTopic) this.FlashTopics[i];
+					topic = (HNTopic) this.FlashTopics[i];
 					writer.WriteStartElement("Topic");
-					writer.WriteAttributeString("TopicType", cad.Topic_Type.XmlValue);
+					writer.WriteAttributeString("TopicType", topic.Topic_Type.XmlValue);
 					
-					writer.WriteAttributeString("DocUnid", cad.Doc_Unid.XmlValue);
-					writer.WriteAttributeString("DocSorterHeading", cad.Doc_Sorter_Heading.XmlValue);
-					writer.WriteAttributeString("AttachmentName", cad.Attachment_Name.XmlValue);
-					writer.WriteAttributeString("AttachmentFilePath", string.Format("flash\\publication{0}",Path.GetExtension(cad.Attachment_Name.XmlValue)));
+					writer.WriteAttributeString("DocUnid", topic.Doc_Unid.XmlValue);
+					writer.WriteAttributeString("DocSorterHeading", topic.Doc_Sorter_Heading.XmlValue);
+					writer.WriteAttributeString("AttachmentName", topic.Attachment_Name.XmlValue);
+					writer.WriteAttributeString("AttachmentFilePath", string.Format("flash\\publication{0}",Path.GetExtension(topic.Attachment_Name.XmlValue)));
 					
 					writer.WriteEndElement();
 				}				
@@ -1678,14 +1678,14 @@ namespace DalleMex.Transformation
                 itemName = "Pdf topics";
                 for (int i = 0, j=this.PdfTopics.Count; i < j; i++)
 				{
-					cad = (HNTopic) this.PdfTopics[i];
+					topic = (HNTopic) this.PdfTopics[i];
 					writer.WriteStartElement("Topic");
-					writer.WriteAttributeString("TopicType", cad.Topic_Type.XmlValue);
+					writer.WriteAttributeString("TopicType", topic.Topic_Type.XmlValue);
 					
-					writer.WriteAttributeString("DocUnid", cad.Doc_Unid.XmlValue);
-					writer.WriteAttributeString("DocSorterHeading", cad.Doc_Sorter_Heading.XmlValue);
-					writer.WriteAttributeString("AttachmentName", cad.Attachment_Name.XmlValue);
-					writer.WriteAttributeString("AttachmentFilePath", string.Format("pdf\\publication{0}",Path.GetExtension(cad.Attachment_Name.XmlValue)));
+					writer.WriteAttributeString("DocUnid", topic.Doc_Unid.XmlValue);
+					writer.WriteAttributeString("DocSorterHeading", topic.Doc_Sorter_Heading.XmlValue);
+					writer.WriteAttributeString("AttachmentName", topic.Attachment_Name.XmlValue);
+					writer.WriteAttributeString("AttachmentFilePath", string.Format("pdf\\publication{0}",Path.GetExtension(topic.Attachment_Name.XmlValue)));
 					
 					writer.WriteEndElement();
 				}
@@ -1694,18 +1694,18 @@ namespace DalleMex.Transformation
                 itemName = "Native topics";
                 for (int i = 0, j=this.NativeHtmlTopics.Count; i < j; i++)
 				{
-					cad = (HNTopic) this.NativeHtmlTopics[i];
+					topic = (HNTopic) this.NativeHtmlTopics[i];
 					writer.WriteStartElement("Topic");
-					writer.WriteAttributeString("TopicType", cad.Topic_Type.XmlValue);
+					writer.WriteAttributeString("TopicType", topic.Topic_Type.XmlValue);
 					
-					writer.WriteAttributeString("DocUnid", cad.Doc_Unid.XmlValue);
-					writer.WriteAttributeString("DocSorterHeading", cad.Doc_Sorter_Heading.XmlValue);
-					writer.WriteAttributeString("AttachmentName", cad.Attachment_Name.XmlValue);
-					writer.WriteAttributeString("AttachmentFilePath", string.Format("native\\publication{0}",Path.GetExtension(cad.Attachment_Name.XmlValue)));
+					writer.WriteAttributeString("DocUnid", topic.Doc_Unid.XmlValue);
+					writer.WriteAttributeString("DocSorterHeading", topic.Doc_Sorter_Heading.XmlValue);
+					writer.WriteAttributeString("AttachmentName", topic.Attachment_Name.XmlValue);
+					writer.WriteAttributeString("AttachmentFilePath", string.Format("native\\publication{0}",Path.GetExtension(topic.Attachment_Name.XmlValue)));
 					
 					// NativeFiles
 					writer.WriteStartElement("Files");
-					fileAttachments = cad.FileAttachment;
+					fileAttachments = topic.FileAttachment;
 					if (fileAttachments != null)
 					{
 						try
@@ -1731,14 +1731,14 @@ namespace DalleMex.Transformation
                 itemName = "Source topics";
                 for (int i = 0, j=this.SourceTopics.Count; i < j; i++)
 				{
-					cad = (HNTopic) this.SourceTopics[i];
+					topic = (HNTopic) this.SourceTopics[i];
 					writer.WriteStartElement("Topic");
-					writer.WriteAttributeString("TopicType", cad.Topic_Type.XmlValue);
+					writer.WriteAttributeString("TopicType", topic.Topic_Type.XmlValue);
 					
-					writer.WriteAttributeString("DocUnid", cad.Doc_Unid.XmlValue);
-					writer.WriteAttributeString("DocSorterHeading", cad.Doc_Sorter_Heading.XmlValue);
-					writer.WriteAttributeString("AttachmentName", cad.Attachment_Name.XmlValue);
-					writer.WriteAttributeString("AttachmentFilePath", string.Format("source\\publication{0}",Path.GetExtension(cad.Attachment_Name.XmlValue)));
+					writer.WriteAttributeString("DocUnid", topic.Doc_Unid.XmlValue);
+					writer.WriteAttributeString("DocSorterHeading", topic.Doc_Sorter_Heading.XmlValue);
+					writer.WriteAttributeString("AttachmentName", topic.Attachment_Name.XmlValue);
+					writer.WriteAttributeString("AttachmentFilePath", string.Format("source\\publication{0}",Path.GetExtension(topic.Attachment_Name.XmlValue)));
 					writer.WriteEndElement();
 				}
 				

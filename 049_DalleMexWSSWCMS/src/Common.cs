@@ -22,11 +22,11 @@ namespace DalleMex.WSS.WCMS
         public string LoadCommonScriptVars(HNBaseWebPart tools)
         {
             string url = this.Context.Request.Url.ToString();
-            string skipControlVars = "\r\n  <script type=\"text/javascript\">";
-            skipControlVars = skipControlVars + "window.currentPubId = '" + HttpUtility.JavaScriptStringEncode(this.Context.Request.QueryString["pid"]) + "';";
-            skipControlVars = skipControlVars + "\r\n window.currentNavigationMode = 'toc';";
-            skipControlVars += "</script>";
-            return skipControlVars;
+            string scriptVars = "\r\n  <script type=\"text/javascript\">";
+            scriptVars = scriptVars + "window.currentPubId = '" + HttpUtility.JavaScriptStringEncode(this.Context.Request.QueryString["pid"]) + "';";
+            scriptVars = scriptVars + "\r\n window.currentNavigationMode = 'toc';";
+            scriptVars += "</script>";
+            return scriptVars;
         }
         protected override void OnPreRender(EventArgs e)
         {

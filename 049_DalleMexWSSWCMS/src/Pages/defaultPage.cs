@@ -271,9 +271,9 @@ namespace DalleMex.WSS.WCMS.Pages
                 try
                 {
                     linkRootUrl = linkRootUrl.Replace("https://", "").Replace("http://", "");
-                    int firstBackSlash = linkRootUrl.IndexOf("/");
-                    int secondBackSlash = linkRootUrl.Length - firstBackSlash;
-                    linkRootUrl = linkRootUrl.Substring(firstBackSlash, secondBackSlash);
+                    int indexOfSlash = linkRootUrl.IndexOf("/");
+                    int remStrLen = linkRootUrl.Length - indexOfSlash;
+                    linkRootUrl = linkRootUrl.Substring(indexOfSlash, remStrLen);
                 }
                 catch
                 {
@@ -390,8 +390,8 @@ namespace DalleMex.WSS.WCMS.Pages
 
                try
                {
-                   System.Web.UI.WebControls.ContentPlaceHolder temp = (System.Web.UI.WebControls.ContentPlaceHolder)Page.Master.FindControl("PlaceHolderPageTitle");
-                   if (temp != null)
+                   System.Web.UI.WebControls.ContentPlaceHolder phPlaceHolderPageTitle = (System.Web.UI.WebControls.ContentPlaceHolder)Page.Master.FindControl("PlaceHolderPageTitle");
+                   if (phPlaceHolderPageTitle != null)
                    {
                        System.Web.UI.LiteralControl ltTempPageTitle = new System.Web.UI.LiteralControl();
                        System.Web.UI.HtmlControls.HtmlTitle ltPageTitle = new System.Web.UI.HtmlControls.HtmlTitle();
@@ -407,9 +407,9 @@ namespace DalleMex.WSS.WCMS.Pages
                            ltPageTitle.Text = topicTitle;
                        }
                         
-                       if (temp != null)
+                       if (phPlaceHolderPageTitle != null)
                        {
-                           temp.Controls.Add(ltTempPageTitle);
+                           phPlaceHolderPageTitle.Controls.Add(ltTempPageTitle);
                        }
                    }
                }

@@ -157,10 +157,10 @@ namespace DalleMex.WSS.WCMS.Pages
                         }
                     }
 
-                    SPList pubListItems = web.Lists[listName];
+                    SPList pubList = web.Lists[listName];
                     SPQuery query = new SPQuery();
                     query.Query = "<Where><Eq><FieldRef Name='FileLeafRef'/><Value Type='File'>" + System.Security.SecurityElement.Escape(pubId) + "</Value></Eq></Where>";
-                    SPListItemCollection pubListCollection = pubListItems.GetItems(query);
+                    SPListItemCollection pubListCollection = pubList.GetItems(query);
                     
                     if (pubListCollection != null && pubListCollection.Count > 0)
                     {
