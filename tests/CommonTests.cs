@@ -12,7 +12,7 @@ using Xunit;
 namespace DalleMex.Tests
 {
 	/// <summary>
-	/// DalleMex.Common (020 with 013's own types) and DalleMex.Schema.Model (015).
+	/// DalleMex.Common and DalleMex.Schema.Model.
 	/// </summary>
 	public class CommonTests : IDisposable
 	{

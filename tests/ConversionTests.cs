@@ -12,7 +12,7 @@ using DalleMex.Common.Transformation;
 using DalleMex.Conversion;
 using Xunit;
 
-// The KT conversion service (014) started as mono-service starts it (OnStart), with the shipped
+// The KT conversion service (DalleMex.KnowledgeTransformation.ConversionService) started as mono-service starts it (OnStart), with the shipped
 // configuration pointed at a temporary queue folder; requests are queued as the web services queue them.
 public class ConversionServiceFixture : IDisposable
 {

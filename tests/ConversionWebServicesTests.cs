@@ -19,7 +19,7 @@ namespace DalleMex.Tests
 
 		public ConversionSiteFixture()
 		{
-			Host = new SiteHost(new[] { "002_ASP/HNConversionWebServices", "stubs/SharePointWebServices/SharePoint" }, (config, url) => config
+			Host = new SiteHost(new[] { "HNConversionWebServices/HNConversionWebServices", "stubs/SharePointWebServices/SharePoint" }, (config, url) => config
 				.Replace("value=\"/tmp/dallemex/kt/queue\"", "value=\"" + Service.QueueFolder + "\"")
 				.Replace("http://127.0.0.1:8080/", url));
 		}

@@ -13,7 +13,7 @@ using Xunit;
 namespace DalleMex.Tests
 {
 	/// <summary>
-	/// The copy tasks (021, 023), each run by the conversion engine from the README's Copy conversion (pointed at the
+	/// The copy tasks (DalleMex.Conversion, DalleMex.Conversion.Custom), each run by the conversion engine from the README's Copy conversion (pointed at the
 	/// sites and the SQL Server stand-in here) on a request of type Copy asking for the task's format.
 	/// </summary>
 	public class CopyTaskTests : IClassFixture<ConversionSiteFixture>, IClassFixture<SqlServerFixture>

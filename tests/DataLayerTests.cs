@@ -16,7 +16,7 @@ using Xunit;
 namespace DalleMex.Tests
 {
 	/// <summary>Starts the SQL Server stand-in on a free loopback port with a temp data folder, and creates
-	/// HNMI from 041's SqlCommands.HNMI.xml and HNHDS from 045's HNHDS.sql.</summary>
+	/// HNMI from the database plug-in's SqlCommands.HNMI.xml and HNHDS from DalleMex.Taxonomy.Data's HNHDS.sql.</summary>
 	public sealed class SqlServerFixture : IDisposable
 	{
 		readonly Process process;
@@ -38,7 +38,7 @@ namespace DalleMex.Tests
 			});
 			process.StandardOutput.ReadLine();
 			SharePointHost.Program.CreateHnmi(ConnectionString("master"), Data("SqlCommands.HNMI.xml"));
-			// 034 reads its connection string from the ConString app setting. Mono's ConfigurationManager
+			// DalleMex.MasterIndexManager reads its connection string from the ConString app setting. Mono's ConfigurationManager
 			// keeps the application's configuration in its config system; the setting is added there.
 			Assert.NotNull(ConfigurationManager.AppSettings);
 			object system = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
@@ -83,7 +83,7 @@ namespace DalleMex.Tests
 		}
 	}
 
-	/// <summary>020's blobs, 045's taxonomy database and 034's link manager on the SQL Server stand-in.</summary>
+	/// <summary>DalleMex.Common's blobs, the taxonomy database and the master index's link manager on the SQL Server stand-in.</summary>
 	// Runs apart from the other classes that start a SQL Server stand-in: the fixture points the ConString setting at its own.
 	[Collection("SQL Server stand-in")]
 	public class DataLayerTests : IClassFixture<SqlServerFixture>

@@ -15,8 +15,8 @@ using Xunit;
 namespace DalleMex.Tests
 {
 	/// <summary>
-	/// The HNS site (017) behind nginx and fastcgi-mono-server4 on free ports, with a SQL Server stand-in of
-	/// its own holding HNMI (made by 041's setup commands): the site folder is copied with its ConString
+	/// The HNS site behind nginx and fastcgi-mono-server4 on free ports, with a SQL Server stand-in of
+	/// its own holding HNMI (made by the database plug-in's setup commands): the site folder is copied with its ConString
 	/// pointed at that stand-in, and runs in a folder that holds it as HNS/ beside its App_Data folders, as
 	/// run-sites lays them out.
 	/// </summary>
@@ -43,9 +43,9 @@ namespace DalleMex.Tests
 			}
 
 			string root = AppDomain.CurrentDomain.BaseDirectory;
-			while (!Directory.Exists(Path.Combine(root, "017_HNS"))) root = Path.GetDirectoryName(root);
+			while (!Directory.Exists(Path.Combine(root, "HNS"))) root = Path.GetDirectoryName(root);
 			string site = Path.Combine(folder, "HNS");
-			Copy(Path.Combine(root, "017_HNS", "HNS"), site);
+			Copy(Path.Combine(root, "HNS", "HNS"), site);
 			Copy(Path.Combine(site, "App_Data"), site);
 			string config = Path.Combine(site, "web.config");
 			File.WriteAllText(config, Regex.Replace(File.ReadAllText(config), @"Data Source=[^""]*", conString.Replace("master", "HNMI")));

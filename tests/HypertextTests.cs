@@ -17,7 +17,8 @@ using Xunit;
 namespace DalleMex.Tests
 {
 	/// <summary>
-	/// The hypertext conversion: the DOCX parser (026) on the hnxml object model (027).
+	/// The hypertext conversion: the DOCX parser (DalleMex.Conversion.Hypertext.DocXParser) on the hnxml object model
+	/// (DalleMex.Conversion.Hypertext.Parser).
 	/// </summary>
 	public class HypertextTests
 	{
@@ -210,7 +211,7 @@ namespace DalleMex.Tests
 	}
 
 	/// <summary>
-	/// The hypertext tasks (025) as the KT conversion service runs them from its shipped configuration.
+	/// The hypertext tasks (DalleMex.Conversion.Hypertext) as the KT conversion service runs them from its shipped configuration.
 	/// </summary>
 	public class HypertextConversionTests : IClassFixture<ConversionServiceFixture>
 	{

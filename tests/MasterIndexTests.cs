@@ -8,7 +8,7 @@ using Xunit;
 namespace DalleMex.Tests
 {
     /// <summary>
-    /// The rules of the master index (034) and taxonomy (045) libraries that need no SQL Server.
+    /// The rules of the master index (DalleMex.MasterIndexManager) and taxonomy (DalleMex.Taxonomy.Data) libraries that need no SQL Server.
     /// </summary>
     public class MasterIndexTests
     {

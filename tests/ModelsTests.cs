@@ -10,7 +10,7 @@ using Xunit;
 namespace DalleMex.Tests
 {
 	/// <summary>
-	/// HNConfiguration.Model (016), DalleMex.License (032) and RALNEZO (011).
+	/// HNConfiguration.Model, DalleMex.License and RALNEZO.
 	/// </summary>
 	public class ModelsTests
 	{

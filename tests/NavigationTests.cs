@@ -3,7 +3,7 @@ using Xunit;
 
 namespace DalleMex.Tests
 {
-    /// <summary>The central navigation example page (033), served by run-sites.</summary>
+    /// <summary>The central navigation example page (DalleMex.MasterIndex.Administration), served by run-sites.</summary>
     public class NavigationTests : IClassFixture<SitesFixture>
     {
         readonly SitesFixture sites;

@@ -11,7 +11,7 @@ using Xunit;
 namespace DalleMex.Tests
 {
 	/// <summary>
-	/// The SharePoint publishers (036, 038) as the KT output stage loads them from the services' shipped
+	/// The SharePoint publishers (DalleMex.Publisher) as the KT output stage loads them from the services' shipped
 	/// configuration, against the SharePoint stand-in that run-sites serves (the taxonomy of the SharepointWS
 	/// publisher in HNHDS on the SQL Server stand-in).
 	/// </summary>
@@ -81,8 +81,8 @@ namespace DalleMex.Tests
 		// on the request as the output stage does, in an application domain set up with that configuration.
 		void Run(string folder, string publisher, bool delete = false, Func<string, string> edit = null)
 		{
-			string configuration = File.ReadAllText(Path.Combine(sites.Root, "012_DalleMex", "DallemexConfiguration.xml"))
-				.Replace("http://127.0.0.1:8080/", sites.BaseUrl).Replace("\"breadCrumb.xsl\"", "\"" + Path.Combine(sites.Root, "038_DalleMexPublisher", "breadCrumb.xsl") + "\"");
+			string configuration = File.ReadAllText(Path.Combine(sites.Root, "DalleMex.KnowledgeTransformation.InputService", "DallemexConfiguration.xml"))
+				.Replace("http://127.0.0.1:8080/", sites.BaseUrl).Replace("\"breadCrumb.xsl\"", "\"" + Path.Combine(sites.Root, "DalleMex.Publisher", "breadCrumb.xsl") + "\"");
 			File.WriteAllText(Path.Combine(dir, "DallemexConfiguration.xml"), edit == null ? configuration : edit(configuration));
 			File.WriteAllText(Path.Combine(dir, "app.config"), "<configuration><appSettings><add key='HNConfigurationFile' value='" + Path.Combine(dir, "DallemexConfiguration.xml") + "' /></appSettings></configuration>");
 			AppDomainSetup setup = new AppDomainSetup();

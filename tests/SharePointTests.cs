@@ -23,8 +23,9 @@ using Xunit;
 namespace DalleMex.Tests
 {
 	/// <summary>
-	/// The SharePoint parts (031, 043, 044, 047, 048, 049) loaded by the SharePoint stand-in as SharePoint loads
-	/// them: receivers registered on lists and features, web parts and field controls on pages. 043 writes to the
+	/// The SharePoint parts (DalleMex.Custom.Web, DalleMex.SharePoint.Publishing.Fsm, DalleMex.SharePoint.SiteCreation,
+	/// DalleMex.Wcms.ListView.Core, DalleMex.Wcms.Wss.CustomHTMLFields, DalleMex.WSS.WCMS) loaded by the SharePoint stand-in as SharePoint loads
+	/// them: receivers registered on lists and features, web parts and field controls on pages. DalleMex.SharePoint.Publishing.Fsm writes to the
 	/// master index on the SQL Server stand-in.
 	/// </summary>
 	[Collection("SQL Server stand-in")]
@@ -456,7 +457,7 @@ namespace DalleMex.Tests
 		[Fact]
 		public void PortalPagesFillTheControlsOfTheirMasterPage()
 		{
-			// The test folder is the web application: its _catalogs/masterpage holds 049's page files, its bin the parts.
+			// The test folder is the web application: its _catalogs/masterpage holds DalleMex.WSS.WCMS's page files, its bin the parts.
 			Portal portal = (Portal)ApplicationHost.CreateApplicationHost(typeof(Portal), "/", AppDomain.CurrentDomain.BaseDirectory);
 			string[] pages = portal.Run(PortalPages);
 

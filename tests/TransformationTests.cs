@@ -13,7 +13,7 @@ using Xunit;
 namespace DalleMex.Tests
 {
 	/// <summary>
-	/// Knowledge transformation (046) as the KT input (012) and output (010) services run it: their timer
+	/// Knowledge transformation (DalleMex.Transformation) as the KT input and output services run it: their timer
 	/// work is called directly (the licence check in OnStart stays in force), against the SQL Server stand-in
 	/// and, for the shipped publishers, the SharePoint stand-in that run-sites serves.
 	/// </summary>
@@ -90,7 +90,7 @@ namespace DalleMex.Tests
 			string configuration = Path.Combine(dir, "DallemexConfiguration.xml");
 			string bin = AppDomain.CurrentDomain.BaseDirectory;
 			if (shipped)
-				File.WriteAllText(configuration, File.ReadAllText(Path.Combine(sites.Root, "012_DalleMex", "DallemexConfiguration.xml")).Replace("/tmp/dallemex/kt", dir)
+				File.WriteAllText(configuration, File.ReadAllText(Path.Combine(sites.Root, "DalleMex.KnowledgeTransformation.InputService", "DallemexConfiguration.xml")).Replace("/tmp/dallemex/kt", dir)
 					.Replace("Data Source=127.0.0.1,14330;Initial Catalog=HNMI;User ID=sa;Password=x", server.ConnectionString("HNMI")).Replace("http://127.0.0.1:8080/", sites.BaseUrl)
 					.Replace("\"mail/", "\"" + Path.Combine(bin, "mail/")).Replace("\"breadCrumb.xsl\"", "\"" + Path.Combine(bin, "breadCrumb.xsl") + "\""));
 			else File.WriteAllText(configuration, string.Format(

@@ -46,7 +46,7 @@ namespace DalleMex.Tests
 		public SiteHost(string[] sites, Func<string, string, string> edit)
 		{
 			string root = AppDomain.CurrentDomain.BaseDirectory;
-			while (!Directory.Exists(Path.Combine(root, "018_DalleMexAdministrationWeb"))) root = Path.GetDirectoryName(root);
+			while (!Directory.Exists(Path.Combine(root, "DalleMex.Administration.Web"))) root = Path.GetDirectoryName(root);
 			int port = FreePort(), fcgi = FreePort();
 			BaseUrl = "http://127.0.0.1:" + port + "/";
 			string applications = "";
@@ -116,7 +116,7 @@ http {{ access_log off; client_body_temp_path {0}/tmp; fastcgi_temp_path {0}/tmp
 
 		public WebServicesFixture()
 		{
-			Host = new SiteHost(new[] { "018_DalleMexAdministrationWeb/HNAdminSOA" }, (config, url) => config.Replace("127.0.0.1,14330", "127.0.0.1," + Sql.Port));
+			Host = new SiteHost(new[] { "DalleMex.Administration.Web/HNAdminSOA" }, (config, url) => config.Replace("127.0.0.1,14330", "127.0.0.1," + Sql.Port));
 		}
 
 		public XmlDocument Get(string path) { return Host.Get(path); }

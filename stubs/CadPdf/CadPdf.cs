@@ -1,4 +1,4 @@
-// Plain stand-in for the CAD program (it can't be had here), started by the Custom plug-in's (023)
+// Plain stand-in for the CAD program (it can't be had here), started by the Custom plug-in's (DalleMex.Conversion.Custom)
 // HNCreateAutoCadPdfTask as "CadPdf.exe <drawing> <outputFolder>". It writes <outputFolder>/<drawing name>.pdf:
 // one A4 page naming the drawing, then the texts of a DXF drawing's TEXT and MTEXT entities (a DWG's
 // binary content is not read; its page names only its version code).

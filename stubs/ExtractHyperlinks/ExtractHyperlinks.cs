@@ -1,4 +1,4 @@
-// Plain stand-in for the ExtractHyperlinks.exe tool that the Flash plug-in (024) runs beside itself
+// Plain stand-in for the ExtractHyperlinks.exe tool that the Flash plug-in (DalleMex.Conversion.Flash) runs beside itself
 // as "ExtractHyperlinks.exe -i <pdf> -o <xml>": it writes the PDF's URI link annotations as
 // <Hyperlinks><Link Page="n" Left Top Right Bottom Url/></Hyperlinks> (PDF points), read with PDFsharp.
 using System;

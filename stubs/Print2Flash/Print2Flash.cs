@@ -1,5 +1,5 @@
 // Plain stand-in for the Print2Flash converter program (it can't be had here), started by the Flash
-// plug-in (024) as "Print2Flash.exe <input> <output> [/Orientation:1|2] [/DocInfoFile:<xml>]".
+// plug-in (DalleMex.Conversion.Flash) as "Print2Flash.exe <input> <output> [/Orientation:1|2] [/DocInfoFile:<xml>]".
 // It writes a plain SWF movie with one empty A4 frame per page of a PDF input (one frame for other
 // files), portrait or landscape as asked; the hyperlinks file is not used.
 using System;

@@ -1,5 +1,5 @@
 // Plain stand-in for RALNEZO.Wrapper, the interop layer over the imaging toolkit's native kernel,
-// which is not here. It holds only the members that 011 (RALNEZO) calls. Without the kernel no
+// which is not here. It holds only the members that RALNEZO calls. Without the kernel no
 // feature can be unlocked: Unlock takes no key and every feature reports locked.
 namespace RALNEZO.Wrapper
 {

@@ -1,4 +1,4 @@
-// Plain stand-in for the SharePoint object model (see SPSite.cs): the publishing types the setup (040) calls.
+// Plain stand-in for the SharePoint object model (see SPSite.cs): the publishing types the setup (DalleMex.Setup.PlugIn) calls.
 // A web is a publishing web when it has a "Pages" library; pages are its files. The stand-in has no page layouts.
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,7 @@
 // Plain stand-in for the SharePoint object model, a host program that can't be had here. It is not SharePoint:
 // site collections, webs, lists, items, files and fields live in memory, with the members the SharePoint parts
-// (031, 043, 044, 047, 048, 049) call, and the few marked "host" that the program loading those parts uses to
+// (DalleMex.Custom.Web, DalleMex.SharePoint.Publishing.Fsm, DalleMex.SharePoint.SiteCreation, DalleMex.Wcms.ListView.Core,
+// DalleMex.Wcms.Wss.CustomHTMLFields, DalleMex.WSS.WCMS) call, and the few marked "host" that the program loading those parts uses to
 // build a site, add content and raise the events SharePoint would raise.
 using System;
 using System.Collections;

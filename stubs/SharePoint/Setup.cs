@@ -1,5 +1,5 @@
 // Plain stand-in for the SharePoint object model (see SPSite.cs): the members the setup's SharePoint helpers
-// (040 WSSUtilities) call on sites, webs, lists, folders and files. Templates, check-out and approval are not
+// (DalleMex.Setup.PlugIn WSSUtilities) call on sites, webs, lists, folders and files. Templates, check-out and approval are not
 // kept by the stand-in: a site has only the templates added to it, and files are always checked in.
 using System;
 using System.Collections;

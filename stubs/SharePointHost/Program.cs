@@ -1,9 +1,10 @@
 // Example: does SharePoint's part (a host program that can't be had) on the SharePoint stand-in, and no
-// more, for the SharePoint parts 031, 043, 044, 047, 048 and 049, and prints what they leave behind.
+// more, for the SharePoint parts DalleMex.Custom.Web, DalleMex.SharePoint.Publishing.Fsm, DalleMex.SharePoint.SiteCreation,
+// DalleMex.Wcms.ListView.Core, DalleMex.Wcms.Wss.CustomHTMLFields and DalleMex.WSS.WCMS, and prints what they leave behind.
 // Usage: mono SharePointHost.exe [port]: with a port it uses the SQL Server stand-in listening there, else it
 // starts one itself. HNMI is created from SqlCommands.HNMI.xml where it is missing; the setup folder is this
 // program's folder, with the shipped dallemexconfig.xml pointed at the stand-in. The parts run in a web application
-// on this folder, as a web server runs SharePoint's: 049's page files are in _catalogs/masterpage, the
+// on this folder, as a web server runs SharePoint's: DalleMex.WSS.WCMS's page files are in _catalogs/masterpage, the
 // assemblies in bin.
 using System;
 using System.Collections.Specialized;
@@ -69,7 +70,8 @@ namespace SharePointHost
 		public void Run(string connectionString)
 		{
 			connection = connectionString;
-			// The setup folder holds what 043 and 031 ship for it; 043 writes to the master index named there.
+			// The setup folder holds what DalleMex.SharePoint.Publishing.Fsm and DalleMex.Custom.Web ship for it;
+			// DalleMex.SharePoint.Publishing.Fsm writes to the master index named there.
 			string config = Path.Combine(folder, "TEMPLATE", "LAYOUTS", "dallemex", "dallemexconfig.xml");
 			XmlDocument document = new XmlDocument();
 			document.Load(config);
@@ -79,14 +81,14 @@ namespace SharePointHost
 
 			SPWeb root = SPWebService.ContentService.WebApplications.Add("http://portal").Sites.Add("/", "Portal").OpenWeb();
 
-			Console.WriteLine("== 044: site creation feature activated");
+			Console.WriteLine("== DalleMex.SharePoint.SiteCreation: site creation feature activated");
 			SPFeatureDefinition siteCreation = new SPFeatureDefinition { DisplayName = "HNSiteCreation",
 				ReceiverAssembly = "DalleMex.SharePoint.SiteCreation", ReceiverClass = "DalleMex.SharePoint.SiteCreation.HNFeatureReceiver" };
 			root.Site.Features.Add(siteCreation);
 			PrintWebs(root, "");
 			SPWeb intranet = root.Webs["Intranet6"];
 
-			Console.WriteLine("== 031: custom web feature activated on " + intranet.Url);
+			Console.WriteLine("== DalleMex.Custom.Web: custom web feature activated on " + intranet.Url);
 			// Activating places the feature's module files (Elements.xml) in the web, as SharePoint does.
 			SPList styles = intranet.Lists[intranet.Lists.Add("Style Library", "", SPListTemplateType.DocumentLibrary)];
 			styles.RootFolder.SubFolders.Add("HNWCMS").Files.Add("StandardList.xsl", File.ReadAllBytes(Path.Combine(folder, "TEMPLATE", "FEATURES", "WSSWCMS", "StandardList.xsl")));
@@ -95,12 +97,12 @@ namespace SharePointHost
 			intranet.Features.Add(customWeb);
 			Console.WriteLine("Style Library/HNWCMS/StandardList.xsl exists: " + intranet.GetFile("Style Library/HNWCMS/StandardList.xsl").Exists);
 
-			Console.WriteLine("== 043: a document added, updated and deleted in a library with its receiver");
+			Console.WriteLine("== DalleMex.SharePoint.Publishing.Fsm: a document added, updated and deleted in a library with its receiver");
 			SPList docs = root.Lists[root.Lists.Add("Docs", "", SPListTemplateType.DocumentLibrary)];
 			foreach (SPEventReceiverType type in new[] { SPEventReceiverType.ItemAdded, SPEventReceiverType.ItemUpdated, SPEventReceiverType.ItemDeleting })
 				docs.EventReceivers.Add(type, typeof(HnEventReceiver).Assembly.FullName, typeof(HnEventReceiver).FullName);
 			SPListItem document1 = docs.RootFolder.Files.Add("Annual report.doc", Encoding.UTF8.GetBytes("report text")).Item;
-			// 043 names the publication after the item's unique id.
+			// DalleMex.SharePoint.Publishing.Fsm names the publication after the item's unique id.
 			string pubId = document1.UniqueId.ToString("N").GetHashCode().ToString("x");
 			PrintMasterIndex("added", pubId);
 			document1["Title"] = "Annual report 2024";
@@ -111,7 +113,7 @@ namespace SharePointHost
 			document1.Delete();
 			PrintMasterIndex("published, then deleted", pubId);
 
-			Console.WriteLine("== 049: the publication portal's pages for a publication's topics, with its web parts and 047's list view");
+			Console.WriteLine("== DalleMex.WSS.WCMS: the publication portal's pages for a publication's topics, with its web parts and DalleMex.Wcms.ListView.Core's list view");
 			SPList pubs = root.Lists[root.Lists.Add("Pubs", "", SPListTemplateType.DocumentLibrary)];
 			foreach (string name in new[] { "PublicationFolderTitle", "PUB_ID", "PUB_START", "DOC_UNID", "PARENT_DOC_UNID", "DOC_LEVEL", "DOC_HEADING", "PUB_TITLE",
 				"PUB_CATEGORY", "PUB_AUTHOR", "Comments", "LAST_MOD_BY", "DISPLAY_VERSION", "TOPIC_TYPE", "TRANSFORMED", "ATTACHMENT_NAME", "HNTransformedStyle", "URL_DMS" })
@@ -150,7 +152,7 @@ namespace SharePointHost
 					Console.WriteLine(Get(url));
 				}
 
-			Console.WriteLine("== 048: the HTML field's control on an edit form");
+			Console.WriteLine("== DalleMex.Wcms.Wss.CustomHTMLFields: the HTML field's control on an edit form");
 			SPList pages = root.Lists[root.Lists.Add("Pages", "", SPListTemplateType.GenericList)];
 			pages.Fields.Add(new HNCustomHtmlField(pages.Fields, "HNCustomHtmlField", "Body"));
 			SPListItem page = pages.Items.Add();
@@ -159,12 +161,12 @@ namespace SharePointHost
 			BaseFieldControl control = pages.Fields["Body"].FieldRenderingControl;
 			control.ControlMode = SPControlMode.Edit;
 			Console.WriteLine(Render(root.Url + "/Lists/Pages/EditForm.aspx", page, control));
-			Console.WriteLine("== 048: the HTML field's control on a display form");
+			Console.WriteLine("== DalleMex.Wcms.Wss.CustomHTMLFields: the HTML field's control on a display form");
 			control = pages.Fields["Body"].FieldRenderingControl;
 			control.ControlMode = SPControlMode.Display;
 			Console.WriteLine(Render(root.Url + "/Lists/Pages/DispForm.aspx", page, control));
 
-			Console.WriteLine("== 031 and 044 deactivated");
+			Console.WriteLine("== DalleMex.Custom.Web and DalleMex.SharePoint.SiteCreation deactivated");
 			intranet.Features.Remove(customWeb);
 			Console.WriteLine("Style Library/HNWCMS/StandardList.xsl exists: " + intranet.GetFile("Style Library/HNWCMS/StandardList.xsl").Exists);
 			root.Site.Features.Remove(siteCreation);
@@ -212,7 +214,8 @@ namespace SharePointHost
 			}
 		}
 
-		// The commands of SqlCommands.HNMI.xml, run as 041's PlugInSetup.Install runs them (the tests' SQL Server fixture too).
+		// The commands of SqlCommands.HNMI.xml, run as the database plug-in's PlugInSetup.Install runs them (the tests' SQL
+		// Server fixture too).
 		public static void CreateHnmi(string masterConnection, string commandsFile)
 		{
 			XmlDocument commands = new XmlDocument();

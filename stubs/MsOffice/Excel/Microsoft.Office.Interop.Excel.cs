@@ -1,5 +1,5 @@
 // Plain stand-in for the Excel interop assembly (Excel itself can't be had here): the members the
-// conversion plug-in (028) calls. A workbook is the text of its input file; SaveAs, PrintOut and
+// conversion plug-in (DalleMex.Conversion.MsOffice12) calls. A workbook is the text of its input file; SaveAs, PrintOut and
 // ExportAsFixedFormat write it as HTML, PostScript or a PDF (office's StandInFile), and a save in a
 // workbook format copies the input. Not Microsoft's library.
 using System.Collections;

@@ -1,6 +1,6 @@
 // Plain stand-in for the InfoPath interop assembly (InfoPath itself can't be had here): the members the
-// conversion plug-in (028) calls. A form is the text of its XML file; View.Export writes it as MHTML or
-// a PDF (office's StandInFile). 028 creates the application by its ProgID, which Mono does not
+// conversion plug-in (DalleMex.Conversion.MsOffice12) calls. A form is the text of its XML file; View.Export writes it as MHTML or
+// a PDF (office's StandInFile). DalleMex.Conversion.MsOffice12 creates the application by its ProgID, which Mono does not
 // activate, so on Mono the InfoPath task stops there. Not Microsoft's library.
 using System.Diagnostics;
 using Microsoft.Office.Core;

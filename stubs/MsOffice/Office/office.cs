@@ -1,5 +1,5 @@
 // Plain stand-in for the Office core interop assembly ("office"): the two enums the conversion
-// plug-in (028) passes, and StandInFile, this stand-in's own helper shared by the Word, Excel,
+// plug-in (DalleMex.Conversion.MsOffice12) passes, and StandInFile, this stand-in's own helper shared by the Word, Excel,
 // PowerPoint, Visio and InfoPath stand-ins: it reads the text of an input file and writes the output
 // files they are asked for (text, HTML, MHTML, PostScript, a PDF made with PDFsharp). Not Microsoft's library.
 using System;

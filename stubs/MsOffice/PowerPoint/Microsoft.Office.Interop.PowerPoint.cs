@@ -1,5 +1,5 @@
 // Plain stand-in for the PowerPoint interop assembly (PowerPoint itself can't be had here): the members
-// the conversion plug-in (028) calls. A presentation is the text of its input file; SaveAs, PrintOut and
+// the conversion plug-in (DalleMex.Conversion.MsOffice12) calls. A presentation is the text of its input file; SaveAs, PrintOut and
 // ExportAsFixedFormat write it as HTML, XML, PostScript or a PDF (office's StandInFile), and a save in
 // a presentation format copies the input. Not Microsoft's library.
 using System.Diagnostics;

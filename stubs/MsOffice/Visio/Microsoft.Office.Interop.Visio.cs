@@ -1,5 +1,5 @@
 // Plain stand-in for the Visio interop assembly (Visio itself can't be had here): the members the
-// conversion plug-in (028) calls. A drawing is the text of its input file; PrintOut, ExportAsFixedFormat
+// conversion plug-in (DalleMex.Conversion.MsOffice12) calls. A drawing is the text of its input file; PrintOut, ExportAsFixedFormat
 // and the "SaveAsWeb" add-on write it as PostScript, a PDF or HTML (office's StandInFile), and SaveAs
 // copies the input. Not Microsoft's library.
 using System.Diagnostics;

@@ -1,5 +1,5 @@
 // Plain stand-in for the Word interop assembly (Word itself can't be had here): the members the
-// conversion plug-in (028) calls. A document is the text of its input file (and the pictures inserted
+// conversion plug-in (DalleMex.Conversion.MsOffice12) calls. A document is the text of its input file (and the pictures inserted
 // into it); SaveAs, PrintOut and ExportAsFixedFormat write it as text, HTML, MHTML, PostScript, a
 // minimal .docx or a PDF (office's StandInFile). Not Microsoft's library.
 using System;
