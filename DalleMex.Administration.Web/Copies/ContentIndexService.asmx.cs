@@ -55,7 +55,7 @@ public class ContentIndexService : System.Web.Services.WebService {
 			} else if ( tempOrg.DocumentElement.ChildNodes.Count > 0 && currPage > 0 && pageSize > 0 && pageSize < tempOrg.DocumentElement.ChildNodes.Count ) {
 				// Generate the Filtered datasets
 				return getPagedView (tempOrg, string.Format("/NewDataSet/MI_MAIN[position() > {0} and position() <= {1}]", currPage * pageSize, currPage * pageSize + pageSize));
-			} else if ( tempOrg.DocumentElement.ChildNodes.Count > 0 && currPage > 0 && pageSize > 0 && pageSize > tempOrg.DocumentElement.ChildNodes.Count ) {
+			} else if ( tempOrg.DocumentElement.ChildNodes.Count > 0 && currPage >= 0 && pageSize > 0 && pageSize >= tempOrg.DocumentElement.ChildNodes.Count ) {
 				return tempOrg;
 			}
 		}
