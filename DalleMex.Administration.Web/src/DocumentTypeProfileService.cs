@@ -139,6 +139,7 @@ public class DocumentTypeProfileService : System.Web.Services.WebService
     public string InsertProfile(string profile)
     {
         XmlDocument _in = new XmlDocument();
+        _in.XmlResolver = null;
         _in.LoadXml(profile);
         MIProfiles profiles = new MIProfiles();
         for (int i = 0, j = _in.DocumentElement.ChildNodes.Count; i < j; i++)
@@ -150,6 +151,7 @@ public class DocumentTypeProfileService : System.Web.Services.WebService
     public string UpdateProfile(string profile)
     {
         XmlDocument _in = new XmlDocument();
+        _in.XmlResolver = null;
         _in.LoadXml(profile);
         MIProfiles profiles = new MIProfiles();
         for (int i = 0, j = _in.DocumentElement.ChildNodes.Count; i < j; i++)
