@@ -143,7 +143,7 @@ namespace HNConfiguration.Controls
 			// only once.
 			Page.RegisterClientScriptBlock("mMenu",
 				String.Format("<script language='javascript' src='{0}/resources/Menu.js'></script>",
-				Page.Request.ApplicationPath)
+				Page.Request.ApplicationPath.TrimEnd('/'))
 				);
 
 			// create post back link for the menu items, i.e, 
@@ -170,7 +170,7 @@ namespace HNConfiguration.Controls
 				div = new HtmlGenericControl("div");
 				// The item index in the id matches the positions that GetMenuShowReference sends,
 				// which is how the script finds the enabled items.
-				div.ID = String.Format("{0}_{1}", this.ClientID, i.ToString());
+				div.ID = String.Format("{0}_{1}", this.ID, i.ToString());
 
 				// create the front row
 				a = new HtmlAnchor();

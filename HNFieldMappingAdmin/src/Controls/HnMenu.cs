@@ -129,7 +129,7 @@ namespace HNFieldMappingAdmin.Controls
                 div = new HtmlGenericControl("div");
                 // Each item's div id is ClientID_index. The anchor gets the "e" suffix and the
                 // span gets the "d" suffix; the client script depends on these names.
-                div.ID = String.Format("{0}_{1}", ClientID, i.ToString());
+                div.ID = String.Format("{0}_{1}", ID, i.ToString());
 
                 // Create text option container
                 a = new HtmlAnchor();
