@@ -364,9 +364,9 @@ namespace HNConfiguration.Controls {
                     case "Start":
                         if (sc.Status != ServiceControllerStatus.Running) {
                             sc.Start();
-                            // WaitForStatus has no timeout here, so the request blocks until the
-                            // service reaches the state.
-                            sc.WaitForStatus(ServiceControllerStatus.Running);
+                            // The request waits only while the service is still starting; a
+                            // service that falls back to stopped ends the wait.
+                            waitWhileStartPending(sc);
                         }
                         break;
                     case "Restart":
@@ -378,7 +378,7 @@ namespace HNConfiguration.Controls {
                         // been waited out above.
                         if (sc.Status != ServiceControllerStatus.Running) {
                             sc.Start();
-                            sc.WaitForStatus(ServiceControllerStatus.Running);
+                            waitWhileStartPending(sc);
                         }
                         break;
                     case "Stop":
@@ -433,6 +433,13 @@ namespace HNConfiguration.Controls {
 
         }
 
+        private static void waitWhileStartPending(ServiceController sc) {
+            do {
+                System.Threading.Thread.Sleep(250);
+                sc.Refresh();
+            } while (sc.Status == ServiceControllerStatus.StartPending);
+        }
+
         /// <summary>
         /// No images means no rows were built, so there is nothing to set.
         /// </summary>
@@ -442,10 +449,10 @@ namespace HNConfiguration.Controls {
             }
 
             HtmlImage img = (HtmlImage)menuButtonImages[0];
-            img.Src = String.Format("{0}/images/L1MenuIcon.png", Page.Request.ApplicationPath);
+            img.Src = String.Format("{0}/images/L1MenuIcon.png", Page.Request.ApplicationPath.TrimEnd('/'));
             for (int i = 1, n = menuButtonImages.Count; i < n; i++) {
                 img = (HtmlImage)menuButtonImages[i];
-                img.Src = String.Format("{0}/images/L2MenuIcon.png", Page.Request.ApplicationPath);
+                img.Src = String.Format("{0}/images/L2MenuIcon.png", Page.Request.ApplicationPath.TrimEnd('/'));
             }
             
         }
