@@ -228,10 +228,10 @@ namespace HNConfiguration.Controls
 		/// <param name="e"></param>
 		private void HnTableRow_PreRender(object sender, EventArgs e) {
 			if (twistieImage != null)
-				twistieImage.Src = String.Format("{0}/images/TPlus.png", Page.Request.ApplicationPath);
+				twistieImage.Src = String.Format("{0}/images/TPlus.png", Page.Request.ApplicationPath.TrimEnd('/'));
 
 			if (menuButtonImage != null)
-				menuButtonImage.Src = String.Format("{0}/images/{1}MenuIcon.png", Page.Request.ApplicationPath, this.hnCss.IndentCss);
+				menuButtonImage.Src = String.Format("{0}/images/{1}MenuIcon.png", Page.Request.ApplicationPath.TrimEnd('/'), this.hnCss.IndentCss);
 		}
 	}
 }
