@@ -24,6 +24,19 @@ namespace HNConfiguration.Controls
 			}
 		}
 
+		private void AddRequiredValidator(HtmlGenericControl spanError) {
+			if (!this.hnAttribute.PatternAllowsEmptyString) {
+				RequiredFieldValidator rfValidator = new RequiredFieldValidator();
+				rfValidator.CssClass = "ErrorLabel";
+				rfValidator.EnableClientScript = true;
+				rfValidator.Display = ValidatorDisplay.Dynamic;
+				rfValidator.ControlToValidate = valueTextBox.ID;
+				rfValidator.ErrorMessage = HnTools.GetPatternErrorMessage(this.hnAttribute);
+
+				spanError.Controls.Add(rfValidator);
+			}
+		}
+
 		public HnTableRowText(HNElement hnElement, string attributeName, HnCss hnCss, bool isEditMode)
 			: base(hnElement, attributeName, hnCss, attributeName, isEditMode) {
 
@@ -55,6 +68,7 @@ namespace HNConfiguration.Controls
 					validator.ErrorMessage = HnTools.GetPatternErrorMessage(this.hnAttribute);
 
 					spanError.Controls.Add(validator);
+					AddRequiredValidator(spanError);
 					inputSpan.Controls.Add(spanError);
 				}
 			} else {
@@ -99,18 +113,9 @@ namespace HNConfiguration.Controls
 					spanError.Controls.Add(validator);
 
 					// A regular expression validator skips empty input, so an empty value would
-					// pass even a pattern that rejects it. The required validator closes that gap,
-					// but only in this overload and only when a pattern is set.
-					if (!this.hnAttribute.PatternAllowsEmptyString) {
-						RequiredFieldValidator rfValidator = new RequiredFieldValidator();
-						rfValidator.CssClass = "ErrorLabel";
-						rfValidator.EnableClientScript = true;
-						rfValidator.Display = ValidatorDisplay.Dynamic;
-						rfValidator.ControlToValidate = valueTextBox.ID;
-						rfValidator.ErrorMessage = HnTools.GetPatternErrorMessage(this.hnAttribute);
-
-						spanError.Controls.Add(rfValidator);
-					}
+					// pass even a pattern that rejects it. The required validator closes that gap
+					// when a pattern is set.
+					AddRequiredValidator(spanError);
 
 					inputSpan.Controls.Add(spanError);
 				}
@@ -158,6 +163,7 @@ namespace HNConfiguration.Controls
 					validator.ErrorMessage = HnTools.GetPatternErrorMessage(this.hnAttribute);
 
 					spanError.Controls.Add(validator);
+					AddRequiredValidator(spanError);
 					inputSpan.Controls.Add(spanError);
 				}
 			} else {
@@ -203,6 +209,7 @@ namespace HNConfiguration.Controls
 					validator.ErrorMessage = HnTools.GetPatternErrorMessage(this.hnAttribute);
 
 					spanError.Controls.Add(validator);
+					AddRequiredValidator(spanError);
 					inputSpan.Controls.Add(spanError);
 				}
 			} else {
