@@ -105,7 +105,7 @@ namespace HNFieldMappingAdmin.Controls
             }
 
             // Register needed client JavaScript source.
-            Page.RegisterClientScriptBlock("mMenu", String.Format(@"<script language='javascript' src='{0}/resources/Menu.js'></script>", Page.Request.ApplicationPath));
+            Page.RegisterClientScriptBlock("mMenu", String.Format(@"<script language='javascript' src='{0}/resources/Menu.js'></script>", Page.Request.ApplicationPath.TrimEnd('/')));
 
             // Create an exec server-side JavaScript function.
             string postBack = Page.GetPostBackClientHyperlink(this, "::{0}");
