@@ -219,7 +219,7 @@ namespace HNFieldMappingAdmin.Controls
             {
                 twistieImage.Src = String.Format(
                     "{0}/images/TPlus.png",
-                    this.Page.Request.ApplicationPath);
+                    this.Page.Request.ApplicationPath.TrimEnd('/'));
                 // The image is always created and only hidden, so its ID stays stable for script
                 // across requests.
                 twistieImage.Visible = displayTwistie;
@@ -230,7 +230,7 @@ namespace HNFieldMappingAdmin.Controls
                 // gives "/images/Level2MenuIcon.png".
                 this.menuButtonImage.Src = String.Format(
             		"{0}/images/{1}MenuIcon.png",
-            		this.Page.Request.ApplicationPath,
+            		this.Page.Request.ApplicationPath.TrimEnd('/'),
                     hnCss.IndentCss);
             }
         }
