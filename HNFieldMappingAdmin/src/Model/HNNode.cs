@@ -182,6 +182,7 @@ namespace HNFieldMappingAdmin.Model {
     public HNElement Clone(bool deep) {
       HNElement newElement = new HNElement(name, parentNode);
       newElement.isEnabled = isEnabled;
+      newElement.innerText = innerText;
       for (int i = 0, c = attributes.Count; i < c; i++) {
 	newElement.attributes.Add(attributes[i].Clone());
       }
@@ -309,7 +310,7 @@ namespace HNFieldMappingAdmin.Model {
 	return false;
       }
       // The part of the path after this element must contain no further "/".
-      if (hnElement.XPath.Substring(XPath.Length + 1).IndexOf("/") > 0) {
+      if (hnElement.XPath.Length <= XPath.Length || hnElement.XPath.Substring(XPath.Length + 1).IndexOf("/") > 0) {
 	return false;
       }
       // The index must point at an existing child, so inserting at the end is rejected; AddChild
@@ -329,7 +330,7 @@ namespace HNFieldMappingAdmin.Model {
       if (!hnElement.xPath.StartsWith(xPath)) {
 	return false;
       }
-      if (hnElement.xPath.Substring(xPath.Length + 1).IndexOf("/") > 0) {
+      if (hnElement.xPath.Length <= xPath.Length || hnElement.xPath.Substring(xPath.Length + 1).IndexOf("/") > 0) {
 	return false;
       }
       // An element already present is moved to the end instead of being added twice.
@@ -345,7 +346,7 @@ namespace HNFieldMappingAdmin.Model {
       if (!hnElement.XPath.StartsWith(XPath)) {
 	return false;
       }
-      if (hnElement.XPath.Substring(XPath.Length + 1).IndexOf("/") > 0) {
+      if (hnElement.XPath.Length <= XPath.Length || hnElement.XPath.Substring(XPath.Length + 1).IndexOf("/") > 0) {
 	return false;
       }
       if (children.IndexOf(hnElement.Id) > -1) { 
@@ -457,8 +458,8 @@ namespace HNFieldMappingAdmin.Model {
 
     public HNElement MoveTo(string id, int index) {
       int idIndex = ids.IndexOf(id);
-      // The element at position 0 cannot be moved with this method.
-      if (idIndex < 1) {
+      // An id that is not in the collection cannot be moved.
+      if (idIndex < 0) {
 	return null;
       }
       // A target past the end is clamped to the last position.
