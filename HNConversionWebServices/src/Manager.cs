@@ -48,7 +48,15 @@ public class Manager : System.Web.Services.WebService
 				client.Timeout = timeout;
 				client.Credentials = stamperUrls[i].Credentials;
 				client.Proxy = stamperUrls[i].Proxy;
-				performanceIndex = client.PerformanceIndex();
+				try
+				{
+					performanceIndex = client.PerformanceIndex();
+				}
+				catch (Exception ex)
+				{
+					log.ErrorFormat("Failed to get performance index [{0}]: [{1}]", stamperUrls[i].Url, ex.Message);
+					continue;
+				}
 				if(log.IsDebugEnabled) log.DebugFormat("performanceIndex[{0}]: [{1}]", stamperUrls[i].Url, performanceIndex);
 				if (performanceIndex < bestPerformanceIndex)
 				{
