@@ -95,7 +95,8 @@ public class SchemaService : System.Web.Services.WebService
 
                             string strHtml = "";
                             // upload the data
-                            if (InsertSchema(s_name, XML))
+                            bool inserted = InsertSchema(s_name, XML);
+                            if (inserted)
                             {
                                 try
                                 {
@@ -129,7 +130,8 @@ public class SchemaService : System.Web.Services.WebService
                                 System.Web.HttpContext.Current.Response.Write(strHtml);
                             }
                             System.IO.File.Delete(s_fullpath);
-                            System.Web.HttpContext.Current.Response.Redirect("HNAdminSOA/scripts/UploadSuccess.html");
+                            System.Web.HttpContext.Current.Response.Redirect(inserted ? "HNAdminSOA/scripts/UploadSuccess.html" : "HNAdminSOA/scripts/UploadFailed.html", false);
+                            System.Web.HttpContext.Current.ApplicationInstance.CompleteRequest();
                         }
                         else
                         {
