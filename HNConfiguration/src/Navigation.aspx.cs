@@ -553,7 +553,7 @@ namespace HNConfiguration {
                 ecIcon.Attributes["class"] = "Twistie";
                 ecIcon.Border = 0;
                 ecIcon.Attributes["onclick"] = string.Format("snECIconClick('{0}')", id);
-                ecIcon.Src = string.Format("{0}/images/TMinus.png", Request.ApplicationPath);
+                ecIcon.Src = string.Format("{0}/images/TMinus.png", Request.ApplicationPath.TrimEnd('/'));
                 myNoBr.Controls.Add(ecIcon);
             }
 
@@ -571,7 +571,7 @@ namespace HNConfiguration {
             menuIcon.Border = 0;
             // The icon file is named after the CSS level. For example, css "NavL2" loads
             // images/NavL2MenuIcon.png under the application path.
-            menuIcon.Src = string.Format("{0}/images/{1}MenuIcon.png", Request.ApplicationPath, css);
+            menuIcon.Src = string.Format("{0}/images/{1}MenuIcon.png", Request.ApplicationPath.TrimEnd('/'), css);
             menuButton.Controls.Add(menuIcon);
 
             myNoBr.Controls.Add(menuButton);
@@ -1131,7 +1131,7 @@ namespace HNConfiguration {
                     sbJs.Append("</script>")
                         .Append(Environment.NewLine);
 
-                    RegisterStartupScript("uh", sbJs.ToString());
+                    RegisterStartupScript("cc", sbJs.ToString());
 
                     break;
             }
