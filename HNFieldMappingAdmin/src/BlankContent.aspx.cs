@@ -21,6 +21,13 @@ namespace HNFieldMappingAdmin
         return;
       }
 
+      Uri target;
+      if (!Uri.TryCreate(Request.Url, url, out target)
+        || !String.Equals(target.Host, Request.Url.Host, StringComparison.OrdinalIgnoreCase))
+      {
+        return;
+      }
+
       Response.Redirect(url, true);
     }
 
