@@ -91,7 +91,10 @@ namespace HNFieldMappingAdmin
 			sb.Append("var rsElementId = '").Append(dominoElement.Id).Append("';").Append(Environment.NewLine);
 			// The query id is URL-encoded before it goes into the Caption.aspx address. The
 			// caption page is opened into the window or frame named contentsCaption.
-			sb.Append("window.open('Caption.aspx?id=").Append(System.Web.HttpUtility.UrlEncode(dominoFormId)).Append("', 'contentsCaption');").Append(Environment.NewLine);
+			string encodedFormId = System.Web.HttpUtility.UrlEncode(dominoFormId);
+			if (encodedFormId != null)
+				encodedFormId = encodedFormId.Replace("'", "%27");
+			sb.Append("window.open('Caption.aspx?id=").Append(encodedFormId).Append("', 'contentsCaption');").Append(Environment.NewLine);
 			sb.Append("</script>").Append(Environment.NewLine);
 			Page.RegisterClientScriptBlock("uc", sb.ToString());
 
