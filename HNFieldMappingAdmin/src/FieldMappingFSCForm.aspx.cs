@@ -61,7 +61,7 @@ namespace HNFieldMappingAdmin
                     for (int i=0, n=mults.Length; i<n; i++)
                     {
                         HNElement multElem = mults[i];
-                        if (multElem.Attributes["Name"].Value == baseName)
+                        if (multElem.Attributes["Name"].Value == baseName && multElem.Attributes[idParts.Extension] != null)
                         {
                             multElem.Attributes[idParts.Extension].Value = nodeValue;
                         }
