@@ -461,8 +461,8 @@ namespace HNFieldMappingAdmin
             a.Attributes["class"] = "NavL2" + (hnElement.IsEnabled ? "E" : "D"); 
             a.HRef = String.Format("FieldMappingSPSForm.aspx?id={0}", hnElement.Id); a.Target = "contents";
             // Create the link text
-            string  path = (hnElement.Attributes["Path"] != null ? hnElement.Attributes["Path"].Value.Replace(":", ":<wbr>") : "");
-            string  name = (hnElement.Attributes["Name"] != null ? hnElement.Attributes["Name"].Value : "");
+            string  path = (hnElement.Attributes["Path"] != null ? Server.HtmlEncode(hnElement.Attributes["Path"].Value).Replace(":", ":<wbr>") : "");
+            string  name = (hnElement.Attributes["Name"] != null ? Server.HtmlEncode(hnElement.Attributes["Name"].Value) : "");
             StringBuilder   sb = new StringBuilder();
             sb.Append("<span class='spsNavCC'>ContentClass</span>");
             if (path != "")
