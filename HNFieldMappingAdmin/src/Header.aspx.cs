@@ -44,6 +44,7 @@ namespace HNFieldMappingAdmin
 		public string RemoteSave(string fileName)
 		{
 			HNDocument f = (HNDocument) Session["FieldMappingFile"];
+			if( f == null ) return "";
 
 			// Saves only when no name is given or the name matches the loaded document's path. Any
 			// other name writes nothing, and the result is an empty string either way.
