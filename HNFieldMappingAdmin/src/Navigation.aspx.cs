@@ -111,6 +111,7 @@ namespace HNFieldMappingAdmin {
             // Rows are cleared first, so a rebuild after an edit replaces the rows instead of
             // appending to them.
             this.table.Rows.Clear();
+            this.menusPlaceHolder.Controls.Clear();
             if ((this.navigationProvider == null)) {
                 return;
             }
@@ -180,6 +181,9 @@ namespace HNFieldMappingAdmin {
                 }
                 // Each paste clones the clipboard again, so repeated pastes never insert the same
                 // instance twice.
+                if ((this.copiedElement == null)) {
+                    return;
+                }
                 HNFieldMappingAdmin.Model.HNElement copy = this.copiedElement.Clone(true);
                 // The copy takes the node's own index and pushes the node one place later. For
                 // example, a node at 2 leaves the copy at 2 and the node at 3.
@@ -191,6 +195,9 @@ namespace HNFieldMappingAdmin {
                 HNFieldMappingAdmin.Model.HNElement node = hnDocument.SearchById(parts.BaseId);
                 HNFieldMappingAdmin.Model.HNElement target = node.ParentNode;
                 if ((target == null)) {
+                    return;
+                }
+                if ((this.copiedElement == null)) {
                     return;
                 }
                 HNFieldMappingAdmin.Model.HNElement copy = this.copiedElement.Clone(true);
