@@ -51,13 +51,13 @@ namespace HNConfiguration.Controls
 
             StringBuilder sb = new StringBuilder();
             sb.Append("<script language='javascript' type='text/javascript'>").Append(Environment.NewLine);
-            sb.Append("var snImgPath = '").Append(Request.ApplicationPath).Append("/images/';").Append(Environment.NewLine);
+            sb.Append("var snImgPath = '").Append(Request.ApplicationPath.TrimEnd('/')).Append("/images/';").Append(Environment.NewLine);
             // The client script builds field ids from this prefix, so it has to match the ids the
             // hidden inputs get inside this control.
-            sb.Append("var snPrefix = '").Append(this.UniqueID).Append("_';").Append(Environment.NewLine);
-            sb.Append("var pbSourceId = '").Append(this.UniqueID).Append("_pbSource';").Append(Environment.NewLine);
-            sb.Append("var pbActionId = '").Append(this.UniqueID).Append("_pbAction';").Append(Environment.NewLine);
-            sb.Append("var pbParamId = '").Append(this.UniqueID).Append("_pbParam';").Append(Environment.NewLine);
+            sb.Append("var snPrefix = '").Append(this.ClientID).Append("_';").Append(Environment.NewLine);
+            sb.Append("var pbSourceId = '").Append(this.ClientID).Append("_pbSource';").Append(Environment.NewLine);
+            sb.Append("var pbActionId = '").Append(this.ClientID).Append("_pbAction';").Append(Environment.NewLine);
+            sb.Append("var pbParamId = '").Append(this.ClientID).Append("_pbParam';").Append(Environment.NewLine);
 
             // Keeps only the text before the first "(", e.g. "__doPostBack('x','')" gives
             // "__doPostBack". A reference with no "(" would throw here.
@@ -77,7 +77,7 @@ namespace HNConfiguration.Controls
             this.Page.RegisterClientScriptBlock("smartNav", sb.ToString());
             // A startup script is placed at the end of the form, so the elements it uses already
             // exist when it runs.
-            this.Page.RegisterStartupScript("smartNavScript", string.Format("<script language='javascript' src='{0}/resources/SNav.js'></script>", Page.Request.ApplicationPath));
+            this.Page.RegisterStartupScript("smartNavScript", string.Format("<script language='javascript' src='{0}/resources/SNav.js'></script>", Page.Request.ApplicationPath.TrimEnd('/')));
         }
 
         public void SetInitialFocus(string id)
