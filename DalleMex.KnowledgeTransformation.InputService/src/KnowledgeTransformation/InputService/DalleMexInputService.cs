@@ -477,7 +477,7 @@ namespace DalleMex.KnowledgeTransformation.InputService
                 
 				  outputQueue.ChangeRequestStatus(requestID, "cancel");
                 
-				  // A failed status update is only logged, and the loop reads the view again.
+				  // A failed status update is logged and ends this tick; the next tick reads the view again.
 				  try
 				  {
 						command.CommandText = "update MI_QUEUE set STATUS='Canceled' where DOC_ID=@DOC_ID and EFFECTIVE=@EFFECTIVE and AUDIENCE=@AUDIENCE and PUB_DATE=@PUB_DATE";
@@ -497,6 +497,7 @@ namespace DalleMex.KnowledgeTransformation.InputService
 				  catch (Exception exception)
 				  {
                       log.WarnFormat("Failed to update request queue status [{0}]",exception.Message);
+                      Error = true;
                   }
                 }
 			}
