@@ -134,7 +134,7 @@ namespace DalleMex.Common.Configuration.PublishingServer
 					xpath = "Case/@RestrictToExtension";
 					// The constructor receives "htm;" for RestrictToExtension="htm" and
 					// lower-cases it. It receives "" when the attribute is missing.
-					extension = nodes1[contentTypeIndex].Attributes["RestrictToExtension"]==null ? "" : nodes1[contentTypeIndex].Attributes["RestrictToExtension"].Value+";";
+					extension = nodes1[contentTypeIndex].Attributes["RestrictToExtension"]==null ? "" : (nodes1[contentTypeIndex].Attributes["RestrictToExtension"].Value == "*" ? "*" : nodes1[contentTypeIndex].Attributes["RestrictToExtension"].Value+";");
 
 					this._ContentTypes[contentTypeIndex] = new HNSelectContentTypeCase(contentType, extension);
 				}
