@@ -153,15 +153,17 @@ namespace DalleMex.Common.Configuration.PublishingServer
 				HNConverter selectedConverter = null;
 				extension = (extension == null) ? "" : extension.ToLower();
 				for (int k = 0; k < converters.Length; k++){
-					selectedConverter = converters[k];
-					HNConverter.HNSelectContentTypeCase[] hnSelectContentTypes = selectedConverter.ContentTypes;
+					HNConverter candidate = converters[k];
+					HNConverter.HNSelectContentTypeCase[] hnSelectContentTypes = candidate.ContentTypes;
 					for(int i = 0; i < hnSelectContentTypes.Length; i++){
 						if((hnSelectContentTypes[i].Value == contentType) || (hnSelectContentTypes[i].Value == "*")){
 							if (extension == "" || hnSelectContentTypes[i].RestrictToExtension == ""){
+								selectedConverter = candidate;
 								i = hnSelectContentTypes.Length;
 								k = converters.Length;
 							}
 							else if (hnSelectContentTypes[i].RestrictToExtension.IndexOf(extension + ";") > -1){
+								selectedConverter = candidate;
 								i = hnSelectContentTypes.Length;
 								k = converters.Length;
 							}
