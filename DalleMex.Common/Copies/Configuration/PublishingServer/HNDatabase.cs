@@ -89,6 +89,7 @@ namespace DalleMex.Common.Configuration.PublishingServer
         #region Constructors
         public HNDatabase()
         {
+            _Parameters = new HNParameterCollection(new XmlDocument().CreateElement("Database").Attributes);
         }
 
         public HNDatabase(XmlNode node){

@@ -79,13 +79,13 @@ namespace DalleMex.Common.Configuration.PublishingServer
 		}
 
 		/// <summary>Class constructor</summary>
-		public HNDatabase() { }
+		public HNDatabase() { _Parameters = new HNParameterCollection(); }
 
 		/// <summary>Class constructor</summary>
 		public HNDatabase(System.Xml.XmlNode node)
 		{
-			// Every attribute of the node becomes a parameter. Only this constructor creates
-			// _Parameters; the parameterless one leaves it null.
+			// Every attribute of the node becomes a parameter; the parameterless constructor
+			// starts with none.
 			_Parameters = new HNParameterCollection(node.Attributes);
 		}
 
