@@ -209,7 +209,12 @@ namespace DalleMex.Common.Configuration.Transmission {
 			sb.Append(indent).Append(" MasterIndexConnection='").Append(HNWebTools.EncodeAttributeValue(_MasterIndexConnection)).Append("'").Append(nl);
 			// Always written, so an absent optional timeout is exported as 0.
 			sb.Append(indent).Append(" ResponseTimeout='").Append(HNWebTools.EncodeAttributeValue(_ResponseTimeout)).Append("'").Append(nl);
-			sb.Append(indent).Append("/>").Append(nl);		// This one has no child nodes		
+			sb.Append(indent).Append(">").Append(nl);
+			sb.Append(indent).Append("  <EventSink").Append(nl);
+			sb.Append(indent).Append("   ClassName='").Append(HNWebTools.EncodeAttributeValue(_EventSink.ClassName)).Append("'").Append(nl);
+			sb.Append(indent).Append("   AssemblyFile='").Append(HNWebTools.EncodeAttributeValue(_EventSink.AssemblyFile)).Append("'").Append(nl);
+			sb.Append(indent).Append("  />").Append(nl);
+			sb.Append(indent).Append("</FiniteStateMachine>").Append(nl);		// EventSink is the only child node		
 
 
 			return sb.ToString();
