@@ -202,7 +202,7 @@ public class HNBlob
 			// size of 8000 gives 4000-byte chunks.
 			int chunkSize = command.Connection.PacketSize / 2;
 			byte[] barr = new byte[chunkSize];
-			command.CommandText = $"updatetext {identifier} @pointer @offset 0 @data";
+			command.CommandText = $"updatetext {identifier} @pointer @offset null @data";
 			SqlParameter offset = command.Parameters.Add("@offset", System.Data.SqlDbType.Int);
 			offset.Value = 0;
 			SqlParameter data = command.Parameters.Add("@data", System.Data.SqlDbType.Image, chunkSize);
@@ -230,6 +230,7 @@ public class HNBlob
 			}
 			catch (Exception ex)
 			{	String s = ex.Message;
+				throw;
 			}
 		}
 	}	// end of ToSqlPointer
