@@ -695,7 +695,7 @@ namespace DalleMex.Common
                 return false;
             }
 
-            return false;
+            return true;
         }
         
         private bool submitSoap()
@@ -748,7 +748,7 @@ namespace DalleMex.Common
                     buffer = new byte[chunkSize];
                     index = 0;
                     parts = this.Source.Value.Length / chunkSize;
-                    sourceParts = new string[parts + 1];
+                    sourceParts = new string[parts + (this.Source.Value.Length % chunkSize > 0 ? 1 : 0)];
                     int part = 0;
                     for (; part < parts; part++)
                     {
@@ -765,7 +765,7 @@ namespace DalleMex.Common
                         bufferEncrypted = this.encryptPart(buffer);
                         sourceParts[part] = System.Convert.ToBase64String(bufferEncrypted);
                     }
-                    this.partsOfSource = parts + 1;
+                    this.partsOfSource = sourceParts.Length;
                 }
                 if (!this.Additional_File.IsNull)
                 {
@@ -783,7 +783,7 @@ namespace DalleMex.Common
                     buffer = new byte[chunkSize];
                     index = 0;
                     parts = this.Additional_File.Value.Length / chunkSize;
-                    additional_FileParts = new string[parts + 1];
+                    additional_FileParts = new string[parts + (this.Additional_File.Value.Length % chunkSize > 0 ? 1 : 0)];
                     int part = 0;
                     for (; part < parts; part++)
                     {
@@ -800,7 +800,7 @@ namespace DalleMex.Common
                         bufferEncrypted = this.encryptPart(buffer);
                         additional_FileParts[part] = System.Convert.ToBase64String(bufferEncrypted);
                     }
-                    this.partsOfAdditional_File = parts + 1;
+                    this.partsOfAdditional_File = additional_FileParts.Length;
                 }
                 this.encrypted = true;
 
