@@ -381,7 +381,10 @@ namespace DalleMex.KnowledgeTransformation.ConversionService
                     // Registered so the cancel timer can abort this worker. Add throws on a name
                     // already present. That exception falls to the outer catch and ends this
                     // worker.
-                    threadsById.Add(name, Thread.CurrentThread);
+                    lock (threadsById)
+                    {
+                        threadsById.Add(name, Thread.CurrentThread);
+                    }
                     if (log.IsDebugEnabled)
                     {
                         log.DebugFormat("Start processing request '{0}' [{1}]", name, threadSetting.RequestPriority);
@@ -403,6 +406,7 @@ namespace DalleMex.KnowledgeTransformation.ConversionService
 
                         String extension = request.FileExtension;
                         matchedConversion = null;
+                        defaultConversion = null;
                         // The first conversion whose Extensions string contains the extension and
                         // whose Matches accepts the request wins. Otherwise the first accepting
                         // conversion whose Extensions ends with ".*" is used. Contains is a
@@ -539,7 +543,10 @@ namespace DalleMex.KnowledgeTransformation.ConversionService
                         {
                         }
 
-                        threadsById.Remove(name);
+                        lock (threadsById)
+                        {
+                            threadsById.Remove(name);
+                        }
 
                         name = null;
 
@@ -614,10 +621,12 @@ namespace DalleMex.KnowledgeTransformation.ConversionService
                 while (!String.IsNullOrEmpty(name))
                 {
                     Thread thread;
-                    threadsById.TryGetValue(name, out thread);
-                    // Only a worker in the exact Running state is aborted. A worker blocked in
-                    // Join or WaitOne is in WaitSleepJoin and is left running.
-                    if (thread != null && thread.ThreadState == ThreadState.Running)
+                    lock (threadsById)
+                    {
+                        threadsById.TryGetValue(name, out thread);
+                    }
+                    // Any live worker is aborted, including one blocked in Join or WaitOne.
+                    if (thread != null && thread.IsAlive)
                     {
                         thread.Abort();
                     }
