@@ -36,13 +36,13 @@ namespace HNConfiguration.Model
 				}
 				else
 				{
-					// Outside unsafe mode, text containing --> is rejected, because it would end
-					// the comment early when written. Null is stored as an empty string.
+					// Outside unsafe mode, text containing -- or ending with - is rejected, because
+					// an XML comment cannot hold it when written. Null is stored as an empty string.
 					if(!HNConfigAdmin.IsUnsafe)
 					{
-						if(Regex.IsMatch(value, @"-->"))
+						if(Regex.IsMatch(value, @"--|-\z"))
 						{
-							throw new ArgumentException("Comment can't contain '-->'.");
+							throw new ArgumentException("Comment can't contain '--' or end with '-'.");
 						}
 					}
 					
