@@ -114,11 +114,11 @@ namespace HNConfiguration.Model {
 			string msg;
 			int conversionServiceCnt = 0;
 			int conversionCnt = 0;
-			// Children are counted by XPath, so disabled ConversionService entries also count.
+			// Children are counted by XPath; only enabled ConversionService entries count.
 			for (int i=0, n=children.Count; i<n; i++) {
 				switch (children[i].XPath) {
 					case HNConversionService.ElementPath:
-						conversionServiceCnt++;
+						if (children[i].IsEnabled) conversionServiceCnt++;
 						break;
 					case HNConversion.ElementPath:
 						conversionCnt++;
