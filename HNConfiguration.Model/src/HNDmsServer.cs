@@ -152,12 +152,12 @@ namespace HNConfiguration.Model
 			int dmsCnt = 0, fscCnt = 0;
 			for (int i = 0, count = children.Count; i < count; ++i)
 			{
-				// Children are counted by XPath, which includes disabled connectors; comments and
+				// Children are counted by XPath, skipping disabled connectors; comments and
 				// unknown nodes fall to default.
 				switch (children[i].XPath)
 				{
 					case HNDocumentManagementSystem.ElementPath: dmsCnt++; break;
-					case HNFilesystemConnector.ElementPath: fscCnt++; break;
+					case HNFilesystemConnector.ElementPath: if (((HNFilesystemConnector)children[i]).IsEnabled) fscCnt++; break;
 					default: break;
 				}
 			}
