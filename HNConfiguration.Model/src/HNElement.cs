@@ -268,7 +268,7 @@ namespace HNConfiguration.Model
 			if(!hnNode.XPath.StartsWith(this.XPath))
 				return false;
 
-			if(hnNode.XPath.Substring(this.XPath.Length + 1).IndexOf("/") > 0)
+			if(hnNode.XPath.Length <= this.XPath.Length || hnNode.XPath.Substring(this.XPath.Length + 1).IndexOf("/") > 0)
 				return false;
 
 			// Inserting at the end is refused as out of range, so appending must go through
@@ -295,7 +295,7 @@ namespace HNConfiguration.Model
 				if(!hnNode.XPath.StartsWith(this.XPath))
 					return false;
 
-                if (hnNode.XPath.Substring(this.XPath.Length + 1).IndexOf("/") > 0)
+                if (hnNode.XPath.Length <= this.XPath.Length || hnNode.XPath.Substring(this.XPath.Length + 1).IndexOf("/") > 0)
                     return false;
 			}
 
@@ -315,7 +315,7 @@ namespace HNConfiguration.Model
 			if(!hnNode.XPath.StartsWith(this.XPath))
 				return false;
 
-			if(hnNode.XPath.Substring(this.XPath.Length + 1).IndexOf("/") > 0)
+			if(hnNode.XPath.Length <= this.XPath.Length || hnNode.XPath.Substring(this.XPath.Length + 1).IndexOf("/") > 0)
 				return false;
 
 			if(this.children.IndexOf(hnNode.Id) > -1)
@@ -335,7 +335,7 @@ namespace HNConfiguration.Model
 			do
 			{
 				child = this.children.MoveUp(childId);
-			} while(child != null && (child is HNComment || (!skipComments || child is HNUnknownNode)));
+			} while(child != null && skipComments && (child is HNComment || child is HNUnknownNode));
 
 			if(child == null)
 				return false;
@@ -359,7 +359,7 @@ namespace HNConfiguration.Model
 			do
 			{
 				child = this.children.MoveDown(childId);
-			} while(child != null && (child is HNComment || (!skipComments || child is HNUnknownNode)));
+			} while(child != null && skipComments && (child is HNComment || child is HNUnknownNode));
 
 			if(child == null)
 				return false;
