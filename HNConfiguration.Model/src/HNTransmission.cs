@@ -341,11 +341,13 @@ namespace HNConfiguration.Model
 
 			// 直下の Soap, FiniteStateMachine 要素をカウント
 			int countOfSoap = 0;
-			// Disabled children are counted too, because only the XPath is tested and not
-			// IsEnabled.
+			// Disabled children are not counted, because IsEnabled is tested before the XPath.
 			int countOfFiniteStateMachine = 0;
 			for(int i = 0, count = this.children.Count; i < count; i++)
 			{
+				HNElement childElement = this.children[i] as HNElement;
+				if(childElement == null || !(childElement.IsEnabled))
+					continue;
 				// A node is matched by XPath and not by type. A disabled child has the same XPath
 				// as an enabled one.
 				switch(this.children[i].XPath)
