@@ -38,10 +38,18 @@ namespace HNS
 
 	        /// <summary>
 	        /// True after an Add button and false after Modify. UpdateMatcher reads it to append or
-	        /// to replace the selected entry. Being static, it outlives the page instance, so a
-	        /// value set on one request is still there on the next.
+	        /// to replace the selected entry. It is kept in the user's session, so it outlives the
+	        /// page instance and a value set on one request is still there on the next.
 	        /// </summary>
-	        public static bool insertNewItem;
+	        public static bool insertNewItem
+	        {
+	            get
+	            {
+	                object value = HttpContext.Current.Session["HNS_BreakLevelInsertNewItem"];
+	                return value != null && (bool)value;
+	            }
+	            set { HttpContext.Current.Session["HNS_BreakLevelInsertNewItem"] = value; }
+	        }
 
         private void Page_Load(object sender, System.EventArgs e)
         {
