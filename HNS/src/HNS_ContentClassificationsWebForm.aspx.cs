@@ -25,7 +25,7 @@ namespace HNS
 		public System.Web.UI.WebControls.Button HNS_ContentClassificationModifyButton;
 		public System.Web.UI.WebControls.Button HNS_ContentClassificationRemoveButton;
         /// <summary>
-        /// True for Add and false otherwise. UpdateClassifications reads it to append or replace.
+        /// True for Add and false otherwise. UpdateClassifications uses the session Schema.SelectedIndex to append or replace.
         /// </summary>
         public static bool insertNewItem;
 		public ResourceManager resources;
@@ -135,7 +135,7 @@ namespace HNS
             // classification page sets on OK.
             if(Schema.hnContentClassification != null && Schema.hnContentClassification.Matcher != null)
             {
-                if(insertNewItem)
+                if(Schema.SelectedIndex == -1)
                 {
                     Schema.ContentClassifications.Add(Schema.hnContentClassification);
                     insertNewItem = false;
