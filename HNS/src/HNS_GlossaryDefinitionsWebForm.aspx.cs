@@ -50,6 +50,7 @@ namespace HNS {
 
 		private void HNS_GlossaryDefinitionAddButton_Click(object sender, System.EventArgs e) {
 			insertNewItem=true;
+			Session["GlossaryInsertNewItem"]=true;
 			// SelectedIndex -1 and DirtyFlag false make the terms page open with empty fields.
 			Schema.SelectedIndex=-1;
 			Schema.DirtyFlag=false;
@@ -61,6 +62,7 @@ namespace HNS {
 		private void HNS_GlossaryDefinitionModifyButton_Click(object sender, System.EventArgs e) {
 			if (Schema.GlossaryDefinitions.Count>0 && HNS_GlossaryDefinitionListBox.SelectedIndex != -1) {
 				insertNewItem=false;
+				Session["GlossaryInsertNewItem"]=false;
 				// Tells the terms page to prefill its fields from hnGlossaryTerm.
 				Schema.DirtyFlag=true;
 				Schema.hnGlossaryTerm = new HNGlossaryTerm();
@@ -75,6 +77,7 @@ namespace HNS {
 			if (HNS_GlossaryDefinitionListBox.SelectedIndex == -1) 
 				return;
 			insertNewItem=false; 
+			Session["GlossaryInsertNewItem"]=false;
 			int index=HNS_GlossaryDefinitionListBox.SelectedIndex;
 			Schema.GlossaryDefinitions.RemoveAt(HNS_GlossaryDefinitionListBox.SelectedIndex);
 			HNS_GlossaryDefinitionListBox.Items.Clear();
@@ -89,9 +92,9 @@ namespace HNS {
 			// A term is committed only if it has a non-empty Name and a Matcher. Otherwise the
 			// list stays as it was.
 			if (Schema.hnGlossaryTerm != null && Schema.hnGlossaryTerm.Name!="" && Schema.hnGlossaryTerm.Matcher!=null) {
-				if (insertNewItem) {
+				if (Session["GlossaryInsertNewItem"] is bool && (bool)Session["GlossaryInsertNewItem"]) {
 					Schema.GlossaryDefinitions.Add(Schema.hnGlossaryTerm);
-					insertNewItem=false;
+					Session["GlossaryInsertNewItem"]=false;
 				}
 				else {
 					// Replaces the entry at the position Modify recorded. This relies on
