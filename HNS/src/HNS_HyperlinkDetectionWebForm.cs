@@ -24,10 +24,10 @@ namespace HNS
 		public System.Web.UI.WebControls.Panel HNS_HyperlinkDetectionPanel;
 		private HNSchema Schema; 
 		/// <summary>
-		/// Static, so the value outlives the request. The Add click sets it, and the load after
+		/// Read from the session on each load. The Add click stores it in the session, and the load after
 		/// returning from the editor reads it to choose between appending and replacing.
 		/// </summary>
-		private static bool insertNewItem;
+		private bool insertNewItem;
     public ResourceManager resources;
 
 		private void Page_Load(object sender, System.EventArgs e)
@@ -77,7 +77,7 @@ namespace HNS
 
 		private void HNS_HyperlinkDetectionAddButton_Click(object sender, System.EventArgs e)
 		{
-			insertNewItem = true;
+			Session["HNS_HyperlinkDetectionInsertNewItem"] = true;
 			Schema.DirtyFlag = false;
 			// An index of -1 and a fresh empty rule mark a new entry. Modify instead sets the list
 			// position and the existing rule.
@@ -95,7 +95,7 @@ namespace HNS
 			}
 			else if(Schema.HyperlinkDetections.Count > 0)
 			{
-				insertNewItem = false;
+				Session["HNS_HyperlinkDetectionInsertNewItem"] = false;
 				Schema.DirtyFlag = true;
 				Schema.hnHyperlinkDetection = new HNHyperlinkDetection();
 				Schema.hnHyperlinkDetection = (HNHyperlinkDetection) Schema.HyperlinkDetections[HNS_HyperlinkDetectionListBox.SelectedIndex];
@@ -115,7 +115,7 @@ namespace HNS
 			}
 			else
 			{
-				insertNewItem = false;
+				Session["HNS_HyperlinkDetectionInsertNewItem"] = false;
 				int selectedIndex = this.HNS_HyperlinkDetectionListBox.SelectedIndex;
 				// The list box is always rebuilt from HyperlinkDetections in the same order, so
 				// the list box position is also the collection index.
@@ -141,6 +141,7 @@ namespace HNS
 		public void UpdateHyperlinks()
 		{
 			Schema = (HNSchema)Session["Schema"];
+			insertNewItem = Session["HNS_HyperlinkDetectionInsertNewItem"] is bool && (bool)Session["HNS_HyperlinkDetectionInsertNewItem"];
 			// Only a rule with a non-empty Name and a Matcher is stored. Clearing it afterwards
 			// stops a later reload from adding it again.
 			if(Schema.hnHyperlinkDetection != null && Schema.hnHyperlinkDetection.Name != "" && Schema.hnHyperlinkDetection.Matcher != null)
@@ -149,6 +150,7 @@ namespace HNS
 				{
 					Schema.HyperlinkDetections.Add(Schema.hnHyperlinkDetection);
 					insertNewItem = false;
+					Session["HNS_HyperlinkDetectionInsertNewItem"] = false;
 				}
 				else
 				{
