@@ -30,7 +30,7 @@ namespace HNS
 		private HNSchema Schema;
 		public ResourceManager resources;
 		/// <summary>
-		/// Static, so the value set before the redirect is still set when the detail page returns
+		/// The value is kept in the session, so it is still set when the detail page returns
 		/// here. True makes the next merge append; false makes it replace.
 		/// </summary>
 		private static bool insertNewItem;
@@ -82,7 +82,7 @@ namespace HNS
 		private 
 		void HNS_MetaDataDefaultAddButton_Click(object sender, System.EventArgs e)
 		{
-			insertNewItem = true;
+			Session["HNS_MetaDataDefaultInsertNewItem"] = true;
 			Schema.DirtyFlag = false;
 			// -1 marks that there is no existing position to replace, so the merge appends
 			// instead.
@@ -96,7 +96,7 @@ namespace HNS
 		{
 			if (Schema.MetaDataDefaults.Count > 0 && HNS_MetaDataDefaultListBox.SelectedIndex != -1)
 			{
-				insertNewItem = false;
+				Session["HNS_MetaDataDefaultInsertNewItem"] = false;
 				Schema.DirtyFlag = true;
 				Schema.hnMetaDataDefault = new HNMetaDataDefault();
 				// The list box order matches MetaDataDefaults, so the selected index picks the
@@ -116,7 +116,7 @@ namespace HNS
 				return;
 			}
 
-			insertNewItem = false;
+			Session["HNS_MetaDataDefaultInsertNewItem"] = false;
 
 			Schema.MetaDataDefaults.RemoveAt(HNS_MetaDataDefaultListBox.SelectedIndex);
 			HNS_MetaDataDefaultListBox.Items.Clear();
@@ -138,10 +138,10 @@ namespace HNS
 			// hnMetaDataDefault.
 			if (Schema.hnMetaDataDefault != null && Schema.hnMetaDataDefault.Name != null)
 			{
-				if (insertNewItem)
+				if (Session["HNS_MetaDataDefaultInsertNewItem"] != null && (bool) Session["HNS_MetaDataDefaultInsertNewItem"])
 				{
 					Schema.MetaDataDefaults.Add(Schema.hnMetaDataDefault);
-					insertNewItem = false;
+					Session["HNS_MetaDataDefaultInsertNewItem"] = false;
 				}
 				else
 				{
