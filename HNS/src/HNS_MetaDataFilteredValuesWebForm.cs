@@ -30,8 +30,8 @@ namespace HNS
 		private HNSchema Schema;
 		public ResourceManager resources;
 		/// <summary>
-		/// Static, so it keeps its value across the redirect and the return. It decides whether the
-		/// next merge appends or replaces.
+		/// Static, so it keeps its value across the redirect and the return. The merge decides
+		/// whether to append or replace from the session schema's SelectedIndex.
 		/// </summary>
 		private static bool insertNewItem;
 
@@ -134,7 +134,7 @@ namespace HNS
 			// A rule whose InputName is still null is not merged and stays pending.
 			if (Schema.hnMetaDataFiltering != null && Schema.hnMetaDataFiltering.InputName != null)
 			{
-				if (insertNewItem)
+				if (Schema.SelectedIndex == -1)
 				{
 					Schema.MetaDataFilterings.Add(Schema.hnMetaDataFiltering);
 					insertNewItem = false;
