@@ -30,8 +30,8 @@ namespace HNS
 		private HNSchema Schema;
 		public ResourceManager resources;
 		/// <summary>
-		/// Static, so it is still set when the detail page returns here. True appends on merge;
-		/// false replaces at Schema.SelectedIndex.
+		/// Static and shared by all sessions; the merge reads the per-session value kept in
+		/// Session["HNS_MetaDataMappingInsertNewItem"]. True appends on merge; false replaces at Schema.SelectedIndex.
 		/// </summary>
 		public static bool insertNewItem;
 
@@ -75,6 +75,7 @@ namespace HNS
 		void HNS_MetaDataMappingAddButton_Click(object sender, System.EventArgs e)
 		{
 			insertNewItem = true;
+			Session["HNS_MetaDataMappingInsertNewItem"] = true;
 			Schema.DirtyFlag = false;
 			// -1 because the new mapping has no list position yet.
 			Schema.SelectedIndex = -1;
@@ -88,6 +89,7 @@ namespace HNS
 			if (Schema.MetaDataMappings.Count > 0 && HNS_MetaDataMappingListBox.SelectedIndex != -1)
 			{
 				insertNewItem = false;
+				Session["HNS_MetaDataMappingInsertNewItem"] = false;
 				Schema.DirtyFlag = true;
 				Schema.hnMetaDataMapping = new HNMetaDataMapping();
 				// The list box order matches MetaDataMappings, so the selected index picks the
@@ -106,6 +108,7 @@ namespace HNS
 			}
 
 			insertNewItem = false;
+			Session["HNS_MetaDataMappingInsertNewItem"] = false;
 
 			Schema.MetaDataMappings.RemoveAt(HNS_MetaDataMappingListBox.SelectedIndex);
 			HNS_MetaDataMappingListBox.Items.Clear();
@@ -136,10 +139,11 @@ namespace HNS
 			if ( (Schema.hnMetaDataMapping != null) && (Schema.hnMetaDataMapping.FieldName != "") && 
 				(Schema.hnMetaDataMapping.Matchers.Count > 0) )
 			{
-				if (insertNewItem)
+				if (Session["HNS_MetaDataMappingInsertNewItem"] is bool && (bool) Session["HNS_MetaDataMappingInsertNewItem"])
 				{
 					Schema.MetaDataMappings.Add(Schema.hnMetaDataMapping);
 					insertNewItem = false;
+					Session["HNS_MetaDataMappingInsertNewItem"] = false;
 				}
 				else
 				{
