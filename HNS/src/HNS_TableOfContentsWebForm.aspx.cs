@@ -81,7 +81,7 @@ namespace HNS
 			Schema = (HNSchema)Session["Schema"];
 			if (Schema.hnBreakerLevel != null && Schema.hnBreakerLevel.Matchers.Count > 0) 
 			{
-				if (insertNewItem) 
+				if (Schema.SelectedIndex == -1) 
 				{
 					Schema.TableOfContents.Add(Schema.hnBreakerLevel);
 					insertNewItem = false;
@@ -115,7 +115,7 @@ namespace HNS
 
 		private void HNS_TableOfContentsModifyButton_Click(object sender, System.EventArgs e)
 		{
-			if (Schema.TableOfContents.Count > 0) 
+			if (Schema.TableOfContents.Count > 0 && HNS_TableOfContentsListBox.SelectedIndex >= 0) 
 			{
 				insertNewItem = false;
 				Schema.hnBreakerLevel = new HNBreakerLevel();
@@ -146,7 +146,7 @@ namespace HNS
 
 		private void HNS_TableOfContentsMoveDownButton_Click(object sender, System.EventArgs e)
 		{
-			if (HNS_TableOfContentsListBox.SelectedIndex < HNS_TableOfContentsListBox.Items.Count-1) 
+			if (HNS_TableOfContentsListBox.SelectedIndex >= 0 && HNS_TableOfContentsListBox.SelectedIndex < HNS_TableOfContentsListBox.Items.Count-1) 
 			{
 				int selIndex = HNS_TableOfContentsListBox.SelectedIndex;
 				object anItem = Schema.TableOfContents[HNS_TableOfContentsListBox.SelectedIndex+1];
