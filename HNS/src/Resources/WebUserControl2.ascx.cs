@@ -245,7 +245,7 @@ namespace HNS.Resources {
 			string tempString = tempFileName.Remove(0, index+1);	//remove everthing from index to the beginning
 			string checkString = tempString.ToLower();
 			if(checkString == "xml") {
-				Schema.openFile = checkString;
+				Schema.openFile = HNS_MainDropDownList.SelectedItem.Text;
 			} else {
 				Schema.openFile = HNS_MainDropDownList.SelectedItem.Text;
 			}
@@ -295,7 +295,7 @@ namespace HNS.Resources {
 					}
 					{
 						XmlNodeList HNSList = HNS.GetElementsByTagName("structuralmanipulation");
-						if (HNSList != null) {
+						if (HNSList != null && HNSList.Count > 0) {
 							XmlElement structuralmanipulation = (XmlElement)HNSList.Item(0);
 							HNSList = structuralmanipulation.GetElementsByTagName("publicationheader");
 							if (HNSList != null) {
@@ -310,7 +310,7 @@ namespace HNS.Resources {
 								}
 							}
 							HNSList = structuralmanipulation.GetElementsByTagName("frontmatter");
-							if (HNSList != null) {
+							if (HNSList != null && HNSList.Count > 0) {
 								XmlElement frontmatter = (XmlElement)HNSList.Item(0);
 								Schema.FrontMatter = HNFrontMatter.LoadFromXml(frontmatter);
 							}
@@ -318,7 +318,7 @@ namespace HNS.Resources {
 					}
 					{
 						XmlNodeList HNSList = HNS.GetElementsByTagName("topicmanipulation");
-						if (HNSList != null) {
+						if (HNSList != null && HNSList.Count > 0) {
 							XmlElement topicmanipulation = (XmlElement)HNSList.Item(0);
 							HNSList = topicmanipulation.GetElementsByTagName("imagemanagement");
 							if (HNSList != null) {
@@ -336,7 +336,7 @@ namespace HNS.Resources {
 								}
 							}
 							HNSList = HNS.GetElementsByTagName("contentclassifications");
-							if (HNSList != null) {
+							if (HNSList != null && HNSList.Count > 0) {
 								XmlElement contentclassifications = (XmlElement)HNSList.Item(0);
 								// The three element kinds below all become entries of the one
 								// ContentClassifications list, in the order classification,
@@ -366,7 +366,7 @@ namespace HNS.Resources {
 					{
 						XmlNodeList HNSList = HNS.GetElementsByTagName("metadatamanagement");
 						XmlElement metadatamanagement = (XmlElement)HNSList.Item(0);
-						if (HNSList != null) {
+						if (metadatamanagement != null) {
 							HNSList = metadatamanagement.GetElementsByTagName("metadatadefault");
 							foreach (XmlElement tempMDD in HNSList) {
 								Schema.MetaDataDefaults.Add(HNMetaDataDefault.LoadFromXml(tempMDD)); 
@@ -387,7 +387,7 @@ namespace HNS.Resources {
 					}
 					{
 						XmlNodeList HNSList = HNS.GetElementsByTagName("publicationmanipulation");
-						if (HNSList != null) {
+						if (HNSList != null && HNSList.Count > 0) {
 							XmlElement publicationmanipulation = (XmlElement)HNSList.Item(0);
 							HNSList = publicationmanipulation.GetElementsByTagName("pdfcreation");
 							if (HNSList != null) {
@@ -401,20 +401,18 @@ namespace HNS.Resources {
 							}
 						}
 					}
+					// false lets the request finish normally instead of aborting the thread.
+					Response.Redirect("./HNS_SchemaInformationWebForm.aspx", false);
 				} catch (Exception ex) {
 					HNS_ErrorLabel.Text = ex.Message;
-				} finally {
-					// false lets the request finish normally instead of aborting the thread.
-					// Because this is in finally, the redirect also happens after a parse error,
-					// and the next page replaces the one showing the message.
-					Response.Redirect("./HNS_SchemaInformationWebForm.aspx", false);
+					Schema.ClearSettings();
 				}
 			} else if (doc.DocumentElement.LocalName == "lsm") {
 				try {
 					XmlElement lsm = (XmlElement)doc.GetElementsByTagName("lsm").Item(0);
 					{
 						XmlNodeList lsmList = lsm.GetElementsByTagName("structuralmanipulation");
-						if (lsmList != null) {
+						if (lsmList != null && lsmList.Count > 0) {
 							XmlElement structuralmanipulation = (XmlElement)lsmList.Item(0);
 							lsmList = structuralmanipulation.GetElementsByTagName("publicationheader");
 							if (lsmList != null) {
@@ -429,7 +427,7 @@ namespace HNS.Resources {
 								}
 							}
 							lsmList = structuralmanipulation.GetElementsByTagName("frontmatter");
-							if (lsmList != null) {
+							if (lsmList != null && lsmList.Count > 0) {
 								XmlElement frontmatter = (XmlElement)lsmList.Item(0);
 								Schema.FrontMatter = HNFrontMatter.LoadFromXml(frontmatter);
 							}
@@ -437,7 +435,7 @@ namespace HNS.Resources {
 					}
 					{
 						XmlNodeList lsmList = lsm.GetElementsByTagName("topicmanipulation");
-						if (lsmList != null) {
+						if (lsmList != null && lsmList.Count > 0) {
 							XmlElement topicmanipulation = (XmlElement)lsmList.Item(0);
 							lsmList = topicmanipulation.GetElementsByTagName("imagemanagement");
 							if (lsmList != null) {
@@ -452,7 +450,7 @@ namespace HNS.Resources {
 								}
 							}
 							lsmList = lsm.GetElementsByTagName("contentclassifications");
-							if (lsmList != null) {
+							if (lsmList != null && lsmList.Count > 0) {
 								XmlElement contentclassifications = (XmlElement)lsmList.Item(0);
 								lsmList = contentclassifications.GetElementsByTagName("classification");
 								foreach (XmlElement tempCC in lsmList) {
@@ -479,7 +477,7 @@ namespace HNS.Resources {
 					{
 						XmlNodeList lsmList = lsm.GetElementsByTagName("metadatamanagement");
 						XmlElement metadatamanagement = (XmlElement)lsmList.Item(0);
-						if (lsmList != null) {
+						if (metadatamanagement != null) {
 							lsmList = metadatamanagement.GetElementsByTagName("metadatadefault");
 							foreach (XmlElement tempMDD in lsmList) {
 								Schema.MetaDataDefaults.Add(HNMetaDataDefault.LoadFromXml(tempMDD)); 
@@ -500,7 +498,7 @@ namespace HNS.Resources {
 					}
 					{
 						XmlNodeList lsmList = lsm.GetElementsByTagName("publicationmanipulation");
-						if (lsmList != null) {
+						if (lsmList != null && lsmList.Count > 0) {
 							XmlElement publicationmanipulation = (XmlElement)lsmList.Item(0);
 							lsmList = publicationmanipulation.GetElementsByTagName("pdfcreation");
 							if (lsmList != null) {
@@ -514,10 +512,10 @@ namespace HNS.Resources {
 							}
 						}
 					}
+					Response.Redirect("./HNS_SchemaInformationWebForm.aspx", false);
 				} catch (Exception ex) {
 					HNS_ErrorLabel.Text = ex.Message;
-				} finally {
-					Response.Redirect("./HNS_SchemaInformationWebForm.aspx", false);
+					Schema.ClearSettings();
 				}
 			}
 		}
