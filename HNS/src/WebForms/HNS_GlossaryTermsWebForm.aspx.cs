@@ -82,6 +82,7 @@ namespace HNS.WebForms {
 					HNS_GlossaryPublicationTitleTB.Enabled=false;
 					HNS_GlossaryTitleSubtractorsTB.Enabled=false;
 					HNS_GlossaryConfigurationButton.Enabled=false;
+					HNS_FrameTB.Text=Schema.hnGlossaryTerm.Frame;
 				}
 				else {
 					HNS_GlossaryDefinitionType.Checked=false;
