@@ -141,8 +141,8 @@ namespace HNS.WebForms
 				}
 
 				HNS_FrameTB.Text = Schema.hnHyperlinkDetection.Frame;
-				// This needs a non-null Matcher whenever DirtyFlag is set.
-				HNS_HyperlinkDetectionIdentifyingMatcherTB.Text = Schema.hnHyperlinkDetection.Matcher.ToString();
+				// A null Matcher leaves the box empty.
+				HNS_HyperlinkDetectionIdentifyingMatcherTB.Text = Schema.hnHyperlinkDetection.Matcher == null ? "" : Schema.hnHyperlinkDetection.Matcher.ToString();
 				// Only one identifying matcher is allowed. While one is shown, the three Add
 				// buttons stay disabled.
 				HNS_HyperlinkDetectionAddStyleBut.Enabled = false;
@@ -460,6 +460,7 @@ namespace HNS.WebForms
 			if(HNS_HyperlinkDetectionIdentifyingMatcherTB.Text.Length > 0)
 			{						
 				Schema.hnHyperlinkDetection.Matcher.ToString().Replace("Schema.hnHyperlinkDetection.Matcher.ToString()","");
+				Schema.hnHyperlinkDetection.Matcher = null;
 				// An empty matcher box is what re-enables the Add buttons on later loads and what
 				// makes the OK handler reject the form.
 				HNS_HyperlinkDetectionIdentifyingMatcherTB.Text = "";
