@@ -64,9 +64,9 @@ namespace HNS.WebForms
 				{
 					HNS_MetaDataDefaultsTypeDropDownList.Items.Add(new ListItem(arrayListItems[i]));
 				}
-				// This sets the text of the selected item, which after the refill is the first
-				// one, so the stored type is shown in position 0.
-				HNS_MetaDataDefaultsTypeDropDownList.SelectedItem.Text = Schema.hnMetaDataDefault.Type;
+				// This selects the item whose text matches the stored type, keeping the empty
+				// entry at position 0.
+				HNS_MetaDataDefaultsTypeDropDownList.SelectedIndex = HNS_MetaDataDefaultsTypeDropDownList.Items.IndexOf(HNS_MetaDataDefaultsTypeDropDownList.Items.FindByText(Schema.hnMetaDataDefault.Type));
 				HNS_MetaDataDefaultsValueTB.Text = Schema.hnMetaDataDefault.Value;
 				HNS_MetaDataDefaultsPublishValuesAsListCheckBox.Checked = Schema.hnMetaDataDefault.PublishValuesCheck;
 				Schema.DirtyFlag = false;
