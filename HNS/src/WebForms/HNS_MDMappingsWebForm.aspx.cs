@@ -46,11 +46,19 @@ namespace HNS.WebForms
 		private HNSchema Schema;
 		protected System.Web.UI.WebControls.Label ErrorLabel;
 		/// <summary>
-		/// Because this is static, one value is shared by every session and request in the
-		/// application. The Add buttons set it to true and Modify sets it to false. UpdateMatcher
+		/// The value is held in the current session, so each session keeps its own. The Add
+		/// buttons set it to true and Modify sets it to false. UpdateMatcher
 		/// reads it to decide between appending and replacing.
 		/// </summary>
-		public static bool insertNewItem;
+		public static bool insertNewItem
+		{
+			get
+			{
+				object value = HttpContext.Current.Session["insertNewItem"];
+				return value != null && (bool)value;
+			}
+			set { HttpContext.Current.Session["insertNewItem"] = value; }
+		}
 		public System.Resources.ResourceManager resources;
 		
 		protected System.Web.UI.WebControls.CheckBox HNS_MetadataMappingPublishValuesAsListCheckBox;
