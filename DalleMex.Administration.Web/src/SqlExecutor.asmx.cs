@@ -47,10 +47,14 @@ namespace DalleMex.Administration.Web
 				using(SqlCommand objCommand = new SqlCommand(tSql, objConnection))
 				{
 					objConnection.Open();
+					SqlTransaction objTransaction = objConnection.BeginTransaction();
+					objCommand.Transaction = objTransaction;
 
 					DataSet ds = new DataSet();
 					xmlResult = objCommand.ExecuteXmlReader();
 					ds.ReadXml(xmlResult, XmlReadMode.Fragment);
+					xmlResult.Close();
+					objTransaction.Rollback();
 					ds.DataSetName = "SqlExecutorResults";
 					
 					returnDoc = new XmlDocument();
