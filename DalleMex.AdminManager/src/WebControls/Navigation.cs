@@ -213,6 +213,8 @@ namespace DalleMex.AdminManager.WebControls
 			output.Indent++;
 			foreach(XmlNode node in nd.ChildNodes)
 			{
+				if (node.NodeType != XmlNodeType.Element)
+					continue;
 				// Text inside an element counts as a child node, so an element with text content
 				// is drawn as an expandable branch.
 				if (node.HasChildNodes)
