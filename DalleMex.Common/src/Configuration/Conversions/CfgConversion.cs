@@ -205,7 +205,7 @@ namespace DalleMex.Common.Configuration.Conversions
 					tempValue = propertyNodes[i].Attributes["Value"].Value;
 					if (tempKey.StartsWith("XmlPI"))
 						   xmlProcessingInstructions.Add(tempValue);
-					properties.Add(tempKey, tempValue);
+					properties.Set(tempKey, tempValue);
 				}
 				tasks = new CfgTaskCollection(node.SelectSingleNode("Tasks"), onError, globalProperties);
 			}
