@@ -132,9 +132,9 @@ namespace DalleMex.Common.Configuration.PublishingServer
 					ln = "Case/@Value";
 					vtxt = nl[i].Attributes["Value"].Value;
 					ln = "Case/@RestrictToExtension";
-					// An absent attribute gives ""; a present one gets a ";" terminator, so
+					// An absent attribute gives ""; a present one other than "*" gets a ";" terminator, so
 					// "PDF;Doc" is stored as "pdf;doc;".
-					etxt = nl[i].Attributes["RestrictToExtension"] == null ? "" : nl[i].Attributes["RestrictToExtension"].Value + ";";
+					etxt = nl[i].Attributes["RestrictToExtension"] == null ? "" : (nl[i].Attributes["RestrictToExtension"].Value == "*" ? "*" : nl[i].Attributes["RestrictToExtension"].Value + ";");
 					_ContentTypes[i] = new HNSelectContentTypeCase(vtxt, etxt);
 				}
 				// Normally textual output
