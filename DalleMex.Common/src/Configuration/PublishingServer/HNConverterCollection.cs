@@ -78,9 +78,9 @@ namespace DalleMex.Common.Configuration.PublishingServer
                             }
                         }
                     }
+                    if (i < converters.Length) converter = null;
                 }
-                // When the scan ends without a match, this holds whatever converters[i] was
-                // assigned last, or null when there are no converters.
+                // When the scan ends without a match, this is null.
                 return converter;
             }
         }
