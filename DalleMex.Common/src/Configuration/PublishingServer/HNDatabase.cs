@@ -131,6 +131,8 @@ namespace DalleMex.Common.Configuration.PublishingServer
 				if (format.IndexOf(key) > -1) format = format.Replace(key, DefaultReader);
 				key = "{database.HttpUrlApproval}";
 				if (format.IndexOf(key) > -1) format = format.Replace(key, HttpUrlApproval);
+				key = "{database.HttpUrlProduction}";
+				if (format.IndexOf(key) > -1) format = format.Replace(key, HttpUrlProduction);
 				key = "{database.SmtpApprovalDefinitionFile}";
 				if (format.IndexOf(key) > -1) format = format.Replace(key, SmtpApprovalDefinitionFile);
 				key = "{database.SmtpProductionDefinitionFile}";
