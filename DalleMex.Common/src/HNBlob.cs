@@ -253,9 +253,9 @@ namespace DalleMex.Common
 				// and then 1000 at offset 8000.
 				byte[] buffer = new byte[packetSize];
 
-				// A delete length of 0 makes updatetext insert @data at @offset without removing
-				// existing data, so the chunks are appended in order.
-				command.CommandText = string.Format("updatetext {0} @pointer @offset 0 @data", identifier);
+				// A null delete length makes updatetext remove existing data from @offset to the
+				// end before inserting @data, so the chunks replace the old value in order.
+				command.CommandText = string.Format("updatetext {0} @pointer @offset null @data", identifier);
 			
 				SqlParameter varOffset = command.Parameters.Add("@offset", SqlDbType.Int);
 				varOffset.Value = 0;
@@ -294,6 +294,7 @@ namespace DalleMex.Common
 				catch (Exception caught)
 				{
 					string ignored = caught.Message;
+					throw;
 				}
 			}
 		}
