@@ -78,9 +78,9 @@ namespace DalleMex.Common
 			// OverflowException.
 			metaData.SeqNum = Int16.Parse(metaDataNode.Attributes["seqNum"].Value);
 			metaData.Type = metaDataNode.Attributes["type"].Value;
-			// Value is taken as InnerXml, so any markup inside the element is kept as text rather
-			// than parsed.
-			metaData.Value =  metaDataNode.InnerXml;
+			// Value is taken as InnerText, so escaped characters are read back as the original
+			// text.
+			metaData.Value =  metaDataNode.InnerText;
 			return metaData;
 		}
 	}
