@@ -4,6 +4,7 @@ namespace DalleMex.Common.Transformation
     using System.Collections.Specialized;
     using System.Globalization;
     using System.IO;
+    using System.Security;
     using System.Text;
     using System.Threading;
     using System.Xml;
@@ -75,10 +76,10 @@ namespace DalleMex.Common.Transformation
         {
             this.folder = folder;
             this.filePath = Path.Combine(folder, "queue.xml");
-            // The lock name comes from the hash of the queue path string. Processes share the lock
-            // only when they build that path as exactly the same string, with the same case and
-            // separators, on a runtime that hashes it the same way.
-            this.mutexName = "HNKTCMutex_" + filePath.GetHashCode().ToString("x");
+            // The lock name comes from a stable hash of the queue path string. Processes share the
+            // lock only when they build that path as exactly the same string, with the same case
+            // and separators.
+            this.mutexName = "HNKTCMutex_" + StableHash(filePath).ToString("x");
             if (log.IsDebugEnabled)
             {
                 log.DebugFormat("Initialize queue '{0}'.", filePath);
@@ -123,7 +124,7 @@ namespace DalleMex.Common.Transformation
                         Encoding.UTF8))
                     {
                         StringBuilder sb = new StringBuilder("<?xml version='1.0'?>");
-                        sb.AppendLine().AppendFormat("<Queue WorkFolder='{0}'>", folder).AppendLine();
+                        sb.AppendLine().AppendFormat("<Queue WorkFolder='{0}'>", SecurityElement.Escape(folder)).AppendLine();
                         sb.AppendLine().Append(" <High />");
                         sb.AppendLine().Append(" <Medium />");
                         sb.AppendLine().Append(" <Low />");
@@ -196,7 +197,7 @@ namespace DalleMex.Common.Transformation
                         Encoding.UTF8))
                     {
                         StringBuilder sb = new StringBuilder("<?xml version='1.0'?>");
-                        sb.AppendLine().AppendFormat("<Queue WorkFolder='{0}'>", folder).AppendLine();
+                        sb.AppendLine().AppendFormat("<Queue WorkFolder='{0}'>", SecurityElement.Escape(folder)).AppendLine();
                         sb.AppendLine().Append(" <High />");
                         sb.AppendLine().Append(" <Medium />");
                         sb.AppendLine().Append(" <Low />");
@@ -224,6 +225,19 @@ namespace DalleMex.Common.Transformation
                 catch
                 {
                 }
+            }
+        }
+
+        internal static int StableHash(string s)
+        {
+            unchecked
+            {
+                int hash = (int)2166136261;
+                foreach (char c in s)
+                {
+                    hash = (hash ^ c) * 16777619;
+                }
+                return hash;
             }
         }
 
@@ -377,8 +391,8 @@ namespace DalleMex.Common.Transformation
                 using (FileStream stream = new FileStream(
                     filePath,
                     FileMode.Open,
-                    FileAccess.ReadWrite,
-                    FileShare.Read | FileShare.Delete))
+                    FileAccess.Read,
+                    FileShare.Read | FileShare.Write | FileShare.Delete))
                 {
                     XmlDocument doc = new XmlDocument();
                     doc.XmlResolver = null;
@@ -412,8 +426,8 @@ namespace DalleMex.Common.Transformation
                 using (FileStream stream = new FileStream(
                     filePath,
                     FileMode.Open,
-                    FileAccess.ReadWrite,
-                    FileShare.Read | FileShare.Delete))
+                    FileAccess.Read,
+                    FileShare.Read | FileShare.Write | FileShare.Delete))
                 {
                     XmlDocument doc = new XmlDocument();
                     doc.XmlResolver = null;
@@ -449,8 +463,8 @@ namespace DalleMex.Common.Transformation
                 using (FileStream stream = new FileStream(
                     filePath,
                     FileMode.Open,
-                    FileAccess.ReadWrite,
-                    FileShare.Read | FileShare.Delete))
+                    FileAccess.Read,
+                    FileShare.Read | FileShare.Write | FileShare.Delete))
                 {
                     XmlDocument doc = new XmlDocument();
                     doc.XmlResolver = null;
