@@ -156,8 +156,8 @@ namespace DalleMex.Common.Transformation
             if(string.IsNullOrEmpty(parentNodeName))
                 nd = this.xmlDocument.DocumentElement;
             else
-                nd = this.xmlDocument.SelectSingleNode(string.Format("//{0}[@name='{1}']", 
-                    this.nodeTagName, parentNodeName));
+                nd = this.xmlDocument.SelectSingleNode(string.Format("//{0}[@name={1}]", 
+                    this.nodeTagName, xpathLiteral(parentNodeName)));
 
             nd.AppendChild(node);
 
@@ -169,8 +169,8 @@ namespace DalleMex.Common.Transformation
         /// </summary>
         protected virtual void removeNode(String nodeName)
         {
-            XmlNode nd = this.xmlDocument.SelectSingleNode(string.Format("//{0}[@name='{1}']",
-                this.nodeTagName, nodeName));
+            XmlNode nd = this.xmlDocument.SelectSingleNode(string.Format("//{0}[@name={1}]",
+                this.nodeTagName, xpathLiteral(nodeName)));
 
             if(nd == null)
                 return;
@@ -186,8 +186,8 @@ namespace DalleMex.Common.Transformation
             if(string.IsNullOrEmpty(nodeName))
                 nd = this.xmlDocument.DocumentElement;
             else
-                nd = this.xmlDocument.SelectSingleNode(string.Format("//{0}[@name='{1}']",
-                    this.nodeTagName, nodeName));
+                nd = this.xmlDocument.SelectSingleNode(string.Format("//{0}[@name={1}]",
+                    this.nodeTagName, xpathLiteral(nodeName)));
 
             if(nd == null)
                 return;
@@ -196,8 +196,8 @@ namespace DalleMex.Common.Transformation
                 nd.Attributes.Append(this.xmlDocument.CreateAttribute(attributeName));
 
             nd.Attributes[attributeName].Value =  string.IsNullOrEmpty(attributeValue) ? "" :               
-                // encode special characters
-                attributeValue.Replace("&", "&amp;").Replace("'", "&apos;").Replace("\"", "&quot;").Replace("<", "&lt;").Replace(">", "&gt;");
+                // special characters are escaped when the document is saved
+                attributeValue;
 
         }
 
@@ -211,8 +211,8 @@ namespace DalleMex.Common.Transformation
             if(string.IsNullOrEmpty(nodeName))
                 nd = this.xmlDocument.DocumentElement;
             else
-                nd = this.xmlDocument.SelectSingleNode(string.Format("//{0}[@name='{1}']",
-                    this.nodeTagName, nodeName));
+                nd = this.xmlDocument.SelectSingleNode(string.Format("//{0}[@name={1}]",
+                    this.nodeTagName, xpathLiteral(nodeName)));
 
             if(nd == null)
                 return "";
@@ -228,7 +228,7 @@ namespace DalleMex.Common.Transformation
         /// </summary>
         protected virtual string getStatusOfNode(String nodeName)
         {
-            XmlNode nd = this.xmlDocument.SelectSingleNode(string.Format("//{0}[@name='{1}']/@status", this.nodeTagName, nodeName));
+            XmlNode nd = this.xmlDocument.SelectSingleNode(string.Format("//{0}[@name={1}]/@status", this.nodeTagName, xpathLiteral(nodeName)));
 
             if(nd == null)
                 return null;
@@ -238,7 +238,7 @@ namespace DalleMex.Common.Transformation
 
         protected virtual void onNodeStart(String nodeName, int tickCount)
         {
-            XmlNode nd = this.xmlDocument.SelectSingleNode(string.Format("//{0}[@name='{1}']", this.nodeTagName, nodeName));
+            XmlNode nd = this.xmlDocument.SelectSingleNode(string.Format("//{0}[@name={1}]", this.nodeTagName, xpathLiteral(nodeName)));
 
             if(nd == null)
                 return;
@@ -248,7 +248,7 @@ namespace DalleMex.Common.Transformation
         }
         protected virtual void onNodeEnd(String nodeName, int tickCount)
         {
-            XmlNode nd = this.xmlDocument.SelectSingleNode(string.Format("//{0}[@name='{1}']", this.nodeTagName, nodeName));
+            XmlNode nd = this.xmlDocument.SelectSingleNode(string.Format("//{0}[@name={1}]", this.nodeTagName, xpathLiteral(nodeName)));
 
             if(nd == null)
                 return;
@@ -272,7 +272,7 @@ namespace DalleMex.Common.Transformation
         }
         protected virtual void onNodeInfo(String nodeName, String message)
         {
-            XmlNode nd  = this.xmlDocument.SelectSingleNode(string.Format("//{0}[@name='{1}']", this.nodeTagName, nodeName));
+            XmlNode nd  = this.xmlDocument.SelectSingleNode(string.Format("//{0}[@name={1}]", this.nodeTagName, xpathLiteral(nodeName)));
 
             if(nd == null)
                 return;
@@ -281,13 +281,12 @@ namespace DalleMex.Common.Transformation
                 message = "";
 
             // Line breaks are dropped so the message stays on one line.
-            nd.Attributes["message"].Value = message.Replace(Environment.NewLine, "")
-                .Replace("&", "&amp;").Replace("'", "&apos;").Replace("\"", "&quot;").Replace("<", "&lt;").Replace(">", "&gt;");
+            nd.Attributes["message"].Value = message.Replace(Environment.NewLine, "");
         }
 
         protected virtual void onNodeCompleted(String nodeName, String message)
         {
-            XmlNode nd = this.xmlDocument.SelectSingleNode(string.Format("//{0}[@name='{1}']", this.nodeTagName, nodeName));
+            XmlNode nd = this.xmlDocument.SelectSingleNode(string.Format("//{0}[@name={1}]", this.nodeTagName, xpathLiteral(nodeName)));
 
             if(nd == null)
                 return;
@@ -296,13 +295,12 @@ namespace DalleMex.Common.Transformation
                 message = "";
 
             nd.Attributes["status"].Value  = "completed";
-            nd.Attributes["message"].Value = message.Replace(Environment.NewLine, "")
-                .Replace("&", "&amp;").Replace("'", "&apos;").Replace("\"", "&quot;").Replace("<", "&lt;").Replace(">", "&gt;");
+            nd.Attributes["message"].Value = message.Replace(Environment.NewLine, "");
         }
 
         protected virtual void onNodeFailed(String nodeName, String message)
         {
-            XmlNode nd = this.xmlDocument.SelectSingleNode(string.Format("//{0}[@name='{1}']", this.nodeTagName, nodeName));
+            XmlNode nd = this.xmlDocument.SelectSingleNode(string.Format("//{0}[@name={1}]", this.nodeTagName, xpathLiteral(nodeName)));
 
             if(nd == null)
                 return;
@@ -311,13 +309,12 @@ namespace DalleMex.Common.Transformation
                 message = "";
 
             nd.Attributes["status"].Value  = "failed";
-            nd.Attributes["message"].Value = message.Replace(Environment.NewLine, "")
-                .Replace("&", "&amp;").Replace("'", "&apos;").Replace("\"", "&quot;").Replace("<", "&lt;").Replace(">", "&gt;");
+            nd.Attributes["message"].Value = message.Replace(Environment.NewLine, "");
         }
 
         protected virtual void onNodeRequeue(String nodeName, String message)
         {
-            XmlNode nd = this.xmlDocument.SelectSingleNode(string.Format("//{0}[@name='{1}']", this.nodeTagName, nodeName));
+            XmlNode nd = this.xmlDocument.SelectSingleNode(string.Format("//{0}[@name={1}]", this.nodeTagName, xpathLiteral(nodeName)));
 
             if(nd == null)
                 return;
@@ -327,8 +324,7 @@ namespace DalleMex.Common.Transformation
 
             // Requeue puts the node back to pending, not to retry.
             nd.Attributes["status"].Value  = "pending";
-            nd.Attributes["message"].Value = message.Replace(Environment.NewLine, "")
-                .Replace("&", "&amp;").Replace("'", "&apos;").Replace("\"", "&quot;").Replace("<", "&lt;").Replace(">", "&gt;");
+            nd.Attributes["message"].Value = message.Replace(Environment.NewLine, "");
         }
 
         protected virtual void onFinish()
@@ -346,7 +342,7 @@ namespace DalleMex.Common.Transformation
         {
             // Named mutexes are system-wide, so every process saving to the same path waits on the
             // same lock.
-            string mutexName = "HNKTCMutex_" + this.filePath.GetHashCode().ToString("x");
+            string mutexName = "HNKTCMutex_" + HNQueue.StableHash(this.filePath).ToString("x");
             Mutex  mtx = new Mutex(false, mutexName);
 
             try
@@ -376,6 +372,17 @@ namespace DalleMex.Common.Transformation
             {
                 mtx.ReleaseMutex();
             }
+        }
+
+        private static string xpathLiteral(string value)
+        {
+            if(value == null)
+                value = "";
+            if(value.IndexOf('\'') < 0)
+                return "'" + value + "'";
+            if(value.IndexOf('"') < 0)
+                return "\"" + value + "\"";
+            return "concat('" + value.Replace("'", "', \"'\", '") + "')";
         }
 
         // static methods
