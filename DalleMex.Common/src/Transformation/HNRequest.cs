@@ -843,7 +843,7 @@ namespace DalleMex.Common.Transformation
 				nodeList = requestNode.SelectNodes("GlobalMetaData/MetaData");
 				for (int i = 0, iLimit = nodeList.Count; i < iLimit; i++)
 				{
-					request.GlobalMetaData.Add(nodeList[i].Attributes["name"].Value, nodeList[i].InnerXml);
+					request.GlobalMetaData.Add(nodeList[i].Attributes["name"].Value, nodeList[i].InnerText);
 				}
 
 
@@ -1090,9 +1090,9 @@ namespace DalleMex.Common.Transformation
 				nodeList = requestNode.SelectNodes("GlobalMetaData/MetaData");
 				for (int i = 0, iLimit = nodeList.Count; i < iLimit; i++)
 				{
-					// InnerXml is stored, so markup or escaped characters in the value come back
-					// in their escaped form.
-					request.GlobalMetaData.Add(nodeList[i].Attributes["name"].Value, nodeList[i].InnerXml);
+					// InnerText is stored, so escaped characters in the value come back in their
+					// original form.
+					request.GlobalMetaData.Add(nodeList[i].Attributes["name"].Value, nodeList[i].InnerText);
 				}
 
 
@@ -1145,7 +1145,7 @@ namespace DalleMex.Common.Transformation
 				nodeList = requestNode.SelectNodes("ExtendedProperties/Entry");
 				for (int i = 0, iLimit = nodeList.Count; i < iLimit; i++)
 				{
-					request.ExtendedProperties.Add(nodeList[i].Attributes["name"].Value, nodeList[i].InnerXml);
+					request.ExtendedProperties.Add(nodeList[i].Attributes["name"].Value, nodeList[i].InnerText);
 				}
 
 
@@ -1853,13 +1853,18 @@ namespace DalleMex.Common.Transformation
 				{
 					dbformat = format.Substring(format.IndexOf("{date '") + 7);
 					dbformat = dbformat.Substring(0, dbformat.IndexOf("'"));
+					placeHolder = "{date '" + dbformat + "'";
+					if (format.IndexOf(placeHolder + "}") != -1)
+					{
+						placeHolder += "}";
+					}
 					try
 					{
-						format = format.Replace("{date '" + dbformat + "'}", now.ToString(dbformat));
+						format = format.Replace(placeHolder, now.ToString(dbformat));
 					}
 					catch
 					{
-						format = format.Replace("{date '" + dbformat + "'}", "");
+						format = format.Replace(placeHolder, "");
 					}
 				}
 			}
@@ -1883,13 +1888,18 @@ namespace DalleMex.Common.Transformation
 				{
 					dbformat = format.Substring(format.IndexOf("{guid '") + 7);
 					dbformat = dbformat.Substring(0, dbformat.IndexOf("'"));
+					placeHolder = "{guid '" + dbformat + "'";
+					if (format.IndexOf(placeHolder + "}") != -1)
+					{
+						placeHolder += "}";
+					}
 					try
 					{
-						format = format.Replace("{guid '" + dbformat + "'}", guid.ToString(dbformat));
+						format = format.Replace(placeHolder, guid.ToString(dbformat));
 					}
 					catch
 					{
-						format = format.Replace("{guid '" + dbformat + "'}", "");
+						format = format.Replace(placeHolder, "");
 					}
 				}
 			}
@@ -1987,13 +1997,18 @@ namespace DalleMex.Common.Transformation
 					{
 						dbformat = text.Substring(text.IndexOf("{date '") + 7);
 						dbformat = dbformat.Substring(0, dbformat.IndexOf("'"));
+						string placeHolder = "{date '" + dbformat + "'";
+						if (text.IndexOf(placeHolder + "}") != -1)
+						{
+							placeHolder += "}";
+						}
 						try
 						{
-							text = text.Replace("{date '" + dbformat + "'}", now.ToString(dbformat));
+							text = text.Replace(placeHolder, now.ToString(dbformat));
 						}
 						catch
 						{
-							text = text.Replace("{date '" + dbformat + "'}", "");
+							text = text.Replace(placeHolder, "");
 						}
 					}
 				}
@@ -2013,13 +2028,18 @@ namespace DalleMex.Common.Transformation
 					{
 						dbformat = text.Substring(text.IndexOf("{guid '") + 7);
 						dbformat = dbformat.Substring(0, dbformat.IndexOf("'"));
+						string placeHolder = "{guid '" + dbformat + "'";
+						if (text.IndexOf(placeHolder + "}") != -1)
+						{
+							placeHolder += "}";
+						}
 						try
 						{
-							text = text.Replace("{guid '" + dbformat + "'}", guid.ToString(dbformat));
+							text = text.Replace(placeHolder, guid.ToString(dbformat));
 						}
 						catch
 						{
-							text = text.Replace("{guid '" + dbformat + "'}", "");
+							text = text.Replace(placeHolder, "");
 						}
 					}
 				}
