@@ -1,6 +1,7 @@
 using ICSharpCode.SharpZipLib.Zip;
 using log4net;
 using System.IO;
+using System.Linq;
 using System.Text;
 
 namespace DalleMex.Common.Utilities
@@ -63,10 +64,10 @@ namespace DalleMex.Common.Utilities
 
                 // Gather up list of all the files we want to add
                 string[] allFiles = Directory.GetFiles(folderPath, "*", SearchOption.AllDirectories);
+                allFiles = allFiles.OrderBy(f => Path.GetFileName(f) == "mimetype" ? 0 : 1).ToArray();
 
                 // Each file is added in its own BeginUpdate/CommitUpdate pair, so entries are
-                // written in the order Directory.GetFiles returns them; mimetype lands first only
-                // if it comes first in that list.
+                // written in list order; mimetype is moved to the front of that list so it lands first.
                 foreach (var file in allFiles)
                 {
                     // Open the zip file
