@@ -410,6 +410,7 @@ namespace DalleMex.Conversion
 
 			HNConversionQueueInfo queueInfo = new HNConversionQueueInfo(request.FolderPath, true);
 			StringCollection unsupportedTasks = new StringCollection();
+			StringCollection supportedFormats = new StringCollection();
 
 			if (queueInfo.IsNewFile)
 			{
@@ -426,6 +427,7 @@ namespace DalleMex.Conversion
 					{
 						if (taskFormats.Contains(request.Formats[j].Name))
 						{
+							supportedFormats.Add(request.Formats[j].Name);
 							if (request.Formats[j].IsEnabled)
 							{
 								queueInfo.ChangeFormatStatus(request.Formats[j].Name, "pending");
@@ -445,7 +447,10 @@ namespace DalleMex.Conversion
 
 				for (int j = 0, cnt = unsupportedTasks.Count; j < cnt; j++)
 				{
-					queueInfo.ChangeFormatStatus(unsupportedTasks[j], "unsupported");
+					if (!supportedFormats.Contains(unsupportedTasks[j]))
+					{
+						queueInfo.ChangeFormatStatus(unsupportedTasks[j], "unsupported");
+					}
 				}
 
 				queueInfo.Save();
