@@ -256,8 +256,8 @@ namespace DalleMex.Conversion
 				if (taskProcess)
 				{
 					// The identity is reverted in finally even if process throws. An exception
-					// from process or from the logon is caught inside this block, so the task is
-					// then reported as completed.
+					// from process or from the logon is passed on to the handlers below, so the
+					// task is then reported as failed.
 					if (!string.IsNullOrEmpty(configuration.ImpersonationUsername))
 					{//Impersonate
 
@@ -269,6 +269,7 @@ namespace DalleMex.Conversion
 						}
 						catch (Exception)
 						{
+							throw;
 						}
 						finally
 						{
