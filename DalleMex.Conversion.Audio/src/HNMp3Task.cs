@@ -35,6 +35,7 @@ namespace DalleMex.Conversion.Audio {
             string outputFile = properties["outputFile"];
 
             Process lameProcess = null;
+            string intermediateWaveFile = null;
 
             try {
                 // Input File
@@ -63,7 +64,7 @@ namespace DalleMex.Conversion.Audio {
                 }
 
                 // Create WAV
-                string intermediateWaveFile = Path.Combine(tempFolder, Guid.NewGuid().ToString("n") + ".wav");
+                intermediateWaveFile = Path.Combine(tempFolder, Guid.NewGuid().ToString("n") + ".wav");
                 SpFileStream spFileStream = null;
                 try {
                     // Read input file
@@ -154,6 +155,9 @@ namespace DalleMex.Conversion.Audio {
                         }
                         File.Move(lameOutputFile, outputFile);
                     }
+                    else {
+                        throw new Exception(string.Format("Process [{0} {1}] did not produce an output file.", lameExecutableFile, lameParameters));
+                    }
                 }
                 else {
                     throw new Exception(string.Format("Couldn't start process [{0} {1}].", lameExecutableFile, lameParameters));
@@ -172,6 +176,13 @@ namespace DalleMex.Conversion.Audio {
                         // error; exceptions from Kill, such as when the process has already
                         // exited, are ignored.
                         lameProcess.Kill();
+                    }
+                }
+                catch {
+                }
+                try {
+                    if ( intermediateWaveFile != null && File.Exists(intermediateWaveFile) ) {
+                        File.Delete(intermediateWaveFile);
                     }
                 }
                 catch {
