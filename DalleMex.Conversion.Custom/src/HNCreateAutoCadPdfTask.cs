@@ -56,13 +56,14 @@ namespace DalleMex.Conversion.Custom
                     if (!procAutoCad.WaitForExit(configuration.Timeout)) throw new Exception("Process timed out");
                     // Copy pdf as output file
                     string[] pdfFiles = Directory.GetFiles(tempFolder, "*.pdf");
-                    // Only the first PDF is copied; with none, outputFile is left as is and no
-                    // error is raised.
+                    // Only the first PDF is copied; with none, an error is raised.
                     if (pdfFiles.Length > 0)
                     {
                         log.DebugFormat("Copying '{0}' to '{1}'", pdfFiles[0], outputFile);
                         File.Copy(pdfFiles[0], outputFile, true);
                     }
+                    else
+                        throw new Exception(string.Format("No PDF file was created in '{0}'", tempFolder));
                 }
                 else
                     throw new Exception(string.Format("Couldn't start process [{0} {1}].", executableFile, parameters));
