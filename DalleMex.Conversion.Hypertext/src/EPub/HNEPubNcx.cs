@@ -160,7 +160,7 @@ namespace DalleMex.Conversion.Hypertext.EPub
             public NavPoint(XmlNode node, XmlNamespaceManager nsmgr)
             {
                 this.Id = node.Attributes["id"].Value;
-                this.Text = node.SelectSingleNode("_:navLabel/_:text", nsmgr).InnerText;
+                this.Text = node.SelectSingleNode("_:navLabel/_:text", nsmgr).InnerXml;
                 this.Url = node.SelectSingleNode("_:content/@src", nsmgr).Value;
                 this.ChildNavPoints = new List<NavPoint>();
 
@@ -190,7 +190,7 @@ namespace DalleMex.Conversion.Hypertext.EPub
             {
                 if (this.ChildNavPoints.Count > 0)
                 {
-                    writer.WriteLine("{0}<navPoint id='{1}' playOrder='{2}'><navLabel><text>{3}</text></navLabel><content src='{4}'/>", indent, this.Id, index++, this.Text, this.Url);
+                    writer.WriteLine("{0}<navPoint id='{1}' playOrder='{2}'><navLabel><text>{3}</text></navLabel><content src='{4}'/>", indent, this.Id, index++, this.Text, System.Security.SecurityElement.Escape(this.Url));
                     string childIndent = string.Concat(indent, " ");
                     for (int i = 0, count = this.ChildNavPoints.Count; i < count; i++)
                     {
@@ -200,7 +200,7 @@ namespace DalleMex.Conversion.Hypertext.EPub
                 }
                 else
                 {
-                    writer.WriteLine("{0}<navPoint id='{1}' playOrder='{2}'><navLabel><text>{3}</text></navLabel><content src='{4}'/></navPoint>", indent, this.Id, index++, this.Text, this.Url);
+                    writer.WriteLine("{0}<navPoint id='{1}' playOrder='{2}'><navLabel><text>{3}</text></navLabel><content src='{4}'/></navPoint>", indent, this.Id, index++, this.Text, System.Security.SecurityElement.Escape(this.Url));
                 }
                 return index;
             }
