@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
 using System.Reflection;
+using System.Security;
 using System.Text;
 using System.Xml;
 using log4net;
@@ -313,7 +314,7 @@ namespace DalleMex.Conversion.Hypertext.EPub
 
 			public string ToXml()
 			{
-				return String.Format("<item id='{0}' href='{1}' media-type='{2}'/>", Id, Href, MediaType);
+				return String.Format("<item id='{0}' href='{1}' media-type='{2}'/>", SecurityElement.Escape(Id), SecurityElement.Escape(Href), SecurityElement.Escape(MediaType));
 			}
 		}
 
@@ -333,8 +334,12 @@ namespace DalleMex.Conversion.Hypertext.EPub
 
 			public string ToXml()
 			{
-				// With no linear attribute in the source, Linear is null and is written as
-				// linear=''.
+				// With no linear attribute in the source, Linear is null and the attribute is
+				// omitted.
+				if (Linear == null)
+				{
+					return String.Format("<itemref idref='{0}'/>", IdRef);
+				}
 				return String.Format("<itemref idref='{0}' linear='{1}'/>", IdRef, Linear);
 			}
 		}
