@@ -94,6 +94,7 @@ namespace DalleMex.Conversion.Hypertext.EPub
             catch (Exception ex)
             {
                 log.ErrorFormat("Failed to append epub [{0}] [{1}]", ex.Message, this.documentSize);
+                throw;
             }
         }
         private void moveContent(string baseFolderPath, string subFolderName)
