@@ -54,8 +54,8 @@ namespace DalleMex.Conversion.Hypertext
                 string[] files = Directory.GetFiles(inputFolder, "*.xml");
                 if (files == null || files.Length == 0) throw new Exception(String.Format("Input folder '{0}' contains no hnxml files", inputFolder));
 
-                // The working folder "zip" sits beside the output file. It is removed only when a
-                // step fails (341); after success it stays.
+                // The working folder "zip" sits beside the output file. It is removed when a
+                // step fails (341) and after the EPUB has been zipped.
                 tempFolder = Path.Combine(Path.GetDirectoryName(outputFile), "zip");
                 string metaFolder = Path.Combine(tempFolder, "META-INF");
                 if (!Directory.Exists(metaFolder)) Directory.CreateDirectory(metaFolder);
@@ -156,7 +156,7 @@ namespace DalleMex.Conversion.Hypertext
                             // "image/png". A file without an extension makes Substring(1) throw
                             // and fails the OPF step.
                             images.Add(String.Format("images/{0}", reference));
-                            File.Copy(files[fileIndex], Path.Combine(cssFolder, reference));
+                            File.Copy(files[fileIndex], Path.Combine(cssFolder, reference), true);
                         }
                     }
                 }
@@ -218,7 +218,7 @@ namespace DalleMex.Conversion.Hypertext
                             writer.WriteLine("  <item id='{0}' href='{1}' media-type='image/{2}'/>",
                                 Path.GetFileNameWithoutExtension(images[i]),
                                 images[i],
-                                Path.GetExtension(images[i]).Substring(1));
+                                imageMediaType(Path.GetExtension(images[i]).Substring(1)));
 
                         writer.WriteLine(" </manifest>");
                         // toc='ncx' refers to the manifest item id written at 287.
@@ -256,6 +256,9 @@ namespace DalleMex.Conversion.Hypertext
                     ZipUtilities.ZipEPub(tempFolder, outputFile);
                 }
                 catch (Exception ex) { throw new Exception(String.Format("EPUB container couldn't be created [{0}]", ex.Message)); }
+
+                try { if (Directory.Exists(tempFolder)) Directory.Delete(tempFolder, true); }
+                catch (Exception exm) { System.Diagnostics.Debug.WriteLine("Unable to clean up temp epub working folder: " + exm.Message); }
             }
             catch (Exception ex)
             {
@@ -298,6 +301,14 @@ namespace DalleMex.Conversion.Hypertext
         {
             if (String.IsNullOrEmpty(text)) return "";
             return text.Replace("&", "&amp;").Replace("'", "&apos;").Replace("\"", "&quot;").Replace("<", "&lt;").Replace(">", "&gt;");
+        }
+
+        private static string imageMediaType(string extension)
+        {
+            string lower = extension.ToLowerInvariant();
+            if (lower == "jpg" || lower == "jpeg") return "jpeg";
+            if (lower == "svg") return "svg+xml";
+            return extension;
         }
 
         public class HNEPubTopicContent : IComparable
