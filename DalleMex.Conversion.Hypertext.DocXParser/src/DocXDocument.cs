@@ -206,8 +206,7 @@ namespace DalleMex.Conversion.Hypertext.DocXParser {
         // create global topic when topics in the TopicCollection 
         if (createGlobalHnxml) {
           if (document == null) {
-            document = new XmlDocument();
-            document.Load(SrcFile);
+            Load(SrcFile);
           }
           log.Debug("Assign topic id based on pubinfo.");
           AssignOldIds(MainTopic);
@@ -232,6 +231,7 @@ namespace DalleMex.Conversion.Hypertext.DocXParser {
       catch (Exception ex) {
         if(ex is HnXmlParserException) {
           log.Error(ex.Message);
+          throw;
         } else {
           log.ErrorFormat("Document cannot be processed [{0}]", ex.Message);
           StringBuilder sbErrMsg = new StringBuilder();
