@@ -870,9 +870,11 @@ namespace DalleMex.Conversion.Hypertext.DocXParser
 										}
 										catch{}
 
-										// This continue skips restoring the relationships to
-										// tmpFRels; the namespace manager is also not restored at
-										// this point.
+										// The relationships and the namespace manager are restored
+										// before continuing with the next node of this run.
+										docXTopic.Document.documentRels = 
+											tmpFRels;
+										docXTopic.xmlNamespaceManager = this.nsmgr;
 										continue;
 									}
 									else 
@@ -1128,7 +1130,7 @@ namespace DalleMex.Conversion.Hypertext.DocXParser
 		{
 			// The buffer is replaced before parsing, so each field instruction is processed at
 			// most once, even when both "separate" and "end" occur.
-			string fieldContents = this.fieldContentsText.ToString();
+			string fieldContents = this.fieldContentsText.ToString().Trim();
 			this.fieldContentsText = new StringBuilder();
 
 			if (fieldContents == "") return;
@@ -1156,9 +1158,13 @@ namespace DalleMex.Conversion.Hypertext.DocXParser
 			if (i >= 0)
 			{
 				// Type is the first word, upper-cased; the rest, trimmed of spaces and quotes, is
-				// the field value. An instruction with no space leaves both empty.
+				// the field value. An instruction with no space is taken as the type alone.
 				type = paramsStr.Substring(0, i).Trim().ToUpper();
 				val = paramsStr.Substring(i).Trim().Trim('"');
+			}
+			else
+			{
+				type = paramsStr.Trim().ToUpper();
 			}
 
 			// Only HYPERLINK may proceed without a value, because it can carry its target in the
@@ -1399,9 +1405,9 @@ namespace DalleMex.Conversion.Hypertext.DocXParser
 			}
 			else
 			{
-				if (v != "")
+				if (instrTextNode.InnerText != "")
 				{
-					fieldContentsText.Append(v);
+					fieldContentsText.Append(instrTextNode.InnerText);
 				}
 			}
 		}
