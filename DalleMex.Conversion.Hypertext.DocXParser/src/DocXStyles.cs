@@ -700,7 +700,7 @@ namespace DalleMex.Conversion.Hypertext.DocXParser
             }
             lvlNode = listNode.SelectSingleNode("w:lvlOverride[@w:ilvl='" + lvl + @"']/w:lvl", nsmgr);
             if (lvlNode != null) {
-                FillListLevelStyle(lac, lvlNode, nsmgr, documentSettings, docXSettings);
+                FillListLevelStyle(lac, lvlNode, numNsmgr, documentSettings, docXSettings);
                 FillParagraphStyle(lac.ParagraphStyle, lvlNode.SelectSingleNode(@"w:pPr", nsmgr), null, nsmgr);
                 FillCharacterStyle(lac.ParagraphStyle.CharacterStyle, lvlNode.SelectSingleNode(@"w:pPr/w:rPr", nsmgr), nsmgr);
                 if (lvlNode.SelectSingleNode(@"w:rPr", nsmgr) == null) {
@@ -858,7 +858,7 @@ namespace DalleMex.Conversion.Hypertext.DocXParser
             if (tcPrNode == null) {
                 return;
             }
-            tcac.Width = DocXTools.GetTypedLength(tcPrNode.SelectSingleNode(@"w:tblW", nsmgr), tcac.Width);
+            tcac.Width = DocXTools.GetTypedLength(tcPrNode.SelectSingleNode(@"w:tcW", nsmgr), tcac.Width);
             tcac.RowSpan = DocXTools.AttributeValue(tcPrNode.SelectSingleNode(@"w:vMerge/@w:val", nsmgr), tcPrNode.SelectSingleNode(@"w:vMerge", nsmgr) != null ? "continue" : tcac.RowSpan);
             string tmpColspan = tcac.ColSpan;
             tmpColspan = DocXTools.AttributeValue(tcPrNode.SelectSingleNode(@"w:hMerge/@w:val", nsmgr), tcPrNode.SelectSingleNode(@"w:hMerge", nsmgr) != null ? "continue" : tmpColspan);
