@@ -266,7 +266,7 @@ namespace DalleMex.Conversion.Hypertext.DocXParser {
                             border = cellRightBorder;
                         } else if (currentWordMLCellInfo.Attributes.BorderRight != "") {
                             border = currentWordMLCellInfo.Attributes.BorderRight;
-                        } else if (noBorders && (i + currentWordMLCellInfo.ColSpan == columnCount)) {
+                        } else if (noBorders && (currentWordMLCellInfo.StartColIndex + currentWordMLCellInfo.ColSpan == columnCount)) {
                             border = rowRightBorder;
                         } else border = insideVBorder;
                         currentWordMLCellInfo.HasBorderRight = (border != null) && !(border == "") && !(border == "none") && !(border == "nil");
