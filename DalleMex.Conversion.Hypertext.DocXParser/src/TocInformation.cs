@@ -289,8 +289,9 @@ namespace DalleMex.Conversion.Hypertext.DocXParser
                 runs = ndParagraph.SelectNodes("./w:r/w:rPr", nsmgr);
                 for (int n = 0, count = runs.Count; n < count; n++)
                 {
-                    // cac is reused from the style loop, so a run's direct formatting is filled on
-                    // top of whatever that loop left in it.
+                    // Each run's direct formatting is filled into a fresh collection, so it
+                    // neither changes a style definition nor carries over to the next run.
+                    cac = new HnCharacterAttributeCollection();
                     DocXStyles.FillCharacterStyle(cac, runs[n], nsmgr);
                     cac.CopyTo(hnFormatMatcher.PAC.CharacterStyle, true);
                     if (!hnFormatMatcher.isFormatMatching(hnFormatMatcher.PAC.CharacterStyle))
