@@ -234,6 +234,8 @@ namespace DalleMex.Conversion.Hypertext.Parser
 							// The file is renamed to "<id>_wml.xml" in the same directory, so a
 							// later run can find it again under the stable id.
 							string newPath = Path.Combine(Path.GetDirectoryName(oldPath), t.TopicID+"_wml.xml");
+							if (string.Equals(Path.GetFullPath(oldPath), Path.GetFullPath(newPath), StringComparison.OrdinalIgnoreCase))
+								break;
 							
 							// Any file already at the target path is deleted first, because
 							// File.Move does not overwrite an existing file.
@@ -267,6 +269,8 @@ namespace DalleMex.Conversion.Hypertext.Parser
 					{
 						string oldPath = topic.XmlFile;
 						string newPath = Path.Combine(Path.GetDirectoryName(oldPath), topic.TopicID+"_wml.xml");
+						if (string.Equals(Path.GetFullPath(oldPath), Path.GetFullPath(newPath), StringComparison.OrdinalIgnoreCase))
+							break;
 							
 						if (File.Exists(newPath))
 							File.Delete(newPath);
