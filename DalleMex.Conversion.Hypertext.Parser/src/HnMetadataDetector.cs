@@ -286,16 +286,16 @@ namespace DalleMex.Conversion.Hypertext.Parser
 
 								// Only readers the parent topic also has are kept, so a child
 								// topic never widens access beyond its parent.
-								newReadersList.Clear();
+								newReadersList = new StringCollection();
 
 								for (int j = 0; j < hnCurrentReaderList.Count; j++)
 								{
 									if (hnParentReaderList.Contains(hnCurrentReaderList[j]))
 										newReadersList.Add(hnCurrentReaderList[j]);
 								}
+								hnReadersElement.ReaderList.Clear();
+								hnReadersElement.ReaderList = newReadersList;
 							}
-							hnReadersElement.ReaderList.Clear();
-							hnReadersElement.ReaderList = newReadersList;
 						}
 					}
 				}
@@ -390,7 +390,7 @@ namespace DalleMex.Conversion.Hypertext.Parser
 									if (Topic.Document.PublicationReaders != null
 											&& Topic.Document.PublicationReaders.Count > 0
 											&& !Topic.Document.PublicationReaders.Contains(matchedText))
-										return;
+										continue;
 
 									hnReaderList = hnReadersElement.ReaderList;
 									if (!hnReaderList.Contains(matchedText)) hnReaderList.Add(matchedText);
