@@ -30,10 +30,9 @@ namespace DalleMex.Conversion.Hypertext.Parser
 		}
 		public string Border
 		{
-			// Border reads and writes "charBorder", but the constructor adds an attribute named
-			// "border". Whether "charBorder" exists depends on the indexer of the base collection.
-			get { return this["charBorder"].Value; }
-			set { this["charBorder"].Value = value; }
+			// Border reads and writes the attribute named "border" that the constructor adds.
+			get { return this["border"].Value; }
+			set { this["border"].Value = value; }
 		}
 		public string BorderLeft
 		{
