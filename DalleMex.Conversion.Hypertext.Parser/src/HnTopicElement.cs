@@ -143,6 +143,7 @@ namespace DalleMex.Conversion.Hypertext.Parser
                             text = p.InnerText;
                             // An item with no text that is not flagged IsEmpty counts as content.
                             if (text == "" && !p.IsEmpty) return false;
+                            if (text != "" && text.Trim().GetHashCode() != attributes.RevHeading.Trim().GetHashCode()) return false;
                         }
                     }
                     // After the inner loop, text holds the last list item's text, or the previous
