@@ -334,6 +334,7 @@ namespace DalleMex.Conversion.Hypertext.Parser.Schema
 					}
 					else
 					{
+						bool wasSplit = matchedContentsFromFirst.Count > 0;
 						if (matchedContentsFromFirst.Count > 0)
 						{
 							// A partly matched child is split: shallow clones of it hold its
@@ -364,7 +365,8 @@ namespace DalleMex.Conversion.Hypertext.Parser.Schema
 							newToLast = new HnInlineContents();
 						}
 
-						if (((IHnParentElement)childNode).Children.Length > 0)
+						if (((IHnParentElement)childNode).Children.Length > 0 ||
+							(!wasSplit && matchedContentsToLast.Count == 0))
 							allMatchedNodes.Add(childNode);
 
 						if (matchedContentsToLast.Count > 0)
