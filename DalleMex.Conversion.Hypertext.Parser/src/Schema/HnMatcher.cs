@@ -154,11 +154,15 @@ namespace DalleMex.Conversion.Hypertext.Parser.Schema
 							regex = new Regex(subPatternRegEx);
 							Match matchSub = regex.Match(nodes.InnerText);
 							// The regex is rerun on the rebuilt text after every removal because
-							// node offsets change; a pattern that keeps matching a zero-length
-							// string would loop here, since removeText returns the nodes unchanged
-							// for a zero length.
+							// node offsets change; a zero-length match removes nothing, so the
+							// scan steps on to the next match instead.
 							while (matchSub.Success)
 							{
+								if (matchSub.Length == 0)
+								{
+									matchSub = matchSub.NextMatch();
+									continue;
+								}
 								// Starts with isPrecedingContent true so pieces before the first
 								// kept text count as preceding content.
 								HnNode[] newNodes = removeText(nodes.AllNodes, matchSub.Index, matchSub.Length, subtractedPrecedingContents, subtractedFollowingContents, true, false);
@@ -385,7 +389,7 @@ namespace DalleMex.Conversion.Hypertext.Parser.Schema
 					HnInlineContents subtractedChildPrecedingContents = new HnInlineContents();
 					HnInlineContents subtractedChildFollowingContents = new HnInlineContents();
 
-					((IHnParentElement)node).Children = removeText(((IHnParentElement)node).Children, matchStart - nodeStart, matchLength, subtractedChildPrecedingContents, subtractedChildFollowingContents,
+					((IHnParentElement)node).Children = removeText(((IHnParentElement)node).Children, Math.Max(matchNodesStart, nodeStart) - nodeStart, matchLength, subtractedChildPrecedingContents, subtractedChildFollowingContents,
 						isPrecedingContent, isFollowingContent);
 					if (subtractedChildPrecedingContents.Count > 0)
 					{
