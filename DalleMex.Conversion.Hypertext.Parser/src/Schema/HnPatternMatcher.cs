@@ -111,7 +111,7 @@ namespace DalleMex.Conversion.Hypertext.Parser.Schema
 								// because the match length is added below.
 								HnPlaceholderElement placeHolder = createPlaceholder(hnParagraphElement.Contents, matchNodesStart + match.Index, match.Length);
 								// Remove the matched part (to prevent double match of a same character)
-								text = text.Replace(match.Value, ""); 
+								text = text.Remove(match.Index, match.Length); 
 								// Determine the new match start for the next node
 								matchNodesStart += match.Value.Length;
 								if (placeHolder != null)
@@ -201,7 +201,7 @@ namespace DalleMex.Conversion.Hypertext.Parser.Schema
 								// matched span.
 								HnPlaceholderElement placeHolder = createPlaceholder(hnListItemElement.Contents, matchNodesStart + match.Index, match.Length);
 								// Remove the matched part (to prevent double match of a same character)
-								text = text.Replace(match.Value, ""); 
+								text = text.Remove(match.Index, match.Length); 
 								// Determine the new match start for the next node
 								matchNodesStart += match.Value.Length;
 								if (placeHolder != null)
@@ -462,30 +462,34 @@ namespace DalleMex.Conversion.Hypertext.Parser.Schema
 			else
 			{
 				bool splitFound = false;
-				// Children are removed from the clones while the index still walks this snapshot;
-				// RemoveChild is assumed to keep later indexes in step.
+				int splitIndex = -1;
+				HnNode[] rightChildren = rightClone.Children;
+				HnNode[] centerChildren = (centerClone != null) ? centerClone.Children : null;
+				// Children are removed from the clones through each clone's own snapshot, so a
+				// removal does not shift the nodes later indexes refer to.
 				for (int i = 0, ii = children.Length; i < ii; i++)
 				{
 					if (children[i] == childNode)
 					{
 						if (centerClone != null)
 						{
-							leftClone.RemoveChild(leftClone.Children[i]);
-							rightClone.RemoveChild(rightClone.Children[i]);
+							leftClone.RemoveChild(children[i]);
+							rightClone.RemoveChild(rightChildren[i]);
 						}
 						splitFound = true;
+						splitIndex = i;
 					}
 					else if (splitFound)
 					{
-						leftClone.RemoveChild(leftClone.Children[i]);
+						leftClone.RemoveChild(children[i]);
 						if (centerClone != null)
-							centerClone.RemoveChild(centerClone.Children[i]);
+							centerClone.RemoveChild(centerChildren[i]);
 					}
 					else
 					{
 						if (centerClone != null)
-							centerClone.RemoveChild(centerClone.Children[i]);
-						rightClone.RemoveChild(rightClone.Children[i]);
+							centerClone.RemoveChild(centerChildren[i]);
+						rightClone.RemoveChild(rightChildren[i]);
 					}
 				}
 				if (childNode == splitNode)
@@ -504,10 +508,10 @@ namespace DalleMex.Conversion.Hypertext.Parser.Schema
 				}
 				else
 				{
-					// A nested branch is cloned and split recursively toward the text node.
-					HnNode leftParentCloneV2 = childNode.Clone(true);
-					HnNode middleParentCloneV2 = ((centerClone != null) ? childNode.Clone(true) : null);
-					HnNode rightParentCloneV2 = childNode.Clone(true);
+					// The nested branch kept in each clone is split recursively toward the text node.
+					HnNode leftParentCloneV2 = childNode;
+					HnNode middleParentCloneV2 = ((centerClone != null) ? centerChildren[splitIndex] : null);
+					HnNode rightParentCloneV2 = rightChildren[splitIndex];
 
 					split(splitNode, (IHnParentElement)leftParentCloneV2, (IHnParentElement)middleParentCloneV2, (IHnParentElement)rightParentCloneV2, splitNodeInnerTextIndex);
 				}
