@@ -70,10 +70,10 @@ namespace DalleMex.Conversion.Hypertext.Parser.Schema
 			this.matcher = matcher;
 
 			matcherStyleName = matcher.StyleName;
-			// The style name is used as a regular expression anchored at both ends, so "Head" does
-			// not match "Heading 1" but a name with regex characters changes what matches. Case is
+			// The style name is matched literally and anchored at both ends, so "Head" does
+			// not match "Heading 1". Case is
 			// ignored.
-			styleRegex = new Regex(String.Format(@"^{0}$", matcherStyleName), RegexOptions.IgnoreCase);
+			styleRegex = new Regex(String.Format(@"^{0}$", Regex.Escape(matcherStyleName)), RegexOptions.IgnoreCase);
 		}
 
 
