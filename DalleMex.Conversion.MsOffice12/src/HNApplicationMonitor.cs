@@ -235,7 +235,7 @@ namespace DalleMex.Conversion.MsOffice12
 					// Find process
 					processes=Process.GetProcessesByName(processName);
 					for(int j=0;j<processes.Length;j++){
-						if(processes[j].StartTime>=startTime){
+						if(startedSince(processes[j],startTime)){
 							if(log.IsDebugEnabled){
 								log.Debug("New application process found");
 							}
@@ -277,6 +277,21 @@ namespace DalleMex.Conversion.MsOffice12
 			}
 
 			return process;
+		}
+
+		/// <summary>
+		/// True when the process started at or after the given time; false when its start time
+		/// cannot be read.
+		/// </summary>
+		private static bool startedSince(Process candidate,DateTime startTime)
+		{
+			try{
+				return candidate.StartTime>=startTime;
+			}catch(System.ComponentModel.Win32Exception){
+				return false;
+			}catch(InvalidOperationException){
+				return false;
+			}
 		}
 
 		/// <summary>
