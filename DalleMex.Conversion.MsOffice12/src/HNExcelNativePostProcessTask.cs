@@ -513,7 +513,7 @@ namespace DalleMex.Conversion.MsOffice12
             }
             catch (Exception exc)
             {
-                log.WarnFormat("Failed to unregister task ({0}) [{1}] [{2}]", taskInfo.ToString(), this.ToString(), exc.Message);
+                log.WarnFormat("Failed to unregister task ({0}) [{1}] [{2}]", taskInfo != null ? taskInfo.ToString() : token, this.ToString(), exc.Message);
             }
             finally
             {
@@ -642,12 +642,11 @@ namespace DalleMex.Conversion.MsOffice12
         }
 
         /// <summary>
-        /// Only asks the running Excel to quit. Without a monitored process it returns at once and
-        /// leaves Application as it is.
+        /// Only asks the running Excel to quit. Without an application it returns at once.
         /// </summary>
         private void stopApplication()
         {
-            if (this.Monitor == null || this.Monitor.ApplicationProcess == null) return;
+            if (this.Application == null) return;
 
             try
             {
@@ -753,14 +752,18 @@ namespace DalleMex.Conversion.MsOffice12
                         if (log.IsDebugEnabled) log.DebugFormat("Applying additional replacements to slide[{0}] ('{1}').", slideNo, slideFile);
                         string lines;
                         // The reader honours a byte order mark if one is present and otherwise
-                        // uses the system ANSI code page. The file is written back in that ANSI
-                        // code page.
+                        // uses the system ANSI code page. The file is written back in the
+                        // encoding the reader used.
+                        Encoding slideEncoding;
                         using (StreamReader sr = new StreamReader(Path.Combine(presDir, slideFile), Encoding.Default, true))
+                        {
                             lines = sr.ReadToEnd();
+                            slideEncoding = sr.CurrentEncoding;
+                        }
                         // Both spellings of the slide-number placeholder are replaced with the
                         // number of this slide.
                         lines = lines.Replace("‹#›", slideNo).Replace("‹Nr.›", slideNo);
-                        using (StreamWriter sw = new StreamWriter(Path.Combine(presDir, slideFile), false, Encoding.Default))
+                        using (StreamWriter sw = new StreamWriter(Path.Combine(presDir, slideFile), false, slideEncoding))
                             sw.Write(lines);
                     }
                 }
