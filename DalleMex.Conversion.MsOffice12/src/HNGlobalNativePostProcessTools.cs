@@ -99,6 +99,7 @@ namespace DalleMex.Conversion.MsOffice12
 				}
 				
 				nativeFiles = Directory.GetFiles(nativeLocationUrl, "*.htm");
+				nativeFiles = Array.FindAll(nativeFiles, delegate(string f) { return String.Equals(Path.GetExtension(f), ".htm", StringComparison.OrdinalIgnoreCase); });
 				
 				for(int i=0; i<nativeFiles.Length; i++)
 				{
@@ -133,8 +134,9 @@ namespace DalleMex.Conversion.MsOffice12
 					}
 				}
 
-				// This pattern also matches .htm, so those files are processed a second time.
+				// This pattern can also match .htm; those files were handled above and are left out here.
 				nativeFiles = Directory.GetFiles(nativeLocationUrl, "*.*ml");
+				nativeFiles = Array.FindAll(nativeFiles, delegate(string f) { return !String.Equals(Path.GetExtension(f), ".htm", StringComparison.OrdinalIgnoreCase); });
 
 				for(int i=0; i<nativeFiles.Length; i++)
 				{
