@@ -239,10 +239,9 @@ namespace DalleMex.Conversion.MsOffice12
                         #region 2.2 Convert into all the required formats
                         for (int i = 0, k = requestedFormats.Count; i < k; i++)
                         {
-                            // Ensured formats that the request does not define yield null here,
-                            // and format.Name then throws a NullReferenceException, which fails
-                            // the whole task without a retry.
-                            HNFormat format = request.Formats[requestedFormats[i]];
+                            // An ensured format that the request does not define is converted under
+                            // its own name, as HNConversion adds ensured formats.
+                            HNFormat format = request.Formats[requestedFormats[i]] ?? new HNFormat(requestedFormats[i], requestedFormats[i], "");
                             //
                             #region a. get user file path
 
