@@ -256,8 +256,13 @@ namespace DalleMex.Conversion.MsOffice12 {
         if ( application != null ) {
           using ( HNApplicationSynchronizer synchronizer = new HNApplicationSynchronizer( "HNInfoPathApplication", application.Monitor ) ) {
             if ( tempPath != null ) {
-              infoPathApplication.UnregisterSolution( tempPath );
-              File.Delete( tempPath );
+              try {
+                infoPathApplication.UnregisterSolution( tempPath );
+              } catch { }
+
+              try {
+                File.Delete( tempPath );
+              } catch { }
             }
           }
         }
