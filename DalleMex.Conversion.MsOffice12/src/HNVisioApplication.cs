@@ -329,7 +329,7 @@ namespace DalleMex.Conversion.MsOffice12 {
 					log.DebugFormat("Task ({0}) successfully unregistered [{1}]", taskInfo.ToString(), this.ToString());
 			}
 			catch (Exception exception) {
-				log.WarnFormat("Failed to unregister task ({0}) [{1}] [{2}]", taskInfo.ToString(), this.ToString(), exception.Message);
+				log.WarnFormat("Failed to unregister task ({0}) [{1}] [{2}]", taskInfo != null ? taskInfo.ToString() : token, this.ToString(), exception.Message);
 			}
 			finally {
 				try { mutex.ReleaseMutex(); } catch { }
@@ -456,7 +456,7 @@ namespace DalleMex.Conversion.MsOffice12 {
 		/// cleared even when Quit throws.
 		/// </summary>
 		private void stopApplication() {
-			if (this.Monitor == null || this.Monitor.ApplicationProcess == null) {
+			if (this.Application == null) {
 				return;
 			}
 
