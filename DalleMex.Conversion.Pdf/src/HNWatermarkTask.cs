@@ -76,12 +76,14 @@ namespace DalleMex.Conversion.Pdf {
                 log.DebugFormat("Applying watermarks to '{0}' and save it to '{1}'", pdfService.InputFilePath, pdfService.OutputFilePath);
                 
                 // A false result without an exception leaves the existing output untouched and is
-                // not treated as an error.
+                // treated as an error.
                 if (pdfService.ApplyWatermark()) {
                     // File.Move fails when the destination exists, so any old output is deleted
                     // first.
                     if (File.Exists(outputFilePath)) { File.Delete(outputFilePath); }
                     File.Move(tempOutputFilePath, outputFilePath);
+                } else {
+                    throw new Exception(String.Format("Watermark processor failed for '{0}' [{1}]", inputFilePath, pdfService.ErrorMessage));
                 }
             } catch (Exception ex) {
                 // With OnError "continue", the input is copied to the output unwatermarked. Copy
