@@ -130,7 +130,7 @@ namespace DalleMex.Conversion.Pdf.Prozessor
 						}
 
 					}
-					if(watermarkPosition.ToLower() == "over")
+					if (watermarkPosition == null || watermarkPosition.ToLower() == "over")
 					{
 						gfx = XGraphics.FromPdfPage(pdfPage, XGraphicsPdfPageOptions.Append);
 					}
@@ -142,12 +142,18 @@ namespace DalleMex.Conversion.Pdf.Prozessor
 					if (pdfPage.Orientation == PageOrientation.Landscape)
 					{
 						LogInfo("Page[" + idx + "] XImage [Landscape]");
-						gfx.DrawImage(xLandscapeImage, 0, 0);
+						if (xLandscapeImage != null)
+						{
+							gfx.DrawImage(xLandscapeImage, 0, 0);
+						}
 					}
 					else
 					{
 						LogInfo("Page[" + idx + "] XImage [Portrait]");
-						gfx.DrawImage(xPortraitImage, 0, 0);
+						if (xPortraitImage != null)
+						{
+							gfx.DrawImage(xPortraitImage, 0, 0);
+						}
 					}
 				}
 				inputDocument.Save(outputFilePath);
@@ -171,7 +177,7 @@ namespace DalleMex.Conversion.Pdf.Prozessor
 			{
 				LogInfo("XImage Landscape from file [" + watermarkLandscapeFilePath + "]");
 
-				if (watermarkLandscapeFilePath.StartsWith("http"))
+				if (watermarkLandscapeFilePath != null && watermarkLandscapeFilePath.StartsWith("http"))
 				{
 					fileName = GetFileFromUrl(watermarkLandscapeFilePath, orientation);
 				}
@@ -185,7 +191,7 @@ namespace DalleMex.Conversion.Pdf.Prozessor
 			{
 				LogInfo("XImage Portrait from file [" + watermarkPortraitFilePath + "]");
 
-				if (watermarkPortraitFilePath.StartsWith("http"))
+				if (watermarkPortraitFilePath != null && watermarkPortraitFilePath.StartsWith("http"))
 				{
 					fileName = GetFileFromUrl(watermarkPortraitFilePath, orientation);
 				}
@@ -195,7 +201,7 @@ namespace DalleMex.Conversion.Pdf.Prozessor
 				}
 
 			}
-			if (XImage.ExistsFile(fileName))
+			if (!string.IsNullOrEmpty(fileName) && XImage.ExistsFile(fileName))
 			{
 				Thread.Sleep(1000);
 				image = XImage.FromFile(fileName);
