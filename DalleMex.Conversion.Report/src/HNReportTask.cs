@@ -4,6 +4,7 @@ namespace DalleMex.Conversion.Report
     using System.Collections.Specialized;
     using System.IO;
     using System.Reflection;
+    using System.Security;
     using System.Text;
     using System.Text.RegularExpressions;
 
@@ -173,8 +174,11 @@ namespace DalleMex.Conversion.Report
                         if(fieldName.IndexOf("&gt;") > -1)
                         {
                             fieldName = fieldName.Substring(0, fieldName.IndexOf("&gt;"));
-                            fieldNames.Add(fieldName);
-                            fieldDocumentXmls.Add(fieldName, fieldDocumentXml); 
+                            if(!fieldDocumentXmls.ContainsKey(fieldName))
+                            {
+                                fieldNames.Add(fieldName);
+                                fieldDocumentXmls.Add(fieldName, fieldDocumentXml); 
+                            }
                         }              
                     }                     
 
@@ -184,13 +188,13 @@ namespace DalleMex.Conversion.Report
                 if(fieldDocumentXmls.ContainsKey("?ReportTitle?"))
                 {
                     string fieldDocumentXml = fieldDocumentXmls["?ReportTitle?"];
-                    documentXml = documentXml.Replace(fieldDocumentXml, string.Format("<w:r><w:t>{0}</w:t></w:r>", reportTitle));
+                    documentXml = documentXml.Replace(fieldDocumentXml, string.Format("<w:r><w:t>{0}</w:t></w:r>", SecurityElement.Escape(reportTitle)));
                 }
 
                 if(fieldDocumentXmls.ContainsKey("?ReportDate?"))
                 {
                     string fieldDocumentXml = fieldDocumentXmls["?ReportDate?"];
-                    documentXml = documentXml.Replace(fieldDocumentXml, string.Format("<w:r><w:t>{0}</w:t></w:r>", reportDate));
+                    documentXml = documentXml.Replace(fieldDocumentXml, string.Format("<w:r><w:t>{0}</w:t></w:r>", SecurityElement.Escape(reportDate)));
                 }
 
                 if(fieldDocumentXmls.ContainsKey("?Attachments?"))
@@ -319,7 +323,7 @@ namespace DalleMex.Conversion.Report
                                             fieldValue += arr[i];
                                         }
                                     }
-                                    fieldValue = string.Format("<w:r><w:t>{0}</w:t></w:r>", fieldValue);
+                                    fieldValue = string.Format("<w:r><w:t>{0}</w:t></w:r>", SecurityElement.Escape(fieldValue));
                                     break;
                             }                          
                         }
@@ -339,7 +343,7 @@ namespace DalleMex.Conversion.Report
                             {
                                 sb.Append("<w:br/>");
                             }
-                            sb.AppendFormat("<w:t>{0}</w:t>", Path.GetFileNameWithoutExtension(attachment.AttachmentName));
+                            sb.AppendFormat("<w:t>{0}</w:t>", SecurityElement.Escape(Path.GetFileNameWithoutExtension(attachment.AttachmentName)));
 
                             string attachmentDirPath   = Path.Combine(attachmentsDir, compoundPdfXml.InputFiles.Count.ToString());
                             string attachmentFilePath  = Path.Combine(attachmentDirPath, attachment.AttachmentName);
