@@ -26,6 +26,7 @@ namespace DalleMex.MasterIndexManager
             MIProfile mp;
             foreach ( XmlNode profile in _profiles.DocumentElement.ChildNodes) 
             {
+                if (profile.NodeType != XmlNodeType.Element) continue;
                 mp = new MIProfile(profile);
                 Add(mp);
             }//for
