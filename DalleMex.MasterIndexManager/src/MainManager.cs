@@ -82,7 +82,10 @@ namespace DalleMex.MasterIndexManager{
     if(log.IsDebugEnabled)log.DebugFormat("xml [{0}]",doc.OuterXml.Replace("<row ",Environment.NewLine + "<row "));
     return doc;
 
-   }catch{}
+   }catch(Exception ex)
+   {
+    log.Error("GetMasterIndexView failed", ex);
+   }
    finally
    {
     try{if(sqlConnection!=null && sqlConnection.State!= System.Data.ConnectionState.Closed) sqlConnection.Close();}catch{}
@@ -198,7 +201,7 @@ namespace DalleMex.MasterIndexManager{
      foreach (string s in arQueryStringValues)
      {
       string key = s.Split(new char[]{'='})[0];
-      string value = s.Split(new char[]{'='})[1];
+      string value = s.IndexOf('=')>=0 ? s.Split(new char[]{'='})[1] : "";
       switch(value)
       {
        case "%PUB_UNID%":
@@ -220,7 +223,8 @@ namespace DalleMex.MasterIndexManager{
      }
 
      foreach (string s in alQueryStringToRemove)
-      url = url.Replace(s,"");
+      if(s.Length>0)
+       url = url.Replace(s,"");
 
      return url;
     }
@@ -356,7 +360,8 @@ namespace DalleMex.MasterIndexManager{
    catch(Exception ex)
    {
     info["Found"] = "ERROR";
-    reader.Close();
+    if(reader != null)
+     reader.Close();
     LastExecutionMessage = "ERROR: " + ex.ToString();
 
    }
@@ -442,7 +447,7 @@ namespace DalleMex.MasterIndexManager{
    }
    catch
    {
-    if(sqlTransaction != null)
+    if(sqlTransaction != null && sqlTransaction.Connection != null)
      sqlTransaction.Rollback();
     return false;
    }
@@ -556,12 +561,14 @@ namespace DalleMex.MasterIndexManager{
     else
     {
      LastExecutionMessage = LastExecutionMessage + "ERROR: Missing Document Type Profile: " + docType + " and 'default' Profile";
+     Conn.Close();
      return false;
     }
    }
    catch
    {
     LastExecutionMessage = LastExecutionMessage + "ERROR: Error searching Profiles.";
+    Conn.Close();
     return false;
    }
    // ---------------------------------------------------
@@ -666,6 +673,7 @@ namespace DalleMex.MasterIndexManager{
     LastExecutionMessage  = LastExecutionMessage + "ERROR: Unknown Error Publish: " + ex.ToString();
     transaction.Rollback();
     Conn.Close();
+    return false;
    }
    finally
    {
@@ -815,10 +823,12 @@ namespace DalleMex.MasterIndexManager{
    }
    catch(Exception ex)
    {
-    reader.Close();
+    if(reader != null)
+     reader.Close();
     LastExecutionMessage  = LastExecutionMessage + "ERROR: Unknown Error Publish: " + ex.ToString();
     transaction.Rollback();
     Conn.Close();
+    return false;
    }
    finally
    {
@@ -967,6 +977,7 @@ namespace DalleMex.MasterIndexManager{
     LastExecutionMessage  = LastExecutionMessage + "ERROR: Unknown Error PubDelete: " + ex.ToString();
     transaction.Rollback();
     Conn.Close();
+    return false;
    }
    finally
    {
@@ -1146,10 +1157,12 @@ namespace DalleMex.MasterIndexManager{
    }
    catch(Exception ex)
    {
-    reader.Close();
+    if(reader != null)
+     reader.Close();
     LastExecutionMessage  = LastExecutionMessage +  "ERROR: Unknown Error PubDelete: " + ex.ToString();
     transaction.Rollback();
     Conn.Close();
+    return false;
    }
    finally
    {
