@@ -38,6 +38,11 @@ namespace DalleMex.MasterIndexManager
             return user.Identity.Name;
 	}
 
+	private static string HtmlEnc(string s)
+	{
+		return s.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("\"", "&quot;").Replace("'", "&#39;");
+	}
+
 	public static DataView GetLinksInTopicView(LinkType ltype, LinkResult lresult, string sortfield, string docID, bool clear,
                                 string audience , int effective, SearchDefinition searchDefinition )
 	{	
@@ -262,18 +267,18 @@ namespace DalleMex.MasterIndexManager
 				sTOPIC_UNID=sqlDataReader.IsDBNull(0) ? "" : sqlDataReader.GetString(0);
 				sLinkTitle = sTOPIC_UNID == "" ? "Link to a Publication" : "Link to a Topic: Document Heading = " + sqlDataReader.GetString(1) ;
 
-				allDetails.Append("<hr><DIV Class=\"Head\">"+sLinkTitle+"; Hit Number: "+hit+"</DIV><DIV Class=\"TargetInfo\">");
-				allDetails.Append("Document ID = " + sqlDataReader.GetString(2) );
-				allDetails.Append(sTOPIC_UNID == "" ? ";<BR>" : "; Document UNID = " + sTOPIC_UNID + ";<BR>" );
-				allDetails.Append(sqlDataReader.IsDBNull(3)  ? "" : "Publication Category = " + sqlDataReader.GetString(3) + "; ");
-				allDetails.Append( "Publication Title = " + sqlDataReader.GetString(4) + "; " );
-				allDetails.Append(sqlDataReader.IsDBNull(5) ? "" : "Document Title = " + sqlDataReader.GetString(5) + "; " );
-				allDetails.Append( "<BR>Document Type = " + sqlDataReader.GetString(6) + "; ");
-				allDetails.Append("Version = " + sqlDataReader.GetString(7) + "; ");
-		  		allDetails.Append(sqlDataReader.IsDBNull(8) ? "" : "Language = " + sqlDataReader.GetString(8) + "; ");
+				allDetails.Append("<hr><DIV Class=\"Head\">"+HtmlEnc(sLinkTitle)+"; Hit Number: "+hit+"</DIV><DIV Class=\"TargetInfo\">");
+				allDetails.Append("Document ID = " + HtmlEnc(sqlDataReader.GetString(2)) );
+				allDetails.Append(sTOPIC_UNID == "" ? ";<BR>" : "; Document UNID = " + HtmlEnc(sTOPIC_UNID) + ";<BR>" );
+				allDetails.Append(sqlDataReader.IsDBNull(3)  ? "" : "Publication Category = " + HtmlEnc(sqlDataReader.GetString(3)) + "; ");
+				allDetails.Append( "Publication Title = " + HtmlEnc(sqlDataReader.GetString(4)) + "; " );
+				allDetails.Append(sqlDataReader.IsDBNull(5) ? "" : "Document Title = " + HtmlEnc(sqlDataReader.GetString(5)) + "; " );
+				allDetails.Append( "<BR>Document Type = " + HtmlEnc(sqlDataReader.GetString(6)) + "; ");
+				allDetails.Append("Version = " + HtmlEnc(sqlDataReader.GetString(7)) + "; ");
+		  		allDetails.Append(sqlDataReader.IsDBNull(8) ? "" : "Language = " + HtmlEnc(sqlDataReader.GetString(8)) + "; ");
 				allDetails.Append("<BR>Effective = " + sqlDataReader.GetBoolean(9).ToString() + "; ");
-				allDetails.Append("Audience = " + sqlDataReader.GetString(10) + "; ");
-				allDetails.Append("<BR>Reference DMS = <a href=" + sqlDataReader.GetString(11) +" Target=\"_blank\">Open Source in DMS</a>; ");
+				allDetails.Append("Audience = " + HtmlEnc(sqlDataReader.GetString(10)) + "; ");
+				allDetails.Append("<BR>Reference DMS = <a href=\"" + HtmlEnc(sqlDataReader.GetString(11)) +"\" Target=\"_blank\">Open Source in DMS</a>; ");
 			    allDetails.Append(sqlDataReader.IsDBNull(12) ? "" : "<BR>Last Modification Date = " + sqlDataReader.GetDateTime(12).ToString() + "; ");
 				allDetails.Append(sqlDataReader.IsDBNull(13) ? "" : "Last Modified By = " + sqlDataReader.GetString(13) + "; ");
 				allDetails.Append(sqlDataReader.IsDBNull(14) ? "" : "<BR>Last Approval Date = " + sqlDataReader.GetDateTime(14).ToString() + "; ");
