@@ -567,9 +567,12 @@ namespace DalleMex.MasterIndexManager
 				myCommand.ExecuteNonQuery();
 
                 // event log
-                string pubMeta = GetFormattedPublicationMetadata(docId);
-                string message = string.Format("{0} has deleted the following entry {1}", GetCurrentSignedUser(), pubMeta);
-                try { System.Diagnostics.EventLog.WriteEntry("DalleMex HNMI - Delete Evt", message, System.Diagnostics.EventLogEntryType.Information); }
+                try
+                {
+                    string pubMeta = GetFormattedPublicationMetadata(docId);
+                    string message = string.Format("{0} has deleted the following entry {1}", GetCurrentSignedUser(), pubMeta);
+                    System.Diagnostics.EventLog.WriteEntry("DalleMex HNMI - Delete Evt", message, System.Diagnostics.EventLogEntryType.Information);
+                }
                 catch { }
                 
                 return true;
@@ -606,9 +609,12 @@ namespace DalleMex.MasterIndexManager
 				sqlTransaction.Commit();
 
                 // event log
-                string pubMeta = GetFormattedPublicationMetadata(docId);
-                string message = string.Format("{0} has deleted the following entry {1}", GetCurrentSignedUser(), pubMeta);
-                try { System.Diagnostics.EventLog.WriteEntry("DalleMex HNMI - Delete Evt", message, System.Diagnostics.EventLogEntryType.Information); }
+                try
+                {
+                    string pubMeta = GetFormattedPublicationMetadata(docId);
+                    string message = string.Format("{0} has deleted the following entry {1}", GetCurrentSignedUser(), pubMeta);
+                    System.Diagnostics.EventLog.WriteEntry("DalleMex HNMI - Delete Evt", message, System.Diagnostics.EventLogEntryType.Information);
+                }
                 catch { }
                 return true;
 			}
@@ -652,9 +658,12 @@ namespace DalleMex.MasterIndexManager
 				sqlTransaction.Commit();
 
                 // event log
-                string pubMeta = GetFormattedPublicationMetadata(docId);
-                string message = string.Format("{0} has deleted the following entry {1}", GetCurrentSignedUser(), pubMeta);
-                try { System.Diagnostics.EventLog.WriteEntry("DalleMex HNMI - Delete Evt", message, System.Diagnostics.EventLogEntryType.Information); }
+                try
+                {
+                    string pubMeta = GetFormattedPublicationMetadata(docId);
+                    string message = string.Format("{0} has deleted the following entry {1}", GetCurrentSignedUser(), pubMeta);
+                    System.Diagnostics.EventLog.WriteEntry("DalleMex HNMI - Delete Evt", message, System.Diagnostics.EventLogEntryType.Information);
+                }
                 catch { }
                 return true;
 			}
@@ -687,15 +696,21 @@ namespace DalleMex.MasterIndexManager
                 myCommand.Parameters.AddWithValue("@KEY", key ?? "");
                 myCommand.Connection = sqlConnection;
 
-                sqlTransaction = sqlConnection.BeginTransaction(System.Data.IsolationLevel.ReadCommitted);
+                bool ownTransaction = sqlTransaction == null;
+                if (ownTransaction)
+                    sqlTransaction = sqlConnection.BeginTransaction(System.Data.IsolationLevel.ReadCommitted);
                 myCommand.Transaction = sqlTransaction;
                 myCommand.ExecuteNonQuery();
-                sqlTransaction.Commit();
+                if (ownTransaction)
+                    sqlTransaction.Commit();
 
                 // event log
-                string pubMeta = GetFormattedPublicationMetadata(docId);
-                string message = string.Format("{0} has deleted the following entry {1}", GetCurrentSignedUser(), pubMeta);
-                try { System.Diagnostics.EventLog.WriteEntry("DalleMex HNMI - Delete Evt", message, System.Diagnostics.EventLogEntryType.Information); }
+                try
+                {
+                    string pubMeta = GetFormattedPublicationMetadata(docId);
+                    string message = string.Format("{0} has deleted the following entry {1}", GetCurrentSignedUser(), pubMeta);
+                    System.Diagnostics.EventLog.WriteEntry("DalleMex HNMI - Delete Evt", message, System.Diagnostics.EventLogEntryType.Information);
+                }
                 catch { }
                 return true;
             }
@@ -704,11 +719,6 @@ namespace DalleMex.MasterIndexManager
                 LastExecutionMessage = LastExecutionMessage + "ERROR: Could not delete record. " + e_All.Message + "!";
                 sqlTransaction.Rollback();
                 return false;
-            }
-            finally
-            {
-                if (myCommand.Connection.State == ConnectionState.Open)
-                    myCommand.Connection.Close();
             }
         }
 
