@@ -98,7 +98,7 @@ namespace DalleMex.MasterIndexManager.WebControls
         protected void ShowUserMessagesIfAny(string message)
         {
             if (!string.IsNullOrEmpty(message)) 
-		this.Context.Response.Write(string.Format("<SCRIPT language='JavaScript'>window.open('UserMessages.aspx?msg={0}', 'Attention','width=510,height=415,resizable=no,scrollbars=yes,location=no,directories=no,status=no,menubar=no,toolbar=no');</SCRIPT>", message));
+		this.Context.Response.Write(string.Format("<SCRIPT language='JavaScript'>window.open('UserMessages.aspx?msg={0}', 'Attention','width=510,height=415,resizable=no,scrollbars=yes,location=no,directories=no,status=no,menubar=no,toolbar=no');</SCRIPT>", HttpUtility.UrlEncode(message).Replace("'", "%27")));
         }
 
 		//saving the viewstate to the cache
