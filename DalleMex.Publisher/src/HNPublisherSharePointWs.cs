@@ -7,6 +7,7 @@ using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Reflection;
+using System.Security;
 using System.Text;
 using System.Xml;
 using DalleMex.Common;
@@ -710,15 +711,15 @@ namespace DalleMex.Publisher
             {
                 key = (string)sortedIndex.GetKey(i);
 
-                // Index terms and topic ids are inserted into single-quoted attributes without
-                // escaping, so a term containing an apostrophe or '<' produces malformed TOC XML.
-                indexBuilder.AppendFormat("<IndexEntry value='{0}'>", key.ToLower());
+                // Index terms and topic ids are escaped before they are inserted into
+                // single-quoted attributes.
+                indexBuilder.AppendFormat("<IndexEntry value='{0}'>", SecurityElement.Escape(key.ToLower()));
 
                 values = indexData.GetValues(key);
 
                 for (int j = 0, s = values.Length; j < s; j++)
                 {
-                    indexBuilder.AppendFormat("<Topic topicId='{0}' />", values[j]);
+                    indexBuilder.AppendFormat("<Topic topicId='{0}' />", SecurityElement.Escape(values[j]));
                 }
 
                 indexBuilder.Append("</IndexEntry>");
@@ -1761,14 +1762,12 @@ namespace DalleMex.Publisher
         {
             log.Debug("updateVTD");
 
-            // An empty configured connection falls back to this built-in connection string.
-            string connStr = (vtdDatabaseConnection != null && vtdDatabaseConnection.Length > 0)
-                                 ? vtdDatabaseConnection
-                                 : "data source=sqlhost.example;initial catalog=HNHDS;user id=sa;password=<password>;persist security info=True;packet size=4096";
+            string connStr = vtdDatabaseConnection;
             SqlCommand cmd = new SqlCommand();
             SqlConnection myconn = new SqlConnection(connStr);
             myconn.Open();
             cmd.Connection = myconn;
+            myconn.Close();
 
             XmlDocument taxonomyDbXml = new XmlDocument();
 
@@ -1903,8 +1902,7 @@ namespace DalleMex.Publisher
             XmlNodeList pubNodes = vtdXml.SelectNodes("//Publications");
 
             // Each Publications element is filled with the leaves whose menu level matches its
-            // parent's id. Leaf values go into the markup unescaped, so titles containing '&' or
-            // '<' make the InnerXml assignment throw.
+            // parent's id. Leaf titles are escaped before they go into the markup.
             foreach (XmlNode pubNode in pubNodes)
             {
                 XmlNode trnMenuLevel = pubNode.ParentNode;
@@ -1921,7 +1919,7 @@ namespace DalleMex.Publisher
                                "pubUrl=\"" + leaf.PubUrl + "\" " +
                                "lastModifiedBy=\"" + leaf.LastModifiedBy + "\" " +
                                "lastModifiedDate=\"" + leaf.LastModifiedDate + "\">" +
-                               "<PublicationTitle>" + leaf.PubTitle + "</PublicationTitle>" +
+                               "<PublicationTitle>" + SecurityElement.Escape(leaf.PubTitle) + "</PublicationTitle>" +
                                "</Publication>";
                 }
 
