@@ -64,9 +64,9 @@ namespace DalleMex.Setup.Controls {
                 return;
             }
 
-            // Only a null or empty folder is replaced, e.g. a SetupFolder of C:\Setup gives
+            // A null, empty or missing folder is replaced, e.g. a SetupFolder of C:\Setup gives
             // C:\Setup\PlugIns\_Common.
-            if (String.IsNullOrEmpty(PlugInContext.InstallModeFolder)) {
+            if (useCommonFolder) {
                 PlugInContext.InstallModeFolder = Path.Combine(PlugInContext.SetupFolder, @"PlugIns\_Common");
             }
         }
