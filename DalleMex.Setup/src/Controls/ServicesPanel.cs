@@ -403,6 +403,7 @@ namespace DalleMex.Setup.Controls
 						// Rows stack 26 pixels apart inside the container, so the third visible
 						// row sits at Top 52.
 						posY								+= 26;
+						servicePanels[i].ReadOnly			= this.enableAllServicesCheckBox.Checked;
 						this.servicePanelContainer.Controls.Add(servicePanels[i]);
 					}
 				}
