@@ -25,6 +25,7 @@ namespace DalleMex.Setup.PlugIn.Controls {
             StringCollection requirements = PlugInContext.PlugIns.PreCheckedPlugInsToInstall.AllRequirements;
 
             bool requirementsFailed = false;
+            centerMessage = "";
 
             for (int i = 0, n = requirements.Count; i < n; i++) {
                 string message = null;
@@ -97,6 +98,12 @@ namespace DalleMex.Setup.PlugIn.Controls {
                 } else {
                     // An unknown entry sets no message and so is treated as met.
                     switch (requirements[i]) {
+                        case "winXP": {
+                                if (!Requirements.IsWinXP) message = Locales.GetText("intro_requirements_failure_winXP"); break;
+                            }
+                        case "win7": {
+                                if (!Requirements.IsWin7) message = Locales.GetText("intro_requirements_failure_win7"); break;
+                            }
                         case "win2003": {
                                 if (!Requirements.IsWin2003) message = Locales.GetText("intro_requirements_failure_win2003"); break;
                             }
