@@ -257,7 +257,7 @@ namespace DalleMex.Setup.PlugIn.Controls
                                         hasNodeRemoveAll = true;
                                         break;
                                     case SetupStates.None:
-                                        if (configuration.IsRequired || configuration.IsDefaultChecked)
+                                        if (childConfig.IsRequired || childConfig.IsDefaultChecked)
                                         {
                                             hasNodeInstallAll = true;
                                         }
@@ -721,12 +721,12 @@ namespace DalleMex.Setup.PlugIn.Controls
                 }
                 else
                 {
-                    isRequired = false;
+                    isRequired = true;
                 }
             }
 
             PlugInConfiguration groupConfig = (PlugInConfiguration)node.Tag;
-            groupConfig.SetupState = isRequired ? SetupStates.GroupRemoveAll : SetupStates.GroupInstallPart;    // check group
+            groupConfig.SetupState = isRequired ? SetupStates.GroupInstallPart : SetupStates.GroupRemoveAll;    // check group
 
             //Call events after all plug-ins were set
             if (hasChanged && this.OnSelectionChanged != null)
