@@ -1577,7 +1577,7 @@ namespace DalleMex.Setup.PlugIn
         /// <summary>
         /// Lazily chooses a default server, preferring one whose server name matches this machine,
         /// case-insensitively, and otherwise the first in the list. With a null or empty list,
-        /// list[0] throws.
+        /// no server is chosen and null is returned.
         /// </summary>
         public static SqlServerUtilities.SqlServer SqlServer
         {
@@ -1602,7 +1602,7 @@ namespace DalleMex.Setup.PlugIn
                         }
                     }
 
-                    if (PlugInContext.sqlServer == null)
+                    if (PlugInContext.sqlServer == null && list != null && list.Count > 0)
                     {
                         PlugInContext.sqlServer = list[0];
                     }
