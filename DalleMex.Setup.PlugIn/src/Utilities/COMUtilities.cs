@@ -4,6 +4,7 @@ namespace DalleMex.Setup.PlugIn.Utilities
     using System.Diagnostics;
     using System.IO;
     using System.Runtime.InteropServices;
+    using System.Text;
 
     //COMUtilities
     public struct COMUtilities
@@ -54,12 +55,16 @@ namespace DalleMex.Setup.PlugIn.Utilities
 
                 if (process.Start())
                 {
-                    // Output is read only after exit; a tool that fills the pipe buffer could keep
-                    // this wait from returning.
+                    // Both streams are drained while the tool runs, so a full pipe buffer cannot
+                    // keep this wait from returning.
+                    StringBuilder error = new StringBuilder();
+                    process.ErrorDataReceived += (sender, e) => { if (e.Data != null) error.AppendLine(e.Data); };
+                    process.BeginErrorReadLine();
+                    string output = process.StandardOutput.ReadToEnd();
                     process.WaitForExit();
 
-                    PlugInLogger.Add("com_Register_processOutput", process.StandardOutput.ReadToEnd());
-                    PlugInLogger.Add("com_Register_processError", process.StandardError.ReadToEnd());
+                    PlugInLogger.Add("com_Register_processOutput", output);
+                    PlugInLogger.Add("com_Register_processError", error.ToString());
 
                     // When Start returns false, isSuccess stays false and the failure is logged
                     // below.
@@ -131,10 +136,14 @@ namespace DalleMex.Setup.PlugIn.Utilities
 
                 if (process.Start())
                 {
+                    StringBuilder error = new StringBuilder();
+                    process.ErrorDataReceived += (sender, e) => { if (e.Data != null) error.AppendLine(e.Data); };
+                    process.BeginErrorReadLine();
+                    string output = process.StandardOutput.ReadToEnd();
                     process.WaitForExit();
 
-                    PlugInLogger.Add("com_Unregister_processOutput", process.StandardOutput.ReadToEnd());
-                    PlugInLogger.Add("com_Unregister_processError", process.StandardError.ReadToEnd());
+                    PlugInLogger.Add("com_Unregister_processOutput", output);
+                    PlugInLogger.Add("com_Unregister_processError", error.ToString());
 
                     isSuccess = process.ExitCode == 0;
                 }
