@@ -55,6 +55,10 @@ namespace DalleMex.Setup.PlugIn.Utilities
                 IntPtr token = IntPtr.Zero;
                 bool logonResult = LogonUser(userName, domain, userPassword, 3, 0, ref token);
                 PlugInLogger.AddDebug(string.Format(@"User '{0}': {1}", userName, logonResult));
+                if (token != IntPtr.Zero)
+                {
+                    CloseHandle(token);
+                }
                 return (logonResult);
             }
             catch (EntryPointNotFoundException ex)
