@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.ServiceProcess;
+using System.Threading;
 
 namespace DalleMex.Setup.PlugIn.Utilities
 {
@@ -84,8 +85,12 @@ namespace DalleMex.Setup.PlugIn.Utilities
                 process.StartInfo.WorkingDirectory = folder;
                 if (process.Start())
                 {
-                    process.WaitForExit();
+                    string errorOutput = null;
+                    Thread errorReader = new Thread(delegate() { errorOutput = process.StandardError.ReadToEnd(); });
+                    errorReader.Start();
                     string output = process.StandardOutput.ReadToEnd();
+                    errorReader.Join();
+                    process.WaitForExit();
                     if (!string.IsNullOrEmpty(output))
                     {
                         while (output.IndexOf(Environment.NewLine +
@@ -97,7 +102,7 @@ namespace DalleMex.Setup.PlugIn.Utilities
                         output = output.Trim();
                         PlugInLogger.Add("service_Install_processOutput", output);
                     }
-                    output = process.StandardError.ReadToEnd();
+                    output = errorOutput;
                     if (!string.IsNullOrEmpty(output))
                     {
                         while (output.IndexOf(Environment.NewLine +
@@ -202,8 +207,12 @@ namespace DalleMex.Setup.PlugIn.Utilities
                 process.StartInfo.WorkingDirectory = folder;
                 if (process.Start())
                 {
-                    process.WaitForExit();
+                    string errorOutput = null;
+                    Thread errorReader = new Thread(delegate() { errorOutput = process.StandardError.ReadToEnd(); });
+                    errorReader.Start();
                     string output = process.StandardOutput.ReadToEnd();
+                    errorReader.Join();
+                    process.WaitForExit();
                     if (!string.IsNullOrEmpty(output))
                     {
                         while (output.IndexOf(Environment.NewLine +
@@ -215,7 +224,7 @@ namespace DalleMex.Setup.PlugIn.Utilities
                         output = output.Trim();
                         PlugInLogger.Add("service_Uninstall_processOutput", output);
                     }
-                    output = process.StandardError.ReadToEnd();
+                    output = errorOutput;
                     if (!string.IsNullOrEmpty(output))
                     {
                         while (output.IndexOf(Environment.NewLine +
