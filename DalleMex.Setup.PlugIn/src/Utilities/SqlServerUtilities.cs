@@ -137,7 +137,14 @@ namespace DalleMex.Setup.PlugIn.Utilities
                     return String.Format("data source={0};initial catalog={1};Integrated Security=SSPI", InstanceName, dataSource);
                 // The SQL-login form embeds the password in clear text, which is why callers mask
                 // it with EncodePasswordInConnectionString before logging.
-                return string.Format("data source={0};initial catalog={1};user id={2};password={3};persist security info=True;packet size=4096", InstanceName, dataSource, UserName, UserPassword);
+                return string.Format("data source={0};initial catalog={1};user id={2};password={3};persist security info=True;packet size=4096", InstanceName, dataSource, UserName, QuoteConnectionStringValue(UserPassword));
+            }
+
+            private static string QuoteConnectionStringValue(string value)
+            {
+                if (value == null)
+                    return value;
+                return "\"" + value.Replace("\"", "\"\"") + "\"";
             }
 
             /// <summary>
