@@ -3,6 +3,7 @@ namespace DalleMex.Setup.PlugIn.Utilities
     using System;
     using System.Diagnostics;
     using System.IO;
+    using System.Text;
 
     using Microsoft.SharePoint.Administration;
 
@@ -45,14 +46,25 @@ namespace DalleMex.Setup.PlugIn.Utilities
                 process = new Process();
                 process.StartInfo = processStartInfo;
 
+                StringBuilder errorOutput = new StringBuilder();
+                process.ErrorDataReceived += delegate(object sender, DataReceivedEventArgs e)
+                {
+                    if (e.Data != null)
+                    {
+                        errorOutput.AppendLine(e.Data);
+                    }
+                };
+
                 if (process.Start())
                 {
-                    // Output is read only after the process exits; a tool that fills the pipe
-                    // buffer could block before exiting and this wait would never return.
+                    // Both streams are drained while the process runs, so a tool that writes a lot
+                    // cannot block on a full pipe buffer before exiting.
+                    process.BeginErrorReadLine();
+                    string standardOutput = process.StandardOutput.ReadToEnd();
                     process.WaitForExit();
 
-                    PlugInLogger.Add("wsp_Build_processOutput", process.StandardOutput.ReadToEnd());
-                    PlugInLogger.Add("wsp_Build_processError", process.StandardError.ReadToEnd());
+                    PlugInLogger.Add("wsp_Build_processOutput", standardOutput);
+                    PlugInLogger.Add("wsp_Build_processError", errorOutput.ToString());
 
                     // A zero exit code alone is not trusted; the package must also exist at the
                     // combined output path.
