@@ -539,6 +539,19 @@ namespace DalleMex.Setup.PlugIn.Utilities
       return Regex.Replace(value, @"(\\+)$", "$1$1");
     }
 
+    /// <summary>
+    /// Reads both redirected streams of a running process until they end
+    /// </summary>
+    private static void readProcessOutput(Process process, out string output, out string error)
+    {
+      string errorText = null;
+      Thread errorReader = new Thread(new ThreadStart(delegate() { errorText = process.StandardError.ReadToEnd(); }));
+      errorReader.Start();
+      output = process.StandardOutput.ReadToEnd();
+      errorReader.Join();
+      error = errorText;
+    }
+
 
     /// <summary>
     /// Gets the URL of the site collection
@@ -645,14 +658,16 @@ namespace DalleMex.Setup.PlugIn.Utilities
             process.StartInfo.UseShellExecute = false;
             process.StartInfo.WindowStyle = ProcessWindowStyle.Maximized;
 
-            // Output is read only after the process exits, and ExitCode 0 is the only success
+            // Output is read while the process runs, and ExitCode 0 is the only success
             // signal.
             if (process.Start())
             {
+                string output, error;
+                readProcessOutput(process, out output, out error);
                 process.WaitForExit();
 
-                PlugInLogger.Add("wss_InstallSiteTemplate_processOutput", process.StandardOutput.ReadToEnd());
-                PlugInLogger.Add("wss_InstallSiteTemplate_processError", process.StandardError.ReadToEnd());
+                PlugInLogger.Add("wss_InstallSiteTemplate_processOutput", output);
+                PlugInLogger.Add("wss_InstallSiteTemplate_processError", error);
                 success = (process.ExitCode == 0);
             }
 
@@ -705,10 +720,12 @@ namespace DalleMex.Setup.PlugIn.Utilities
 
         if (process.Start())
         {
+          string output, error;
+          readProcessOutput(process, out output, out error);
           process.WaitForExit();
 
-          PlugInLogger.Add("wss_UninstallSiteTemplate_processOutput", process.StandardOutput.ReadToEnd());
-          PlugInLogger.Add("wss_UninstallSiteTemplate_processError", process.StandardError.ReadToEnd());
+          PlugInLogger.Add("wss_UninstallSiteTemplate_processOutput", output);
+          PlugInLogger.Add("wss_UninstallSiteTemplate_processError", error);
           success = (process.ExitCode == 0);
         }
 
@@ -774,25 +791,31 @@ namespace DalleMex.Setup.PlugIn.Utilities
             process.StartInfo.Arguments = string.Format(@"-o addsolution -filename ""{0}""", sourceFile);
             if (process.Start())
             {
+                string output, error;
+                readProcessOutput(process, out output, out error);
                 process.WaitForExit();
-                PlugInLogger.Add("wss_ActivateFeature_processOutput", process.StandardOutput.ReadToEnd());
-                PlugInLogger.Add("wss_ActivateFeature_processError", process.StandardError.ReadToEnd());
+                PlugInLogger.Add("wss_ActivateFeature_processOutput", output);
+                PlugInLogger.Add("wss_ActivateFeature_processError", error);
             }
 
             process.StartInfo.Arguments = string.Format(@"-o deploysolution -name ""{0}"" -immediate", sourceFile);
             if (process.Start())
             {
+                string output, error;
+                readProcessOutput(process, out output, out error);
                 process.WaitForExit();
-                PlugInLogger.Add("wss_ActivateFeature_processOutput", process.StandardOutput.ReadToEnd());
-                PlugInLogger.Add("wss_ActivateFeature_processError", process.StandardError.ReadToEnd());
+                PlugInLogger.Add("wss_ActivateFeature_processOutput", output);
+                PlugInLogger.Add("wss_ActivateFeature_processError", error);
             }
 
             process.StartInfo.Arguments = string.Format(@"-o execadmsvcjobs");
             if (process.Start())
             {
+                string output, error;
+                readProcessOutput(process, out output, out error);
                 process.WaitForExit();
-                PlugInLogger.Add("wss_ActivateFeature_processOutput", process.StandardOutput.ReadToEnd());
-                PlugInLogger.Add("wss_ActivateFeature_processError", process.StandardError.ReadToEnd());
+                PlugInLogger.Add("wss_ActivateFeature_processOutput", output);
+                PlugInLogger.Add("wss_ActivateFeature_processError", error);
             }
             // Exit codes of the three runs are logged but not checked. A true result only means no
             // exception was thrown.
@@ -852,10 +875,12 @@ namespace DalleMex.Setup.PlugIn.Utilities
 
         if (process.Start())
         {
+          string output, error;
+          readProcessOutput(process, out output, out error);
           process.WaitForExit();
 
-          PlugInLogger.Add("wss_InstallFeature_processOutput", process.StandardOutput.ReadToEnd());
-          PlugInLogger.Add("wss_InstallFeature_processError", process.StandardError.ReadToEnd());
+          PlugInLogger.Add("wss_InstallFeature_processOutput", output);
+          PlugInLogger.Add("wss_InstallFeature_processError", error);
           success = (process.ExitCode == 0);
         }
 
@@ -916,10 +941,12 @@ namespace DalleMex.Setup.PlugIn.Utilities
 
         if (process.Start())
         {
+          string output, error;
+          readProcessOutput(process, out output, out error);
           process.WaitForExit();
 
-          PlugInLogger.Add("wss_UninstallFeature_processOutput", process.StandardOutput.ReadToEnd());
-          PlugInLogger.Add("wss_UninstallFeature_processError", process.StandardError.ReadToEnd());
+          PlugInLogger.Add("wss_UninstallFeature_processOutput", output);
+          PlugInLogger.Add("wss_UninstallFeature_processError", error);
           success = (process.ExitCode == 0);
         }
 
@@ -980,10 +1007,12 @@ namespace DalleMex.Setup.PlugIn.Utilities
 
         if (process.Start())
         {
+          string output, error;
+          readProcessOutput(process, out output, out error);
           process.WaitForExit();
 
-          PlugInLogger.Add("wss_ActivateFeature_processOutput", process.StandardOutput.ReadToEnd());
-          PlugInLogger.Add("wss_ActivateFeature_processError", process.StandardError.ReadToEnd());
+          PlugInLogger.Add("wss_ActivateFeature_processOutput", output);
+          PlugInLogger.Add("wss_ActivateFeature_processError", error);
           success = (process.ExitCode == 0);
         }
 
@@ -1047,10 +1076,12 @@ namespace DalleMex.Setup.PlugIn.Utilities
 
         if (process.Start())
         {
+          string output, error;
+          readProcessOutput(process, out output, out error);
           process.WaitForExit();
 
-          PlugInLogger.Add("wss_DeactivateFeature_processOutput", process.StandardOutput.ReadToEnd());
-          PlugInLogger.Add("wss_DeactivateFeature_processError", process.StandardError.ReadToEnd());
+          PlugInLogger.Add("wss_DeactivateFeature_processOutput", output);
+          PlugInLogger.Add("wss_DeactivateFeature_processError", error);
           success = (process.ExitCode == 0);
         }
 
@@ -1484,6 +1515,7 @@ namespace DalleMex.Setup.PlugIn.Utilities
               StreamWriter sw = new StreamWriter(stream);
               sw.Write(text);
               sw.Flush();
+              stream.Position = 0;
               SPFile file;
               try
               {
@@ -2126,10 +2158,12 @@ namespace DalleMex.Setup.PlugIn.Utilities
 
         if (process.Start())
         {
+          string output, error;
+          readProcessOutput(process, out output, out error);
           process.WaitForExit();
 
-          PlugInLogger.Add("wss_DeleteList_processOutput", process.StandardOutput.ReadToEnd());
-          PlugInLogger.Add("wss_DeleteList_processError", process.StandardError.ReadToEnd());
+          PlugInLogger.Add("wss_DeleteList_processOutput", output);
+          PlugInLogger.Add("wss_DeleteList_processError", error);
           success = (process.ExitCode == 0);
         }
 
