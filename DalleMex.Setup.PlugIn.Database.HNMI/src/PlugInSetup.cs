@@ -111,9 +111,9 @@ namespace DalleMex.Setup.PlugIn.Database.HNMI
                     sqlConnection.Open();
                 }
 
-                // The string comes from the opened connection and is stored encrypted. IsInstalled
+                // The string comes from the server settings and is stored encrypted. IsInstalled
                 // and Uninstall read it back from here.
-                RegistryUtilities.SetDalleMexValue(RegistryKeyName, "ConnectionString", SecurityUtilities.Encrypt(sqlConnection.ConnectionString));
+                RegistryUtilities.SetDalleMexValue(RegistryKeyName, "ConnectionString", SecurityUtilities.Encrypt(PlugInContext.SqlServer.GetConnectionString("master")));
 
                 // IsInstalled reads the connection string saved just above, so that save must come
                 // first. If the database already exists, no commands run and Install still reports
