@@ -476,9 +476,9 @@ namespace DalleMex.Setup.PlugIn.Transformation.KTServices
                                         {
                                             finishPageUrl = sharepointSiteUrl;
                                             finishPageUrl = finishPageUrl.TrimEnd('/');
-                                            finishPageUrl += sharepointWebUrl;
+                                            finishPageUrl += "/" + (sharepointWebUrl ?? "").TrimStart('/');
                                             finishPageUrl = finishPageUrl.TrimEnd('/');
-                                            finishPageUrl += sharepointFolderUrl;
+                                            finishPageUrl += "/" + (sharepointFolderUrl ?? "").TrimStart('/');
                                             finishPageUrl = finishPageUrl.TrimEnd('/');
                                         }
                                         catch
