@@ -556,8 +556,8 @@ namespace DalleMex.SharePoint.Publishing.Fsm
     		if (currentMainEntry.PubTitle.IsNull)     currentMainEntry.PubTitle  = new HNString("");
     		currentMainEntry.DocType      = profileEntry.DocType;
     		if (currentMainEntry.Version.IsNull)    currentMainEntry.Version  = new HNInt64(4294967296L);
-    		if (currentMainEntry.XmlSource.IsNull)    currentMainEntry.DocId = new HNString("");
-    		if (currentMainEntry.SourceFileName.IsNull)    currentMainEntry.DocId = new HNString("");
+    		if (currentMainEntry.XmlSource.IsNull)    currentMainEntry.XmlSource = new HNString("");
+    		if (currentMainEntry.SourceFileName.IsNull)    currentMainEntry.SourceFileName = new HNString("");
 
             subStepMessage               = String.Format("Failed to delete pending queue entries by PubId ['{0}'].", currentMainEntry.PubId.Value);
     		disabledPendingQueueEntries  = masterIndexDatabase.DisablePendingQueueEntriesByPubId(currentMainEntry.PubId);
@@ -815,7 +815,7 @@ namespace DalleMex.SharePoint.Publishing.Fsm
             StringCollection removedQueueEntryKeys = new StringCollection();
             HNQueueEntry queueEntryT = null;
 
-            bool isExpiring = currentMainEntry.RequestExpirationDate.IsNull;
+            bool isExpiring = !currentMainEntry.RequestExpirationDate.IsNull;
             for (int i = 0, len = disabledPendingQueueEntries.Count; i < len; i++) {
                 queueEntryT = disabledPendingQueueEntries[i];
                 if (queueEntryT.DocId.Value == currentMainEntry.DocId.Value) {
