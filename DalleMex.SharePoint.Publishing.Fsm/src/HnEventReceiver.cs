@@ -570,16 +570,17 @@ namespace DalleMex.SharePoint.Publishing.Fsm
 							    }
 
 							    // This part runs after the switch whatever it did. For libraries
-							    // it returns only when the file is still checked out under forced
-							    // checkout, or when it is moderated and approved without forced
-							    // checkout. Generic lists always reach onPublish here.
+							    // it returns when the file is still checked out under forced
+							    // checkout, or, without forced checkout, when the list is not
+							    // moderated or the item is approved. Generic lists always reach
+							    // onPublish here.
 							    if (isFileBaseType)
 							    {
 								    if (forceCheckout && !isCheckedOut) return;  // do not publish if file was only checkout (SPFile.Ver is already updated)
 							    }
 							    if (isFileBaseType && !forceCheckout)
 							    {
-								    if (enableModeration && isApproved) return;
+								    if (!enableModeration || isApproved) return;
 							    }
 							    onPublish();
 						    }
@@ -816,13 +817,13 @@ namespace DalleMex.SharePoint.Publishing.Fsm
 
 		/// <summary>
 		/// Builds a Publish or PublishMeta request for one file and passes it to the state machine.
-		/// The fieldProxy reads from the event's item, not from the spFile argument.
+		/// The fieldProxy reads from the item of the spFile argument.
 		/// </summary>
 		void onPublishFile(Microsoft.SharePoint.SPFile spFile, HnContentClassMapping mapping, string defaultContentClass)
 		{
 		    try
 		    {
-			    this.fieldProxy = new HnFieldProxy(spListItem);
+			    this.fieldProxy = new HnFieldProxy(spFile.Item);
 
 			    // Menu actions skip the maintain-external-publication check. Automatic events go
 			    // through it, and it can turn the event into a delete.
@@ -926,9 +927,8 @@ namespace DalleMex.SharePoint.Publishing.Fsm
 			    try
 			    {
 				    publish.AddMetaData("hnfilelength", spFile.Length.ToString(), "int64");
-				    // "hh" is the 12-hour clock with no AM/PM marker, so 13:30 and 01:30 give the
-				    // same text.
-				    publish.AddMetaData("hnfiletimelastmodified", spFile.TimeLastModified.ToString("yyyy-MM-dd hh:mm:ss"), "datetime");
+				    // "HH" is the 24-hour clock, so 13:30 and 01:30 give different text.
+				    publish.AddMetaData("hnfiletimelastmodified", spFile.TimeLastModified.ToString("yyyy-MM-dd HH:mm:ss"), "datetime");
 				    publish.AddMetaData("hnfilemodifiedby", spFile.ModifiedBy.Name, "name");
 			    }
 			    catch {}
@@ -1407,11 +1407,13 @@ namespace DalleMex.SharePoint.Publishing.Fsm
 		    try
 		    {
 			    dmsApi.Source = new DalleMex.Common.HNBlob();
-			    // The whole file is read into memory. A single Read call is assumed to fill the
-			    // buffer.
+			    // The whole file is read into memory. Read is called until the buffer is full
+			    // or the stream ends.
 			    stream = spFile.OpenBinaryStream();
 			    dmsApi.Source.Value = new byte[stream.Length];
-			    stream.Read(dmsApi.Source.Value, 0, dmsApi.Source.Value.Length);
+			    byte[] buffer = dmsApi.Source.Value;
+			    int offset = 0, read;
+			    while (offset < buffer.Length && (read = stream.Read(buffer, offset, buffer.Length - offset)) > 0) offset += read;
 		    }
 		    finally
 		    {
