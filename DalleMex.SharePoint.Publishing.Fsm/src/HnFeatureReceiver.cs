@@ -57,12 +57,15 @@ namespace DalleMex.SharePoint.Publishing.Fsm
                 if (SPWebService.ContentService.WebConfigModifications.Count > 0)
                 {
                     // Each removal shifts the rest down, so the index is stepped back to read the
-                    // same slot again until the list is empty.
+                    // same slot again until the end of the list.
                     for (Int32 index = 0; index < SPWebService.ContentService.WebConfigModifications.Count; index++)
                     {
                         SPWebConfigModification modification = SPWebService.ContentService.WebConfigModifications[index];
-                        // Every modification in the content service is removed, not only those
-                        // this feature owns.
+                        // Only the modifications this feature owns are removed.
+                        if (modification.Owner != "HNFsmFeature")
+                        {
+                            continue;
+                        }
                         SPWebService.ContentService.WebConfigModifications.Remove(modification);
                         LogInfo("[" + modification.Name + "] removed");
                         index--;
@@ -115,7 +118,7 @@ namespace DalleMex.SharePoint.Publishing.Fsm
 
                 // The name is the XPath of the child node under the path, used to find and remove
                 // the node later.
-                configMod = new SPWebConfigModification("HNFsmFeatureConnection", "configuration/connectionStrings");
+                configMod = new SPWebConfigModification("add[@name='HNMI']", "configuration/connectionStrings");
 
                 configMod.Path = "configuration/connectionStrings";
                 configMod.Sequence = 0;
