@@ -295,9 +295,9 @@ namespace DalleMex.SharePoint.Publishing.Fsm
 
 				        if (targetCollection.Count > 0)
 				        {
-				            // Only the first match is used. A non-string field value makes this
-				            // cast throw, which the catch below turns into an empty string.
-				            string targetQueryFieldValue = (string)targetCollection[0][targetQueryField];
+				            // Only the first match is used. A non-string field value is returned
+				            // as its string form.
+				            string targetQueryFieldValue = targetCollection[0][targetQueryField]?.ToString();
 				            HnLogger.Verbose(traceCategory, $"targetQueryFieldValue = '{targetQueryFieldValue}'");
 
 				            return targetQueryFieldValue;
