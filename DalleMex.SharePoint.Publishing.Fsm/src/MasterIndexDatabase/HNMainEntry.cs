@@ -182,10 +182,10 @@ namespace DalleMex.SharePoint.Publishing.Fsm.MasterIndexDatabase
 			this.DocType = hnSoapMessage.Doc_Type;
 			this.Version = hnSoapMessage.Version;
 
-			// A version of zero is read as 2^32, which shows as "0.1" below. The major part is
+			// A version of zero is read as 2^16, which shows as "0.1" below. The major part is
 			// bits 32 to 47 and the minor part is bits 16 to 31. Example: 0x0000_0002_0003_0000
 			// gives "2.3".
-			Int64 version = (hnSoapMessage.Version.Value == 0)? (Int64)Math.Pow(2, 32) : hnSoapMessage.Version.Value;
+			Int64 version = (hnSoapMessage.Version.Value == 0)? (Int64)Math.Pow(2, 16) : hnSoapMessage.Version.Value;
 			// Shifting left by 16 and then arithmetically right by 48 leaves only bits 32 to 47,
 			// sign-extended, so Convert.ToInt16 cannot overflow.
 			Int16 majorVersion = System.Convert.ToInt16(version << 16 >> 48);
@@ -361,7 +361,7 @@ namespace DalleMex.SharePoint.Publishing.Fsm.MasterIndexDatabase
 				// never matches any other entry.
 				HnLogger.ErrorCritical(traceCategory,
 					String.Format("Failed to process main entry's '{0}' [{1}] hash code [{2}]", PubTitle.Value, PubId.Value, exception.Message));
-				return Guid.NewGuid().GetHashCode();
+				return (hashCode = Guid.NewGuid().GetHashCode());
 			}
 		}
 	}
