@@ -2022,8 +2022,8 @@ namespace DalleMex.SharePoint.Publishing.Fsm.MasterIndexDatabase
 
 		/// <summary>
 		/// The subquery collects the documents of the publication that have an In Progress entry.
-		/// The outer update then sets every queue entry of those documents to 'Cancel', not only
-		/// the In Progress ones.
+		/// The outer update then sets only the In Progress entries of those documents to
+		/// 'Cancel'.
 		/// </summary>
 		public void CancelCurrentlyProcessedQueueEntriesByPubId(HNString pubId)
 		{
@@ -2032,7 +2032,7 @@ namespace DalleMex.SharePoint.Publishing.Fsm.MasterIndexDatabase
 				sqlCommand.Parameters.Clear();
 				sqlBuilder = new StringBuilder();
 				sqlBuilder.AppendFormat("update [MI_QUEUE] set STATUS = '{0}'", "Cancel");
-				sqlBuilder.AppendFormat(" where DOC_ID in(select m.DOC_ID from MI_MAIN as m inner join MI_QUEUE as q on q.DOC_ID=m.DOC_ID where m.PUB_ID=@PUB_ID and q.STATUS='{0}')", "In Progress");
+				sqlBuilder.AppendFormat(" where STATUS = '{0}' and DOC_ID in(select m.DOC_ID from MI_MAIN as m inner join MI_QUEUE as q on q.DOC_ID=m.DOC_ID where m.PUB_ID=@PUB_ID and q.STATUS='{0}')", "In Progress");
 				sqlCommand.Parameters.Add("@PUB_ID", System.Data.SqlDbType.VarChar);
 				sqlCommand.Parameters["@PUB_ID"].Value = pubId.ToSql();
 				sqlCommand.CommandText = sqlBuilder.ToString();
@@ -2045,8 +2045,8 @@ namespace DalleMex.SharePoint.Publishing.Fsm.MasterIndexDatabase
 		}
 
 		/// <summary>
-		/// The folder version of the cancel. As in the pub-id version, every queue entry of a
-		/// matched document is set to 'Cancel', whatever its current status.
+		/// The folder version of the cancel. As in the pub-id version, only the In Progress queue
+		/// entries of a matched document are set to 'Cancel'.
 		/// </summary>
 		public void CancelCurrentlyProcessedQueueEntriesByFolderId(HNString folderId)
 		{
@@ -2055,7 +2055,7 @@ namespace DalleMex.SharePoint.Publishing.Fsm.MasterIndexDatabase
 				sqlCommand.Parameters.Clear();
 				sqlBuilder = new StringBuilder();
 				sqlBuilder.AppendFormat("update [MI_QUEUE] set STATUS = '{0}'", "Cancel");
-				sqlBuilder.AppendFormat(" where DOC_ID in (select m.DOC_ID from MI_MAIN as m inner join MI_QUEUE as q on q.DOC_ID=m.DOC_ID where m.FOLDER_ID=@FOLDER_ID and q.STATUS='{0}')",
+				sqlBuilder.AppendFormat(" where STATUS = '{0}' and DOC_ID in (select m.DOC_ID from MI_MAIN as m inner join MI_QUEUE as q on q.DOC_ID=m.DOC_ID where m.FOLDER_ID=@FOLDER_ID and q.STATUS='{0}')",
 					"In Progress");
 
 				sqlCommand.Parameters.Add("@FOLDER_ID", System.Data.SqlDbType.VarChar);
