@@ -220,8 +220,10 @@ namespace DalleMex.SharePoint.SiteCreation
                                 intranetWeb.Close();
                             }
                         }
-                        catch
+                        catch (Exception ex)
                         {
+                            SystemLog.CreateError("ex in creating the Intranet6 : " + ex.Message + ex.StackTrace);
+                            HnLogger.Monitor(HNFeatureReceiver.traceCategory, "Error: " + ex.Message + ex.StackTrace);
                         }
                     }
                 }
@@ -231,8 +233,9 @@ namespace DalleMex.SharePoint.SiteCreation
             }
             catch (Exception ex)
             {
-                // FeatureActivated never reads SystemLog, so the field here is set only if this
-                // instance used it earlier. Otherwise the error goes only to the HnLogger trace.
+                // FeatureActivated reads SystemLog only when building the intranet fails, so the
+                // field here is set only then or if this instance used it earlier. Otherwise the
+                // error goes only to the HnLogger trace.
                 if (systemLog != null)
                 {
                     systemLog.CreateError("Error: " + ex.Message + ex.StackTrace);
@@ -290,13 +293,13 @@ namespace DalleMex.SharePoint.SiteCreation
             }
             else
             {
-                siteCollection = (SPSite)properties.Feature.Parent;
-                siteCollectionUrl = siteCollection.ServerRelativeUrl;
+                siteCollection = properties.Feature != null ? (SPSite)properties.Feature.Parent : null;
+                siteCollectionUrl = siteCollection != null ? siteCollection.ServerRelativeUrl : "";
             }
 
             // Last fallback to the request context when the parent is not a site collection. This
             // needs an HTTP context and is not reached when a site was already found.
-            if (siteCollection == null)
+            if (siteCollection == null && SPContext.Current != null)
             {
                 siteCollection = SPContext.Current.Site;
                 siteCollectionUrl = siteCollection.ServerRelativeUrl;
