@@ -128,7 +128,7 @@ namespace DalleMex.Taxonomy.Data.Serialization {
         }
         // Reads back the written bytes and trims the result before loading, which drops leading
         // and trailing whitespace.
-        XmlTextWriter xmlWriter = new XmlTextWriter(writer, System.Text.UTF8Encoding.UTF8);
+        XmlTextWriter xmlWriter = new XmlTextWriter(writer, new System.Text.UTF8Encoding(false));
         serializer.Serialize(xmlWriter, source);
         // BaseStream is the same stream passed in, so this only recasts it.
         writer = (MemoryStream)xmlWriter.BaseStream;
@@ -155,7 +155,7 @@ namespace DalleMex.Taxonomy.Data.Serialization {
         } else {
           serializer = new XmlSerializer(type, "http://www.vendor.example");
         }
-        XmlTextWriter xmlWriter = new XmlTextWriter(writer, System.Text.UTF8Encoding.UTF8);
+        XmlTextWriter xmlWriter = new XmlTextWriter(writer, new System.Text.UTF8Encoding(false));
         serializer.Serialize(xmlWriter, source);
         writer = (MemoryStream)xmlWriter.BaseStream;
         string xml = System.Text.UTF8Encoding.UTF8.GetString(writer.ToArray());
