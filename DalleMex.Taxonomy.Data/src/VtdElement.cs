@@ -849,8 +849,8 @@ namespace DalleMex.Taxonomy.Data
 			command.Parameters.Add("@parentelementid", SqlDbType.VarChar).Value = (this.parentElementId == null) ? Convert.DBNull : this.parentElementId;
 			command.Parameters.Add("@sortorder", SqlDbType.Int).Value = this.sortOrder;
 			command.Parameters.Add("@isleaf", SqlDbType.Bit).Value = new System.Data.SqlTypes.SqlBoolean(true);
-			// A null pubDatabase is assigned as a plain null and not DBNull.
-			command.Parameters.Add("@pubdb", SqlDbType.VarChar).Value = this.pubDatabase;
+			// A null pubDatabase is sent as DBNull.
+			command.Parameters.Add("@pubdb", SqlDbType.VarChar).Value = (this.pubDatabase == null) ? Convert.DBNull : this.pubDatabase;
 			command.ExecuteNonQuery();
 
 			// Attribute sets
@@ -904,7 +904,7 @@ namespace DalleMex.Taxonomy.Data
 				command.Parameters.Add("@contextElementId", SqlDbType.VarChar).Value = (this.contextElementId == null) ? Convert.DBNull : this.contextElementId;
 				command.Parameters.Add("@parentElementId", SqlDbType.VarChar).Value = (this.parentElementId == null) ? Convert.DBNull : this.parentElementId;
 				command.Parameters.Add("@sortOrder", SqlDbType.Int).Value = this.sortOrder;
-				command.Parameters.Add("@pubdb", SqlDbType.VarChar).Value = this.pubDatabase;
+				command.Parameters.Add("@pubdb", SqlDbType.VarChar).Value = (this.pubDatabase == null) ? Convert.DBNull : this.pubDatabase;
 
 				command.ExecuteNonQuery();
 			}
