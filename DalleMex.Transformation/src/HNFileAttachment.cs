@@ -96,10 +96,9 @@ namespace DalleMex.Transformation
                 sb.Replace(search, replace);
                 ms = new MemoryStream(sb.Length);
                 bw = new BinaryWriter(ms);
-                // BinaryWriter.Write(string) prefixes the data with its length as a 7-bit encoded
-                // integer and writes UTF-8. The resulting bytes are therefore not a plain copy of
-                // the edited file.
-                bw.Write(sb.ToString());
+                // The edited text is written as raw bytes in the encoding the reader detected,
+                // without any length prefix.
+                bw.Write(sr.CurrentEncoding.GetBytes(sb.ToString()));
             }
             catch { throw; }
             finally
