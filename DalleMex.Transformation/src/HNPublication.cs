@@ -1784,7 +1784,7 @@ namespace DalleMex.Transformation
 					zipOutputStream.PutNextEntry(entry);
 					// The manifest goes first and uses ToXml(), so it describes the zip's own
 					// layout rather than the renamed folders; if ToXml returns null, GetBytes
-					// throws and the exception handler below ends the zip.
+					// throws and the exception handler below logs it and passes it on.
 					byte[] buffer = System.Text.Encoding.UTF8.GetBytes(ToXml());
 					zipOutputStream.Write(buffer, 0, buffer.Length);
 					HNTopic topic;
@@ -1933,8 +1933,10 @@ namespace DalleMex.Transformation
 					zipOutputStream.Close();
 				}
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
+				logger.ErrorFormat("Failed to create publication zip [{0}]", ex.Message);
+				throw;
 			}
 		}
 
