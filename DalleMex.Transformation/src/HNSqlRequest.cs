@@ -875,6 +875,8 @@ namespace DalleMex.Transformation
 				SqlCommand sqlComm = new SqlCommand();
 				sqlComm.CommandTimeout = 240;
 				sqlComm.Connection = conn;
+				if (sqlTransaction != null)
+					sqlComm.Transaction = sqlTransaction;
 
 				StringBuilder sb = new StringBuilder();
 				sb.AppendFormat(@"select count(*) FROM MI_QUEUE");
@@ -911,6 +913,9 @@ namespace DalleMex.Transformation
 					assigned = sdr.GetInt32(0) > 0;
 
 				sdr.Close();
+
+				if (sqlConnection == null)
+					conn.Close();
 			}
 			catch (Exception e) 
 			{
@@ -986,6 +991,9 @@ namespace DalleMex.Transformation
 					log.DebugFormat("sql [{0}]", sqlComm.CommandText);
 
 				sqlComm.ExecuteNonQuery();
+
+				if (sqlConnection == null)
+					conn.Close();
 			}
 			catch (Exception e) 
 			{
