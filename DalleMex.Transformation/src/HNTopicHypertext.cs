@@ -268,7 +268,7 @@ namespace DalleMex.Transformation
 					XmlNodeList xNodeListValue = xNodeList.Item(mi).SelectNodes("value");
 					foreach (XmlNode xMetaValue in xNodeListValue)
 					{
-						string seqNumTmp = xMetaValue.Attributes["seqnum"].Value;
+						string seqNumTmp = (xMetaValue.Attributes["seqnum"] != null ? xMetaValue.Attributes["seqnum"].Value : null);
 						// A missing or empty seqnum defaults to 1.
 						short seqNum = Convert.ToInt16(seqNumTmp == null || seqNumTmp == "" ? "1" : seqNumTmp);
                         strValue = xMetaValue.InnerText;
