@@ -44,9 +44,13 @@ public class SqlExecutor : System.Web.Services.WebService
             using (SqlCommand cmd = new SqlCommand(tSql, conn))
             {
                 conn.Open();
+                SqlTransaction tran = conn.BeginTransaction();
+                cmd.Transaction = tran;
                 DataSet ds = new DataSet();
                 xmlr = cmd.ExecuteXmlReader();
                 ds.ReadXml(xmlr,XmlReadMode.Fragment);
+                xmlr.Close();
+                tran.Rollback();
                 ds.DataSetName = "SqlExecutorResults";
                 retval = new XmlDocument();
                 retval.LoadXml(ds.GetXml());
