@@ -149,7 +149,7 @@ namespace DalleMex.Common {
 						}
 						
 						SqlCommand updateCmd = new SqlCommand(
-							string.Format("updatetext {0} @pointer @offset 0 @data", identifier), connection, transaction);
+							string.Format("updatetext {0} @pointer @offset null @data", identifier), connection, transaction);
 						SqlParameter p1 = updateCmd.Parameters.Add("@pointer", SqlDbType.Binary, 16);
 						p1.Value = pointer;
 
