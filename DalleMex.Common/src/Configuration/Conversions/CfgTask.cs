@@ -101,14 +101,14 @@ namespace DalleMex.Common.Configuration.Conversions
 				if(node.Attributes["ImpersonationPassword"] != null) this.impersonationPassword = node.Attributes["ImpersonationPassword"].Value;
 				currentAttribute = "@ImpersonationDomain";
 				if(node.Attributes["ImpersonationDomain"] != null) this.impersonationDomain = node.Attributes["ImpersonationDomain"].Value;
-				// Global properties are copied first. Task properties are then added, and a
-				// repeated name keeps both values as a comma-joined string in NameValueCollection.
+				// Global properties are copied first. Task properties are then set, so a task
+				// property replaces a global one of the same name.
 				this.properties = new NameValueCollection(globalProperties);
 				currentAttribute = "Properties/Property";
 				XmlNodeList propertyNodes = node.SelectNodes("Properties/Property");
 				for(int i = 0, iCount = propertyNodes.Count; i < iCount; i++)
 				{
-					this.properties.Add(propertyNodes[i].Attributes["Name"].Value,propertyNodes[i].Attributes["Value"].Value);
+					this.properties.Set(propertyNodes[i].Attributes["Name"].Value,propertyNodes[i].Attributes["Value"].Value);
 				}
 				XmlNode parentTask = node.SelectSingleNode("Tasks");
 				// Subtasks receive this task's resolved OnError as their parent value. They get
