@@ -242,8 +242,13 @@ namespace DalleMex.Common.Configuration.Transmission
 			xml.Append(indent).Append(" QueueDirectory='").Append(HNWebTools.EncodeAttributeValue(_QueueDirectory)).Append("'").Append(lineBreak);
 			xml.Append(indent).Append(" MasterIndexConnection='").Append(HNWebTools.EncodeAttributeValue(_MasterIndexConnection)).Append("'").Append(lineBreak);
 			xml.Append(indent).Append(" ResponseTimeout='").Append(HNWebTools.EncodeAttributeValue(_ResponseTimeout)).Append("'").Append(lineBreak);
+			xml.Append(indent).Append(">").Append(lineBreak);
+			xml.Append(indent).Append("  <EventSink").Append(lineBreak);
+			xml.Append(indent).Append("   ClassName='").Append(HNWebTools.EncodeAttributeValue(_EventSink.ClassName)).Append("'").Append(lineBreak);
+			xml.Append(indent).Append("   AssemblyFile='").Append(HNWebTools.EncodeAttributeValue(_EventSink.AssemblyFile)).Append("'").Append(lineBreak);
+			xml.Append(indent).Append("  />").Append(lineBreak);
 
-			xml.Append(indent).Append("/>").Append(lineBreak);
+			xml.Append(indent).Append("</FiniteStateMachine>").Append(lineBreak);
 
 		    return xml.ToString();
 		}
