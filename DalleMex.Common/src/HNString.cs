@@ -159,9 +159,9 @@ namespace DalleMex.Common
 				chunkSize /= 2;
 			}
 
-			// Insert length 0 at @offset means each chunk is inserted without deleting existing
-			// text.
-			SqlCommand command = new SqlCommand(string.Format("updatetext {0} @pointer @offset 0 @data", identifier), connection, transaction);
+			// A null delete length removes existing text from @offset to the end before each
+			// chunk is inserted, so the chunks replace the old value.
+			SqlCommand command = new SqlCommand(string.Format("updatetext {0} @pointer @offset null @data", identifier), connection, transaction);
 			SqlParameter pointerParameter = command.Parameters.Add("@pointer", SqlDbType.Binary, 16);
 			pointerParameter.Value = pointer;
 			SqlParameter dataParameter = command.Parameters.Add("@data", columnType, chunkSize);
