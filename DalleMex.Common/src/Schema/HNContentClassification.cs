@@ -37,7 +37,7 @@ namespace DalleMex.Common.Schema
 
 		public override string ToString()
 		{
-			return Matcher.ToString() + " : " + CssClassification;
+			return (Matcher != null ? Matcher.ToString() : "") + " : " + CssClassification;
 		}
 
 
