@@ -127,6 +127,10 @@ namespace DalleMex.Conversion.Flash
           {
             throw new Exception("Process timed out");
           }
+          if (!File.Exists(outputFile))
+          {
+            throw new Exception(String.Format("Process [{0} {1}] did not produce an output file.", p2fExecutableFile, p2fParameters));
+          }
         }
         else
         {
