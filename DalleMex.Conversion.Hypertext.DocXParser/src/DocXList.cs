@@ -297,9 +297,8 @@ namespace DalleMex.Conversion.Hypertext.DocXParser
                 if (this.combinedStyleAttributes.BulletCharacterStyle.Underline != "")
                     fontStyle |= FontStyle.Underline;
 
-                Font font = new Font(fontName, emSize, fontStyle);
-
-                tmpWidth = DocXTools.GetTextLength(bullet.Attributes.Text, font);
+                using (Font font = new Font(fontName, emSize, fontStyle))
+                    tmpWidth = DocXTools.GetTextLength(bullet.Attributes.Text, font);
                 // A measurement that fails as NaN counts as zero width.
                 if (Double.IsNaN(tmpWidth))
                 {
