@@ -313,8 +313,8 @@ namespace DalleMex.Conversion.Hypertext.DocXParser
                 { defFs |= System.Drawing.FontStyle.Strikeout; }
                 if (cac.Underline != "")
                 { defFs |= System.Drawing.FontStyle.Underline; }
-                Font defFont = new Font(fn, fs, defFs);
-                width = DocXTools.GetTextLength(text.ToString(), defFont);
+                using (Font defFont = new Font(fn, fs, defFs))
+                    width = DocXTools.GetTextLength(text.ToString(), defFont);
             }
             return width;
         }
