@@ -536,17 +536,17 @@ namespace DalleMex.Conversion.Hypertext.DocXParser
         {
             try
             {
-                System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(
-                 640, 480, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
-
-                System.Drawing.Graphics graphics = System.Drawing.Graphics.FromImage(bitmap);
+                using (System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(
+                 640, 480, System.Drawing.Imaging.PixelFormat.Format24bppRgb))
+                using (System.Drawing.Graphics graphics = System.Drawing.Graphics.FromImage(bitmap))
+                using (System.Drawing.StringFormat strFormat = new System.Drawing.StringFormat())
+                {
 
                 System.Drawing.CharacterRange[] charRanges = new System.Drawing.CharacterRange[]{
         new System.Drawing.CharacterRange(0, text.Length)
        };
 
                 System.Drawing.RectangleF rect = new System.Drawing.RectangleF(0,0,1024,768);
-                System.Drawing.StringFormat strFormat = new System.Drawing.StringFormat();
                 // NoWrap keeps the text on one measured line within the 1024x768 layout box, so
                 // longer text may be clipped.
                 strFormat.FormatFlags = System.Drawing.StringFormatFlags.NoWrap;
@@ -554,11 +554,20 @@ namespace DalleMex.Conversion.Hypertext.DocXParser
                 System.Drawing.Region[] stringRegions = new System.Drawing.Region[1];
 
                 stringRegions = graphics.MeasureCharacterRanges(text, font, rect, strFormat);
-                rect = stringRegions[0].GetBounds(graphics);
+                try
+                {
+                    rect = stringRegions[0].GetBounds(graphics);
+                }
+                finally
+                {
+                    foreach (System.Drawing.Region region in stringRegions)
+                        region.Dispose();
+                }
                 float width = rect.Width - rect.X;
                 // Converts pixels to points with 72/96, assuming 96 DPI. For example 96 px gives
                 // 72 pt. Any failure, including a null text or font, gives NaN.
                 return width * 72 / 96;
+                }
             }
             catch
             {
