@@ -29,8 +29,8 @@ namespace DalleMex.Conversion.Hypertext.Parser
 			attributes = new HnClassificationElementAttributes();
 		}
 		/// <summary>
-		/// Only the attributes are copied; the new element starts with its own empty contents, so a
-		/// clone carries none of the source's children whatever the value of deep.
+		/// Only the attributes are copied; the new element starts with its own empty contents, which
+		/// Clone fills with copies of the source's children when deep is set.
 		/// </summary>
 		internal HnClassificationElement(HnClassificationElement hnClassificationElement)
 		{
@@ -40,7 +40,13 @@ namespace DalleMex.Conversion.Hypertext.Parser
 		
 		internal override HnNode Clone(bool deep)
 		{
-			return new HnClassificationElement(this);
+			HnClassificationElement clone = new HnClassificationElement(this);
+			if (deep)
+			{
+				for (int i=0, c=contents.Count; i<c; i++)
+					clone.contents.Add(contents[i].Clone(deep));
+			}
+			return clone;
 		}
 
 
