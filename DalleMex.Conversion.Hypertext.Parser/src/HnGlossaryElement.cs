@@ -39,8 +39,8 @@ namespace DalleMex.Conversion.Hypertext.Parser
 
 		internal HnGlossaryElement(HnGlossaryElement hnGlossaryElement)
 		{
-			// The clone shares the source's term collection, even for a deep clone, so changing
-			// the clone's term children also changes the original's.
+			// The clone shares the source's term collection; Clone gives a deep clone its own
+			// copies of the term children.
 			term = hnGlossaryElement.term;
 			definition = hnGlossaryElement.definition;
 		}
@@ -51,7 +51,14 @@ namespace DalleMex.Conversion.Hypertext.Parser
 		
 		internal override HnNode Clone(bool deep)
 		{
-			return new HnGlossaryElement(this);
+			HnGlossaryElement clone = new HnGlossaryElement(this);
+			if (deep)
+			{
+				clone.term = new HnInlineContents();
+				for (int i=0, c=term.Count; i<c; i++)
+					clone.term.Add(term[i].Clone(deep));
+			}
+			return clone;
 		}
 		
 		/// <summary>
