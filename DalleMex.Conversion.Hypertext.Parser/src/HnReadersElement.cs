@@ -102,9 +102,8 @@ namespace DalleMex.Conversion.Hypertext.Parser
       // and 3.
       for (int i = 0, j = readerList.Count; i < j;  i++)
       {
-        // Reader names are written without HnTools.encode, unlike meta info values, so they go
-        // into the markup exactly as stored.
-        selfString.Append(innerIndent).Append("<value seqnum='").Append(i+1).Append("'>").Append(readerList[i]).Append("</value>").Append(Environment.NewLine);
+        // Reader names are passed through HnTools.encode, like meta info values.
+        selfString.Append(innerIndent).Append("<value seqnum='").Append(i+1).Append("'>").Append(HnTools.encode(readerList[i])).Append("</value>").Append(Environment.NewLine);
       }
 
       // Close the element tag.
