@@ -291,7 +291,7 @@ namespace DalleMex.Conversion.MsOffice12 {
 				}
 			} catch (Exception exception) {
 				HNInfoPathApplication.log.WarnFormat("Failed to unregister task ({0}) [{1}] [{2}]",
-					taskInfo.ToString(), this.ToString(), exception.Message);
+					taskInfo != null ? taskInfo.ToString() : token, this.ToString(), exception.Message);
 			} finally {
 				try { mutex.ReleaseMutex(); } catch { }
 				try { mutex.Close(); } catch { }
@@ -412,9 +412,8 @@ namespace DalleMex.Conversion.MsOffice12 {
 		}
 
 		private void stopApplication() {
-			// No quit is attempted without a known process, and in that case Application is not
-			// cleared either.
-			if (this.Monitor == null || this.Monitor.ApplicationProcess == null) { return; }
+			// No quit is attempted without an application.
+			if (this.Application == null) { return; }
 
 			try {
 				((MSOFFICEIP._Application2)this.Application).Quit(false);
@@ -729,7 +728,7 @@ namespace DalleMex.Conversion.MsOffice12 {
 				}
 			} catch (Exception exception) {
 				HNPowerPointApplication.log.WarnFormat("Failed to unregister task ({0}) [{1}] [{2}]",
-					taskInfo.ToString(), this.ToString(), exception.Message);
+					taskInfo != null ? taskInfo.ToString() : token, this.ToString(), exception.Message);
 			} finally {
 				try { mutex.ReleaseMutex(); } catch { }
 				try { mutex.Close(); } catch { }
@@ -847,7 +846,7 @@ namespace DalleMex.Conversion.MsOffice12 {
 		}
 
 		private void stopApplication() {
-			if (this.Monitor == null || this.Monitor.ApplicationProcess == null) { return; }
+			if (this.Application == null) { return; }
 
 			try {
 				// Runs on a separate thread that the caller joins with a timeout, because Quit can
