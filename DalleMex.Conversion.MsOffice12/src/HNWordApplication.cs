@@ -411,7 +411,7 @@ namespace DalleMex.Conversion.MsOffice12
 			}
 			catch (Exception ex)
 			{
-				log.WarnFormat("Failed to unregister task ({0}) [{1}] [{2}]", taskInfo.ToString(), this.ToString(), ex.Message);
+				log.WarnFormat("Failed to unregister task ({0}) [{1}] [{2}]", taskInfo != null ? taskInfo.ToString() : token, this.ToString(), ex.Message);
 			}
 			finally
 			{
@@ -594,8 +594,8 @@ namespace DalleMex.Conversion.MsOffice12
 		/// </summary>
 		private void stopApplication()
 		{
-			// Nothing to quit without a known process.
-			if (this.Monitor == null || this.Monitor.ApplicationProcess == null)
+			// Nothing to quit without an application.
+			if (this.Application == null)
 			{
 				return;
 			}
