@@ -630,7 +630,7 @@ public class HNShadowPublisherSharepointWs : HNPublisher
 							if(isDisplayPublish)
 							{
 								//update publish field of shadowPublication
-								hnFieldInfoExisting = binaryAttributesInfoList[sListFieldDisplayNames.IndexOf(hnFieldInfo.InternalName)];
+								hnFieldInfoExisting = binaryAttributesInfoList[sListFieldDisplayNames.IndexOf(this.spShadowDisplayPublishField)];
 								hnFieldInfoExisting.InternalName = hnFieldInfo.InternalName;
 							}
 
@@ -646,12 +646,11 @@ public class HNShadowPublisherSharepointWs : HNPublisher
 							else
 							{
 								hnFieldInfo.Value = metaData.Value;
-								if (sListFieldDisplayNames.Contains(hnFieldInfo.DisplayName))
+								if (sListFieldDisplayNames.Contains(hnFieldInfo.InternalName))
 								{
-									// The duplicate test uses the display name but the index is
-									// looked up by internal name, since later entries are
-									// registered under their internal names; the two must agree or
-									// IndexOf returns -1 and the lookup throws.
+									// The duplicate test and the index lookup both use the
+									// internal name, since later entries are registered under
+									// their internal names.
 									hnFieldInfoExisting = binaryAttributesInfoList[sListFieldDisplayNames.IndexOf(hnFieldInfo.InternalName)];
 									// A repeated field becomes one multi-value entry, e.g. "A"
 									// then "B" gives "A;#B".
@@ -780,7 +779,7 @@ public class HNShadowPublisherSharepointWs : HNPublisher
 
 						this.spShadowPubFolder.Files.Add(binFileName + topic.Attachment_Type.Value.ToLower(), topic.Attachment.Value, true, publicationTitle, majorVersion, minorVersion, this.contentTypeName, binaryAttributesInfoList);
 					}
-					else if (binFileName.EndsWith(spShadowMultiplierChar))
+					else if (binFileName.EndsWith(spShadowMultiplierChar ?? ""))
 					{ 
 						if (sourceDocParentPathDMS.ToLower().IndexOf(binFileName.ToLower() + ".") > -1)
 						{
