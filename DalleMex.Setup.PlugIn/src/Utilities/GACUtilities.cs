@@ -3,6 +3,7 @@ namespace DalleMex.Setup.PlugIn.Utilities
     using System;
     using System.Diagnostics;
     using System.IO;
+    using System.Text;
 
     //GACUtilities
     public struct GACUtilities
@@ -53,12 +54,16 @@ namespace DalleMex.Setup.PlugIn.Utilities
 
                 if (process.Start())
                 {
-                    // Output is read only after exit; a tool that fills the pipe buffer could keep
-                    // this wait from returning.
+                    // Both streams are drained while the tool runs, so a full pipe buffer cannot
+                    // keep this wait from returning.
+                    StringBuilder error = new StringBuilder();
+                    process.ErrorDataReceived += (sender, e) => { if (e.Data != null) error.AppendLine(e.Data); };
+                    process.BeginErrorReadLine();
+                    string output = process.StandardOutput.ReadToEnd();
                     process.WaitForExit();
 
-                    PlugInLogger.Add("gac_Install_processOutput", process.StandardOutput.ReadToEnd());
-                    PlugInLogger.Add("gac_Install_processError", process.StandardError.ReadToEnd());
+                    PlugInLogger.Add("gac_Install_processOutput", output);
+                    PlugInLogger.Add("gac_Install_processError", error.ToString());
 
                     isSuccess = process.ExitCode == 0;
                 }
@@ -131,10 +136,14 @@ namespace DalleMex.Setup.PlugIn.Utilities
 
                 if (process.Start())
                 {
+                    StringBuilder error = new StringBuilder();
+                    process.ErrorDataReceived += (sender, e) => { if (e.Data != null) error.AppendLine(e.Data); };
+                    process.BeginErrorReadLine();
+                    string output = process.StandardOutput.ReadToEnd();
                     process.WaitForExit();
 
-                    PlugInLogger.Add("gac_Uninstall_processOutput", process.StandardOutput.ReadToEnd());
-                    PlugInLogger.Add("gac_Uninstall_processError", process.StandardError.ReadToEnd());
+                    PlugInLogger.Add("gac_Uninstall_processOutput", output);
+                    PlugInLogger.Add("gac_Uninstall_processError", error.ToString());
 
                     isSuccess = process.ExitCode == 0;
                 }
