@@ -1229,10 +1229,15 @@ namespace DalleMex.Setup.PlugIn.Utilities
                 process.StartInfo.WorkingDirectory = Environment.CurrentDirectory;
                 if (process.Start())
                 {
-                    // Output is read only after exit; both streams are redirected.
+                    // Both streams are drained while iisreset runs, so a full pipe buffer cannot
+                    // keep this wait from returning.
+                    System.Text.StringBuilder error = new System.Text.StringBuilder();
+                    process.ErrorDataReceived += (sender, e) => { if (e.Data != null) error.AppendLine(e.Data); };
+                    process.BeginErrorReadLine();
+                    string output = process.StandardOutput.ReadToEnd();
                     process.WaitForExit();
-                    PlugInLogger.Add("iis_Start_processOutput", process.StandardOutput.ReadToEnd());
-                    PlugInLogger.Add("iis_Start_processError", process.StandardError.ReadToEnd());
+                    PlugInLogger.Add("iis_Start_processOutput", output);
+                    PlugInLogger.Add("iis_Start_processError", error.ToString());
                     // A zero exit code counts as success even if polling never sees the started
                     // state. A nonzero code can still succeed through polling.
                     bool goOn = process.ExitCode == 0;
@@ -1303,9 +1308,13 @@ namespace DalleMex.Setup.PlugIn.Utilities
                 process.StartInfo.WorkingDirectory = Environment.CurrentDirectory;
                 if (process.Start())
                 {
+                    System.Text.StringBuilder error = new System.Text.StringBuilder();
+                    process.ErrorDataReceived += (sender, e) => { if (e.Data != null) error.AppendLine(e.Data); };
+                    process.BeginErrorReadLine();
+                    string output = process.StandardOutput.ReadToEnd();
                     process.WaitForExit();
-                    PlugInLogger.Add("iis_Stop_processOutput", process.StandardOutput.ReadToEnd());
-                    PlugInLogger.Add("iis_Stop_processError", process.StandardError.ReadToEnd());
+                    PlugInLogger.Add("iis_Stop_processOutput", output);
+                    PlugInLogger.Add("iis_Stop_processError", error.ToString());
                     // A zero exit code counts as success. Otherwise polling for the stopped state
                     // decides.
                     bool goOn = process.ExitCode == 0;
@@ -1374,9 +1383,13 @@ namespace DalleMex.Setup.PlugIn.Utilities
                 process.StartInfo.WorkingDirectory = Environment.CurrentDirectory;
                 if (process.Start())
                 {
+                    System.Text.StringBuilder error = new System.Text.StringBuilder();
+                    process.ErrorDataReceived += (sender, e) => { if (e.Data != null) error.AppendLine(e.Data); };
+                    process.BeginErrorReadLine();
+                    string output = process.StandardOutput.ReadToEnd();
                     process.WaitForExit();
-                    PlugInLogger.Add("iis_Restart_processOutput", process.StandardOutput.ReadToEnd());
-                    PlugInLogger.Add("iis_Restart_processError", process.StandardError.ReadToEnd());
+                    PlugInLogger.Add("iis_Restart_processOutput", output);
+                    PlugInLogger.Add("iis_Restart_processError", error.ToString());
                     // A zero exit code counts as success. Otherwise polling for the started state
                     // decides.
                     bool goOn = process.ExitCode == 0;
