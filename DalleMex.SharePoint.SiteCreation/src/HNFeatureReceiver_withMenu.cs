@@ -155,7 +155,7 @@ namespace DalleMex.SharePoint.SiteCreation
 
                                     // now add dallemex specific areas
                                     // add the document library webs.
-                                    SPWeb documentLibrariesWeb = spNewWeb.Webs.Add("DocumentLibraries", "Document Libraries", "Document Libraries", rootWeb.Language, "STS#0", false, false);
+                                    SPWeb documentLibrariesWeb = spNewWeb.Webs["DocumentLibraries"].Exists ? spNewWeb.Webs["DocumentLibraries"] : spNewWeb.Webs.Add("DocumentLibraries", "Document Libraries", "Document Libraries", rootWeb.Language, "STS#0", false, false);
 
                                     // The child webs inherit the Intranet6 top bar, so the menu
                                     // built here also shows on them.
@@ -181,10 +181,10 @@ namespace DalleMex.SharePoint.SiteCreation
                                     spNewWeb.Update();
 
                                     // put the Document Libraries tab into topnav
-                                    SPNavigationNode docLibNode = new SPNavigationNode("Document Libraries", "/Intranet6/DocumentLibraries/default.aspx");
+                                    SPNavigationNode docLibNode = new SPNavigationNode("Document Libraries", spNewWeb.ServerRelativeUrl + "/DocumentLibraries/default.aspx");
 
-                                    // This server-relative link assumes Intranet6 sits directly
-                                    // under the root of the host.
+                                    // This server-relative link is built from the Intranet6
+                                    // web's own server-relative path.
                                     top.AddAsLast(docLibNode);
 
                                     // insert after Document Libraries
@@ -341,7 +341,7 @@ namespace DalleMex.SharePoint.SiteCreation
 
                         // insert after Document Libraries
                         var hyperNode = new SPNavigationNode("DalleMex", string.Empty, false);
-                        var publicsite = string.Format("{0}/Intranet6", newWeb.Url);
+                        var publicsite = newWeb.Url;
 
                         string hnAdminWebServerUrl = string.Format("{0}/{1}", publicsite, @"_layouts/dallemex/HNAdminWebServices/pages/masterindex.aspx");
                         var webLookup = new SPNavigationNode("DalleMex Administration", hnAdminWebServerUrl, true);
