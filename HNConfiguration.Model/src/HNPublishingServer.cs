@@ -677,8 +677,8 @@ namespace HNConfiguration.Model
       // below applies to it.
       for( int i=0, count=this.children.Count; i<count; i++)
       {
-        // The comparison uses each child's XPath property, so the count depends on what the child
-        // classes return there, including for their disabled forms.
+        // The comparison uses each child's XPath property; disabled children are not counted.
+        if (!children[i].IsEnabled) continue;
         switch (children[i].XPath)
         {
           case "/DallemexConfiguration/PublishingServer/BrokenLink":
