@@ -159,7 +159,7 @@ namespace HNConfiguration
 					button.Attributes["onblur"]  = this.menu.GetMenuHideReference();
 					HtmlImage img = new HtmlImage();
 					img.Border = 0;
-					img.Src = string.Format("{0}/images/L1MenuIcon.png", Request.ApplicationPath);
+					img.Src = string.Format("{0}/images/L1MenuIcon.png", Request.ApplicationPath.TrimEnd('/'));
 					button.Controls.Add(img);
 					this.menuButtonPlaceHolder.Controls.Add(button);
 				}
