@@ -105,6 +105,8 @@ public class HNKTConversionWebService : System.Web.Services.WebService
 		serviceLog.InfoFormat("Start converting '{0}'.", request.Token);
 
 		request.FilePath = Path.Combine(workFolder, request.FileName);
+		if (!isInside(ConfigurationManager.AppSettings["WorkFolder"], request.FilePath))
+			throw new Exception(String.Format("File path '{0}' is outside the work folder", request.FilePath));
 		request.Serialize(workFolder);
 		using (FileStream fs = new FileStream(request.FilePath, FileMode.Create, FileAccess.Write, FileShare.ReadWrite | FileShare.Delete))
 		{
@@ -119,6 +121,12 @@ public class HNKTConversionWebService : System.Web.Services.WebService
 			default: requestPriority = HNRequestPriority.Low; break;
 		}
 		queue.AddRequest(request.Token, request.RequestType, requestPriority);
+	}
+
+	private static bool isInside(string folder, string path)
+	{
+		string baseFolder = Path.GetFullPath(folder).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
+		return Path.GetFullPath(path).StartsWith(baseFolder, StringComparison.OrdinalIgnoreCase);
 	}
 
 	[System.Web.Services.WebMethod]
@@ -229,6 +237,8 @@ public class HNKTConversionWebService : System.Web.Services.WebService
 				string requestToken = (xml.DocumentElement.Attributes["Token"] != null) ?
 					xml.DocumentElement.Attributes["Token"].Value :
 					Guid.NewGuid().ToString("n");
+				if (!isInside(workFolder, Path.Combine(workFolder, requestToken, "hnMultiRequests.xml")))
+					throw new Exception(String.Format("Request '{0}' is outside the work folder", requestToken));
 
 				//// Are errors conintuous or halted
 				bool continueOnError = xml.DocumentElement.Attributes["OnError"] == null ||
@@ -241,6 +251,7 @@ public class HNKTConversionWebService : System.Web.Services.WebService
 
 				for (int i = 0, l = requestNodes.Count; i < l; i++)
 				{
+					int start = requestXml.Length;
 					request = null; //// Needed for exception error messages
 					try
 					{
@@ -292,8 +303,11 @@ public class HNKTConversionWebService : System.Web.Services.WebService
 					catch (Exception ex)
 					{
 						if (request != null)
-							requestXml.AppendFormat(" Bill='refused' Status='Failed'>{0}</Request>",
+						{
+							requestXml.Length = start;
+							requestXml.AppendFormat("<Request Token='{0}' Type='{1}' Bill='refused' Status='Failed'>{2}</Request>", request.Token, request.RequestType,
 								ex.Message.Replace("&", "&amp;").Replace("'", "&apos;").Replace("\"", "&quot;").Replace("<", "&lt;").Replace(">", "&gt;"));
+						}
 
 						if (!continueOnError)
 							throw new Exception("Failed to enqueue request.");
@@ -619,6 +633,8 @@ public class HNKTConversionWebService : System.Web.Services.WebService
 			}
 			//// Till here
 
+			if (!isInside(queue.QueueFolder, Path.Combine(queue.QueueFolder, requestId)))
+				throw new Exception(String.Format("Request '{0}' is outside the queue folder", requestId));
 			if (FSUtilities.DeleteFolder(Path.Combine(queue.QueueFolder, requestId)))
 			{
 				queue.RemoveRequest(requestId);
