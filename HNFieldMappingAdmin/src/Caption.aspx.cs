@@ -149,7 +149,7 @@ namespace HNFieldMappingAdmin {
                 menuImage.Border = 0;
                 // The icon path is prefixed with the application's virtual path, so it resolves
                 // wherever the application is mounted.
-                menuImage.Src = string.Format("{0}/images/L1MenuIcon.png", Request.ApplicationPath);
+                menuImage.Src = string.Format("{0}/images/L1MenuIcon.png", Request.ApplicationPath.TrimEnd('/'));
                 htmlButton.Controls.Add(menuImage);
                 menuButtonPlaceHolder.Controls.Add(htmlButton);
             }
