@@ -221,6 +221,7 @@ namespace DalleMex.Tests
 			request.Readers.Add("alice");
 			request.Readers.Add("bob");
 			request.GlobalMetaData.Add("author", "Ann");
+			request.GlobalMetaData.Add("title", "R&D <guide>");
 			request.Schema = HNSchema.LoadFromXml(SchemaXml);
 			string folder = NewFolder("request");
 			request.Serialize(folder);
@@ -239,7 +240,19 @@ namespace DalleMex.Tests
 			Assert.Equal(HNRevisionModes.Reject, loaded.Formats["pdf"].RevisionMode);
 			Assert.Equal(new[] { "alice", "bob" }, new[] { loaded.Readers[0], loaded.Readers[1] });
 			Assert.Equal("Ann", loaded.GlobalMetaData["author"]);
+			Assert.Equal("R&D <guide>", loaded.GlobalMetaData["title"]);
 			Assert.Equal(request.Schema.ToXmlString(), loaded.Schema.ToXmlString());
+		}
+
+		[Fact]
+		public void ADateFormatNotFollowedByTheBraceDoesNotHang()
+		{
+			string result = null;
+			System.Threading.Thread worker = new System.Threading.Thread(() => result = new HNRequest().ToString("{date 'yyyy' }"));
+			worker.IsBackground = true;
+			worker.Start();
+			Assert.True(worker.Join(5000));
+			Assert.DoesNotContain("{date", result);
 		}
 
 		[Fact]

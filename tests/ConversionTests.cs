@@ -188,7 +188,7 @@ public class ConversionTests : IClassFixture<ConversionServiceFixture>
         string folder = null;
         string status = service.Run("ReportItems", "report.xml", "pdf", f =>
         {
-            File.WriteAllText(f, "<Report Title='Weekly' FileUrl='http://host/weekly.docx' Type='items'><Items><Item Url='http://host/1'><Fields><Field Name='Title'>First item</Field>" +
+            File.WriteAllText(f, "<Report Title='R&amp;D weekly' FileUrl='http://host/weekly.docx' Type='items'><Items><Item Url='http://host/1'><Fields><Field Name='Title'>Q&amp;A &lt;first item&gt;</Field>" +
                 "<Field Name='Status'>Approved;#1;#Done</Field></Fields><Attachments Url='http://host/1/'><Attachment Name='att.pdf'>" + attachment + "</Attachment></Attachments></Item></Items></Report>");
             folder = Path.GetDirectoryName(f);
         });

@@ -119,7 +119,7 @@ namespace DalleMex.Tests
 			using (SqlConnection connection = server.Open("HNHDS"))
 			{
 				SqlTransaction transaction = connection.BeginTransaction();
-				SqlCommand command = new SqlCommand("insert into HDS_TOPIC (PUB_UNID, DOC_UNID, DOC_HEADING, CONTENT, ATTACHMENT) values (@pubUnid, @docUnid, N'Heading', 1, 0x); select @attachmentPointer = textptr(ATTACHMENT) from HDS_TOPIC where [DOC_UNID] = @docUnid", connection, transaction);
+				SqlCommand command = new SqlCommand("insert into HDS_TOPIC (PUB_UNID, DOC_UNID, DOC_HEADING, CONTENT, ATTACHMENT) values (@pubUnid, @docUnid, N'Heading', 1, 0x0102030405060708090A); select @attachmentPointer = textptr(ATTACHMENT) from HDS_TOPIC where [DOC_UNID] = @docUnid", connection, transaction);
 				command.Parameters.AddWithValue("@pubUnid", "P1");
 				command.Parameters.AddWithValue("@docUnid", "T1");
 				SqlParameter pointer = command.Parameters.Add("@attachmentPointer", SqlDbType.Binary, 16);

@@ -327,6 +327,30 @@ namespace DalleMex.Tests
 		}
 
 		[Fact]
+		public void AddInOneSessionIsNotTurnedIntoAModifyByAnother()
+		{
+			HnsBrowser a = Open("HNS_ContentClassificationsWebForm.aspx"), b = Open("HNS_ContentClassificationsWebForm.aspx");
+			b.Post("HNS_ContentClassificationAddButton");
+			b.Post("HNS_ContentClassificationOkBut", "HNS_ContentClassificationIdentifyingMatcherTB", "Note", "HNS_CssClassificationTB", "note");
+			a.Post("HNS_ContentClassificationAddButton");
+			b.Post("HNS_ContentClassificationModifyButton");
+			a.Post("HNS_ContentClassificationOkBut", "HNS_ContentClassificationIdentifyingMatcherTB", "Tip", "HNS_CssClassificationTB", "tip");
+			Assert.Equal(new[] { "Style[Tip] : tip" }, a.Items("HNS_ContentClassificationListBox"));
+		}
+
+		[Fact]
+		public void MoveDownWithNoLevelSelectedLeavesTheLevels()
+		{
+			HnsBrowser b = Open("HNS_TableOfContentsWebForm.aspx");
+			b.Post("HNS_TableOfContentsAddButton");
+			b.Post("HNS_BreakLevelAddStyleBut");
+			b.Post("StyleMatcherUserControl1$HNS_StyleMatcherAddButton", "StyleMatcherUserControl1$HNS_StyleNameTBox", "Heading 1");
+			b.Post("HNS_BreakLevelOkBut");
+			b.Post("HNS_TableOfContentsMoveDownButton", "HNS_TableOfContentsListBox", null);
+			Assert.Equal(new[] { "Style[Heading 1]," }, b.Items("HNS_TableOfContentsListBox"));
+		}
+
+		[Fact]
 		public void SchemaIsInsertedOpenedUpdatedAndDeletedInMiSchema()
 		{
 			HnsBrowser b = Open("HNS_PublicationHeaderWebForm.aspx");

@@ -141,6 +141,16 @@ namespace DalleMex.Tests
 		}
 
 		[Fact]
+		public void ReaderNamesAreWrittenAsWellFormedXml()
+		{
+			var readers = new DalleMex.Conversion.Hypertext.Parser.HnReadersElement();
+			readers.ReaderList.Add("R&D <team>");
+			XmlDocument xml = new XmlDocument();
+			xml.LoadXml(readers.ToHnXml(""));
+			Assert.Equal("R&D <team>", xml.DocumentElement.InnerText);
+		}
+
+		[Fact]
 		public void LowerHeadingsBecomeSubtopicsAndEverythingBeforeTheFirstHeadingIsFrontMatter()
 		{
 			string folder = NewFolder();

@@ -289,6 +289,19 @@ namespace DalleMex.Tests
 		}
 
 		[Fact]
+		public void AnIndexTermWithAnApostropheOrAmpersandKeepsTheTocWellFormed()
+		{
+			string folder = Request("PUB10", new[] { 1 });
+			string hnxml = Path.Combine(folder, "hnxml", Unid(1) + ".xml");
+			File.WriteAllText(hnxml, File.ReadAllText(hnxml).Replace("value='Safety'", "value=\"O'Ring &amp; Seal\""));
+			Run(folder, "SharepointWS");
+
+			XmlDocument toc = new XmlDocument();
+			toc.Load(Path.Combine(site, "Publications", "PUB10", Unid(1), "pubTOC.xml"));
+			Assert.Equal(Unid(1), ((XmlElement)toc.SelectSingleNode("//IndexEntry[@value=\"o'ring & seal\"]/Topic")).GetAttribute("topicId"));
+		}
+
+		[Fact]
 		public void FieldValuesFollowTheColumnTypeAndDatesTheConfiguredCultureAndPattern()
 		{
 			AddColumns("Publications", "<Field Name='REVIEW_DATE' Type='DateTime' /><Field Name='CHECK_DATE' Type='DateTime' /><Field Name='KEYWORDS' Type='Lookup' /><Field Name='PAGES' Type='Float' />");

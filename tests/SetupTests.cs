@@ -160,6 +160,15 @@ namespace DalleMex.Tests
 			}
 		}
 
+		[Fact]
+		public void ASqlLoginPasswordWithASemicolonStaysOneValue()
+		{
+			SqlServerUtilities.SqlServer server = new SqlServerUtilities.SqlServer("127.0.0.1", "127.0.0.1,14330", "") { UserName = "sa", UserPassword = "pa;ss=word" };
+			SqlConnectionStringBuilder builder = new SqlConnectionStringBuilder(server.GetConnectionString("HNMI"));
+			Assert.Equal("pa;ss=word", builder.Password);
+			Assert.Equal("HNMI", builder.InitialCatalog);
+		}
+
 		static void readServiceConfiguration()
 		{
 			DalleMex.Common.HNConfigurationPublishingServer publishingServer = new DalleMex.Common.HNConfigurationPublishingServer();

@@ -279,5 +279,19 @@ namespace DalleMex.Tests
             Assert.Contains("<Single Name=\"a\" />", saved);
             Assert.Contains("<__Single Name=\"b\" />", saved);
         }
+
+        [Fact]
+        public void FieldMapping_CopyKeepsTextAndFirstChildMoves()
+        {
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file, "<Configuration><Publication><Pub_Title>Sample publication</Pub_Title><Pub_Author>me</Pub_Author></Publication></Configuration>");
+            var document = new HNFieldMappingAdmin.Model.HNDocument(file, "FSC");
+            File.Delete(file);
+            var publication = document.RootElement.GetAllChildrenByName("Publication")[0];
+            var title = publication.GetAllChildrenByName("Pub_Title")[0];
+            Assert.Equal("Sample publication", title.Clone(true).InnerText);
+            Assert.True(publication.MoveChildTo(title, 1));
+            Assert.Same(title, publication.AllChildren[1]);
+        }
     }
 }
