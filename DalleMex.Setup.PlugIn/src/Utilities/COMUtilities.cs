@@ -4,7 +4,6 @@ namespace DalleMex.Setup.PlugIn.Utilities
     using System.Diagnostics;
     using System.IO;
     using System.Runtime.InteropServices;
-    using System.Text;
 
     //COMUtilities
     public struct COMUtilities
@@ -57,14 +56,12 @@ namespace DalleMex.Setup.PlugIn.Utilities
                 {
                     // Both streams are drained while the tool runs, so a full pipe buffer cannot
                     // keep this wait from returning.
-                    StringBuilder error = new StringBuilder();
-                    process.ErrorDataReceived += (sender, e) => { if (e.Data != null) error.AppendLine(e.Data); };
-                    process.BeginErrorReadLine();
-                    string output = process.StandardOutput.ReadToEnd();
+                    string output, error;
+                    WSSUtilities.readProcessOutput(process, out output, out error);
                     process.WaitForExit();
 
                     PlugInLogger.Add("com_Register_processOutput", output);
-                    PlugInLogger.Add("com_Register_processError", error.ToString());
+                    PlugInLogger.Add("com_Register_processError", error);
 
                     // When Start returns false, isSuccess stays false and the failure is logged
                     // below.
@@ -136,14 +133,12 @@ namespace DalleMex.Setup.PlugIn.Utilities
 
                 if (process.Start())
                 {
-                    StringBuilder error = new StringBuilder();
-                    process.ErrorDataReceived += (sender, e) => { if (e.Data != null) error.AppendLine(e.Data); };
-                    process.BeginErrorReadLine();
-                    string output = process.StandardOutput.ReadToEnd();
+                    string output, error;
+                    WSSUtilities.readProcessOutput(process, out output, out error);
                     process.WaitForExit();
 
                     PlugInLogger.Add("com_Unregister_processOutput", output);
-                    PlugInLogger.Add("com_Unregister_processError", error.ToString());
+                    PlugInLogger.Add("com_Unregister_processError", error);
 
                     isSuccess = process.ExitCode == 0;
                 }

@@ -3,7 +3,6 @@ namespace DalleMex.Setup.PlugIn.Utilities
     using System;
     using System.Diagnostics;
     using System.IO;
-    using System.Text;
 
     //GACUtilities
     public struct GACUtilities
@@ -56,14 +55,12 @@ namespace DalleMex.Setup.PlugIn.Utilities
                 {
                     // Both streams are drained while the tool runs, so a full pipe buffer cannot
                     // keep this wait from returning.
-                    StringBuilder error = new StringBuilder();
-                    process.ErrorDataReceived += (sender, e) => { if (e.Data != null) error.AppendLine(e.Data); };
-                    process.BeginErrorReadLine();
-                    string output = process.StandardOutput.ReadToEnd();
+                    string output, error;
+                    WSSUtilities.readProcessOutput(process, out output, out error);
                     process.WaitForExit();
 
                     PlugInLogger.Add("gac_Install_processOutput", output);
-                    PlugInLogger.Add("gac_Install_processError", error.ToString());
+                    PlugInLogger.Add("gac_Install_processError", error);
 
                     isSuccess = process.ExitCode == 0;
                 }
@@ -136,14 +133,12 @@ namespace DalleMex.Setup.PlugIn.Utilities
 
                 if (process.Start())
                 {
-                    StringBuilder error = new StringBuilder();
-                    process.ErrorDataReceived += (sender, e) => { if (e.Data != null) error.AppendLine(e.Data); };
-                    process.BeginErrorReadLine();
-                    string output = process.StandardOutput.ReadToEnd();
+                    string output, error;
+                    WSSUtilities.readProcessOutput(process, out output, out error);
                     process.WaitForExit();
 
                     PlugInLogger.Add("gac_Uninstall_processOutput", output);
-                    PlugInLogger.Add("gac_Uninstall_processError", error.ToString());
+                    PlugInLogger.Add("gac_Uninstall_processError", error);
 
                     isSuccess = process.ExitCode == 0;
                 }

@@ -1231,13 +1231,11 @@ namespace DalleMex.Setup.PlugIn.Utilities
                 {
                     // Both streams are drained while iisreset runs, so a full pipe buffer cannot
                     // keep this wait from returning.
-                    System.Text.StringBuilder error = new System.Text.StringBuilder();
-                    process.ErrorDataReceived += (sender, e) => { if (e.Data != null) error.AppendLine(e.Data); };
-                    process.BeginErrorReadLine();
-                    string output = process.StandardOutput.ReadToEnd();
+                    string output, error;
+                    WSSUtilities.readProcessOutput(process, out output, out error);
                     process.WaitForExit();
                     PlugInLogger.Add("iis_Start_processOutput", output);
-                    PlugInLogger.Add("iis_Start_processError", error.ToString());
+                    PlugInLogger.Add("iis_Start_processError", error);
                     // A zero exit code counts as success even if polling never sees the started
                     // state. A nonzero code can still succeed through polling.
                     bool goOn = process.ExitCode == 0;
@@ -1308,13 +1306,11 @@ namespace DalleMex.Setup.PlugIn.Utilities
                 process.StartInfo.WorkingDirectory = Environment.CurrentDirectory;
                 if (process.Start())
                 {
-                    System.Text.StringBuilder error = new System.Text.StringBuilder();
-                    process.ErrorDataReceived += (sender, e) => { if (e.Data != null) error.AppendLine(e.Data); };
-                    process.BeginErrorReadLine();
-                    string output = process.StandardOutput.ReadToEnd();
+                    string output, error;
+                    WSSUtilities.readProcessOutput(process, out output, out error);
                     process.WaitForExit();
                     PlugInLogger.Add("iis_Stop_processOutput", output);
-                    PlugInLogger.Add("iis_Stop_processError", error.ToString());
+                    PlugInLogger.Add("iis_Stop_processError", error);
                     // A zero exit code counts as success. Otherwise polling for the stopped state
                     // decides.
                     bool goOn = process.ExitCode == 0;
@@ -1383,13 +1379,11 @@ namespace DalleMex.Setup.PlugIn.Utilities
                 process.StartInfo.WorkingDirectory = Environment.CurrentDirectory;
                 if (process.Start())
                 {
-                    System.Text.StringBuilder error = new System.Text.StringBuilder();
-                    process.ErrorDataReceived += (sender, e) => { if (e.Data != null) error.AppendLine(e.Data); };
-                    process.BeginErrorReadLine();
-                    string output = process.StandardOutput.ReadToEnd();
+                    string output, error;
+                    WSSUtilities.readProcessOutput(process, out output, out error);
                     process.WaitForExit();
                     PlugInLogger.Add("iis_Restart_processOutput", output);
-                    PlugInLogger.Add("iis_Restart_processError", error.ToString());
+                    PlugInLogger.Add("iis_Restart_processError", error);
                     // A zero exit code counts as success. Otherwise polling for the started state
                     // decides.
                     bool goOn = process.ExitCode == 0;

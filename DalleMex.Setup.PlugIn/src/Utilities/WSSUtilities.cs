@@ -542,7 +542,7 @@ namespace DalleMex.Setup.PlugIn.Utilities
     /// <summary>
     /// Reads both redirected streams of a running process until they end
     /// </summary>
-    private static void readProcessOutput(Process process, out string output, out string error)
+    internal static void readProcessOutput(Process process, out string output, out string error)
     {
       string errorText = null;
       Thread errorReader = new Thread(new ThreadStart(delegate() { errorText = process.StandardError.ReadToEnd(); }));
