@@ -1853,11 +1853,7 @@ namespace DalleMex.Common.Transformation
 				{
 					dbformat = format.Substring(format.IndexOf("{date '") + 7);
 					dbformat = dbformat.Substring(0, dbformat.IndexOf("'"));
-					placeHolder = "{date '" + dbformat + "'";
-					if (format.IndexOf(placeHolder + "}") != -1)
-					{
-						placeHolder += "}";
-					}
+					placeHolder = quotedPlaceHolder(format, "date", dbformat);
 					try
 					{
 						format = format.Replace(placeHolder, now.ToString(dbformat));
@@ -1888,11 +1884,7 @@ namespace DalleMex.Common.Transformation
 				{
 					dbformat = format.Substring(format.IndexOf("{guid '") + 7);
 					dbformat = dbformat.Substring(0, dbformat.IndexOf("'"));
-					placeHolder = "{guid '" + dbformat + "'";
-					if (format.IndexOf(placeHolder + "}") != -1)
-					{
-						placeHolder += "}";
-					}
+					placeHolder = quotedPlaceHolder(format, "guid", dbformat);
 					try
 					{
 						format = format.Replace(placeHolder, guid.ToString(dbformat));
@@ -1953,6 +1945,16 @@ namespace DalleMex.Common.Transformation
 		}
 
 		/// <summary>
+		/// The placeholder {name 'format' as it stands in text, with its closing brace when one
+		/// follows, so that a brace missing after the quote still lets it be replaced.
+		/// </summary>
+		private static string quotedPlaceHolder(string text, string name, string dbformat)
+		{
+			string placeHolder = "{" + name + " '" + dbformat + "'";
+			return text.IndexOf(placeHolder + "}") != -1 ? placeHolder + "}" : placeHolder;
+		}
+
+		/// <summary>
 		/// Applies only the built-in {date}, {guid} and {path.*} functions, with no request values.
 		/// The words "uppercase" or "lowercase" anywhere in the text are removed, the text is
 		/// trimmed, and the whole result is cased. Any failure returns the text as processed so
@@ -1997,11 +1999,7 @@ namespace DalleMex.Common.Transformation
 					{
 						dbformat = text.Substring(text.IndexOf("{date '") + 7);
 						dbformat = dbformat.Substring(0, dbformat.IndexOf("'"));
-						string placeHolder = "{date '" + dbformat + "'";
-						if (text.IndexOf(placeHolder + "}") != -1)
-						{
-							placeHolder += "}";
-						}
+						string placeHolder = quotedPlaceHolder(text, "date", dbformat);
 						try
 						{
 							text = text.Replace(placeHolder, now.ToString(dbformat));
@@ -2028,11 +2026,7 @@ namespace DalleMex.Common.Transformation
 					{
 						dbformat = text.Substring(text.IndexOf("{guid '") + 7);
 						dbformat = dbformat.Substring(0, dbformat.IndexOf("'"));
-						string placeHolder = "{guid '" + dbformat + "'";
-						if (text.IndexOf(placeHolder + "}") != -1)
-						{
-							placeHolder += "}";
-						}
+						string placeHolder = quotedPlaceHolder(text, "guid", dbformat);
 						try
 						{
 							text = text.Replace(placeHolder, guid.ToString(dbformat));
