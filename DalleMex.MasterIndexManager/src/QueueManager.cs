@@ -567,13 +567,7 @@ namespace DalleMex.MasterIndexManager
 				myCommand.ExecuteNonQuery();
 
                 // event log
-                try
-                {
-                    string pubMeta = GetFormattedPublicationMetadata(docId);
-                    string message = string.Format("{0} has deleted the following entry {1}", GetCurrentSignedUser(), pubMeta);
-                    System.Diagnostics.EventLog.WriteEntry("DalleMex HNMI - Delete Evt", message, System.Diagnostics.EventLogEntryType.Information);
-                }
-                catch { }
+                WriteDeleteEvent(docId);
                 
                 return true;
 			}
@@ -609,13 +603,7 @@ namespace DalleMex.MasterIndexManager
 				sqlTransaction.Commit();
 
                 // event log
-                try
-                {
-                    string pubMeta = GetFormattedPublicationMetadata(docId);
-                    string message = string.Format("{0} has deleted the following entry {1}", GetCurrentSignedUser(), pubMeta);
-                    System.Diagnostics.EventLog.WriteEntry("DalleMex HNMI - Delete Evt", message, System.Diagnostics.EventLogEntryType.Information);
-                }
-                catch { }
+                WriteDeleteEvent(docId);
                 return true;
 			}
 			catch (Exception e_All)
@@ -658,13 +646,7 @@ namespace DalleMex.MasterIndexManager
 				sqlTransaction.Commit();
 
                 // event log
-                try
-                {
-                    string pubMeta = GetFormattedPublicationMetadata(docId);
-                    string message = string.Format("{0} has deleted the following entry {1}", GetCurrentSignedUser(), pubMeta);
-                    System.Diagnostics.EventLog.WriteEntry("DalleMex HNMI - Delete Evt", message, System.Diagnostics.EventLogEntryType.Information);
-                }
-                catch { }
+                WriteDeleteEvent(docId);
                 return true;
 			}
 			catch (Exception e_All)
@@ -705,13 +687,7 @@ namespace DalleMex.MasterIndexManager
                     sqlTransaction.Commit();
 
                 // event log
-                try
-                {
-                    string pubMeta = GetFormattedPublicationMetadata(docId);
-                    string message = string.Format("{0} has deleted the following entry {1}", GetCurrentSignedUser(), pubMeta);
-                    System.Diagnostics.EventLog.WriteEntry("DalleMex HNMI - Delete Evt", message, System.Diagnostics.EventLogEntryType.Information);
-                }
-                catch { }
+                WriteDeleteEvent(docId);
                 return true;
             }
             catch (Exception e_All)
@@ -1043,6 +1019,21 @@ namespace DalleMex.MasterIndexManager
 			return sb.ToString();
 		}
 
+
+        /// <summary>
+        /// Writes who deleted the entry to the event log. A failing metadata or user lookup, or
+        /// log write, is ignored, so the delete that was already committed still succeeds.
+        /// </summary>
+        private static void WriteDeleteEvent(string docId)
+        {
+            try
+            {
+                string pubMeta = GetFormattedPublicationMetadata(docId);
+                string message = string.Format("{0} has deleted the following entry {1}", GetCurrentSignedUser(), pubMeta);
+                System.Diagnostics.EventLog.WriteEntry("DalleMex HNMI - Delete Evt", message, System.Diagnostics.EventLogEntryType.Information);
+            }
+            catch { }
+        }
 
         public static string GetFormattedPublicationMetadata(string docID)
         {
