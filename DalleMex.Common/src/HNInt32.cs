@@ -21,12 +21,12 @@ namespace DalleMex.Common
 		{
 			get
 			{
-				string str =null;
+				string xmlValue =null;
 				if ( !this._fIsNull ) 
 				{
-					str = this._fValue.ToString( NumberFormatInfo.InvariantInfo );
+					xmlValue = this._fValue.ToString( NumberFormatInfo.InvariantInfo );
 				}
-				return str;
+				return xmlValue;
 			}
 			set
 			{

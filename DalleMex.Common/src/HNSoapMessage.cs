@@ -374,7 +374,7 @@ namespace DalleMex.Common
                     try
                     {
                         hnSoapService = new DalleMex.Common.SoapServiceProxy.HNSoapService();
-                        hnSoapService.Url = configuration.Soap.ServiceUrls[(int)soapServer];
+                        hnSoapService.Url = configuration.Soap.ServiceUrls[soapServer];
                         CredentialCache netCred = getCredentials(hnSoapService.Url);
                         if (netCred != null)
                         {
@@ -821,7 +821,7 @@ namespace DalleMex.Common
                     try
                     {
                         hnSoapService = new DalleMex.Common.SoapServiceProxy.HNSoapService();
-                        hnSoapService.Url = this.configuration.Soap.ServiceUrls[(int)soapServer];
+                        hnSoapService.Url = this.configuration.Soap.ServiceUrls[soapServer];
                         CredentialCache netCred = getCredentials(hnSoapService.Url);
                         if (netCred != null)
                         {

@@ -100,10 +100,10 @@ namespace DalleMex.Transformation
                     // The zero-pad width is one more digit than the file count has. For example,
                     // 150 files give "0000", so part 7 becomes "0007".
                     string digits = "0";
-                    int num = files.Length;
+                    int count = files.Length;
                     // Padding each dot-separated part makes the string keys sort numerically. For
                     // example, ".0002" sorts before ".0010", whereas "2" would sort after "10".
-                    while (num > 9) { num /= 10; digits += "0"; }
+                    while (count > 9) { count /= 10; digits += "0"; }
                     topics = new SortedList(files.Length + 3);
                     for (int i = 0; i < files.Length; i++)
                     {

@@ -1276,14 +1276,14 @@ namespace DalleMex.Transformation
 					// Paths here are written with backslashes and Doc_Number, unlike ToXml(),
 					// which uses Doc_Sorter_Heading with no subfolder; readers of the manifest
 					// must know which overload produced it.
-					string relativeFolder = string.Format("hypertext\\{0}\\hnxml.xml", topic.Doc_Number.Value);
-					writer.WriteAttributeString("HnxmlFilePath", relativeFolder);
+					string relativePath = string.Format("hypertext\\{0}\\hnxml.xml", topic.Doc_Number.Value);
+					writer.WriteAttributeString("HnxmlFilePath", relativePath);
 					// The hnxml file is looked up by Doc_Unid but stored under Doc_Number, so the
 					// manifest path and the file on disk agree only after this move; a duplicate
 					// Doc_Number across topics would make two topics share one folder.
 					FSUtilities.MoveFile(Path.Combine(request.FolderPath, string.Format("hnxml\\{0}.xml", topic.Doc_Unid.Value)), Path.Combine(hypertopFolder, "hnxml.xml"));
-                    relativeFolder = string.Format("hypertext\\{0}\\topic.htm", topic.Doc_Number.Value);
-					writer.WriteAttributeString("FilePath", relativeFolder);
+                    relativePath = string.Format("hypertext\\{0}\\topic.htm", topic.Doc_Number.Value);
+					writer.WriteAttributeString("FilePath", relativePath);
 					FSUtilities.MoveFile(Path.Combine(request.FolderPath, string.Format("hypertext\\{0}.htm", topic.Doc_Unid.Value)), Path.Combine(hypertopFolder, "topic.htm"));
 
 					// TopicFiles

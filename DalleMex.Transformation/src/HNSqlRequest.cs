@@ -46,8 +46,7 @@ namespace DalleMex.Transformation
 
 		public static HNSqlRequest Deserialize(string folderPath, string masterIndexConnectionString) 
 		{
-			HNSqlRequest req = new HNSqlRequest(HNRequest.Deserialize(folderPath), masterIndexConnectionString);
-			return req;
+			return new HNSqlRequest(HNRequest.Deserialize(folderPath), masterIndexConnectionString);
 		}
 
 
@@ -1955,9 +1954,8 @@ namespace DalleMex.Transformation
 							string reader = readerName.Trim();
 							if (reader != "")
 							{																
-								string readerName1 = reader;
-								if (!allPublicationReaders.Contains(readerName1))
-									allPublicationReaders.Add(readerName1);
+								if (!allPublicationReaders.Contains(reader))
+									allPublicationReaders.Add(reader);
 							}
 						}
 					}
@@ -2091,9 +2089,8 @@ namespace DalleMex.Transformation
 							foreach (string readerName in readerNames) 
 							{
 								string reader = readerName.Trim();
-								string readerName1 = reader;
-								if (!Readers.Contains(readerName1))
-									Readers.Add(readerName1);
+								if (!Readers.Contains(reader))
+									Readers.Add(reader);
 							}
 						} 
 						else 

@@ -57,12 +57,12 @@ namespace DalleMex.Transformation
                 }
                 this.META_SEARCH_DATA = "";
             }
-            catch (Exception e2)
+            catch (Exception e)
             {
                 // The exception is rethrown with the file path added, because the inner message
                 // alone does not say which file failed.
-                string message = "Creating topic from pdf file '" + pdfFile + "' failed." + Environment.NewLine + e2.Message;
-                throw new Exception(message, e2);
+                string message = "Creating topic from pdf file '" + pdfFile + "' failed." + Environment.NewLine + e.Message;
+                throw new Exception(message, e);
             }
         }
     }

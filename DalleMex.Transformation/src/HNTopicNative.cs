@@ -137,19 +137,19 @@ namespace DalleMex.Transformation
 
 			topicFileAttachment = new HNFileAttachment[nativeResourceContent.Count];
 			int f=0;
-			foreach(string f0 in nativeResourceContent.Keys) {
+			foreach(string resourceName in nativeResourceContent.Keys) {
 				HNFileAttachment fileAttachment;
-				currentResourceEncoding = nativeResourceEncodings[f0];
+				currentResourceEncoding = nativeResourceEncodings[resourceName];
 				// filelist.xml is XML, so ampersands in the rules are escaped as &amp; to keep the
 				// file well-formed; the other resources get the rules unchanged.
-				if(f0 == "filelist.xml")
-					fileAttachment = new HNFileAttachment(f0, applyConstructionRules(false, nativeResourceContent[f0], constructionRules.NativeStartfileFromResource.Replace("&", "&amp;"), constructionRules.NativeResourceFromResource.Replace("&", "&amp;"), constructionRules.NativeResourceFromStartfile.Replace("&", "&amp;")));
+				if(resourceName == "filelist.xml")
+					fileAttachment = new HNFileAttachment(resourceName, applyConstructionRules(false, nativeResourceContent[resourceName], constructionRules.NativeStartfileFromResource.Replace("&", "&amp;"), constructionRules.NativeResourceFromResource.Replace("&", "&amp;"), constructionRules.NativeResourceFromStartfile.Replace("&", "&amp;")));
 				else
-					fileAttachment = new HNFileAttachment(f0, applyConstructionRules(false, nativeResourceContent[f0], constructionRules.NativeStartfileFromResource, constructionRules.NativeResourceFromResource, constructionRules.NativeResourceFromStartfile));
+					fileAttachment = new HNFileAttachment(resourceName, applyConstructionRules(false, nativeResourceContent[resourceName], constructionRules.NativeStartfileFromResource, constructionRules.NativeResourceFromResource, constructionRules.NativeResourceFromStartfile));
 				topicFileAttachment[f++] = fileAttachment;
 
 				if(updateFiles){
-					string nativeFile = nativeResourceFiles[f0];
+					string nativeFile = nativeResourceFiles[resourceName];
 					byte[] content = fileAttachment.Attachment;
 
 					if(!string.IsNullOrEmpty(nativeFile))
@@ -175,12 +175,12 @@ namespace DalleMex.Transformation
 				topicFileAttachment = new HNFileAttachment[nativeResourceContent.Count];
 				
 				int f=0;
-				foreach(string f0 in nativeResourceContent.Keys) {
-					currentResourceEncoding = nativeResourceEncodings[f0];
-					if(f0 == "filelist.xml")
-						topicFileAttachment[f++] = new HNFileAttachment(f0, applyConstructionRules(false, nativeResourceContent[f0], nativeStartFileRule.Replace("&", "&amp;"), nativeResourceRule.Replace("&", "&amp;"), nativeResourceRule.Replace("&", "&amp;")));
+				foreach(string resourceName in nativeResourceContent.Keys) {
+					currentResourceEncoding = nativeResourceEncodings[resourceName];
+					if(resourceName == "filelist.xml")
+						topicFileAttachment[f++] = new HNFileAttachment(resourceName, applyConstructionRules(false, nativeResourceContent[resourceName], nativeStartFileRule.Replace("&", "&amp;"), nativeResourceRule.Replace("&", "&amp;"), nativeResourceRule.Replace("&", "&amp;")));
 					else
-						topicFileAttachment[f++] = new HNFileAttachment(f0, applyConstructionRules(false, nativeResourceContent[f0], nativeStartFileRule, nativeResourceRule, nativeResourceRule));
+						topicFileAttachment[f++] = new HNFileAttachment(resourceName, applyConstructionRules(false, nativeResourceContent[resourceName], nativeStartFileRule, nativeResourceRule, nativeResourceRule));
 				}
 		}
 

@@ -1349,11 +1349,11 @@ namespace DalleMex.Common.Transformation
                 DateTime timev = System.DateTime.Now.ToUniversalTime();
                 // The first 16 hex characters come from a random GUID. Day and time parts follow,
                 // giving a 32-character id, the same length as Guid.ToString("n").
-                string fixed11 = Guid.NewGuid().ToString("n").Substring(0, 16);
+                string randomHex = Guid.NewGuid().ToString("n").Substring(0, 16);
                 // The day count is a fixed offset plus whole days since a fixed tick value, plus
                 // 2, written as eight lowercase hex digits. It grows by one each UTC day, so ids
                 // made on later days sort after earlier ones in this field.
-                long lTempDays = (2415019 + ((timev.Ticks - 599266080000000000) / 864000000000) + 2);
+                long lTempDays = (2415019 + ((timev.Ticks - 599266080000000000) / TimeSpan.TicksPerDay) + 2);
                 string daysHex = lTempDays.ToString("x");
                 while (daysHex.Length < 8) { daysHex = "0" + daysHex; }
                 // Hundredths of a second since UTC midnight. For example, 12:34:56.789 gives 78 +
@@ -1365,7 +1365,7 @@ namespace DalleMex.Common.Transformation
                
                 // Layout is 16 random hex characters, then 8 day hex characters, then 8 time hex
                 // characters.
-                unid = fixed11 + daysHex + timeHex;
+                unid = randomHex + daysHex + timeHex;
             }
             catch
             {
@@ -1420,34 +1420,34 @@ namespace DalleMex.Common.Transformation
 		/// </summary>
 		public override string ToString()
 		{
-			StringBuilder str = new StringBuilder();
-			str.Append("'");
+			StringBuilder sb = new StringBuilder();
+			sb.Append("'");
 			try
 			{
-				str.Append(Document.DocId.IsNull ? "" : Document.DocId.Value);
+				sb.Append(Document.DocId.IsNull ? "" : Document.DocId.Value);
 			}
 			catch { }
-			str.Append("'; '");
+			sb.Append("'; '");
 			try
 			{
-				str.Append(Document.PubCategory.IsNull ? "" : Document.PubCategory.Value);
+				sb.Append(Document.PubCategory.IsNull ? "" : Document.PubCategory.Value);
 			}
 			catch { }
-			str.Append("/");
+			sb.Append("/");
 			try
 			{
-				str.Append(Document.PubTitle.IsNull ? "" : Document.PubTitle.Value);
+				sb.Append(Document.PubTitle.IsNull ? "" : Document.PubTitle.Value);
 			}
 			catch { }
-			str.Append("/");
+			sb.Append("/");
 			try
 			{
-				str.Append(Document.DocumentTitle.IsNull ? "" : Document.DocumentTitle.Value);
+				sb.Append(Document.DocumentTitle.IsNull ? "" : Document.DocumentTitle.Value);
 			}
 			catch { }
-			str.Append("'");
+			sb.Append("'");
 
-			return str.ToString();
+			return sb.ToString();
 		}
 
 		#region parsing
