@@ -238,8 +238,8 @@ namespace DalleMex.Conversion.Hypertext.DocXParser
                     }
                     else
                     {
-                        var pspr = new DocXParagraphBase(docXTopic);
-                        pspr.LoadContents(annotationNode, hnInlineContents);
+                        var paragraphParser = new DocXParagraphBase(docXTopic);
+                        paragraphParser.LoadContents(annotationNode, hnInlineContents);
                     }
                     break;
                 #endregion

@@ -290,9 +290,9 @@ namespace DalleMex.Conversion.Hypertext.DocXParser {
         HnDocumentSettings docSettings = new HnDocumentSettings();
         docSettings.Schema = Schema;
         docSettings.OutputDirectoryPath = OutputDirectory;
-        docSettings.Topic_Unid = ((HnTopic)MainTopic).TopicID;
+        docSettings.Topic_Unid = MainTopic.TopicID;
         docSettings.Topic_ParentUnid = "";
-        docSettings.Topic_Type = ((HnTopic)MainTopic).Type;
+        docSettings.Topic_Type = MainTopic.Type;
         docSettings.Topic_Level = MainTopic.Level.ToString();
         docSettings.Topic_Heading = MainTopic.Heading;
         docSettings.Rev_Heading = MainTopic.RevHeading;
@@ -380,8 +380,8 @@ namespace DalleMex.Conversion.Hypertext.DocXParser {
             XmlDocument fontsDoc = new XmlDocument();
             fontsDoc.Load(resolvePackagePath(extractPath, documentFolderPath, xnProps.Value));
             XmlNamespaceManager nsmgr = new XmlNamespaceManager(fontsDoc.NameTable);
-            XmlAttributeCollection nsNodes1 = fontsDoc.DocumentElement.Attributes;
-            foreach (XmlAttribute n in nsNodes1) {
+            XmlAttributeCollection fontNsNodes = fontsDoc.DocumentElement.Attributes;
+            foreach (XmlAttribute n in fontNsNodes) {
               if (n.Prefix == "xmlns") {
                 string nsPrefix = n.LocalName;
                 string nsValue = n.Value;
@@ -523,7 +523,7 @@ namespace DalleMex.Conversion.Hypertext.DocXParser {
       HnDocumentSettings docSettings = new HnDocumentSettings();
       docSettings.OutputDirectoryPath = OutputDirectory;
       docSettings.Schema = Schema;
-      docSettings.Topic_Unid = ((HnTopic)MainTopic).TopicID;
+      docSettings.Topic_Unid = MainTopic.TopicID;
       docSettings.Topic_ParentUnid = "";
       docSettings.Topic_Type = MainTopic.Type;
       docSettings.Topic_Heading = MainTopic.Heading;
@@ -644,8 +644,8 @@ namespace DalleMex.Conversion.Hypertext.DocXParser {
               int paraIndex = 1;
               XmlNode ndPara = ndParagraph.SelectSingleNode(string.Format("/w:document/w:body//w:p[{0}]", paraIndex++), documentNsmgr);
               while (ndPara != null && sbTitle.Length == 0) {
-                XmlNodeList textNodes1 = ndPara.SelectNodes(".//w:r[not(ancestor::w:sectPr) and not(descendant::w:vanish)]", documentNsmgr);
-                foreach (XmlNode ndRun in textNodes1) {
+                XmlNodeList runNodes = ndPara.SelectNodes(".//w:r[not(ancestor::w:sectPr) and not(descendant::w:vanish)]", documentNsmgr);
+                foreach (XmlNode ndRun in runNodes) {
                   if (ndRun.HasChildNodes) {
                     foreach (XmlNode ndRunContent in ndRun.ChildNodes) {
                       if (ndRunContent.Name == "w:tab" && sbTitle.Length > 0) {
@@ -702,8 +702,7 @@ namespace DalleMex.Conversion.Hypertext.DocXParser {
           }
 
           // add newTopic to TopicCollection
-          DocXTopic tempTopic = newTopic;
-          tempTopic.Sorter = TopicSorter++;
+          newTopic.Sorter = TopicSorter++;
           if (isTocMatched) {
             // push parent queue to adopt the new topic when its level is less than the parent topic
             // find in the parentTopic's ancestors for this new topic's parent as well as re-level the parent queue
@@ -903,7 +902,7 @@ namespace DalleMex.Conversion.Hypertext.DocXParser {
         String firstHalf = Guid.NewGuid().ToString("n").Substring(0, 16);
         // Form the last 8-char hex as the second part of the new topic id, 
         //   which is the formatted day number and minisecond number within a day
-        long daysPassed = 2415019 + (dtNow.Ticks - 599266080000000000) / 864000000000 + 2;
+        long daysPassed = 2415019 + (dtNow.Ticks - 599266080000000000) / TimeSpan.TicksPerDay + 2;
         String secondHalfHead = daysPassed.ToString("x");
         while (secondHalfHead.Length < 8) {
           secondHalfHead = "0" + secondHalfHead; //  make sure the id length is 8
@@ -956,11 +955,11 @@ namespace DalleMex.Conversion.Hypertext.DocXParser {
     /// </summary>
     public static string GetRelsTargetModeById(string id, XmlDocument relsXmlDocument) {
       try {
-        XmlNamespaceManager root = new XmlNamespaceManager(relsXmlDocument.NameTable);
-        root.AddNamespace("_", "http://schemas.openxmlformats.org/package/2006/relationships");
+        XmlNamespaceManager nsmgr = new XmlNamespaceManager(relsXmlDocument.NameTable);
+        nsmgr.AddNamespace("_", "http://schemas.openxmlformats.org/package/2006/relationships");
         XmlNode nodeTargetMode = relsXmlDocument.SelectSingleNode(
             string.Format("/_:Relationships/_:Relationship[@Id='{0}']/@TargetMode", id),
-            root);
+            nsmgr);
         if (nodeTargetMode != null)
           return nodeTargetMode.Value;
       }
@@ -974,13 +973,13 @@ namespace DalleMex.Conversion.Hypertext.DocXParser {
     public static string GetRelsTargetPathById(string id, XmlDocument relsXmlDocument) {
       string targetPath = "";
       try {
-        XmlNamespaceManager root = new XmlNamespaceManager(relsXmlDocument.NameTable);
-        root.AddNamespace("_", "http://schemas.openxmlformats.org/package/2006/relationships");
-        XmlNode nodeTargetMode = relsXmlDocument.SelectSingleNode(
+        XmlNamespaceManager nsmgr = new XmlNamespaceManager(relsXmlDocument.NameTable);
+        nsmgr.AddNamespace("_", "http://schemas.openxmlformats.org/package/2006/relationships");
+        XmlNode nodeTarget = relsXmlDocument.SelectSingleNode(
             string.Format("/_:Relationships/_:Relationship[@Id='{0}']/@Target", id),
-            root);
-        if (nodeTargetMode != null)
-          targetPath = nodeTargetMode.Value;
+            nsmgr);
+        if (nodeTarget != null)
+          targetPath = nodeTarget.Value;
       }
       catch { }
       return targetPath;
@@ -1019,10 +1018,10 @@ namespace DalleMex.Conversion.Hypertext.DocXParser {
     /// comes from the "name" attribute.
     /// </summary>
     private void collectCustomProperties(string filePath, DocXTopic topic) {
-      XmlDocument coreProps = new XmlDocument();
-      coreProps.Load(filePath);
-      XmlNamespaceManager nsmgr = new XmlNamespaceManager(coreProps.NameTable);
-      XmlAttributeCollection nsNodes = coreProps.DocumentElement.Attributes;
+      XmlDocument customProps = new XmlDocument();
+      customProps.Load(filePath);
+      XmlNamespaceManager nsmgr = new XmlNamespaceManager(customProps.NameTable);
+      XmlAttributeCollection nsNodes = customProps.DocumentElement.Attributes;
       foreach (XmlAttribute n in nsNodes) {
         if (n.Prefix == "xmlns") {
           string nsPrefix = n.LocalName;
@@ -1032,7 +1031,7 @@ namespace DalleMex.Conversion.Hypertext.DocXParser {
           }
         }
       }
-      XmlNodeList ndList = coreProps.DocumentElement.ChildNodes;
+      XmlNodeList ndList = customProps.DocumentElement.ChildNodes;
       for (int i = 0, n = ndList.Count; i < n; i++) {
         XmlNode nd = ndList[i];
         if (nd is XmlElement) {

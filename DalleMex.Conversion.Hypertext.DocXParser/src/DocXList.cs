@@ -152,7 +152,7 @@ namespace DalleMex.Conversion.Hypertext.DocXParser
 
             HnListItemBulletElement bullet = listItem.Bullet;
 
-            HnLength bulletWidth;
+            HnLength length;
             double tmpWidth;
             if (this.combinedStyleAttributes.BulletType == "Image")
             {
@@ -281,10 +281,10 @@ namespace DalleMex.Conversion.Hypertext.DocXParser
                 {
                     fontSize = docXSettings.FontSize;
                 }
-                bulletWidth = new HnLength(fontSize, "pt");
+                length = new HnLength(fontSize, "pt");
                 string fontName = this.combinedStyleAttributes.BulletCharacterStyle.FontName;
                 // Without a usable font size the bullet text is measured at 12 points.
-                float emSize = bulletWidth.IsEmpty ? 12 : (float)bulletWidth.Number;
+                float emSize = length.IsEmpty ? 12 : (float)length.Number;
 
                 FontStyle fontStyle = FontStyle.Regular;
 
@@ -306,13 +306,13 @@ namespace DalleMex.Conversion.Hypertext.DocXParser
                 }
             }
 
-            bulletWidth = new HnLength(this.combinedStyleAttributes.ParagraphStyle.MarginLeft, "pt");
-            double paragraphMarginLeft = bulletWidth.IsEmpty ? 0 : bulletWidth.Number;
-            bulletWidth = new HnLength(this.combinedStyleAttributes.ParagraphStyle.Indent, "pt");
-            double paragraphIndent = bulletWidth.IsEmpty ? 0 : bulletWidth.Number;
+            length = new HnLength(this.combinedStyleAttributes.ParagraphStyle.MarginLeft, "pt");
+            double paragraphMarginLeft = length.IsEmpty ? 0 : length.Number;
+            length = new HnLength(this.combinedStyleAttributes.ParagraphStyle.Indent, "pt");
+            double paragraphIndent = length.IsEmpty ? 0 : length.Number;
 
-            bulletWidth = new HnLength(this.combinedStyleAttributes.ParagraphStyle.PaddingLeft, "pt");
-            double paragraphPaddingLeft = bulletWidth.IsEmpty ? 0 : bulletWidth.Number;
+            length = new HnLength(this.combinedStyleAttributes.ParagraphStyle.PaddingLeft, "pt");
+            double paragraphPaddingLeft = length.IsEmpty ? 0 : length.Number;
 
             // The first line text start includes the hanging padding; textStart is where the
             // bullet ends on the first line.
@@ -320,8 +320,8 @@ namespace DalleMex.Conversion.Hypertext.DocXParser
             double textStart = paragraphMarginLeft + paragraphIndent + tmpWidth;
 
             double tabStop = Double.NaN;
-            bulletWidth = new HnLength(bullet.Attributes.SpaceAfter, "pt");
-            double rowSpaceLength = bulletWidth.IsEmpty ? Double.NaN : bulletWidth.Number;
+            length = new HnLength(bullet.Attributes.SpaceAfter, "pt");
+            double rowSpaceLength = length.IsEmpty ? Double.NaN : length.Number;
 
             double testLength;
             double minimumLength = Double.MaxValue;
@@ -449,10 +449,10 @@ namespace DalleMex.Conversion.Hypertext.DocXParser
         private void updateListHash()
         {
             StringBuilder classAndBulletLeftWidth = new StringBuilder();
-            classAndBulletLeftWidth.Append(Attributes.Class.ToString());
-            classAndBulletLeftWidth.Append(Attributes.BulletLeft.ToString());
-            classAndBulletLeftWidth.Append(Attributes.BulletWidth.ToString());
-            classAndBulletLeftWidth.Append(Attributes.TextLeft.ToString());
+            classAndBulletLeftWidth.Append(Attributes.Class);
+            classAndBulletLeftWidth.Append(Attributes.BulletLeft);
+            classAndBulletLeftWidth.Append(Attributes.BulletWidth);
+            classAndBulletLeftWidth.Append(Attributes.TextLeft);
 
             listHash = classAndBulletLeftWidth.ToString().GetHashCode();
         }

@@ -314,7 +314,7 @@ namespace DalleMex.Conversion.Hypertext.DocXParser
                 if (cac.Underline != "")
                 { defFs |= System.Drawing.FontStyle.Underline; }
                 using (Font defFont = new Font(fn, fs, defFs))
-                    width = DocXTools.GetTextLength(text.ToString(), defFont);
+                    width = DocXTools.GetTextLength(text, defFont);
             }
             return width;
         }

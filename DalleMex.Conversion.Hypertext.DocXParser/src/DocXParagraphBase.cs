@@ -687,10 +687,10 @@ namespace DalleMex.Conversion.Hypertext.DocXParser
 						case "w:sym":
                             // The first character of the w:char code is replaced by "0", e.g.
                             // "F0B7" becomes "00B7".
-                            string symStyle = DocXTools.AttributeValue(childNode.SelectSingleNode("@w:char", nsmgr), "");
-							if (String.IsNullOrEmpty(symStyle)) break;
+                            string symChar = DocXTools.AttributeValue(childNode.SelectSingleNode("@w:char", nsmgr), "");
+							if (String.IsNullOrEmpty(symChar)) break;
 							contents.Add(
-								new HnSymbolElement("0" + symStyle.Substring(1), 
+								new HnSymbolElement("0" + symChar.Substring(1), 
 									DocXTools.AttributeValue(childNode.Attributes["w:font"], "")));
 							break;
 						case "w:br":
@@ -763,8 +763,7 @@ namespace DalleMex.Conversion.Hypertext.DocXParser
 							int fLocalIndex = docXTopic.FootnoteIndex(fGuid);
 							int fGlobalIndex = docXTopic.Document.FootnoteIndex(fGuid);
 
-							string indexStr = fLocalIndex.ToString();
-							string fId = "Footnote" + indexStr;
+							string fId = "Footnote" + fLocalIndex.ToString();
 
 							HnFootnoteElement footnote = new HnFootnoteElement(fId, fLocalIndex);
 							footnote.Attributes.Add(new HnAttribute("globalIndex", fGlobalIndex.ToString()));

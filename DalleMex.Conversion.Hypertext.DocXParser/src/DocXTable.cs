@@ -293,9 +293,9 @@ namespace DalleMex.Conversion.Hypertext.DocXParser {
                             if (currentWordMLCellInfo.Attributes.ParagraphStyle.Align == "justify") {
                                 currentWordMLCellInfo.Attributes.ParagraphStyle.Align = "";
                             }
-                            string par_init = currentWordMLCellInfo.Attributes.ParagraphStyle.ToHnXml().GetHashCode().ToString("x");
+                            string paraStyleHash = currentWordMLCellInfo.Attributes.ParagraphStyle.ToHnXml().GetHashCode().ToString("x");
 
-                            string styleName = "cell_" + par_init;
+                            string styleName = "cell_" + paraStyleHash;
                             if (docXTopic.TopicElement.Styles.ParagraphStyles[styleName] == null) {
                                 HnParagraphStyleElement ps = new HnParagraphStyleElement(styleName);
                                 currentWordMLCellInfo.Attributes.ParagraphStyle.CopyTo(ps.Attributes);
@@ -356,7 +356,7 @@ namespace DalleMex.Conversion.Hypertext.DocXParser {
                             column.Attributes.Width = new HnLength(columnWidths[i], unit, 2).ToString();
                             break;
                         case "%":
-                            column.Attributes.Width = new HnLength((double)100 * columnWidths[i] / totalWidth, unit, 1).ToString();
+                            column.Attributes.Width = new HnLength(100 * columnWidths[i] / totalWidth, unit, 1).ToString();
                             break;
                     }
 
@@ -405,11 +405,11 @@ namespace DalleMex.Conversion.Hypertext.DocXParser {
                                             bool acceptBorder = false;
                                             bool blockBorder = false;
                                             for (int i = rowIndex; i < rowIndex + rowSpan; i++) {
-                                                bool arg = cellInfos[i, (columnIndex - 1)].HasBorderRight;
-                                                if (arg) {
+                                                bool hasBorder = cellInfos[i, (columnIndex - 1)].HasBorderRight;
+                                                if (hasBorder) {
                                                     acceptBorder = true;
                                                 }
-                                                if (!arg) {
+                                                if (!hasBorder) {
                                                     blockBorder = true;
                                                 }
                                             }
@@ -452,11 +452,11 @@ namespace DalleMex.Conversion.Hypertext.DocXParser {
                                             bool acceptBorder = false;
                                             bool blockBorder = false;
                                             for (int i = columnIndex; i < columnIndex + colSpan; i++) {
-                                                bool arg = cellInfos[(rowIndex - 1), i].HasBorderBottom;
-                                                if (arg) {
+                                                bool hasBorder = cellInfos[(rowIndex - 1), i].HasBorderBottom;
+                                                if (hasBorder) {
                                                     acceptBorder = true;
                                                 }
-                                                if (!arg) {
+                                                if (!hasBorder) {
                                                     blockBorder = true;
                                                 }
                                             }

@@ -44,7 +44,7 @@ namespace DalleMex.Conversion.Hypertext.DocXParser
                 if (attribute == null)
                     return defaultValue;
                 else
-                    return double.Parse(attribute.Value) / (double)fraction;
+                    return double.Parse(attribute.Value) / fraction;
             }
             catch
             {
@@ -489,7 +489,7 @@ namespace DalleMex.Conversion.Hypertext.DocXParser
                 HnLength length = new HnLength(null, "pt", precision);
                 // The raw value is divided by fraction. For example 240 with a fraction of 20
                 // gives 12 pt. A null attribute or unparsable text returns defaultValue.
-                length.Number = double.Parse(attribute.Value) / (double)fraction;
+                length.Number = double.Parse(attribute.Value) / fraction;
                 return length.ToString();
             }
             catch

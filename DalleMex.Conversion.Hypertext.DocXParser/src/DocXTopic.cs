@@ -126,13 +126,13 @@ namespace DalleMex.Conversion.Hypertext.DocXParser
             if (NumberedFootnotes.Count > 0 || NumberedEndnotes.Count > 0)
             {
                 string numFmtString = "decimal";
-                int count = 1;
+                int startNumber = 1;
                 if (SectPrNode != null)
                 {
                     // Without section properties, or without the attributes, numbering is decimal
                     // and starts at 1.
                     numFmtString = DocXTools.AttributeValue(SectPrNode.SelectSingleNode("w:footnotePr/w:numFmt/@w:val", this.xmlNamespaceManager), "decimal");
-                    count = DocXTools.AttributeInteger(SectPrNode.SelectSingleNode("w:footnotePr/w:numStart/@w:val", this.xmlNamespaceManager), 1);
+                    startNumber = DocXTools.AttributeInteger(SectPrNode.SelectSingleNode("w:footnotePr/w:numStart/@w:val", this.xmlNamespaceManager), 1);
                 }
 
                 HnFootnoteElement fn;
@@ -144,7 +144,7 @@ namespace DalleMex.Conversion.Hypertext.DocXParser
                         // The counter is not reset between sections, so numbering continues across
                         // them. For example, with a start of 1 and 3 footnotes already numbered,
                         // the next footnote gets 1+3=4.
-                        s = DocXTools.GetNumberFormatString(numFmtString, (count + FootnoteCounterNumbered));
+                        s = DocXTools.GetNumberFormatString(numFmtString, (startNumber + FootnoteCounterNumbered));
                         fn = (HnFootnoteElement)NumberedFootnotes[n];
                         fn.Mark.Add(new DalleMex.Conversion.Hypertext.Parser.HnTextNode(s));
                         // Only footnote elements advance the counter; other inline contents are
@@ -158,19 +158,19 @@ namespace DalleMex.Conversion.Hypertext.DocXParser
 
                 // The format and start are reset to their defaults before the endnote properties
                 // are read, so footnote settings do not leak into endnote numbering.
-                count = 1;
+                startNumber = 1;
                 numFmtString = "decimal";
                 s = string.Empty;
                 if (SectPrNode != null)
                 {
                     numFmtString = DocXTools.AttributeValue(SectPrNode.SelectSingleNode("w:endnotePr/w:numFmt/@w:val", this.xmlNamespaceManager), "decimal");
-                    count = DocXTools.AttributeInteger(SectPrNode.SelectSingleNode("w:endnotePr/w:numStart/@w:val", this.xmlNamespaceManager), 1);
+                    startNumber = DocXTools.AttributeInteger(SectPrNode.SelectSingleNode("w:endnotePr/w:numStart/@w:val", this.xmlNamespaceManager), 1);
                 }
                 for (int n = 0, c = NumberedEndnotes.Count; n < c; n++)
                 {
                     if (NumberedEndnotes[n] is HnFootnoteElement)
                     {
-                        s = DocXTools.GetNumberFormatString(numFmtString, count + EndnoteCounterNumbered);
+                        s = DocXTools.GetNumberFormatString(numFmtString, startNumber + EndnoteCounterNumbered);
                         fn = (HnFootnoteElement)NumberedEndnotes[n];
                         fn.Mark.Add(new DalleMex.Conversion.Hypertext.Parser.HnTextNode(s));
                         EndnoteCounterNumbered++;

@@ -201,7 +201,7 @@ namespace DalleMex.Conversion.Hypertext.DocXParser
                         // alias is tested in that order; the first match returns.
                         if(!String.IsNullOrEmpty(pStyle.Attributes["Name"].Value))
                         {
-                            s = pStyle.Attributes["Name"].Value.ToString();
+                            s = pStyle.Attributes["Name"].Value;
                             if (hnStyleMatcher.StyleRegex.IsMatch(s))
                             {
                                 return true;
@@ -209,7 +209,7 @@ namespace DalleMex.Conversion.Hypertext.DocXParser
                         }
                         if(!string.IsNullOrEmpty(pStyle.Attributes["displayName"].Value))
                         {
-                            s = pStyle.Attributes["displayName"].Value.ToString();
+                            s = pStyle.Attributes["displayName"].Value;
                             if (hnStyleMatcher.StyleRegex.IsMatch(s))
                             {
                                 return true;
@@ -221,7 +221,7 @@ namespace DalleMex.Conversion.Hypertext.DocXParser
                             // Splitting on ',' keeps any spaces around aliases, so the regex sees
                             // them with their spaces. Empty entries, for example from a trailing
                             // comma, are skipped below.
-                            styleAliases.AddRange(pStyle.Attributes["aliases"].Value.ToString().Split(','));
+                            styleAliases.AddRange(pStyle.Attributes["aliases"].Value.Split(','));
                             for (int i = 0, count=styleAliases.Count; i < count; i++)
                             {
                                 if (! String.IsNullOrEmpty(styleAliases[i])) {

@@ -60,7 +60,7 @@ namespace DalleMex.Conversion.Hypertext.Parser
 
 			if (deep)
 				for (int i = 0, ic = ancestorList.Count; i < ic ; i++)
-					((HnBaseElementCollection) hnElement.ancestorList).Add(ancestorList[i].Clone(deep));
+					hnElement.ancestorList.Add(ancestorList[i].Clone(deep));
 
 			return hnElement;
 		}

@@ -41,10 +41,10 @@ namespace DalleMex.Conversion.Hypertext.Parser
 		/// </summary>
 		public void Add( HnBookmarkElement hnBookmarkElement )
 		{
-			string etId = hnBookmarkElement.Attributes.Id;
-			if ( BaseGet(etId) == null )
+			string bookmarkId = hnBookmarkElement.Attributes.Id;
+			if ( BaseGet(bookmarkId) == null )
 			{
-				BaseAdd( etId, hnBookmarkElement );
+				BaseAdd( bookmarkId, hnBookmarkElement );
 			}
 		}
 		public void Remove( HnBookmarkElement hnBookmarkElement )

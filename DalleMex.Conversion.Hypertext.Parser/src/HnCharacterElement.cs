@@ -113,7 +113,7 @@ namespace DalleMex.Conversion.Hypertext.Parser
 			if (deep)
 			{
 				for (int i = 0, l = this.contents.Count; i < l; i++)
-					((HnBaseNodeCollection)e.contents).Add(this.contents[i].Clone(deep));
+					e.contents.Add(this.contents[i].Clone(deep));
 			}
 			return e;
 		}

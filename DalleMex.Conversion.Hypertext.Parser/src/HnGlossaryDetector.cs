@@ -57,7 +57,7 @@ namespace DalleMex.Conversion.Hypertext.Parser
 				// The matched nodes are replaced in place by the single new element, which now
 				// holds them as its term.
 				matchedNodes.Clear();
-				((HnBaseNodeCollection) matchedNodes).Add(hnGlossaryElement);
+				matchedNodes.Add(hnGlossaryElement);
 			}
 			else
 			{

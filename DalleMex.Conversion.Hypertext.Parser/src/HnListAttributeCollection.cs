@@ -114,7 +114,7 @@ namespace DalleMex.Conversion.Hypertext.Parser
 
 			// The bullet character style and the paragraph style are copied into the target's own
 			// nested collections, which this constructor always creates.
-			bulletCharacterStyle.CopyTo((HnAttributeCollection) lac.bulletCharacterStyle);
+			bulletCharacterStyle.CopyTo(lac.bulletCharacterStyle);
 			paragraphStyle.CopyTo(lac.paragraphStyle);
 			if (styleId != null)				
 				lac["styleId"] = styleId;
@@ -137,7 +137,7 @@ namespace DalleMex.Conversion.Hypertext.Parser
 			// All other attributes
 			base.CopyTo(lac, noEmptyValues);
 
-			bulletCharacterStyle.CopyTo((HnAttributeCollection) lac.bulletCharacterStyle, noEmptyValues);
+			bulletCharacterStyle.CopyTo(lac.bulletCharacterStyle, noEmptyValues);
 			paragraphStyle.CopyTo(lac.paragraphStyle, noEmptyValues);
 			if (styleId != null)				
 				lac["styleId"] = styleId;
@@ -160,7 +160,7 @@ namespace DalleMex.Conversion.Hypertext.Parser
 			// All other attributes
 			base.CopyTo(lac, noEmptyValues, noNewAttributes);
 
-			bulletCharacterStyle.CopyTo((HnAttributeCollection) lac.bulletCharacterStyle, noEmptyValues, noNewAttributes);
+			bulletCharacterStyle.CopyTo(lac.bulletCharacterStyle, noEmptyValues, noNewAttributes);
 			paragraphStyle.CopyTo(lac.paragraphStyle, noEmptyValues, noNewAttributes);
 			if (styleId != null)				
 				lac["styleId"] = styleId;
@@ -186,14 +186,14 @@ namespace DalleMex.Conversion.Hypertext.Parser
 				sb.Append(bulletCharacterStyle[i].ToPrefixedHnXml("bullet", true));
 
 			// Paragraph style attributes that are not list attributes are written, followed by its character style
-			StringCollection l = new StringCollection();
-			l.AddRange(AllAttributeNames);
+			StringCollection listAttributeNames = new StringCollection();
+			listAttributeNames.AddRange(AllAttributeNames);
 
 			// Paragraph attributes whose names already appear among the list attributes are
 			// skipped, so no name is written twice.
 			for (int  i = 0, ic = paragraphStyle.Count; i < ic; i++)
 			{
-				if (!l.Contains(paragraphStyle[i].Name))
+				if (!listAttributeNames.Contains(paragraphStyle[i].Name))
 				{
 					sb.Append(paragraphStyle[i].ToHnXml());
 				}

@@ -87,7 +87,7 @@ namespace DalleMex.Conversion.Hypertext.Parser
 		/// Remove an element from the collection
 		/// </summary>
 		/// <param name="hnStyleElement">An instance of a HnListStyleElement</param>
-		public new void Remove(HnListStyleElement hnStyleElement) { base.Remove((HnStyleElement)hnStyleElement); }
+		public new void Remove(HnListStyleElement hnStyleElement) { base.Remove(hnStyleElement); }
 
 	}
 }

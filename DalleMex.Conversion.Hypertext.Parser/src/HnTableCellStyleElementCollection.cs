@@ -79,7 +79,7 @@ namespace DalleMex.Conversion.Hypertext.Parser
 		/// </summary>
 		public void Remove(HnTableCellStyleElement hnStyleElement)
 		{
-			base.Remove((HnStyleElement)hnStyleElement);
+			base.Remove(hnStyleElement);
 		}
 	}
 }

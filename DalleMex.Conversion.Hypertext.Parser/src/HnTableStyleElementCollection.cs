@@ -78,7 +78,7 @@ namespace DalleMex.Conversion.Hypertext.Parser
 		/// </summary>
 		public void Remove(HnTableStyleElement hnStyleElement)
 		{
-			base.Remove((HnStyleElement)hnStyleElement);
+			base.Remove(hnStyleElement);
 		}
 	}
 }

@@ -256,22 +256,22 @@ namespace DalleMex.Conversion.Hypertext.Parser
             #region replace the image path applies for style part
             i = 0;
             j = styles.ListStyles.Count;
-            HnListStyleElement y;
+            HnListStyleElement listStyle;
             string text = string.Empty, tempStr = string.Empty, targetStr = string.Empty;
             for (; i < j; i++)
             {
-                y = styles.ListStyles[i];
-                if (y != null && !y.Ignore && y.Attributes != null)
+                listStyle = styles.ListStyles[i];
+                if (listStyle != null && !listStyle.Ignore && listStyle.Attributes != null)
                 {
-                    if (y.Attributes.BulletImageSource != null && y.Attributes.BulletImageSource != "")
+                    if (listStyle.Attributes.BulletImageSource != null && listStyle.Attributes.BulletImageSource != "")
                     {
-                        text = y.Attributes.BulletImageSource;
+                        text = listStyle.Attributes.BulletImageSource;
                         // Before the styles are written, every "topic0_" in a bullet image path
                         // becomes "topic{SeqNum}_", so the styles markup carries this topic's
                         // number. With SeqNum "12", "topic0_" becomes "topic12_". Sources that are
                         // null or empty are skipped.
                         tempStr = string.Format("topic{0}_", hnTopic.DocumentSettings.Topic_SeqNum);
-                        y.Attributes.BulletImageSource = text.Replace("topic0_", tempStr);
+                        listStyle.Attributes.BulletImageSource = text.Replace("topic0_", tempStr);
                     }
                 }
             }
@@ -284,18 +284,18 @@ namespace DalleMex.Conversion.Hypertext.Parser
             j = styles.ListStyles.Count;
             for (; i < j; i++)
             {
-                y = styles.ListStyles[i];
-                if (y != null && !y.Ignore && y.Attributes != null)
+                listStyle = styles.ListStyles[i];
+                if (listStyle != null && !listStyle.Ignore && listStyle.Attributes != null)
                 {
-                    if (y.Attributes.BulletImageSource != null && y.Attributes.BulletImageSource != "")
+                    if (listStyle.Attributes.BulletImageSource != null && listStyle.Attributes.BulletImageSource != "")
                     {
-                        text = y.Attributes.BulletImageSource;
+                        text = listStyle.Attributes.BulletImageSource;
                         tempStr = string.Format("topic{0}_", hnTopic.DocumentSettings.Topic_SeqNum);
                         // This undoes the earlier replacement once the styles markup is built, so
                         // the style objects go back to "topic0_" before the content is written and
                         // before any later call. With SeqNum "12", every "topic12_" becomes
                         // "topic0_" again.
-                        y.Attributes.BulletImageSource = text.Replace(tempStr, "topic0_");
+                        listStyle.Attributes.BulletImageSource = text.Replace(tempStr, "topic0_");
                     }
                 }
             }

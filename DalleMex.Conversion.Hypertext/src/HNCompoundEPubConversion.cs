@@ -60,8 +60,8 @@ namespace DalleMex.Conversion.Hypertext
 				info.ProcessStatus = HNProcessStatus.Running;
 
 				// Get the request
-				string filePath = info.RequestFolderPath;
-				HNRequest request = HNRequest.Deserialize(filePath);
+				string requestFolderPath = info.RequestFolderPath;
+				HNRequest request = HNRequest.Deserialize(requestFolderPath);
 				token = request.Token;
 
 				// Deserialize xml compound epub job

@@ -32,7 +32,7 @@ namespace DalleMex.Conversion.Hypertext
             try
             {
                 if (String.IsNullOrEmpty(inputFolder)) inputFolder = Path.Combine(request.FolderPath, "hnxml");
-                // Tokens are expanded by request.ToString at 156. {format} is replaced there too,
+                // Tokens are expanded by request.ToString below. {format} is replaced there too,
                 // once the format is known.
                 if (String.IsNullOrEmpty(outputFile)) outputFile = Path.Combine("{request.FolderPath}", "{format}", "{request.FileNameWithoutExtension}");
 
@@ -55,7 +55,7 @@ namespace DalleMex.Conversion.Hypertext
                 if (files == null || files.Length == 0) throw new Exception(String.Format("Input folder '{0}' contains no hnxml files", inputFolder));
 
                 // The working folder "zip" sits beside the output file. It is removed when a
-                // step fails (341) and after the EPUB has been zipped.
+                // step fails and after the EPUB has been zipped.
                 tempFolder = Path.Combine(Path.GetDirectoryName(outputFile), "zip");
                 string metaFolder = Path.Combine(tempFolder, "META-INF");
                 if (!Directory.Exists(metaFolder)) Directory.CreateDirectory(metaFolder);
@@ -89,7 +89,7 @@ namespace DalleMex.Conversion.Hypertext
                     // First pass maps every topic's unid to its output file
                     // "topic-<multiNum>.xml". Each root element must carry unid and multiNum, or
                     // Attributes[...] returns null and the step fails. The finished map is
-                    // prepended to every topic at 214, so each transform sees all topics, not just
+                    // prepended to every topic below, so each transform sees all topics, not just
                     // its own.
                     topicReferencesXmlBuilder.AppendLine("<references>");
                     for (int fileIndex = 0, fileNum = 1; fileIndex < files.Length; fileIndex++, fileNum++)
@@ -119,7 +119,7 @@ namespace DalleMex.Conversion.Hypertext
                             topicsDocument.DocumentElement.InnerXml = topicReferencesXmlBuilder.ToString() + topicsDocument.DocumentElement.InnerXml;
                             epubTopic = new HNEPubTopicContent(topicsDocument.DocumentElement, idFormat);
                             // reference always holds the name being written, so the wrapping
-                            // messages at 250 and 328 name the file that failed.
+                            // messages of the OPS and OPF steps name the file that failed.
                             reference = epubTopic.Reference;
                             using (FileStream writerStream = new FileStream(Path.Combine(opsFolder, reference), FileMode.Create, FileAccess.Write, FileShare.ReadWrite | FileShare.Delete))
                                 contentTransform.Transform(topicsDocument, null, writerStream);
@@ -139,14 +139,14 @@ namespace DalleMex.Conversion.Hypertext
                         }
                         topics.Add(epubTopic);
                     }
-                    cssFolder = Path.Combine(opsFolder, "images");
+                    string opsImagesFolder = Path.Combine(opsFolder, "images");
                     string imagesFolder = Path.Combine(inputFolder, "res");
 
                     if (Directory.Exists(imagesFolder))
                     {
                         files = Directory.GetFiles(imagesFolder);
                         // creting the images folder if there is none only if there is any actual images in the source dir.
-                        if (!Directory.Exists(cssFolder)) Directory.CreateDirectory(cssFolder);
+                        if (!Directory.Exists(opsImagesFolder)) Directory.CreateDirectory(opsImagesFolder);
 
                         for (int fileIndex = 0, fileNum = 1; fileIndex < files.Length; fileIndex++, fileNum++)
                         {
@@ -156,7 +156,7 @@ namespace DalleMex.Conversion.Hypertext
                             // "image/png". A file without an extension makes Substring(1) throw
                             // and fails the OPF step.
                             images.Add(String.Format("images/{0}", reference));
-                            File.Copy(files[fileIndex], Path.Combine(cssFolder, reference), true);
+                            File.Copy(files[fileIndex], Path.Combine(opsImagesFolder, reference), true);
                         }
                     }
                 }
@@ -181,7 +181,7 @@ namespace DalleMex.Conversion.Hypertext
                         writer.WriteLine("<?xml version='1.0'?>");
                         writer.WriteLine("<container version='1.0' xmlns='urn:oasis:names:tc:opendocument:xmlns:container'>");
                         writer.WriteLine(" <rootfiles>");
-                        // full-path must match where epub.opf is written at 273.
+                        // full-path must match where epub.opf is written below.
                         writer.WriteLine("  <rootfile full-path='OPS/epub.opf' media-type='application/oebps-package+xml'/>");
                         writer.WriteLine(" </rootfiles>");
                         writer.WriteLine("</container>");
@@ -200,7 +200,7 @@ namespace DalleMex.Conversion.Hypertext
                         writer.WriteLine("  <dc:rights>Public Domain</dc:rights>");
                         writer.WriteLine("  <dc:publisher>Example Publisher publisher.example</dc:publisher>");
                         // This id must match unique-identifier='epubId' on the package element.
-                        // dtb:uid at 316 carries the same docId.
+                        // dtb:uid in epub.ncx carries the same docId.
                         writer.WriteLine("  <dc:identifier id='epubId'>{0}</dc:identifier>", docId);
                         writer.WriteLine(" </metadata>");
                         writer.WriteLine(" <manifest>");
@@ -221,7 +221,7 @@ namespace DalleMex.Conversion.Hypertext
                                 imageMediaType(Path.GetExtension(images[i]).Substring(1)));
 
                         writer.WriteLine(" </manifest>");
-                        // toc='ncx' refers to the manifest item id written at 287.
+                        // toc='ncx' refers to the manifest item id written above.
                         writer.WriteLine(" <spine toc='ncx'>");
                         foreach (HNEPubTopicContent topic in topics)
                             writer.WriteLine("  <itemref idref='{0}' linear='yes'/>", topic.Id, topic.Reference);

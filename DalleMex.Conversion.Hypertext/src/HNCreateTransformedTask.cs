@@ -189,12 +189,12 @@ namespace DalleMex.Conversion.Hypertext
 						// Partial output is kept as "<outputFolder>_error", e.g.
 						// "hypertext_error", replacing an earlier one. An empty output folder is
 						// recreated.
-						string tempFolder = outputFolder + "_error";
-						if (Directory.Exists(tempFolder))
+						string errorFolder = outputFolder + "_error";
+						if (Directory.Exists(errorFolder))
 						{
-							Directory.Delete(tempFolder, true);
+							Directory.Delete(errorFolder, true);
 						}
-						Directory.Move(outputFolder, tempFolder);
+						Directory.Move(outputFolder, errorFolder);
 						Directory.CreateDirectory(outputFolder);
 					}
 				}

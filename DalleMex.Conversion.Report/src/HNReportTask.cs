@@ -260,20 +260,19 @@ namespace DalleMex.Conversion.Report
                     {
                         string fieldDocumentXml = fieldDocumentXmls[fieldName];
                         string fieldValue = null;
-                        string tempName = fieldName;
-                        if(tempName.StartsWith("?")
-                            || tempName.EndsWith("?"))
+                        if(fieldName.StartsWith("?")
+                            || fieldName.EndsWith("?"))
                         {
                             continue;
                         }
 
-                        if(!reportItem.Fields.ContainsKey(tempName))
+                        if(!reportItem.Fields.ContainsKey(fieldName))
                         {
                             fieldValue = "";
                         }
                         else
                         {
-                            HNReportItemField reportItemField = reportItem.Fields[tempName];
+                            HNReportItemField reportItemField = reportItem.Fields[fieldName];
                             fieldValue = reportItemField.FieldValue;
                             
                             switch(reportItemField.FieldType)

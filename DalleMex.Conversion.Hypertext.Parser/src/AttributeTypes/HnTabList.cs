@@ -168,10 +168,10 @@ namespace DalleMex.Conversion.Hypertext.Parser.AttributeTypes
 				if (convertedToString.IndexOf('.') > -1)
 					convertedToString = convertedToString.TrimEnd('0').TrimEnd('.');
 
-				rc.Append(convertedToString).Append(unit).Append(',');
+				rc.Append(convertedToString).Append(unit).Append(TabSeparatorChar);
 			}
 
-			return rc.ToString().TrimEnd(',');
+			return rc.ToString().TrimEnd(TabSeparatorChar);
 		}
 	}
 }

@@ -294,7 +294,7 @@ namespace DalleMex.Conversion.Hypertext.Parser.Schema
 			HnNode childNode;
 			HnNode[] nodes = parentElement.Children;
 
-			HnInlineContents allMatchedNodes = new HnInlineContents();
+			HnInlineContents middleNodes = new HnInlineContents();
 			bool childIsMatched = parentIsMatched;
 			for (int i = 0, childNodesCount = nodes.Length; i < childNodesCount; i++)
 			{
@@ -327,7 +327,7 @@ namespace DalleMex.Conversion.Hypertext.Parser.Schema
 						((IHnParentElement)childNode).Children = matchedContentsFromFirst.AllNodes;
 						matchedContentsFromFirst = new HnInlineContents();
 
-						if (allMatchedNodes.Count == 0)
+						if (middleNodes.Count == 0)
 							newChildNodes.Add(childNode);
 						else
 							newToLast.Add(childNode);
@@ -344,7 +344,7 @@ namespace DalleMex.Conversion.Hypertext.Parser.Schema
 							clonedNode.Children = matchedContentsFromFirst.AllNodes;
 							matchedContentsFromFirst = new HnInlineContents();
 
-							if (allMatchedNodes.Count == 0)
+							if (middleNodes.Count == 0)
 								newChildNodes.Add((HnNode)clonedNode);
 							else
 								newToLast.Add((HnNode)clonedNode);
@@ -360,14 +360,14 @@ namespace DalleMex.Conversion.Hypertext.Parser.Schema
 							int ItemsCount = newToLast.Count;
 
 							for (int item = 0; item < ItemsCount; item++)
-								allMatchedNodes.Add(newToLast[item]);
+								middleNodes.Add(newToLast[item]);
 
 							newToLast = new HnInlineContents();
 						}
 
 						if (((IHnParentElement)childNode).Children.Length > 0 ||
 							(!wasSplit && matchedContentsToLast.Count == 0))
-							allMatchedNodes.Add(childNode);
+							middleNodes.Add(childNode);
 
 						if (matchedContentsToLast.Count > 0)
 						{
@@ -386,7 +386,7 @@ namespace DalleMex.Conversion.Hypertext.Parser.Schema
 				{
 					if (childIsMatched)
 					{
-						if (allMatchedNodes.Count == 0)
+						if (middleNodes.Count == 0)
 							newChildNodes.Add(childNode);
 						else
 							newToLast.Add(childNode);
@@ -401,12 +401,12 @@ namespace DalleMex.Conversion.Hypertext.Parser.Schema
 							int ItemsCount = newToLast.Count;
 
 							for (int item = 0; item < ItemsCount; item++)
-								allMatchedNodes.Add(newToLast[item]);
+								middleNodes.Add(newToLast[item]);
 
 							newToLast = new HnInlineContents();
 						}
 
-						allMatchedNodes.Add(childNode);
+						middleNodes.Add(childNode);
 
 						fullMatchHere = false;
 					}
@@ -420,7 +420,7 @@ namespace DalleMex.Conversion.Hypertext.Parser.Schema
 			// Results go up through the instance fields: the caller reads the leading and trailing
 			// runs from matchedContentsFromFirst and matchedContentsToLast.
 			matchedContentsFromFirst = newChildNodes;
-			parentElement.Children = allMatchedNodes.AllNodes;
+			parentElement.Children = middleNodes.AllNodes;
 			matchedContentsToLast = newToLast;
 
 			return fullMatchHere;

@@ -422,9 +422,9 @@ namespace DalleMex.Conversion.Hypertext.Parser.Schema
 				}
 			}
 
-			HnNode[] nodes2 = new HnNode[newNodes.Count];
-			newNodes.CopyTo(nodes2);
-			return nodes2;
+			HnNode[] remainingNodes = new HnNode[newNodes.Count];
+			newNodes.CopyTo(remainingNodes);
+			return remainingNodes;
 		}
 	}
 }

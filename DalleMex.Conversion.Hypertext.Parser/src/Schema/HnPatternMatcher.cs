@@ -362,10 +362,9 @@ namespace DalleMex.Conversion.Hypertext.Parser.Schema
 						// "ef".
 						tempInt = matchNodesStart - nodeStart;
 						newCollection.Add(new HnTextNode(nodeInnerText.Substring(0, tempInt)));
-						int tempInt2 = matchLength;
-						placeHolder.Contents.Add(new HnTextNode(nodeInnerText.Substring(tempInt, tempInt2)));
+						placeHolder.Contents.Add(new HnTextNode(nodeInnerText.Substring(tempInt, matchLength)));
 						newCollection.Add(placeHolder);
-						newCollection.Add(new HnTextNode(nodeInnerText.Substring(tempInt + tempInt2)));
+						newCollection.Add(new HnTextNode(nodeInnerText.Substring(tempInt + matchLength)));
 					}
 					else
 					{
@@ -509,11 +508,11 @@ namespace DalleMex.Conversion.Hypertext.Parser.Schema
 				else
 				{
 					// The nested branch kept in each clone is split recursively toward the text node.
-					HnNode leftParentCloneV2 = childNode;
-					HnNode middleParentCloneV2 = ((centerClone != null) ? centerChildren[splitIndex] : null);
-					HnNode rightParentCloneV2 = rightChildren[splitIndex];
+					HnNode leftParentClone = childNode;
+					HnNode middleParentClone = ((centerClone != null) ? centerChildren[splitIndex] : null);
+					HnNode rightParentClone = rightChildren[splitIndex];
 
-					split(splitNode, (IHnParentElement)leftParentCloneV2, (IHnParentElement)middleParentCloneV2, (IHnParentElement)rightParentCloneV2, splitNodeInnerTextIndex);
+					split(splitNode, (IHnParentElement)leftParentClone, (IHnParentElement)middleParentClone, (IHnParentElement)rightParentClone, splitNodeInnerTextIndex);
 				}
 			}
 		}

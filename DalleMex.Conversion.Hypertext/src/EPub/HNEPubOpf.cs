@@ -93,9 +93,9 @@ namespace DalleMex.Conversion.Hypertext.EPub
 			// Folder part of the package path, which manifest hrefs are relative to.
 			// "OEBPS/content.opf" gives "OEBPS", "a/b/c.opf" gives "a/b", and a bare name gives
 			// "".
-			int last = opfRelativePath.IndexOf('/');
+			int slashIndex = opfRelativePath.IndexOf('/');
 
-			if (last > -1)
+			if (slashIndex > -1)
 				epubRelativeUrl = opfRelativePath.Substring(0, opfRelativePath.LastIndexOf('/'));
 			else
 				epubRelativeUrl = "";
@@ -169,19 +169,19 @@ namespace DalleMex.Conversion.Hypertext.EPub
 		{
 			try
 			{
-				StringCollection smilIds = new StringCollection();
+				StringCollection unprefixedIds = new StringCollection();
 				for (int j = 0, cj = manifestItems.Count; j < cj; j++)
 				{
 					ManifestItem item = manifestItems[j];
 					if (item.Href.EndsWith(".opf"))
 					{
 						item.Href = EPubOpfFileName;
-						smilIds.Add(item.Id);
+						unprefixedIds.Add(item.Id);
 					}
 					else if (item.Href.EndsWith(".ncx"))
 					{
-						item.Href = "toc.ncx";
-						smilIds.Add(item.Id);
+						item.Href = HNEPubNcx.EPubNcxFileName;
+						unprefixedIds.Add(item.Id);
 					}
 					else
 					{
@@ -200,7 +200,7 @@ namespace DalleMex.Conversion.Hypertext.EPub
 				for (int j = 0, cj = spineItemRefs.Count; j < cj; j++)
 				{
 					SpineItemRef itemRef = spineItemRefs[j];
-					if (!smilIds.Contains(itemRef.IdRef))
+					if (!unprefixedIds.Contains(itemRef.IdRef))
 					{
 						itemRef.IdRef = String.Format("{0}_{1}", prefix, itemRef.IdRef);
 					}
