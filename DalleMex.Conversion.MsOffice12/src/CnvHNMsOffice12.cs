@@ -417,7 +417,7 @@ namespace DalleMex.Conversion.MsOffice12 {
 
 			try {
 				((MSOFFICEIP._Application2)this.Application).Quit(false);
-				System.Runtime.InteropServices.Marshal.ReleaseComObject((object)this.Application);
+				System.Runtime.InteropServices.Marshal.ReleaseComObject(this.Application);
 			} catch (Exception exception) {
 				if (HNInfoPathApplication.log.IsWarnEnabled) {
 					HNInfoPathApplication.log.WarnFormat(
@@ -852,7 +852,7 @@ namespace DalleMex.Conversion.MsOffice12 {
 				// Runs on a separate thread that the caller joins with a timeout, because Quit can
 				// block; after that timeout the process is killed.
 				this.Application.Quit();
-				System.Runtime.InteropServices.Marshal.ReleaseComObject((object)this.Application);
+				System.Runtime.InteropServices.Marshal.ReleaseComObject(this.Application);
 			} catch (Exception exception) {
 				if (HNPowerPointApplication.log.IsWarnEnabled) {
 					HNPowerPointApplication.log.WarnFormat(

@@ -117,7 +117,7 @@ namespace DalleMex.Conversion.MsOffice12 {
                 object macroCheck = false;
 
                 object outputFileName = null;
-                object unknownFormat = null;
+                object fileFormat = null;
 
                 // Three attempts are made. On the last one (tryIndex 1) the COM exception is
                 // rethrown instead of retried.
@@ -153,27 +153,27 @@ namespace DalleMex.Conversion.MsOffice12 {
                                 case "original":
                                     outputFile += request.FileExtension;
                                     outputFileName = outputFile;
-                                    unknownFormat = document.FileFormat;
+                                    fileFormat = document.FileFormat;
                                     break;
                                 case "xls":
                                     outputFile += ".xls";
                                     outputFileName = outputFile;
-                                    unknownFormat = Excel.XlFileFormat.xlExcel8;
+                                    fileFormat = Excel.XlFileFormat.xlExcel8;
                                     break;
                                 case "xlsx":
                                     outputFile += ".xlsx";
                                     outputFileName = outputFile;
-                                    unknownFormat = Excel.XlFileFormat.xlOpenXMLWorkbook;
+                                    fileFormat = Excel.XlFileFormat.xlOpenXMLWorkbook;
                                     break;
                                 case "xlsm":
                                     outputFile += ".xlsm";
                                     outputFileName = outputFile;
-                                    unknownFormat = Excel.XlFileFormat.xlOpenXMLWorkbookMacroEnabled;
+                                    fileFormat = Excel.XlFileFormat.xlOpenXMLWorkbookMacroEnabled;
                                     break;
                                 case "html":
                                     outputFile += ".htm";
                                     outputFileName = outputFile;
-                                    unknownFormat = null;
+                                    fileFormat = null;
 
                                     // Two formats that resolve to the same file are produced only
                                     // once.
@@ -214,7 +214,7 @@ namespace DalleMex.Conversion.MsOffice12 {
                                 case "ps":
                                     outputFile += ".ps";
                                     outputFileName = outputFile;
-                                    unknownFormat = null;
+                                    fileFormat = null;
 
                                     if (convertedFiles.Contains(outputFile))
                                         break;
@@ -262,7 +262,7 @@ namespace DalleMex.Conversion.MsOffice12 {
                                 case "pdf":
                                     outputFile += ".pdf";
                                     outputFileName = outputFile;
-                                    unknownFormat = null;
+                                    fileFormat = null;
 
                                     if (convertedFiles.Contains(outputFile))
                                         break;
@@ -285,19 +285,19 @@ namespace DalleMex.Conversion.MsOffice12 {
                                 default:
                                     outputFile += request.FileExtension;
                                     outputFileName = outputFile;
-                                    unknownFormat = document.FileFormat;
+                                    fileFormat = document.FileFormat;
                                     break;
                             }
 
                             // The check skips a file that was already produced during this run.
-                            if (unknownFormat != null && !convertedFiles.Contains(outputFile)) {
+                            if (fileFormat != null && !convertedFiles.Contains(outputFile)) {
                                 using (new HNApplicationSynchronizer("HNExcelApplication", applicationInfo.Monitor)) {
                                     if (log.IsDebugEnabled)
                                         log.DebugFormat("Saving the document to '{0}' ...", outputFile);
 
                                     onBeforeConvert(document, format, request);
                                     document.SaveAs(outputFileName,
-                                        unknownFormat, omissing, omissing, omissing, omissing, Excel.XlSaveAsAccessMode.xlNoChange,
+                                        fileFormat, omissing, omissing, omissing, omissing, Excel.XlSaveAsAccessMode.xlNoChange,
                                         Excel.XlSaveConflictResolution.xlLocalSessionChanges, omissing, omissing, omissing, omissing);
                                     onAfterConvert(document, format, request);
                                 }

@@ -270,8 +270,8 @@ namespace DalleMex.Conversion.MsOffice12
                             // A missing or unrecognised save format falls through to the default
                             // branch, which still writes a .docx so that the format produces a
                             // file.
-                            string saveFormat1 = properties[String.Format("{0}_SaveFormat", format.Name)];
-                            switch (saveFormat1)
+                            string saveFormat = properties[String.Format("{0}_SaveFormat", format.Name)];
+                            switch (saveFormat)
                             {
                                 case "doc":
                                     #region doc

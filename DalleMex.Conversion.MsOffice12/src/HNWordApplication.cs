@@ -288,8 +288,8 @@ namespace DalleMex.Conversion.MsOffice12
 					log.Debug("Closing the Word document ...");
 					// The save flag is mapped onto the interop save options; the two remaining
 					// Close arguments are passed as missing.
-					object save2 = save ? WdSaveOptions.wdSaveChanges : WdSaveOptions.wdDoNotSaveChanges;
-					document.Close(ref save2, ref comMissing, ref comMissing);
+					object saveOptions = save ? WdSaveOptions.wdSaveChanges : WdSaveOptions.wdDoNotSaveChanges;
+					document.Close(ref saveOptions, ref comMissing, ref comMissing);
 					// Releases every runtime reference so the document does not keep the process
 					// alive after Close.
 					Marshal.FinalReleaseComObject(document);

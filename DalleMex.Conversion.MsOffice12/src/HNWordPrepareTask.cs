@@ -137,16 +137,16 @@ namespace DalleMex.Conversion.MsOffice12
 				// Parse the string of requested formats
 			    foreach (string format in Formats.Split(','))
 			    {
-			        string tmp = format.Trim();
+			        string formatName = format.Trim();
 
 			        // A format is kept only if it is non-empty, configured for this task, present
 			        // and enabled in the request, and not already listed; duplicates in the comma
 			        // list are dropped.
-			        if (!String.IsNullOrEmpty(tmp)
-			            && configuration.Formats.Contains(tmp) && request.Formats[tmp] != null
-			            && request.Formats[tmp].IsEnabled && !formats.Contains(tmp))
+			        if (!String.IsNullOrEmpty(formatName)
+			            && configuration.Formats.Contains(formatName) && request.Formats[formatName] != null
+			            && request.Formats[formatName].IsEnabled && !formats.Contains(formatName))
 			        {
-			            formats.Add(tmp);
+			            formats.Add(formatName);
 			        }
 			    }
 

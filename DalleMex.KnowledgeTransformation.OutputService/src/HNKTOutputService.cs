@@ -400,7 +400,7 @@ namespace DalleMex.KnowledgeTransformation.OutputService
                                 {
                                     if (log.IsDebugEnabled) { log.DebugFormat("tracking conversion queue for finished request [{0}] [webservice]", request.Token); }
 
-                                    XmlElement queueRequestInfo = (XmlElement)this.conversionQueueWebService.Track(request.Token);
+                                    XmlElement queueRequestInfo = this.conversionQueueWebService.Track(request.Token);
 
 
                                     switch (queueRequestInfo.Attributes["Status"].Value)

@@ -161,8 +161,8 @@ public class Stamper : WebService
 			}
 			try
 			{
-				string keepString = ConfigurationManager.AppSettings["AutoDelete"];
-				bool del = !(String.Equals(keepString, "no", StringComparison.CurrentCultureIgnoreCase));
+				string autoDelete = ConfigurationManager.AppSettings["AutoDelete"];
+				bool del = !(String.Equals(autoDelete, "no", StringComparison.CurrentCultureIgnoreCase));
 				if (del && !String.IsNullOrEmpty(sDestination) && System.IO.Directory.Exists(sDestination)) System.IO.Directory.Delete(sDestination, true);
 			}
 			catch

@@ -356,7 +356,7 @@ namespace DalleMex.Conversion.Pdf.Prozessor
     private PdfDictionary ImportOutlines(PdfDocument compoundPdf, PdfDocument importedPdf, int importedDocNum, PdfDictionary rootOutline)
     {
       // create a new PdfDictionary
-      string returnOutl = "";
+      string outlineErrors = "";
       PdfDictionary pd = new PdfDictionary(importedPdf);
       PdfDictionary compoundoutlines = (PdfDictionary)compoundPdf.Internals.Catalog.Elements.GetObject("/Outlines");
       PdfDictionary inputoutlines = (PdfDictionary)importedPdf.Internals.Catalog.Elements.GetObject("/Outlines");
@@ -455,10 +455,10 @@ namespace DalleMex.Conversion.Pdf.Prozessor
                   }
                   else if (a.Elements["/D"].GetType().Name == "PdfReference")
                   {
-                    PdfObject po1 = importedPdf.Internals.GetObject(((PdfReference)a.Elements["/D"]).ObjectID);
-                    if (po1.GetType().Name == "PdfArray")
+                    PdfObject destObject = importedPdf.Internals.GetObject(((PdfReference)a.Elements["/D"]).ObjectID);
+                    if (destObject.GetType().Name == "PdfArray")
                     {
-                      destModeArrayOutline = (PdfArray)po1;
+                      destModeArrayOutline = (PdfArray)destObject;
                     }
                   }
                 }
@@ -557,12 +557,12 @@ namespace DalleMex.Conversion.Pdf.Prozessor
                                  outlY,
                                  outlZ);
               htOutlines["last"] = outlineTemp;
-              ht.Add(((PdfObject)o).Reference.ObjectID, ((PdfObject)outlineTemp).Reference.ObjectID);
+              ht.Add(o.Reference.ObjectID, outlineTemp.Reference.ObjectID);
             }
           }
           catch (Exception e)
           {
-            returnOutl = returnOutl + e.Message + Environment.NewLine;
+            outlineErrors = outlineErrors + e.Message + Environment.NewLine;
           }
         }
       }
@@ -570,9 +570,9 @@ namespace DalleMex.Conversion.Pdf.Prozessor
       // Entry failures are collected first so one bad bookmark does not stop the others. If any
       // entry failed, SynchronizeOutlines is not reached for this file and the method throws
       // instead.
-      if (returnOutl != "")
+      if (outlineErrors != "")
       {
-        throw new Exception("ImportOutlines failed due: " + returnOutl);
+        throw new Exception("ImportOutlines failed due: " + outlineErrors);
       }
       return SynchronizeOutlines(ht, compoundPdf, importedPdf, rootOutline);
     }
@@ -667,7 +667,7 @@ namespace DalleMex.Conversion.Pdf.Prozessor
       PdfDictionary poe = null;
       PdfReference pRef = null;
       PdfReference parRef = null;
-      PdfReference pRefFirst = null;
+      PdfReference mappedRef = null;
       PdfReference pRefLast = null;
       PdfDictionary pdLast = null;
 
@@ -686,12 +686,12 @@ namespace DalleMex.Conversion.Pdf.Prozessor
             pRef = (PdfReference)poe.Elements["/Prev"];
             try
             {
-              pRefFirst = ((PdfDictionary)compoundPdf.Internals.GetObject((PdfObjectID)outlRef[pRef.ObjectID])).Reference;
+              mappedRef = ((PdfDictionary)compoundPdf.Internals.GetObject((PdfObjectID)outlRef[pRef.ObjectID])).Reference;
             }
             catch { }
-            if (pRefFirst != null)
+            if (mappedRef != null)
             {
-              poeClone.Elements["/Prev"] = pRefFirst;
+              poeClone.Elements["/Prev"] = mappedRef;
             }
           }
           #endregion
@@ -704,8 +704,8 @@ namespace DalleMex.Conversion.Pdf.Prozessor
             // A /Next, /First or /Last pointing to an entry that has no copy makes outlRef return
             // null, so the cast throws. The whole relinking for this file then ends as a warning
             // in CreateCompoundPdf.
-            pRefFirst = ((PdfDictionary)compoundPdf.Internals.GetObject((PdfObjectID)outlRef[pRef.ObjectID])).Reference;
-            poeClone.Elements["/Next"] = pRefFirst;
+            mappedRef = ((PdfDictionary)compoundPdf.Internals.GetObject((PdfObjectID)outlRef[pRef.ObjectID])).Reference;
+            poeClone.Elements["/Next"] = mappedRef;
           }
           #endregion
 
@@ -716,7 +716,7 @@ namespace DalleMex.Conversion.Pdf.Prozessor
             pRef = (PdfReference)poe.Elements["/Parent"];
             try
             {
-              pRefFirst = ((PdfDictionary)compoundPdf.Internals.GetObject((PdfObjectID)outlRef[pRef.ObjectID])).Reference;
+              mappedRef = ((PdfDictionary)compoundPdf.Internals.GetObject((PdfObjectID)outlRef[pRef.ObjectID])).Reference;
             }
             catch
             {
@@ -724,7 +724,7 @@ namespace DalleMex.Conversion.Pdf.Prozessor
               // is top-level and is hung under the file's bookmark. Without /Next it is the last
               // child, and without /Prev it is the first; these become the file bookmark's /Last
               // and /First below.
-              pRefFirst = rootOutline.Reference;
+              mappedRef = rootOutline.Reference;
               if (!poe.Elements.ContainsKey("/Next"))
               {
                 pRefLast = poeClone.Reference;
@@ -735,7 +735,7 @@ namespace DalleMex.Conversion.Pdf.Prozessor
                 parRef = poeClone.Reference;
               }
             }
-            poeClone.Elements["/Parent"] = pRefFirst;
+            poeClone.Elements["/Parent"] = mappedRef;
           }
           #endregion
 
@@ -744,8 +744,8 @@ namespace DalleMex.Conversion.Pdf.Prozessor
           if (poe.Elements.ContainsKey("/First"))
           {
             pRef = (PdfReference)poe.Elements["/First"];
-            pRefFirst = ((PdfDictionary)compoundPdf.Internals.GetObject((PdfObjectID)outlRef[pRef.ObjectID])).Reference;
-            poeClone.Elements["/First"] = pRefFirst;
+            mappedRef = ((PdfDictionary)compoundPdf.Internals.GetObject((PdfObjectID)outlRef[pRef.ObjectID])).Reference;
+            poeClone.Elements["/First"] = mappedRef;
           }
           #endregion
 
@@ -754,8 +754,8 @@ namespace DalleMex.Conversion.Pdf.Prozessor
           if (poe.Elements.ContainsKey("/Last"))
           {
             pRef = (PdfReference)poe.Elements["/Last"];
-            pRefFirst = ((PdfDictionary)compoundPdf.Internals.GetObject((PdfObjectID)outlRef[pRef.ObjectID])).Reference;
-            poeClone.Elements["/Last"] = pRefFirst;
+            mappedRef = ((PdfDictionary)compoundPdf.Internals.GetObject((PdfObjectID)outlRef[pRef.ObjectID])).Reference;
+            poeClone.Elements["/Last"] = mappedRef;
           }
           #endregion
 

@@ -18,11 +18,11 @@ namespace DalleMex.Conversion {
             // This returns the Files element itself, not only its children, or an empty string if
             // it is absent.
             get {
-                XmlNode Files = xmlDocument.SelectSingleNode("/queueInfo/Files");
-                if (Files == null) {
+                XmlNode filesNode = xmlDocument.SelectSingleNode("/queueInfo/Files");
+                if (filesNode == null) {
                     return "";
                 }
-                return Files.OuterXml;
+                return filesNode.OuterXml;
             }
         }
         
@@ -36,10 +36,10 @@ namespace DalleMex.Conversion {
             this.folderName = Path.GetFileName(folder);
             // Files and formats are created here so that later lookups such as the one in AddFile
             // find them.
-            XmlNode Files = xmlDocument.SelectSingleNode("/queueInfo/Files");
-            if (Files == null) {
-                Files = xmlDocument.CreateElement("Files");
-                xmlDocument.DocumentElement.AppendChild(Files);
+            XmlNode filesNode = xmlDocument.SelectSingleNode("/queueInfo/Files");
+            if (filesNode == null) {
+                filesNode = xmlDocument.CreateElement("Files");
+                xmlDocument.DocumentElement.AppendChild(filesNode);
             }
             XmlNode formats = xmlDocument.SelectSingleNode("/queueInfo/formats");
             if (formats == null) {
@@ -54,10 +54,10 @@ namespace DalleMex.Conversion {
         public HNCompoundQueueInfo(HNQueue queue, String folder, bool loadIfExists):base(folder, "tasks", loadIfExists) {
             this.queue = queue;
             this.folderName = Path.GetFileName(folder);
-            XmlNode Files = xmlDocument.SelectSingleNode("/queueInfo/Files");
-            if (Files == null) {
-                Files = xmlDocument.CreateElement("Files");
-                xmlDocument.DocumentElement.AppendChild(Files);
+            XmlNode filesNode = xmlDocument.SelectSingleNode("/queueInfo/Files");
+            if (filesNode == null) {
+                filesNode = xmlDocument.CreateElement("Files");
+                xmlDocument.DocumentElement.AppendChild(filesNode);
             }
             XmlNode formats = xmlDocument.SelectSingleNode("/queueInfo/formats");
             if (formats == null) {
@@ -73,26 +73,26 @@ namespace DalleMex.Conversion {
             if (log.IsDebugEnabled) {
                 log.DebugFormat("Adding file node '{0}'", fileName);
             }
-            XmlNode File = xmlDocument.CreateElement("File");
-            File.Attributes.Append(xmlDocument.CreateAttribute("Name"));
-            File.Attributes["Name"].Value = fileName;
-            File.Attributes.Append(xmlDocument.CreateAttribute("Index"));
-            File.Attributes["Index"].Value = index.ToString();
-            File.Attributes.Append(xmlDocument.CreateAttribute("startTicks"));
-            File.Attributes["startTicks"].Value = "";
-            File.Attributes.Append(xmlDocument.CreateAttribute("endTicks"));
-            File.Attributes["endTicks"].Value = "";
-            File.Attributes.Append(xmlDocument.CreateAttribute("ticks"));
-            File.Attributes["ticks"].Value = "";
-            File.Attributes.Append(xmlDocument.CreateAttribute("status"));
-            File.Attributes["status"].Value = "pending";
-            File.Attributes.Append(xmlDocument.CreateAttribute("message"));
-            File.Attributes["message"].Value = "";
-            XmlNode Files = xmlDocument.SelectSingleNode("/queueInfo/Files");
-            Files.AppendChild( File);
-            log.DebugFormat("Changing queue inner xml of '{0}' [{1}]", folderName, Files.OuterXml);
+            XmlNode fileNode = xmlDocument.CreateElement("File");
+            fileNode.Attributes.Append(xmlDocument.CreateAttribute("Name"));
+            fileNode.Attributes["Name"].Value = fileName;
+            fileNode.Attributes.Append(xmlDocument.CreateAttribute("Index"));
+            fileNode.Attributes["Index"].Value = index.ToString();
+            fileNode.Attributes.Append(xmlDocument.CreateAttribute("startTicks"));
+            fileNode.Attributes["startTicks"].Value = "";
+            fileNode.Attributes.Append(xmlDocument.CreateAttribute("endTicks"));
+            fileNode.Attributes["endTicks"].Value = "";
+            fileNode.Attributes.Append(xmlDocument.CreateAttribute("ticks"));
+            fileNode.Attributes["ticks"].Value = "";
+            fileNode.Attributes.Append(xmlDocument.CreateAttribute("status"));
+            fileNode.Attributes["status"].Value = "pending";
+            fileNode.Attributes.Append(xmlDocument.CreateAttribute("message"));
+            fileNode.Attributes["message"].Value = "";
+            XmlNode filesNode = xmlDocument.SelectSingleNode("/queueInfo/Files");
+            filesNode.AppendChild( fileNode);
+            log.DebugFormat("Changing queue inner xml of '{0}' [{1}]", folderName, filesNode.OuterXml);
             // The whole Files list is pushed on every change, not just the file that changed.
-            queue.ChangeRequestInnerXml(folderName, Files.OuterXml);
+            queue.ChangeRequestInnerXml(folderName, filesNode.OuterXml);
             // The read-back is only logged; its failures are swallowed so a status update never
             // throws from here.
             try {

@@ -409,7 +409,7 @@ namespace DalleMex.Conversion
 			#region Create the QueueInfo
 
 			HNConversionQueueInfo queueInfo = new HNConversionQueueInfo(request.FolderPath, true);
-			StringCollection unsupportedTasks = new StringCollection();
+			StringCollection unsupportedFormats = new StringCollection();
 			StringCollection supportedFormats = new StringCollection();
 
 			if (queueInfo.IsNewFile)
@@ -439,17 +439,17 @@ namespace DalleMex.Conversion
 						}
 						else
 						{
-							unsupportedTasks.Add(request.Formats[j].Name);
+							unsupportedFormats.Add(request.Formats[j].Name);
 						}
 					}
 					tasks[i].InitializeQueueInfo(queueInfo, null);
 				}
 
-				for (int j = 0, cnt = unsupportedTasks.Count; j < cnt; j++)
+				for (int j = 0, cnt = unsupportedFormats.Count; j < cnt; j++)
 				{
-					if (!supportedFormats.Contains(unsupportedTasks[j]))
+					if (!supportedFormats.Contains(unsupportedFormats[j]))
 					{
-						queueInfo.ChangeFormatStatus(unsupportedTasks[j], "unsupported");
+						queueInfo.ChangeFormatStatus(unsupportedFormats[j], "unsupported");
 					}
 				}
 

@@ -345,12 +345,12 @@ namespace DalleMex.Conversion
                 StringCollection authenticationSchemesCollection = new StringCollection();
                 if (!string.IsNullOrEmpty(authenticationSchemes))
                 {
-                    foreach (string as1 in authenticationSchemes.Split(new char[] { ',' }))
+                    foreach (string scheme in authenticationSchemes.Split(new char[] { ',' }))
                     {
-                        string as2 = as1.Trim();
-                        if (!string.IsNullOrEmpty(as2) && !authenticationSchemesCollection.Contains(as2))
+                        string trimmedScheme = scheme.Trim();
+                        if (!string.IsNullOrEmpty(trimmedScheme) && !authenticationSchemesCollection.Contains(trimmedScheme))
                         {
-                            authenticationSchemesCollection.Add(as2);
+                            authenticationSchemesCollection.Add(trimmedScheme);
                         }
                     }
                 }
