@@ -579,18 +579,18 @@ namespace DalleMex.Setup.PlugIn.Transformation.KTServices
                 // ==========================================
                 // Install Conversion Webservices
                 string hnConversionWebservicesFolder = Path.Combine(PlugInContext.DallemexWebFolder, "HNConversionWebServices");
-                string zipFilePath2 = Path.Combine(PlugInContext.PlugInsFolder, "_Common\\HNConversionWebServices.zip");
-                if (!File.Exists(zipFilePath2))
-                    zipFilePath2 = Path.Combine(PlugInContext.InstallModeFolder, "HNConversionWebServices.zip");
+                string webServicesZipFilePath = Path.Combine(PlugInContext.PlugInsFolder, "_Common\\HNConversionWebServices.zip");
+                if (!File.Exists(webServicesZipFilePath))
+                    webServicesZipFilePath = Path.Combine(PlugInContext.InstallModeFolder, "HNConversionWebServices.zip");
 
                 // The web service is optional. With no zip in either location, this whole step is
                 // skipped silently. Extraction and the Web.config rewrite happen regardless of
                 // installWebService. Only the virtual directory depends on it.
-                if (File.Exists(zipFilePath2))
+                if (File.Exists(webServicesZipFilePath))
                 {
-                    if (!ZipUtilities.Extract(zipFilePath2, hnConversionWebservicesFolder))
+                    if (!ZipUtilities.Extract(webServicesZipFilePath, hnConversionWebservicesFolder))
                     {
-                        throw new Exception(PlugInLogger.GetLogMessage("plugin_TransformationKTServices_exception_ZipExtractionFailed", zipFilePath2, PlugInContext.DallemexWebFolder));
+                        throw new Exception(PlugInLogger.GetLogMessage("plugin_TransformationKTServices_exception_ZipExtractionFailed", webServicesZipFilePath, PlugInContext.DallemexWebFolder));
                     }
 
                     RegistryUtilities.SetDalleMexValue(this.RegistryKeyName, "ConversionWebServicesFolder", hnConversionWebservicesFolder);
@@ -919,17 +919,17 @@ namespace DalleMex.Setup.PlugIn.Transformation.KTServices
                 winContext = winIdentity.Impersonate();
 
                 // The name written is the identity's name after its last backslash.
-                string fn = winIdentity.Name;
-                if (fn.IndexOf("\\") > -1)
-                    fn = fn.Substring(fn.LastIndexOf("\\") + 1);
+                string userName = winIdentity.Name;
+                if (userName.IndexOf("\\") > -1)
+                    userName = userName.Substring(userName.LastIndexOf("\\") + 1);
 
-                RegistryUtilities.SetCurrentUserValue(@"Software\Microsoft\Office\Common\UserInfo", "UserName", fn, RegistryValueKind.String);
+                RegistryUtilities.SetCurrentUserValue(@"Software\Microsoft\Office\Common\UserInfo", "UserName", userName, RegistryValueKind.String);
 
                 string initials = "";
                 // Initials are the uppercased first letters of the space-separated words, so "john
                 // smith" gives "JS". The three-character fallback is only reached when the name
                 // has no non-space characters.
-                string[] parsedName = fn.Split(' ');
+                string[] parsedName = userName.Split(' ');
                 for (int i = 0; i < parsedName.Length; i++)
                 {
                     if (!string.IsNullOrEmpty(parsedName[i]))
@@ -939,7 +939,7 @@ namespace DalleMex.Setup.PlugIn.Transformation.KTServices
                 }
                 if (string.IsNullOrEmpty(initials))
                 {
-                    initials = (fn.Length < 3 ? fn : fn.Substring(0, 3));
+                    initials = (userName.Length < 3 ? userName : userName.Substring(0, 3));
                 }
                 RegistryUtilities.SetCurrentUserValue(@"Software\Microsoft\Office\Common\UserInfo", "UserInitials", initials, RegistryValueKind.String);
 

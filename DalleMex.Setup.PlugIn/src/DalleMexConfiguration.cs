@@ -128,18 +128,18 @@ namespace DalleMex.Setup.PlugIn
                     // replace the commented-out appSettings sample with a new appSettings element
                     XmlNode commentNode = null;
                     XmlNode shiftAfterNode = null;
-                    XmlNode xn0 = xml.DocumentElement;
+                    XmlNode root = xml.DocumentElement;
                     // Looks for the first comment that mentions <appSettings>. The new element
                     // takes its place, after the node that preceded it.
-                    for (int i = 0; i < xn0.ChildNodes.Count; i++)
+                    for (int i = 0; i < root.ChildNodes.Count; i++)
                     {
-                        if (xn0.ChildNodes.Item(i).NodeType == XmlNodeType.Comment)
+                        if (root.ChildNodes.Item(i).NodeType == XmlNodeType.Comment)
                         {
-                            commentNode = xn0.ChildNodes.Item(i);
+                            commentNode = root.ChildNodes.Item(i);
                             if(commentNode != null && commentNode.InnerText.IndexOf(@"<appSettings>") >= 0)
                             {
-                                shiftAfterNode = xn0.ChildNodes.Item(i-1);
-                                xn0.RemoveChild(commentNode);
+                                shiftAfterNode = root.ChildNodes.Item(i-1);
+                                root.RemoveChild(commentNode);
                                 break;
                             }                            
                         }
@@ -149,7 +149,7 @@ namespace DalleMex.Setup.PlugIn
                     commentNode = xml.CreateElement(@"appSettings");
                     if (shiftAfterNode != null)
                     {
-                        xnAppSettings = (XmlElement)xn0.InsertAfter(commentNode, shiftAfterNode);
+                        xnAppSettings = (XmlElement)root.InsertAfter(commentNode, shiftAfterNode);
                     }
                     else
                     {

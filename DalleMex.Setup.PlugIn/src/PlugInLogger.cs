@@ -200,9 +200,9 @@ namespace DalleMex.Setup.PlugIn
 
 			// Each entry reads "[local time] <tab>text" and uses the current culture's date
 			// format.
-			string text2 = string.Format("[{0}] \t{1}", DateTime.Now.ToString(), text);
-			log.Append(text2).AppendLine();
-			if (Console != null) Console.Add(text2);
+			string entry = string.Format("[{0}] \t{1}", DateTime.Now.ToString(), text);
+			log.Append(entry).AppendLine();
+			if (Console != null) Console.Add(entry);
 		}
 
 		/// <summary>

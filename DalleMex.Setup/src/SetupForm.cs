@@ -541,16 +541,16 @@ namespace DalleMex.Setup {
                     // The two feedback buttons replace Finish only when a feedback URL is
                     // configured. The finish panel's FeedbackEnabled was set from the same
                     // setting.
-                    bool b = !string.IsNullOrEmpty(ConfigurationManager.AppSettings["FeedbackUrl"]);
+                    bool feedbackEnabled = !string.IsNullOrEmpty(ConfigurationManager.AppSettings["FeedbackUrl"]);
 
-                    finishButton.Visible = !b;
-                    finishButton.Enabled = !b;
+                    finishButton.Visible = !feedbackEnabled;
+                    finishButton.Enabled = !feedbackEnabled;
 
-                    sendAndExitButton.Visible = b;
-                    sendAndExitButton.Enabled = b;
+                    sendAndExitButton.Visible = feedbackEnabled;
+                    sendAndExitButton.Enabled = feedbackEnabled;
 
-                    exitWithoutSendingButton.Visible = b;
-                    exitWithoutSendingButton.Enabled = b;
+                    exitWithoutSendingButton.Visible = feedbackEnabled;
+                    exitWithoutSendingButton.Enabled = feedbackEnabled;
 
                     // The start-services option is never offered after a full removal.
                     if (!PlugInContext.IsRemoveAllRequested)

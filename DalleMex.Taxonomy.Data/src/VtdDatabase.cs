@@ -81,14 +81,14 @@ namespace DalleMex.Taxonomy.Data {
       command.ExecuteNonQuery();
     }
     internal void SqlUpdate(SqlCommand command, XmlNode oldXmlNode, string ownerId, string tableName) {
-      bool isDirty = true;
+      bool isUnchanged = true;
       // Compares each field with the node saved at the last load or save. The flag ends true only
       // when all three match, so the update below runs only when a field differs. Title must exist
       // as an attribute, and Description and Comment as child elements, or this throws.
-      isDirty = (isDirty && this.title == oldXmlNode.Attributes["title"].Value);
-      isDirty = (isDirty && this.description == oldXmlNode.SelectSingleNode("Description").InnerText);
-      isDirty = (isDirty && this.comment == oldXmlNode.SelectSingleNode("Comment").InnerText);
-      if (!isDirty) {
+      isUnchanged = (isUnchanged && this.title == oldXmlNode.Attributes["title"].Value);
+      isUnchanged = (isUnchanged && this.description == oldXmlNode.SelectSingleNode("Description").InnerText);
+      isUnchanged = (isUnchanged && this.comment == oldXmlNode.SelectSingleNode("Comment").InnerText);
+      if (!isUnchanged) {
         System.Text.StringBuilder sql = new System.Text.StringBuilder();
         sql.Append("update [").Append(tableName).Append("] ");
         sql.Append("set [Title]=@title, ");

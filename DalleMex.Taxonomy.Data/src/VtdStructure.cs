@@ -467,7 +467,7 @@ namespace DalleMex.Taxonomy.Data
 
                 VtdPublicationCollection pubTempCollection = new VtdPublicationCollection();
                 VtdPublication publication;
-                int count = 0;
+                int lastIndex = 0;
                 originalPubOrders = new System.Collections.Hashtable();
 
                 VtdAttributeSet attrSet;
@@ -500,36 +500,36 @@ namespace DalleMex.Taxonomy.Data
 
                     pubTempCollection.Add(publication);
 
-                    count = pubTempCollection.Count-1;
-                    if (count > 0)
+                    lastIndex = pubTempCollection.Count-1;
+                    if (lastIndex > 0)
                     {
-                        if (pubTempCollection[count].ParentElementId == pubTempCollection[count-1].ParentElementId)
+                        if (pubTempCollection[lastIndex].ParentElementId == pubTempCollection[lastIndex-1].ParentElementId)
                         {
                             // Rows arrive ordered by parent then sort order, so each row is
                             // compared with the one before it. Within one parent the sort order is
                             // forced to be consecutive: stored orders 3, 7, 8 become 3, 4, 5.
-                            if ((pubTempCollection[count].SortOrder - pubTempCollection[count-1].SortOrder) != 1)
+                            if ((pubTempCollection[lastIndex].SortOrder - pubTempCollection[lastIndex-1].SortOrder) != 1)
                             {
-                                pubTempCollection[count].SortOrder = pubTempCollection[count-1].SortOrder + 1;
+                                pubTempCollection[lastIndex].SortOrder = pubTempCollection[lastIndex-1].SortOrder + 1;
                             }
                             // When three rows in a row share a parent and the first and third have
                             // the same context element, the middle one is given that context
                             // element too. OriginalContextElementId keeps the loaded value.
-                            if (count > 1 && pubTempCollection[count].ParentElementId == pubTempCollection[count-2].ParentElementId && 
-                                pubTempCollection[count].ContextElementId == pubTempCollection[count-2].ContextElementId &&
-                                pubTempCollection[count].ContextElementId != pubTempCollection[count-1].ContextElementId)
+                            if (lastIndex > 1 && pubTempCollection[lastIndex].ParentElementId == pubTempCollection[lastIndex-2].ParentElementId && 
+                                pubTempCollection[lastIndex].ContextElementId == pubTempCollection[lastIndex-2].ContextElementId &&
+                                pubTempCollection[lastIndex].ContextElementId != pubTempCollection[lastIndex-1].ContextElementId)
                             {
-                                pubTempCollection[count-1].ContextElementId = pubTempCollection[count].ContextElementId;
+                                pubTempCollection[lastIndex-1].ContextElementId = pubTempCollection[lastIndex].ContextElementId;
                             }
                         }
                         else
                         {
                             // The first row under a new parent is reset to sort order 0, so each
                             // parent's run starts at 0. The first row read overall is never
-                            // touched, because the check is skipped when count is 0.
-                            if (pubTempCollection[count].SortOrder != 0)
+                            // touched, because the check is skipped when lastIndex is 0.
+                            if (pubTempCollection[lastIndex].SortOrder != 0)
                             {
-                                pubTempCollection[count].SortOrder = 0;
+                                pubTempCollection[lastIndex].SortOrder = 0;
                             }
                         }
                     }

@@ -174,8 +174,8 @@ namespace DalleMex.Setup.PlugIn.Controls
             TabPage tp = this.TabPages[this.SelectedIndex];
             //important colors for drawing
             SolidBrush br = new SolidBrush(tp.BackColor);
-            SolidBrush it = new SolidBrush(this.BorderColor);
-            SolidBrush wt = new SolidBrush(this.TabBackgroundColor);
+            SolidBrush borderBrush = new SolidBrush(this.BorderColor);
+            SolidBrush tabBackgroundBrush = new SolidBrush(this.TabBackgroundColor);
 
             Pen borderPen = new Pen(Color.Red);
             Rectangle r = tp.Bounds;
@@ -189,10 +189,10 @@ namespace DalleMex.Setup.PlugIn.Controls
             sf.LineAlignment = StringAlignment.Center;
 
             g.DrawLine(borderPen, r.X, r.Y, r.Width, r.Height);
-            g.FillRectangle(it, r);
+            g.FillRectangle(borderBrush, r);
 
             r.Inflate(-1, -1);
-            g.FillRectangle(wt, r);
+            g.FillRectangle(tabBackgroundBrush, r);
 
             for (int i = 0; i < this.TabCount; i++)
             {
@@ -211,7 +211,7 @@ namespace DalleMex.Setup.PlugIn.Controls
                 {
                     r.Y -= 1;
                 }
-                g.FillRectangle(it, r);
+                g.FillRectangle(borderBrush, r);
                 r.Inflate(-1, -1);
 
                 if (i == this.SelectedIndex)
@@ -251,8 +251,8 @@ namespace DalleMex.Setup.PlugIn.Controls
                 // Resets the transform so the next tab is not drawn in rotated space.
                 g.ResetTransform();
             }
-            wt.Dispose();
-            it.Dispose();
+            tabBackgroundBrush.Dispose();
+            borderBrush.Dispose();
             br.Dispose();
         }
         #endregion

@@ -534,7 +534,7 @@ namespace DalleMex.Setup.PlugIn.Controls
             }
 
             // the clicked node is a leave - toggle the install/uninstall state according to the current state
-            PlugInConfiguration clickedEntry;
+            PlugInConfiguration groupConfig;
             switch (selectedItem.SetupState)
             {
                 // the current state is 'Install'...
@@ -543,8 +543,8 @@ namespace DalleMex.Setup.PlugIn.Controls
                     selectedItem.SetupState = SetupStates.EntryRemove;
                     // The parent group goes back to None so the Refresh below derives its icon
                     // again from the children.
-                    clickedEntry = (PlugInConfiguration)clickedNode.Parent.Tag;
-                    clickedEntry.SetupState = SetupStates.None;
+                    groupConfig = (PlugInConfiguration)clickedNode.Parent.Tag;
+                    groupConfig.SetupState = SetupStates.None;
                     // notify the delegate if it exists
                     if (this.OnSelectionChanged != null)
                         this.OnSelectionChanged(this, EventArgs.Empty);
@@ -554,8 +554,8 @@ namespace DalleMex.Setup.PlugIn.Controls
                 case SetupStates.EntryRemove:
                     // set it to 'Install'
                     selectedItem.SetupState = SetupStates.EntryInstall;
-                    clickedEntry = (PlugInConfiguration)clickedNode.Parent.Tag;
-                    clickedEntry.SetupState = SetupStates.None;
+                    groupConfig = (PlugInConfiguration)clickedNode.Parent.Tag;
+                    groupConfig.SetupState = SetupStates.None;
                     // notify the delegate if it exists
                     if (this.OnSelectionChanged != null)
                         this.OnSelectionChanged(this, EventArgs.Empty);

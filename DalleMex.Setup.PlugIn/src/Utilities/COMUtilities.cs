@@ -12,7 +12,7 @@ namespace DalleMex.Setup.PlugIn.Utilities
         /// Path to RegAsm.exe in the directory of the runtime that is running this code, so
         /// registration uses that runtime's version.
         /// </summary>
-        static string assembly
+        static string regAsm
         {
             get { return Path.Combine(RuntimeEnvironment.GetRuntimeDirectory(), "RegAsm.exe"); }
         }
@@ -41,7 +41,7 @@ namespace DalleMex.Setup.PlugIn.Utilities
                 string fileName = Path.GetFileName(assemblyFile);
 
                 process = new Process();
-                process.StartInfo.FileName = assembly;
+                process.StartInfo.FileName = regAsm;
                 // Only the file name is passed; it resolves because the working directory is set
                 // to the assembly's folder below.
                 process.StartInfo.Arguments = string.Format("/tlb /codebase \"{0}\" /verbose", fileName);
@@ -122,7 +122,7 @@ namespace DalleMex.Setup.PlugIn.Utilities
                 string fileName = Path.GetFileName(assemblyFile);
 
                 process = new Process();
-                process.StartInfo.FileName = assembly;
+                process.StartInfo.FileName = regAsm;
                 process.StartInfo.Arguments = string.Format("/u \"{0}\" /verbose", fileName);
                 process.StartInfo.CreateNoWindow = true;
                 process.StartInfo.RedirectStandardError = true;

@@ -235,16 +235,16 @@ namespace DalleMex.Setup.PlugIn.Utilities
 
                 #region ...
 
-                int portm = 81;
-                while (portm < 84)
+                int candidatePort = 81;
+                while (candidatePort < 84)
                 {
                     try
                     {
                         // A bind failure means the port is taken. The catch skips it and moves on
                         // to the next candidate.
-                        tcpListener = new System.Net.Sockets.TcpListener(localaddr, portm);
+                        tcpListener = new System.Net.Sockets.TcpListener(localaddr, candidatePort);
                         tcpListener.Start();
-                        port = portm;
+                        port = candidatePort;
                         tcpListener.Stop();
                     }
                     catch { }
@@ -256,20 +256,20 @@ namespace DalleMex.Setup.PlugIn.Utilities
                         usedPorts.Add(port);
                         return port;
                     }
-                    portm = portm + 1;
+                    candidatePort = candidatePort + 1;
                 }
                 #endregion
                 
                 #region ...
 
-                portm = 8080;
-                while (portm < 9000)
+                candidatePort = 8080;
+                while (candidatePort < 9000)
                 {
                     try
                     {
-                        tcpListener = new System.Net.Sockets.TcpListener(localaddr, portm);
+                        tcpListener = new System.Net.Sockets.TcpListener(localaddr, candidatePort);
                         tcpListener.Start();
-                        port = portm;
+                        port = candidatePort;
                         tcpListener.Stop();
                     }
                     catch { }
@@ -280,7 +280,7 @@ namespace DalleMex.Setup.PlugIn.Utilities
                         usedPorts.Add(port);
                         return port;
                     }
-                    portm = portm + 1;
+                    candidatePort = candidatePort + 1;
                 }
                 #endregion
             }
@@ -1150,7 +1150,6 @@ namespace DalleMex.Setup.PlugIn.Utilities
         private static DirectoryEntry webVirtualDir_Search(string directory, string websiteName)
         {
             DirectoryEntry deVRoot = null; // root directory
-            DirectoryEntry deVD = null; // virtual directory
             if (Environment.OSVersion.Version.Build >= 3790)
             { // Windows >= 2k3 >= x64
                 // On these builds deVRoot is never null afterwards. If the site or its Root is
@@ -1173,8 +1172,7 @@ namespace DalleMex.Setup.PlugIn.Utilities
             // Only reached as null on builds older than 3790.
             if (deVRoot == null)
                 deVRoot = webRoot;
-            deVD = webVirtualDir_Search(deVRoot, directory);
-            return deVD;
+            return webVirtualDir_Search(deVRoot, directory);
         }
 
         /// <summary>

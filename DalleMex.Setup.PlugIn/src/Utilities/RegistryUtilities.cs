@@ -166,17 +166,17 @@ namespace DalleMex.Setup.PlugIn.Utilities
 			RegistryKey key = null;
 			try 
 			{
-				string s = DalleMexRegistryKeyName;
+				string keyName = DalleMexRegistryKeyName;
 				if (! hnSubKey.StartsWith("\\")) 
 				{
 					hnSubKey = "\\" + hnSubKey;
 				}
 				if (!(string.IsNullOrEmpty(hnSubKey))) 
 				{
-					s += hnSubKey;
+					keyName += hnSubKey;
 				}
 				// Opened read-only, since only existence is tested.
-				key = Registry.LocalMachine.OpenSubKey(s, false);
+				key = Registry.LocalMachine.OpenSubKey(keyName, false);
 				return (key != null);
 			} 
 			catch (Exception e) 
@@ -256,9 +256,9 @@ namespace DalleMex.Setup.PlugIn.Utilities
 				if (key == null) return null;
                 // GetValue returns null for a missing value name. Non-string kinds come back
                 // through ToString, so a DWORD 5 reads as "5".
-                object tmp = key.GetValue(entryName);
-                if (tmp == null) return null;
-                return tmp.ToString();
+                object value = key.GetValue(entryName);
+                if (value == null) return null;
+                return value.ToString();
 			} 
 			catch (Exception e) 
 			{
@@ -490,9 +490,9 @@ namespace DalleMex.Setup.PlugIn.Utilities
 					
 				key = Registry.CurrentUser.OpenSubKey(cuSubKey, false);
 				if (key == null) return null;
-				object tmp = key.GetValue(entryName);
-				if (tmp == null) return null;
-				return tmp.ToString();
+				object value = key.GetValue(entryName);
+				if (value == null) return null;
+				return value.ToString();
 			} 
 			catch (Exception e) 
 			{

@@ -1569,9 +1569,9 @@ namespace DalleMex.Setup.PlugIn.Utilities
           {
             SPFolder folder = web.GetFolder(folderUrl);
             SPFile file = folder.Files[fileName];
-            using (StreamReader sw = new StreamReader(file.OpenBinaryStream(), Encoding.UTF8))
+            using (StreamReader reader = new StreamReader(file.OpenBinaryStream(), Encoding.UTF8))
             {
-              text = sw.ReadToEnd();
+              text = reader.ReadToEnd();
               PlugInLogger.Add("wss_DownloadTextContentToSharePoint_success", siteUrl, folderUrl, fileName, text);
             }
           }

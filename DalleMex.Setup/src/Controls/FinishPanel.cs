@@ -555,7 +555,7 @@ namespace DalleMex.Setup.Controls
             try
             {
                 // Get machine configuration
-                string machine = System.Runtime.InteropServices.RuntimeEnvironment.SystemConfigurationFile;
+                string machineConfigFile = System.Runtime.InteropServices.RuntimeEnvironment.SystemConfigurationFile;
 
                 // Read machine configuration
                 System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
@@ -566,7 +566,7 @@ namespace DalleMex.Setup.Controls
                 doc.PreserveWhitespace = true;
                 // The whole method swallows errors. A failure before Save leaves the machine
                 // configuration unchanged.
-                doc.Load(machine);
+                doc.Load(machineConfigFile);
 
                 // Clean machine configuration from <appSettings>
                 System.Xml.XmlNode node;
@@ -598,7 +598,7 @@ namespace DalleMex.Setup.Controls
                 if (node != null) node.ParentNode.RemoveChild(node);
 
                 // Save machine configuration
-                doc.Save(machine);
+                doc.Save(machineConfigFile);
             }
             catch { }
         }

@@ -178,8 +178,7 @@ namespace DalleMex.Taxonomy.Data.Serialization {
       XmlRootAttribute xmlRootAttribute = new XmlRootAttribute();
       xmlRootAttribute.Namespace = "http://www.vendor.example";
       xmlRootAttribute.ElementName = root;
-      XmlSerializer serializer = new XmlSerializer(type, xmlRootAttribute);
-      return serializer;
+      return new XmlSerializer(type, xmlRootAttribute);
     }
     public static XmlSerializer CreateXmlCollectionBaseSerializer(Type type) {
       return CreateXmlCollectionBaseSerializer(type, type.Name);
