@@ -35,9 +35,9 @@ namespace HNConfiguration.Model
 
 		public void AddRange(HNAttribute[] hnAttributes)
 		{
-			int hnElemCount = hnAttributes.Length;
+			int hnAttributeCount = hnAttributes.Length;
 
-			for(int i=0; i<hnElemCount; i++)
+			for(int i=0; i<hnAttributeCount; i++)
 			{
 				this.BaseAdd(hnAttributes[i].Name, hnAttributes[i]);
 

@@ -157,7 +157,7 @@ namespace HNConfiguration.Model
 				switch (children[i].XPath)
 				{
 					case HNDocumentManagementSystem.ElementPath: dmsCnt++; break;
-					case HNFilesystemConnector.ElementPath: if (((HNFilesystemConnector)children[i]).IsEnabled) fscCnt++; break;
+					case HNFilesystemConnector.ElementPath: if (children[i].IsEnabled) fscCnt++; break;
 					default: break;
 				}
 			}

@@ -219,8 +219,7 @@ namespace HNConfiguration.Model
 			for(int i = 0, cnt = this.children.Count; i < cnt; i++)
 			{
 				hashValue.Append(i).Append(this.children[i].Id);
-				bool childChanged = this.children[i].HashChanged();
-				changed |= childChanged;
+				changed |= this.children[i].HashChanged();
 			}
 
 			int hValue = hashValue.ToString().GetHashCode();
@@ -278,8 +277,6 @@ namespace HNConfiguration.Model
 
 			if(this.children.IndexOf(hnNode.Id) > -1)
 				throw new System.ArgumentException("Node is already part of the collection.", "hnNode");
-
-			HNNode node = this.children[index];
 
 			this.children.Insert(index, hnNode);
 			hnNode.parentNode = this;

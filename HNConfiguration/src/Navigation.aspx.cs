@@ -145,7 +145,7 @@ namespace HNConfiguration {
             string aFormName, subMenuRef;
 
             bool isClipboardItemParent = false;
-            bool isClipboardItemRootNode = true;
+            bool isRemovable = true;
 
 
             // -------DALLEMEX CONFIGURATION ROOT Element------
@@ -275,12 +275,12 @@ namespace HNConfiguration {
                             // Both branches assign the flag, so no value carries over from a
                             // previous child.
                             if(!subElement.IsEnabled) {
-                                isClipboardItemRootNode = true;
+                                isRemovable = true;
                             } else {
-                                isClipboardItemRootNode = dmsServerElement.AllowRemoveChildren(subElement.XPath);
+                                isRemovable = dmsServerElement.AllowRemoveChildren(subElement.XPath);
                             }
 
-                            if(isClipboardItemRootNode) {
+                            if(isRemovable) {
                                 subMenuEntryList.Add("Remove");
                             }
 
@@ -381,12 +381,12 @@ namespace HNConfiguration {
                             }
 
                             if(!subElement.IsEnabled) {
-                                isClipboardItemRootNode = true;
+                                isRemovable = true;
                             } else {
-                                isClipboardItemRootNode = transmissionElement.AllowRemoveChildren(subElement.XPath);
+                                isRemovable = transmissionElement.AllowRemoveChildren(subElement.XPath);
                             }
 
-                            if(isClipboardItemRootNode) {
+                            if(isRemovable) {
                                 subMenuEntryList.Add("Remove");
                             }
 
@@ -485,12 +485,12 @@ namespace HNConfiguration {
                             }
 
                             if(!subElement.IsEnabled) {
-                                isClipboardItemRootNode = true;
+                                isRemovable = true;
                             } else {
-                                isClipboardItemRootNode = publishingServerElement.AllowRemoveChildren(subElement.XPath);
+                                isRemovable = publishingServerElement.AllowRemoveChildren(subElement.XPath);
                             }
 
-                            if(isClipboardItemRootNode) {
+                            if(isRemovable) {
                                 subMenuEntryList.Add("Remove");
                             }
 
@@ -613,7 +613,7 @@ namespace HNConfiguration {
             // Same direct-child test as in Page_Load. It decides whether Paste Before and Paste
             // After are offered.
             bool clipboardItemIsParent = (clipboard.StartsWith(parentXPath) && -1 == clipboard.Substring(parentXPath.Length+1).IndexOf("/"));
-            bool clipboardItemIsRootElement = true;
+            bool isRemovable = true;
 
             // The menu entries depend on each child's position and on the clipboard. After a move,
             // copy or paste, every sibling's onclick must be rebuilt with the same rules Page_Load
@@ -644,12 +644,12 @@ namespace HNConfiguration {
                     }
 
                     if(!subElement.IsEnabled) {
-                        clipboardItemIsRootElement = true;
+                        isRemovable = true;
                     } else {
-                        clipboardItemIsRootElement = hnParentElement.AllowRemoveChildren(subElement.XPath);
+                        isRemovable = hnParentElement.AllowRemoveChildren(subElement.XPath);
                     }
 
-                    if(clipboardItemIsRootElement) {
+                    if(isRemovable) {
                         subMenuEntryList.Add("Remove");
                     }
 

@@ -117,50 +117,50 @@ namespace HNFieldMappingAdmin
 			{
 				mainTopicElement = mainTopicElements[0];
 			}
-			HnCss whatCss = new HnCss(HnIndents.Indent1, HnStyles.Normal);
+			HnCss css = new HnCss(HnIndents.Indent1, HnStyles.Normal);
 
 			HnSectionPanel hnMainTopicSectionSetup;
 			HnPanelPanel hnMainTopicPanelSetup;
 		
 			// The section header and the detail panel are both built with the topic element's Id.
 			string formId = mainTopicElement.Id;
-			whatCss = new HnCss(HnIndents.Indent1, HnStyles.Normal);
+			css = new HnCss(HnIndents.Indent1, HnStyles.Normal);
 
-			hnMainTopicSectionSetup = new HnSectionPanel(formId, whatCss);
+			hnMainTopicSectionSetup = new HnSectionPanel(formId, css);
 
-			HnTable mainTopicSectionHnTable = new HnTable(whatCss);
-			mainTopicSectionHnTable.Rows.Add(new HnTableGridCols(whatCss, false));
+			HnTable mainTopicSectionHnTable = new HnTable(css);
+			mainTopicSectionHnTable.Rows.Add(new HnTableGridCols(css, false));
 			// The header row shows the section title and has a twistie created for it.
-			HnTableRowHeader hnRowHeader = new HnTableRowHeader(formId, whatCss, "MainTopic Mappings", isEditMode, "");
+			HnTableRowHeader hnRowHeader = new HnTableRowHeader(formId, css, "MainTopic Mappings", isEditMode, "");
 			hnRowHeader.CreateTwistie();
 			mainTopicSectionHnTable.Rows.Add(hnRowHeader);
 			// mainTopic Attributes Panel: Formname
-			mainTopicSectionHnTable.Rows.Add(new HnTableGridCols(whatCss, false));
+			mainTopicSectionHnTable.Rows.Add(new HnTableGridCols(css, false));
 			hnMainTopicSectionSetup.Controls.Add(mainTopicSectionHnTable);
 
 			// The detail panel is indented one level deeper than its header and adds
 			// HnStyles.Hidden to the normal style.
-			whatCss = new HnCss(HnIndents.Indent2, (HnStyles.Normal | HnStyles.Hidden));
-			hnMainTopicPanelSetup = new HnPanelPanel(formId, whatCss);
+			css = new HnCss(HnIndents.Indent2, (HnStyles.Normal | HnStyles.Hidden));
+			hnMainTopicPanelSetup = new HnPanelPanel(formId, css);
 
-			HnTable mainTopicPanelHnTable = new HnTable(whatCss);
-			mainTopicPanelHnTable.Rows.Add(new HnTableGridCols(whatCss, true));
+			HnTable mainTopicPanelHnTable = new HnTable(css);
+			mainTopicPanelHnTable.Rows.Add(new HnTableGridCols(css, true));
 			// Row order in the panel is as follows: grid columns, the Formname row, a separator,
 			// the shared publication fields, a separator, the type-specific fields, then grid
 			// columns again.
-			mainTopicPanelHnTable.Rows.Add(new HnTableRowText(mainTopicElement, "Formname", whatCss, isEditMode));
+			mainTopicPanelHnTable.Rows.Add(new HnTableRowText(mainTopicElement, "Formname", css, isEditMode));
 			// mainTopicElements visual elements
-			mainTopicPanelHnTable.Rows.Add(new HnTableRowSeparator(whatCss));
+			mainTopicPanelHnTable.Rows.Add(new HnTableRowSeparator(css));
 			for (int i = 0, len = generalPublicationFields.Length; i < len; i++) 
 			{
 				addChildRows(mainTopicElement, generalPublicationFields[i], mainTopicPanelHnTable);
 			}
-			mainTopicPanelHnTable.Rows.Add(new HnTableRowSeparator(whatCss));
+			mainTopicPanelHnTable.Rows.Add(new HnTableRowSeparator(css));
 			for (int i = 0, len = mainTopicFields.Length; i < len; i++ ) 
 			{
 				addChildRows(mainTopicElement, mainTopicFields[i], mainTopicPanelHnTable);
 			}
-			mainTopicPanelHnTable.Rows.Add(new HnTableGridCols(whatCss, true));
+			mainTopicPanelHnTable.Rows.Add(new HnTableGridCols(css, true));
 			hnMainTopicPanelSetup.Controls.Add(mainTopicPanelHnTable);
 			hnMainTopicSectionSetup.Controls.Add(hnMainTopicPanelSetup);
 
@@ -182,37 +182,37 @@ namespace HNFieldMappingAdmin
 			HnPanelPanel hnSubTopicPanelSetup;
 		
 			formId = subTopicElement.Id;
-			whatCss = new HnCss(HnIndents.Indent1, HnStyles.Normal);
+			css = new HnCss(HnIndents.Indent1, HnStyles.Normal);
 
-			hnFormSubTopicSectionSetup = new HnSectionPanel(formId, whatCss);
+			hnFormSubTopicSectionSetup = new HnSectionPanel(formId, css);
 
-			HnTable formSubTopicSectionHnTable = new HnTable(whatCss);
-			formSubTopicSectionHnTable.Rows.Add(new HnTableGridCols(whatCss, false));
-			hnRowHeader = new HnTableRowHeader(formId,  whatCss, "SubTopic Mappings", isEditMode, "");
+			HnTable formSubTopicSectionHnTable = new HnTable(css);
+			formSubTopicSectionHnTable.Rows.Add(new HnTableGridCols(css, false));
+			hnRowHeader = new HnTableRowHeader(formId,  css, "SubTopic Mappings", isEditMode, "");
 			hnRowHeader.CreateTwistie();
 			formSubTopicSectionHnTable.Rows.Add(hnRowHeader);
 			// subTopic Attributes Panel: Formname
-			formSubTopicSectionHnTable.Rows.Add(new HnTableGridCols(whatCss, false));
+			formSubTopicSectionHnTable.Rows.Add(new HnTableGridCols(css, false));
 			hnFormSubTopicSectionSetup.Controls.Add(formSubTopicSectionHnTable);
 
-			whatCss = new HnCss(HnIndents.Indent2, (HnStyles.Normal | HnStyles.Hidden));
-			hnSubTopicPanelSetup = new HnPanelPanel(formId, whatCss);
+			css = new HnCss(HnIndents.Indent2, (HnStyles.Normal | HnStyles.Hidden));
+			hnSubTopicPanelSetup = new HnPanelPanel(formId, css);
 
-			HnTable formSubTopicPanelHnTable = new HnTable(whatCss);
-			formSubTopicPanelHnTable.Rows.Add(new HnTableGridCols(whatCss, true));
-			formSubTopicPanelHnTable.Rows.Add(new HnTableRowText(subTopicElement, "Formname", whatCss, isEditMode));
+			HnTable formSubTopicPanelHnTable = new HnTable(css);
+			formSubTopicPanelHnTable.Rows.Add(new HnTableGridCols(css, true));
+			formSubTopicPanelHnTable.Rows.Add(new HnTableRowText(subTopicElement, "Formname", css, isEditMode));
 			// subTopicElements visual elements
-			formSubTopicPanelHnTable.Rows.Add(new HnTableRowSeparator(whatCss));
+			formSubTopicPanelHnTable.Rows.Add(new HnTableRowSeparator(css));
 			for (int i = 0, len = generalPublicationFields.Length; i < len; i++) 
 			{
 				addChildRows(subTopicElement, generalPublicationFields[i], formSubTopicPanelHnTable);
 			}
-			formSubTopicPanelHnTable.Rows.Add(new HnTableRowSeparator(whatCss));
+			formSubTopicPanelHnTable.Rows.Add(new HnTableRowSeparator(css));
 			for (int i = 0, len = subTopicFields.Length; i < len; i++ ) 
 			{
 				addChildRows(subTopicElement, subTopicFields[i], formSubTopicPanelHnTable);
 			}
-			formSubTopicPanelHnTable.Rows.Add(new HnTableGridCols(whatCss, true));
+			formSubTopicPanelHnTable.Rows.Add(new HnTableGridCols(css, true));
 			hnSubTopicPanelSetup.Controls.Add(formSubTopicPanelHnTable);
 			hnFormSubTopicSectionSetup.Controls.Add(hnSubTopicPanelSetup);
 
@@ -234,38 +234,38 @@ namespace HNFieldMappingAdmin
 			HnPanelPanel hnAboutTopicPanelSetup;
 		
 			formId = aboutTopicElement.Id;
-			whatCss = new HnCss(HnIndents.Indent1, HnStyles.Normal);
+			css = new HnCss(HnIndents.Indent1, HnStyles.Normal);
 
-			hnFormAboutTopicSectionSetup = new HnSectionPanel(formId, whatCss);
+			hnFormAboutTopicSectionSetup = new HnSectionPanel(formId, css);
 
-			HnTable formAboutTopicSectionHnTable = new HnTable(whatCss);
-			formAboutTopicSectionHnTable.Rows.Add(new HnTableGridCols(whatCss, false));
-			hnRowHeader = new HnTableRowHeader(formId,  whatCss, "AboutTopic Mappings", isEditMode, "");
+			HnTable formAboutTopicSectionHnTable = new HnTable(css);
+			formAboutTopicSectionHnTable.Rows.Add(new HnTableGridCols(css, false));
+			hnRowHeader = new HnTableRowHeader(formId,  css, "AboutTopic Mappings", isEditMode, "");
 			hnRowHeader.CreateTwistie();
 			formAboutTopicSectionHnTable.Rows.Add(hnRowHeader);
 			// aboutTopic Attributes Panel: Formname
-			formAboutTopicSectionHnTable.Rows.Add(new HnTableGridCols(whatCss, false));
+			formAboutTopicSectionHnTable.Rows.Add(new HnTableGridCols(css, false));
 			hnFormAboutTopicSectionSetup.Controls.Add(formAboutTopicSectionHnTable);
 
-			whatCss = new HnCss(HnIndents.Indent2, (HnStyles.Normal | HnStyles.Hidden));
-			hnAboutTopicPanelSetup = new HnPanelPanel(formId, whatCss);
+			css = new HnCss(HnIndents.Indent2, (HnStyles.Normal | HnStyles.Hidden));
+			hnAboutTopicPanelSetup = new HnPanelPanel(formId, css);
 
-			HnTable formAboutTopicPanelHnTable = new HnTable(whatCss);
-			formAboutTopicPanelHnTable.Rows.Add(new HnTableGridCols(whatCss, true));
-			formAboutTopicPanelHnTable.Rows.Add(new HnTableRowText(aboutTopicElement, "Formname", whatCss, isEditMode));
+			HnTable formAboutTopicPanelHnTable = new HnTable(css);
+			formAboutTopicPanelHnTable.Rows.Add(new HnTableGridCols(css, true));
+			formAboutTopicPanelHnTable.Rows.Add(new HnTableRowText(aboutTopicElement, "Formname", css, isEditMode));
 			// aboutTopicElements visual elements
-			formAboutTopicPanelHnTable.Rows.Add(new HnTableRowSeparator(whatCss));
+			formAboutTopicPanelHnTable.Rows.Add(new HnTableRowSeparator(css));
 
 			for (int i = 0, len = generalPublicationFields.Length; i < len; i++) 
 			{
 				addChildRows(aboutTopicElement, generalPublicationFields[i], formAboutTopicPanelHnTable);
 			}
-			formAboutTopicPanelHnTable.Rows.Add(new HnTableRowSeparator(whatCss));
+			formAboutTopicPanelHnTable.Rows.Add(new HnTableRowSeparator(css));
 			for (int i = 0, len = aboutTopicFields.Length; i < len; i++ ) 
 			{
 				addChildRows(aboutTopicElement, aboutTopicFields[i], formAboutTopicPanelHnTable);
 			}
-			formAboutTopicPanelHnTable.Rows.Add(new HnTableGridCols(whatCss, true));
+			formAboutTopicPanelHnTable.Rows.Add(new HnTableGridCols(css, true));
 			hnAboutTopicPanelSetup.Controls.Add(formAboutTopicPanelHnTable);
 			hnFormAboutTopicSectionSetup.Controls.Add(hnAboutTopicPanelSetup);
 
@@ -287,38 +287,38 @@ namespace HNFieldMappingAdmin
 			HnPanelPanel hnNativeHtmlTopicPanelSetup;
 		
 			formId = nativeHtmlTopicElement.Id;
-			whatCss = new HnCss(HnIndents.Indent1, HnStyles.Normal);
+			css = new HnCss(HnIndents.Indent1, HnStyles.Normal);
 
-			hnFormNativeHtmlTopicSectionSetup = new HnSectionPanel(formId, whatCss);
+			hnFormNativeHtmlTopicSectionSetup = new HnSectionPanel(formId, css);
 
-			HnTable formNativeHtmlTopicSectionHnTable = new HnTable(whatCss);
-			formNativeHtmlTopicSectionHnTable.Rows.Add(new HnTableGridCols(whatCss, false));
-			hnRowHeader = new HnTableRowHeader(formId,  whatCss, "NativeHtmlTopic Mappings", isEditMode, "");
+			HnTable formNativeHtmlTopicSectionHnTable = new HnTable(css);
+			formNativeHtmlTopicSectionHnTable.Rows.Add(new HnTableGridCols(css, false));
+			hnRowHeader = new HnTableRowHeader(formId,  css, "NativeHtmlTopic Mappings", isEditMode, "");
 			hnRowHeader.CreateTwistie();
 			formNativeHtmlTopicSectionHnTable.Rows.Add(hnRowHeader);
 			// nativeHtmlTopic Attributes Panel: Formname
-			formNativeHtmlTopicSectionHnTable.Rows.Add(new HnTableGridCols(whatCss, false));
+			formNativeHtmlTopicSectionHnTable.Rows.Add(new HnTableGridCols(css, false));
 			hnFormNativeHtmlTopicSectionSetup.Controls.Add(formNativeHtmlTopicSectionHnTable);
 
-			whatCss = new HnCss(HnIndents.Indent2, (HnStyles.Normal | HnStyles.Hidden));
-			hnNativeHtmlTopicPanelSetup = new HnPanelPanel(formId, whatCss);
+			css = new HnCss(HnIndents.Indent2, (HnStyles.Normal | HnStyles.Hidden));
+			hnNativeHtmlTopicPanelSetup = new HnPanelPanel(formId, css);
 
-			HnTable formNativeHtmlTopicPanelHnTable = new HnTable(whatCss);
-			formNativeHtmlTopicPanelHnTable.Rows.Add(new HnTableGridCols(whatCss, true));
-			formNativeHtmlTopicPanelHnTable.Rows.Add(new HnTableRowText(nativeHtmlTopicElement, "Formname", whatCss, isEditMode));
+			HnTable formNativeHtmlTopicPanelHnTable = new HnTable(css);
+			formNativeHtmlTopicPanelHnTable.Rows.Add(new HnTableGridCols(css, true));
+			formNativeHtmlTopicPanelHnTable.Rows.Add(new HnTableRowText(nativeHtmlTopicElement, "Formname", css, isEditMode));
 			// nativeHtmlTopicElements visual elements
-			formNativeHtmlTopicPanelHnTable.Rows.Add(new HnTableRowSeparator(whatCss));
+			formNativeHtmlTopicPanelHnTable.Rows.Add(new HnTableRowSeparator(css));
 
 			for (int i = 0, len = generalPublicationFields.Length; i < len; i++) 
 			{
 				addChildRows(nativeHtmlTopicElement, generalPublicationFields[i], formNativeHtmlTopicPanelHnTable);
 			}
-			formNativeHtmlTopicPanelHnTable.Rows.Add(new HnTableRowSeparator(whatCss));
+			formNativeHtmlTopicPanelHnTable.Rows.Add(new HnTableRowSeparator(css));
 			for (int i = 0, len = nativeHtmlTopicFields.Length; i < len; i++ ) 
 			{
 				addChildRows(nativeHtmlTopicElement, nativeHtmlTopicFields[i], formNativeHtmlTopicPanelHnTable);
 			}
-			formNativeHtmlTopicPanelHnTable.Rows.Add(new HnTableGridCols(whatCss, true));
+			formNativeHtmlTopicPanelHnTable.Rows.Add(new HnTableGridCols(css, true));
 			hnNativeHtmlTopicPanelSetup.Controls.Add(formNativeHtmlTopicPanelHnTable);
 			hnFormNativeHtmlTopicSectionSetup.Controls.Add(hnNativeHtmlTopicPanelSetup);
 
@@ -340,37 +340,37 @@ namespace HNFieldMappingAdmin
 			HnPanelPanel hnPdfTopicPanelSetup;
 		
 			formId = pdfTopicElement.Id;
-			whatCss = new HnCss(HnIndents.Indent1, HnStyles.Normal);
+			css = new HnCss(HnIndents.Indent1, HnStyles.Normal);
 
-			hnFormPdfTopicSectionSetup = new HnSectionPanel(formId, whatCss);
+			hnFormPdfTopicSectionSetup = new HnSectionPanel(formId, css);
 
-			HnTable formPdfTopicSectionHnTable = new HnTable(whatCss);
-			formPdfTopicSectionHnTable.Rows.Add(new HnTableGridCols(whatCss, false));
-			hnRowHeader = new HnTableRowHeader(formId,  whatCss, "PdfTopic Mappings", isEditMode, "");
+			HnTable formPdfTopicSectionHnTable = new HnTable(css);
+			formPdfTopicSectionHnTable.Rows.Add(new HnTableGridCols(css, false));
+			hnRowHeader = new HnTableRowHeader(formId,  css, "PdfTopic Mappings", isEditMode, "");
 			hnRowHeader.CreateTwistie();
 			formPdfTopicSectionHnTable.Rows.Add(hnRowHeader);
 			// pdfTopic Attributes Panel: Formname
-			formPdfTopicSectionHnTable.Rows.Add(new HnTableGridCols(whatCss, false));
+			formPdfTopicSectionHnTable.Rows.Add(new HnTableGridCols(css, false));
 			hnFormPdfTopicSectionSetup.Controls.Add(formPdfTopicSectionHnTable);
 
-			whatCss = new HnCss(HnIndents.Indent2, (HnStyles.Normal | HnStyles.Hidden));
-			hnPdfTopicPanelSetup = new HnPanelPanel(formId, whatCss);
+			css = new HnCss(HnIndents.Indent2, (HnStyles.Normal | HnStyles.Hidden));
+			hnPdfTopicPanelSetup = new HnPanelPanel(formId, css);
 
-			HnTable formPdfTopicPanelHnTable = new HnTable(whatCss);
-			formPdfTopicPanelHnTable.Rows.Add(new HnTableGridCols(whatCss, true));
-			formPdfTopicPanelHnTable.Rows.Add(new HnTableRowText(pdfTopicElement, "Formname", whatCss, isEditMode));
+			HnTable formPdfTopicPanelHnTable = new HnTable(css);
+			formPdfTopicPanelHnTable.Rows.Add(new HnTableGridCols(css, true));
+			formPdfTopicPanelHnTable.Rows.Add(new HnTableRowText(pdfTopicElement, "Formname", css, isEditMode));
 			// pdfTopicElements visual elements
-			formPdfTopicPanelHnTable.Rows.Add(new HnTableRowSeparator(whatCss));
+			formPdfTopicPanelHnTable.Rows.Add(new HnTableRowSeparator(css));
 			for (int i = 0, len = generalPublicationFields.Length; i < len; i++) 
 			{
 				addChildRows(pdfTopicElement, generalPublicationFields[i], formPdfTopicPanelHnTable);
 			}
-			formPdfTopicPanelHnTable.Rows.Add(new HnTableRowSeparator(whatCss));
+			formPdfTopicPanelHnTable.Rows.Add(new HnTableRowSeparator(css));
 			for (int i = 0, len = pdfTopicFields.Length; i < len; i++ ) 
 			{
 				addChildRows(pdfTopicElement, pdfTopicFields[i], formPdfTopicPanelHnTable);
 			}
-			formPdfTopicPanelHnTable.Rows.Add(new HnTableGridCols(whatCss, true));
+			formPdfTopicPanelHnTable.Rows.Add(new HnTableGridCols(css, true));
 			hnPdfTopicPanelSetup.Controls.Add(formPdfTopicPanelHnTable);
 			hnFormPdfTopicSectionSetup.Controls.Add(hnPdfTopicPanelSetup);
 
@@ -392,38 +392,38 @@ namespace HNFieldMappingAdmin
 			HnPanelPanel hnSourceTopicPanelSetup;
 		
 			formId = sourceTopicElement.Id;
-			whatCss = new HnCss(HnIndents.Indent1, HnStyles.Normal);
+			css = new HnCss(HnIndents.Indent1, HnStyles.Normal);
 
-			hnFormSourceTopicSectionSetup = new HnSectionPanel(formId, whatCss);
+			hnFormSourceTopicSectionSetup = new HnSectionPanel(formId, css);
 
-			HnTable formPdfTopicSectionHnTable2 = new HnTable(whatCss);
-			formPdfTopicSectionHnTable2.Rows.Add(new HnTableGridCols(whatCss, false));
-			hnRowHeader = new HnTableRowHeader(formId,  whatCss, "SourceTopic Mappings", isEditMode, "");
+			HnTable formSourceTopicSectionHnTable = new HnTable(css);
+			formSourceTopicSectionHnTable.Rows.Add(new HnTableGridCols(css, false));
+			hnRowHeader = new HnTableRowHeader(formId,  css, "SourceTopic Mappings", isEditMode, "");
 			hnRowHeader.CreateTwistie();
-			formPdfTopicSectionHnTable2.Rows.Add(hnRowHeader);
+			formSourceTopicSectionHnTable.Rows.Add(hnRowHeader);
 			// sourceTopic Attributes Panel: Formname
-			formPdfTopicSectionHnTable2.Rows.Add(new HnTableGridCols(whatCss, false));
-			hnFormSourceTopicSectionSetup.Controls.Add(formPdfTopicSectionHnTable2);
+			formSourceTopicSectionHnTable.Rows.Add(new HnTableGridCols(css, false));
+			hnFormSourceTopicSectionSetup.Controls.Add(formSourceTopicSectionHnTable);
 
-			whatCss = new HnCss(HnIndents.Indent2, (HnStyles.Normal | HnStyles.Hidden));
-			hnSourceTopicPanelSetup = new HnPanelPanel(formId, whatCss);
+			css = new HnCss(HnIndents.Indent2, (HnStyles.Normal | HnStyles.Hidden));
+			hnSourceTopicPanelSetup = new HnPanelPanel(formId, css);
 
-			HnTable formPdfTopicPanelHnTable2 = new HnTable(whatCss);
-			formPdfTopicPanelHnTable2.Rows.Add(new HnTableGridCols(whatCss, true));
-			formPdfTopicPanelHnTable2.Rows.Add(new HnTableRowText(sourceTopicElement, "Formname", whatCss, isEditMode));
+			HnTable formSourceTopicPanelHnTable = new HnTable(css);
+			formSourceTopicPanelHnTable.Rows.Add(new HnTableGridCols(css, true));
+			formSourceTopicPanelHnTable.Rows.Add(new HnTableRowText(sourceTopicElement, "Formname", css, isEditMode));
 			// sourceTopicElements visual elements
-			formPdfTopicPanelHnTable2.Rows.Add(new HnTableRowSeparator(whatCss));
+			formSourceTopicPanelHnTable.Rows.Add(new HnTableRowSeparator(css));
 			for (int i = 0, len = generalPublicationFields.Length; i < len; i++) 
 			{
-				addChildRows(sourceTopicElement, generalPublicationFields[i], formPdfTopicPanelHnTable2);
+				addChildRows(sourceTopicElement, generalPublicationFields[i], formSourceTopicPanelHnTable);
 			}
-			formPdfTopicPanelHnTable2.Rows.Add(new HnTableRowSeparator(whatCss));
+			formSourceTopicPanelHnTable.Rows.Add(new HnTableRowSeparator(css));
 			for (int i = 0, len = sourceTopicFields.Length; i < len; i++ ) 
 			{
-				addChildRows(sourceTopicElement, sourceTopicFields[i], formPdfTopicPanelHnTable2);
+				addChildRows(sourceTopicElement, sourceTopicFields[i], formSourceTopicPanelHnTable);
 			}
-			formPdfTopicPanelHnTable2.Rows.Add(new HnTableGridCols(whatCss, true));
-			hnSourceTopicPanelSetup.Controls.Add(formPdfTopicPanelHnTable2);
+			formSourceTopicPanelHnTable.Rows.Add(new HnTableGridCols(css, true));
+			hnSourceTopicPanelSetup.Controls.Add(formSourceTopicPanelHnTable);
 			hnFormSourceTopicSectionSetup.Controls.Add(hnSourceTopicPanelSetup);
 
 			contentsPlaceHolder.Controls.Add(hnFormSourceTopicSectionSetup);

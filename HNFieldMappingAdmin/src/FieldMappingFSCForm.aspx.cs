@@ -681,7 +681,7 @@ namespace HNFieldMappingAdmin
 		private void onMenuItemClick(object sender, HnMenuItemClickEventInfo info)
 		{
 			if (hnDocument == null) return;
-			HNElement newElement, parentElement, oldParentElement;
+			HNElement newElement, parentElement, movedElement;
 			StringCollection currNames;
 			string newName;
 
@@ -758,12 +758,12 @@ namespace HNFieldMappingAdmin
                     }
 					break;
 				case "Move Up":
-					oldParentElement = configurationElement.SearchById(idParts.BaseId);
+					movedElement = configurationElement.SearchById(idParts.BaseId);
 					if (additionalElement == null) break;
-					switch (oldParentElement.Name)
+					switch (movedElement.Name)
 					{
 						case "Single":
-							if (additionalElement.MoveChildUp(oldParentElement, false))
+							if (additionalElement.MoveChildUp(movedElement, false))
 							{
 								prepareAdditional();
 								refreshAdditionalSingles();
@@ -780,9 +780,9 @@ namespace HNFieldMappingAdmin
 								// a2 b2, then b1 b2 a1 a2. For the first group the index is -1,
 								// the lookup throws, and the empty catch leaves the order
 								// unchanged.
-								string friendName = allNames[allNames.IndexOf(oldParentElement.Attributes["Name"].Value) - 1];
+								string friendName = allNames[allNames.IndexOf(movedElement.Attributes["Name"].Value) - 1];
 								HNElement friendElement = additionalElement.SearchById(additionalChildIds.GetValues(friendName)[0]);
-								if (additionalElement.MoveChildTo(oldParentElement, additionalElement.IndexOf(friendElement)))
+								if (additionalElement.MoveChildTo(movedElement, additionalElement.IndexOf(friendElement)))
 								{
 									prepareAdditional();
 									refreshAdditionalMultis();

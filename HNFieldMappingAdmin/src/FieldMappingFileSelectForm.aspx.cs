@@ -30,25 +30,25 @@ namespace HNFieldMappingAdmin
 			// view state.
 			if( ! IsPostBack )
 			{
-				object o = Session["FieldMappingFileInfos"];
+				object storedInfos = Session["FieldMappingFileInfos"];
 				
-				if (o==null)
+				if (storedInfos==null)
 					return;
 
 				// process files
 
-				HNFieldMappingFileInfoCollection infos = (HNFieldMappingFileInfoCollection) o;
+				HNFieldMappingFileInfoCollection infos = (HNFieldMappingFileInfoCollection) storedInfos;
 
 				System.Web.UI.WebControls.ListItem[] items = new System.Web.UI.WebControls.ListItem[ infos.Count ];
 
 				for( int i = 0; i < infos.Count; i++ )
 				{
-					string f = infos[i].FilePath;
+					string filePath = infos[i].FilePath;
 					// Only the file name is bolded, so "C:\maps\a.xml" shows as
 					// "C:\maps\<b>a.xml</b>". The item value stays the plain full path.
-					string s = String.Format( "{0}{1}<b>{2}</b>", Path.GetDirectoryName(f), Path.DirectorySeparatorChar, Path.GetFileName(f) );
+					string itemText = String.Format( "{0}{1}<b>{2}</b>", Path.GetDirectoryName(filePath), Path.DirectorySeparatorChar, Path.GetFileName(filePath) );
 
-					System.Web.UI.WebControls.ListItem item = new System.Web.UI.WebControls.ListItem( s, f );
+					System.Web.UI.WebControls.ListItem item = new System.Web.UI.WebControls.ListItem( itemText, filePath );
 					
 					items[i] = item;
 				}
@@ -86,12 +86,12 @@ namespace HNFieldMappingAdmin
 			HNFieldMappingFileInfoCollection infos = (HNFieldMappingFileInfoCollection) Session[ "FieldMappingFileInfos" ];
 			// The full path stored as the item value is the lookup key into the collection.
 			HNFieldMappingFileInfo info = infos[selectedValue];
-			HNDocument f = null;
+			HNDocument hnDocument = null;
 
 			// try to create the file
 			try
 			{
-				f = new HNDocument( info.FilePath, info.FileType );
+				hnDocument = new HNDocument( info.FilePath, info.FileType );
 				errorLabel.Visible = false;
 			}
 			catch( Exception ex )
@@ -106,14 +106,14 @@ namespace HNFieldMappingAdmin
 
 
 			// file successfully loaded
-			Session[ "FieldMappingFile" ] = f;
+			Session[ "FieldMappingFile" ] = hnDocument;
 
 			// write scriptblock
 			StringBuilder blockStringBuilder = new StringBuilder();
 			blockStringBuilder.Append( "<script language='javascript' type='text/javascript'>" ).Append( Environment.NewLine );
 			// Backslashes are doubled so the path survives as a JavaScript string literal, e.g.
 			// C:\maps becomes C:\\maps.
-			blockStringBuilder.Append( "fileSelected('" ).Append( f.FilePath.Replace( "\\", "\\\\" ) ).Append( "');" ).Append( Environment.NewLine );
+			blockStringBuilder.Append( "fileSelected('" ).Append( hnDocument.FilePath.Replace( "\\", "\\\\" ) ).Append( "');" ).Append( Environment.NewLine );
 			blockStringBuilder.Append( "</script>" ).Append( Environment.NewLine );
 			
 			RegisterClientScriptBlock( "ff", blockStringBuilder.ToString() );

@@ -43,14 +43,14 @@ namespace HNFieldMappingAdmin
 		[AMS.Web.RemoteMethod()]
 		public string RemoteSave(string fileName)
 		{
-			HNDocument f = (HNDocument) Session["FieldMappingFile"];
-			if( f == null ) return "";
+			HNDocument hnDocument = (HNDocument) Session["FieldMappingFile"];
+			if( hnDocument == null ) return "";
 
 			// Saves only when no name is given or the name matches the loaded document's path. Any
 			// other name writes nothing, and the result is an empty string either way.
-			if( ( fileName == null || fileName == "" ) || ( fileName == f.FilePath ) )
+			if( ( fileName == null || fileName == "" ) || ( fileName == hnDocument.FilePath ) )
 			{
-				f.Save();
+				hnDocument.Save();
 			}
 
 			return "";
@@ -72,10 +72,10 @@ namespace HNFieldMappingAdmin
 			if (RemoteScripting.InvokeMethod(this)) return;
 
 			// Save, save-as and reload are shown only while a document is held in session.
-			bool b = ( Session["FieldMappingFile"] != null );
-			saveAsImageButton.Visible = b;
-			saveImageButton.Visible = b;
-			reloadImageButton.Visible = b;
+			bool isFileLoaded = ( Session["FieldMappingFile"] != null );
+			saveAsImageButton.Visible = isFileLoaded;
+			saveImageButton.Visible = isFileLoaded;
+			reloadImageButton.Visible = isFileLoaded;
 
 			if( IsPostBack )
 			{
@@ -119,10 +119,10 @@ namespace HNFieldMappingAdmin
 		////////////////////////// private methods /////////////////////
 		private void imageButton_Click(object sender, ImageClickEventArgs e)
 		{
-			string s = ( (System.Web.UI.WebControls.ImageButton) sender ).ID;
+			string btnId = ( (System.Web.UI.WebControls.ImageButton) sender ).ID;
 			// Dispatch is by control ID, so renaming a button in markup needs the matching case
 			// changed.
-			switch( s )
+			switch( btnId )
 			{
 				case "editModeImageButton":
 					bool isEditMode = (bool) Session["IsEditMode"];
@@ -161,12 +161,12 @@ namespace HNFieldMappingAdmin
 		}		
 		private void reloadFieldMappingFile()
 		{
-			HNDocument f = (HNDocument) Session["FieldMappingFile"];
-			if( f == null ) return;
+			HNDocument hnDocument = (HNDocument) Session["FieldMappingFile"];
+			if( hnDocument == null ) return;
 
 			// Reload builds a new document from the same path and type, replacing the session copy
 			// and dropping in-memory edits.
-			Session["FieldMappingFile"] = new HNDocument( f.FilePath, f.FileType );
+			Session["FieldMappingFile"] = new HNDocument( hnDocument.FilePath, hnDocument.FileType );
 			jsAction.Value = "reloadContents";
 		}
 		////////////////////////////////////////////////////////////

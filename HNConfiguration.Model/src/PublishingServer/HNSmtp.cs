@@ -81,26 +81,26 @@ namespace HNConfiguration.Model.PublishingServer
 		}
 		public override HNNode Clone(bool deep)
 		{
-			HNSmtp smtpAuthentication = new HNSmtp();
+			HNSmtp copy = new HNSmtp();
 
-			smtpAuthentication.isEnabled = this.isEnabled;
+			copy.isEnabled = this.isEnabled;
 
 			// The default attributes from the constructor are dropped so that the copied list
 			// keeps the source's order and values.
-			smtpAuthentication.attributes.Clear();
+			copy.attributes.Clear();
 
 			for(int a = 0, cntA = this.attributes.Count; a < cntA; a++)
-				smtpAuthentication.attributes.Add(this.attributes[a].Clone());
+				copy.attributes.Add(this.attributes[a].Clone());
 
 			// A shallow clone has no children; a deep clone gets new ids at every level, so it
 			// never collides with the source in a collection.
 			if(deep)
 			{
 				for(int e = 0, cntE = this.children.Count; e < cntE; e++)
-					smtpAuthentication.AddChild(this.children[e].Clone(deep));
+					copy.AddChild(this.children[e].Clone(deep));
 			}
 
-			return smtpAuthentication;
+			return copy;
 		}
 
 		public Smtp.HNApproval[] AllApprovalElements

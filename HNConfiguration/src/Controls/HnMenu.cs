@@ -154,11 +154,11 @@ namespace HNConfiguration.Controls
 			// Points at the quote that opens the "::{0}" argument. Inserting "mSourceId+" there
 			// makes the client send its current source id in front of "::", which
 			// RaisePostBackEvent later splits off.
-			int cloi = linkFormat.IndexOf("::{0}") - 1;
-			// If the placeholder is not found, IndexOf returns -1, cloi becomes -2, and the link
+			int separatorPos = linkFormat.IndexOf("::{0}") - 1;
+			// If the placeholder is not found, IndexOf returns -1, separatorPos becomes -2, and the link
 			// format is left unchanged.
-			if (cloi > 0) {
-				linkFormat = linkFormat.Substring(0, cloi) + "mSourceId+" + linkFormat.Substring(cloi);
+			if (separatorPos > 0) {
+				linkFormat = linkFormat.Substring(0, separatorPos) + "mSourceId+" + linkFormat.Substring(separatorPos);
 			}
 
 			HtmlGenericControl div;
@@ -189,13 +189,13 @@ namespace HNConfiguration.Controls
 				div.Controls.Add(a);
 
 				// create the back row
-				HtmlGenericControl div2 = new HtmlGenericControl("span");
+				HtmlGenericControl span = new HtmlGenericControl("span");
 				// The "e" anchor and "d" span hold the same text, presumably the enabled and
 				// disabled forms of one item, chosen by the script.
-				div2.ID = div.ID + "d";
-				div2.Attributes["class"] = cssPrefix + "MenuItem";
-				div2.Controls.Add(new LiteralControl(menuItems[i]));
-				div.Controls.Add(div2);
+				span.ID = div.ID + "d";
+				span.Attributes["class"] = cssPrefix + "MenuItem";
+				span.Controls.Add(new LiteralControl(menuItems[i]));
+				div.Controls.Add(span);
 
 				Controls.Add(div);
 			}
@@ -217,20 +217,20 @@ namespace HNConfiguration.Controls
 		public void RaisePostBackEvent(string eventArgument) {
 			// The expected argument is "<sourceId>::<item>". Only the first "::" splits it, so an
 			// item name may itself contain "::".
-			int isp = eventArgument.IndexOf("::");
+			int separatorPos = eventArgument.IndexOf("::");
 
 			// An argument without "::" is ignored and raises no event.
-			if (isp < 0)
+			if (separatorPos < 0)
 				return;
 
-			string em = eventArgument.Substring(0, isp);
-			string mi = eventArgument.Substring(isp + 2);
+			string sourceId = eventArgument.Substring(0, separatorPos);
+			string menuItem = eventArgument.Substring(separatorPos + 2);
 
 			// find what menu item was clicked in this menu; if such menu item is found,
 			// create event information and raise the event MenuItemClick
 			for (int i = 0, len = this.menuItems.Length; i < len; i++)
-				if (this.menuItems[i] == mi) {
-					OnMenuItemClick(new HnMenuItemClickEventInfo(em, mi));
+				if (this.menuItems[i] == menuItem) {
+					OnMenuItemClick(new HnMenuItemClickEventInfo(sourceId, menuItem));
 
 					// stop looping since we already found the match
 					i = len;

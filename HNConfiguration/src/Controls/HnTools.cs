@@ -91,43 +91,42 @@ namespace HNConfiguration.Controls {
         /// and is quoted verbatim. Throws when Pattern is null.
         /// </summary>
         public static string GetPatternErrorMessage(HNAttribute hnAttribute) {
-            string p = hnAttribute.Pattern;
-            string m;
+            string message;
 
-            switch (p.TrimStart('^').TrimEnd('$')) {
+            switch (hnAttribute.Pattern.TrimStart('^').TrimEnd('$')) {
             case "(true|false)":
-                m = String.Format("Invalid value in field '{0}'. The value has to be '{1}' or '{2}'.",
+                message = String.Format("Invalid value in field '{0}'. The value has to be '{1}' or '{2}'.",
                     hnAttribute.Name, "true", "false");
                 break;
             case "(true|false)?":
-                m = String.Format("Invalid value in field '{0}'. The value has to be '{1}', '{2}' or blank.",
+                message = String.Format("Invalid value in field '{0}'. The value has to be '{1}', '{2}' or blank.",
                     hnAttribute.Name, "true", "false");
                 break;
             case "[1-9][0-9]*":
-                m = String.Format("Invalid value in field '{0}'. The value has to be a positive integer.",
+                message = String.Format("Invalid value in field '{0}'. The value has to be a positive integer.",
                     hnAttribute.Name);
                 break;
             case "([1-9][0-9]*)?":
-                m = String.Format("Invalid value in field '{0}'. The value has to be a positive integer or blank.",
+                message = String.Format("Invalid value in field '{0}'. The value has to be a positive integer or blank.",
                     hnAttribute.Name);
                 break;
             case "[0-9]+":
-                m = String.Format("Invalid value in field '{0}'. The value has to be a non-negative integer.",
+                message = String.Format("Invalid value in field '{0}'. The value has to be a non-negative integer.",
                     hnAttribute.Name);
                 break;
             case "[0-9]*":
-                m = String.Format("Invalid value in field '{0}'. The value has to be a non-negative integer or blank.",
+                message = String.Format("Invalid value in field '{0}'. The value has to be a non-negative integer or blank.",
                     hnAttribute.Name);
                 break;
             case ".+":
             case ".*":
             default:
-                m = String.Format("Invalid value in field '{0}'. The value has to match '{1}'", 
+                message = String.Format("Invalid value in field '{0}'. The value has to match '{1}'", 
                     hnAttribute.Name, hnAttribute.Pattern);
                 break;
             }
 
-            return m;
+            return message;
         }
 
 

@@ -118,11 +118,11 @@ namespace HNConfiguration.DmsServer
 			if (RemoteScripting.InvokeMethod(this)) return;
 
 			// Get StationTypeName for the element which is to be displayed
-			string stationTypeName = Request.QueryString["nodeId"];
+			string nodeId = Request.QueryString["nodeId"];
 
 			// Get the configuration object (of this Logon-session) and get the root element to be displayed
 			configuration = (HNConfigAdmin) Session["AdminConfig"];
-			rootElement = (HNFilesystemConnector) configuration.GetNode(stationTypeName);
+			rootElement = (HNFilesystemConnector) configuration.GetNode(nodeId);
 			// If the node id in the query string does not resolve, nothing is rendered.
 			if (rootElement == null) return;
 

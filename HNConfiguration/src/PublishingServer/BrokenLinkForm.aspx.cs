@@ -177,9 +177,9 @@ public class BrokenLinkForm : Page {
       weekday.Style["display"] = (rootElement.ServiceSchedule == "weekly" ? "inline" : "none");
 
       // Get the parent control of the hour textbox and put the weekday drop down box in front of it
-      System.Web.UI.Control period = hnServiceStartTime.ValueTextBox.Parent;
+      System.Web.UI.Control textBoxParent = hnServiceStartTime.ValueTextBox.Parent;
       // Inserting at the text box's index renders the weekday list just before the time.
-      period.Controls.AddAt(period.Controls.IndexOf(valueTextBox), weekday);
+      textBoxParent.Controls.AddAt(textBoxParent.Controls.IndexOf(valueTextBox), weekday);
     }
     
     // Add the ServiceStartTime element which may have been updated above

@@ -152,9 +152,9 @@ namespace HNConfiguration.PublishingServer
             if (RemoteScripting.InvokeMethod(this))
                 return;
 
-            string rootNodeXPath = Request.QueryString["nodeId"];
+            string nodeId = Request.QueryString["nodeId"];
             configuration = (HNConfigAdmin)Session["AdminConfig"];
-            rootElement = (HNConverters)configuration.GetNode(rootNodeXPath);
+            rootElement = (HNConverters)configuration.GetNode(nodeId);
 
             // With no converters node, nothing is rendered. Both event handlers also return early
             // when rootElement is null.
@@ -669,98 +669,98 @@ namespace HNConfiguration.PublishingServer
                 case "New Source-Format":
                     {
                         HNSelectContentType hnSelectContentType = (HNSelectContentType)rootElement.SearchNode(parts.BaseId);
-                        HNOutput newCheckpoint = new HNOutput();
-                        newCheckpoint.Format = "Source";
-                        newCheckpoint.AddChild(new HNConversionStep());
-                        if (hnSelectContentType.AddChild(newCheckpoint))
+                        HNOutput newOutput = new HNOutput();
+                        newOutput.Format = "Source";
+                        newOutput.AddChild(new HNConversionStep());
+                        if (hnSelectContentType.AddChild(newOutput))
                         {
                             Control panel = this.FindControl(HnTools.GetPanelId(hnSelectContentType.Id));
-                            panel.Controls.AddAt(panel.Controls.Count - 1, this.createOutputPanel(newCheckpoint));
+                            panel.Controls.AddAt(panel.Controls.Count - 1, this.createOutputPanel(newOutput));
                             // The menus are rebuilt so that the format just added drops out of
                             // this select's "New ...-Format" options.
                             updateSelectContentTypeMenus(false);
                             snControl.AppendExpandedSection(hnSelectContentType.Id);
-                            snControl.AppendExpandedSection(newCheckpoint.Id);
+                            snControl.AppendExpandedSection(newOutput.Id);
                         }
                     }
                     break;
                 case "New Native-Format":
                     {
                         HNSelectContentType hnSelectContentType = (HNSelectContentType)rootElement.SearchNode(parts.BaseId);
-                        HNOutput newCheckpoint = new HNOutput();
-                        newCheckpoint.Format = "Native";
-                        newCheckpoint.AddChild(new HNConversionStep());
-                        if (hnSelectContentType.AddChild(newCheckpoint))
+                        HNOutput newOutput = new HNOutput();
+                        newOutput.Format = "Native";
+                        newOutput.AddChild(new HNConversionStep());
+                        if (hnSelectContentType.AddChild(newOutput))
                         {
                             Control panel = this.FindControl(HnTools.GetPanelId(hnSelectContentType.Id));
-                            panel.Controls.AddAt(panel.Controls.Count - 1, this.createOutputPanel(newCheckpoint));
+                            panel.Controls.AddAt(panel.Controls.Count - 1, this.createOutputPanel(newOutput));
                             updateSelectContentTypeMenus(false);
                             snControl.AppendExpandedSection(hnSelectContentType.Id);
-                            snControl.AppendExpandedSection(newCheckpoint.Id);
+                            snControl.AppendExpandedSection(newOutput.Id);
                         }
                     }
                     break;
                 case "New Pdf-Format":
                     {
                         HNSelectContentType hnSelectContentType = (HNSelectContentType)rootElement.SearchNode(parts.BaseId);
-                        HNOutput newCheckpoint = new HNOutput();
-                        newCheckpoint.Format = "Pdf";
-                        newCheckpoint.AddChild(new HNConversionStep());
-                        if (hnSelectContentType.AddChild(newCheckpoint))
+                        HNOutput newOutput = new HNOutput();
+                        newOutput.Format = "Pdf";
+                        newOutput.AddChild(new HNConversionStep());
+                        if (hnSelectContentType.AddChild(newOutput))
                         {
                             Control panel = this.FindControl(HnTools.GetPanelId(hnSelectContentType.Id));
-                            panel.Controls.AddAt(panel.Controls.Count - 1, this.createOutputPanel(newCheckpoint));
+                            panel.Controls.AddAt(panel.Controls.Count - 1, this.createOutputPanel(newOutput));
                             updateSelectContentTypeMenus(false);
                             snControl.AppendExpandedSection(hnSelectContentType.Id);
-                            snControl.AppendExpandedSection(newCheckpoint.Id);
+                            snControl.AppendExpandedSection(newOutput.Id);
                         }
                     }
                     break;
                 case "New Flash-Format":
                     {
                         HNSelectContentType hnSelectContentType = (HNSelectContentType)rootElement.SearchNode(parts.BaseId);
-                        HNOutput newCheckpoint = new HNOutput();
-                        newCheckpoint.Format = "Flash";
-                        newCheckpoint.AddChild(new HNConversionStep());
-                        if (hnSelectContentType.AddChild(newCheckpoint))
+                        HNOutput newOutput = new HNOutput();
+                        newOutput.Format = "Flash";
+                        newOutput.AddChild(new HNConversionStep());
+                        if (hnSelectContentType.AddChild(newOutput))
                         {
                             Control panel = this.FindControl(HnTools.GetPanelId(hnSelectContentType.Id));
-                            panel.Controls.Add(this.createOutputPanel(newCheckpoint));
+                            panel.Controls.Add(this.createOutputPanel(newOutput));
                             this.updateSelectContentTypeMenus(false);
                             snControl.AppendExpandedSection(hnSelectContentType.Id);
-                            snControl.AppendExpandedSection(newCheckpoint.Id);
+                            snControl.AppendExpandedSection(newOutput.Id);
                         }
                     }
                     break;
                 case "New Audio-Format":
                     {
                         HNSelectContentType hnSelectContentType = (HNSelectContentType)rootElement.SearchNode(parts.BaseId);
-                        HNOutput newCheckpoint = new HNOutput();
-                        newCheckpoint.Format = "Audio";
-                        newCheckpoint.AddChild(new HNConversionStep());
-                        if (hnSelectContentType.AddChild(newCheckpoint))
+                        HNOutput newOutput = new HNOutput();
+                        newOutput.Format = "Audio";
+                        newOutput.AddChild(new HNConversionStep());
+                        if (hnSelectContentType.AddChild(newOutput))
                         {
                             Control panel = this.FindControl(HnTools.GetPanelId(hnSelectContentType.Id));
-                            panel.Controls.AddAt(panel.Controls.Count - 1, this.createOutputPanel(newCheckpoint));
+                            panel.Controls.AddAt(panel.Controls.Count - 1, this.createOutputPanel(newOutput));
                             this.updateSelectContentTypeMenus(false);
                             snControl.AppendExpandedSection(hnSelectContentType.Id);
-                            snControl.AppendExpandedSection(newCheckpoint.Id);
+                            snControl.AppendExpandedSection(newOutput.Id);
                         }
                     }
                     break;
                 case "New Transformed-Format":
                     {
                         HNSelectContentType hnSelectContentType = (HNSelectContentType)rootElement.SearchNode(parts.BaseId);
-                        HNOutput newCheckpoint = new HNOutput();
-                        newCheckpoint.Format = "Transformed";
-                        newCheckpoint.AddChild(new HNConversionStep());
-                        if (hnSelectContentType.AddChild(newCheckpoint))
+                        HNOutput newOutput = new HNOutput();
+                        newOutput.Format = "Transformed";
+                        newOutput.AddChild(new HNConversionStep());
+                        if (hnSelectContentType.AddChild(newOutput))
                         {
                             Control panel = this.FindControl(HnTools.GetPanelId(hnSelectContentType.Id));
-                            panel.Controls.AddAt(panel.Controls.Count - 1, this.createOutputPanel(newCheckpoint));
+                            panel.Controls.AddAt(panel.Controls.Count - 1, this.createOutputPanel(newOutput));
                             this.updateSelectContentTypeMenus(false);
                             snControl.AppendExpandedSection(hnSelectContentType.Id);
-                            snControl.AppendExpandedSection(newCheckpoint.Id);
+                            snControl.AppendExpandedSection(newOutput.Id);
                         }
                     }
                     break;

@@ -155,11 +155,11 @@ namespace HNConfiguration.PublishingServer
 						Model.PublishingServer.HNPublishers[] hnPublishers = hnPublishingServers[i].AllPublishersElements;
 						for(int j=0,jMax=hnPublishers.Length;j<jMax;j++)
 						{
-							Model.PublishingServer.Publishers.HNPublisher[] hnPublishers2 = hnPublishers[j].AllPublisherElements;
-							for(int k=0,kMax=hnPublishers2.Length;k<kMax;k++)
+							Model.PublishingServer.Publishers.HNPublisher[] publishers = hnPublishers[j].AllPublisherElements;
+							for(int k=0,kMax=publishers.Length;k<kMax;k++)
 							{
-								if(dbTypes.Contains(hnPublishers2[k].DatabaseType)==false)
-									dbTypes.Add(hnPublishers2[k].DatabaseType);
+								if(dbTypes.Contains(publishers[k].DatabaseType)==false)
+									dbTypes.Add(publishers[k].DatabaseType);
 							}
 						}
 					
@@ -228,12 +228,12 @@ namespace HNConfiguration.PublishingServer
 			StringCollection menuOptions = new StringCollection();
 			string menuHideRef = publisherMenu.GetMenuHideReference();
 
-			Model.PublishingServer.Publishers.HNPublisher[] hnPublishers3 = rootElement.AllPublisherElements;
+			Model.PublishingServer.Publishers.HNPublisher[] publisherElements = rootElement.AllPublisherElements;
 			// Options depend on position and count. The first publisher has no Move Up, the last
 			// has no Move Down, and Remove appears only when there is more than one publisher.
 			// With three publishers, the middle one gets Move Up, Move Down and Copy, plus Remove.
 			// updatePublisherMenus applies the same rules and must be kept in step.
-			for( int i=0, iMax=hnPublishers3.Length; i<iMax; i++ )
+			for( int i=0, iMax=publisherElements.Length; i<iMax; i++ )
 			{
 				menuOptions.Clear();
 				if( 0 < i )
@@ -246,9 +246,9 @@ namespace HNConfiguration.PublishingServer
 				if( iMax > 1 )
 					menuOptions.Add( "Remove" );
 
-				string menuShowRef = publisherMenu.GetMenuShowReference( hnPublishers3[i].Id, menuOptions );
+				string menuShowRef = publisherMenu.GetMenuShowReference( publisherElements[i].Id, menuOptions );
 
-				contentsPlaceHolder.Controls.Add( createPublisherPanel( hnPublishers3[i], menuShowRef, menuHideRef ) );				
+				contentsPlaceHolder.Controls.Add( createPublisherPanel( publisherElements[i], menuShowRef, menuHideRef ) );				
 			}
 		}
 		#endregion

@@ -198,7 +198,7 @@ namespace HNConfiguration.PublishingServer
             //--------------------------------------------------------------
 
             HnCss hc1 = new HnCss(HnIndents.Indent1, HnStyles.Normal);
-            HnSectionPanel scp1 = new HnSectionPanel(baseId, hc1);
+            HnSectionPanel sectionPanel = new HnSectionPanel(baseId, hc1);
 
             HnTable table = new HnTable(hc1);
             table.Rows.Add(new HnTableGridCols(hc1, false));
@@ -210,14 +210,14 @@ namespace HNConfiguration.PublishingServer
                 table.Rows.Add(row);
             }
             table.Rows.Add(new HnTableGridCols(hc1, false));
-            scp1.Controls.Add(table);
+            sectionPanel.Controls.Add(table);
 
             //
             // transformer content panel
             //--------------------------------------------------------------
 
             HnCss hc2 = new HnCss(HnIndents.Indent2, HnStyles.End);
-            HnPanelPanel pp1 = new HnPanelPanel(baseId, hc2);
+            HnPanelPanel contentPanel = new HnPanelPanel(baseId, hc2);
 
             table = new HnTable(hc2);
             table.Rows.Add(new HnTableGridCols(hc2, true));
@@ -225,14 +225,14 @@ namespace HNConfiguration.PublishingServer
             table.Rows.Add(new HnTableRowText(hnTransformer, "ClassName", hc2, isEditMode));
             table.Rows.Add(new HnTableRowText(hnTransformer, "AssemblyFile", hc2, isEditMode));
             table.Rows.Add(new HnTableGridCols(hc2, true));
-            pp1.Controls.Add(table);
+            contentPanel.Controls.Add(table);
             // createPublishUsingsPanel reads element [0], so it is called only when at least one
             // publish-using exists.
             if (hnTransformer.AllPublishUsingElements.Length > 0)
-                pp1.Controls.Add(createPublishUsingsPanel(hnTransformer.AllPublishUsingElements));
-            scp1.Controls.Add(pp1);
+                contentPanel.Controls.Add(createPublishUsingsPanel(hnTransformer.AllPublishUsingElements));
+            sectionPanel.Controls.Add(contentPanel);
 
-            return scp1;
+            return sectionPanel;
         }
 
         private HnSectionPanel createPublishUsingsPanel(HNPublishUsing[] hnPublishUsings)
@@ -249,7 +249,7 @@ namespace HNConfiguration.PublishingServer
             //--------------------------------------------------------------
 
             HnCss hc1 = new HnCss(HnIndents.Indent2, HnStyles.Start);
-            HnSectionPanel scp1 = new HnSectionPanel(baseId, hc1);
+            HnSectionPanel sectionPanel = new HnSectionPanel(baseId, hc1);
 
             HnTable table = new HnTable(hc1);
             table.Rows.Add(new HnTableGridCols(hc1, false));
@@ -261,7 +261,7 @@ namespace HNConfiguration.PublishingServer
                 table.Rows.Add(row);
             }
             table.Rows.Add(new HnTableGridCols(hc1, false));
-            scp1.Controls.Add(table);
+            sectionPanel.Controls.Add(table);
 
             //
             // publish usings content panel
@@ -293,9 +293,9 @@ namespace HNConfiguration.PublishingServer
                 table.Rows.Add(row);
             }
             table.Rows.Add(new HnTableGridCols(hc2, true));
-            scp1.Controls.Add(table);
+            sectionPanel.Controls.Add(table);
 
-            return scp1;
+            return sectionPanel;
         }
 
         /// <summary>
@@ -386,7 +386,7 @@ namespace HNConfiguration.PublishingServer
                 return;
 
             HNNode currentNode;
-            HNElement currentElement;
+            HNElement parentElement;
             HNTransformer transformer;
             HNPublishUsing publishUsing;
             System.Web.UI.Control control;
@@ -409,8 +409,8 @@ namespace HNConfiguration.PublishingServer
                         // createPublishUsingsPanel.
                         HnTable baseTable = (HnTable) FindControl(HnTools.GetTableId(info.SourceId));
                         string attribBaseId = HnTools.CreateAttributeId(publishUsing.Id, "PublisherName");
-                        HnCss hc1 = new HnCss(HnIndents.Indent3, HnStyles.Start | HnStyles.End);
-                        baseTable.Rows.Add(new HnTableRowText(publishUsing, "PublisherName", hc1, isEditMode));
+                        HnCss css = new HnCss(HnIndents.Indent3, HnStyles.Start | HnStyles.End);
+                        baseTable.Rows.Add(new HnTableRowText(publishUsing, "PublisherName", css, isEditMode));
                         updatePublishUsingMenus(transformer);
                         smartNavControl.AppendExpandedSection(transformer.Id);
                     }
@@ -418,10 +418,10 @@ namespace HNConfiguration.PublishingServer
 
                 case "Move Up":
                     currentNode = rootElement.SearchNode(idParts.BaseId);
-                    currentElement = currentNode.ParentNode;
+                    parentElement = currentNode.ParentNode;
                     // Controls move only when the model reports that it moved the child, which
                     // keeps the two in the same order.
-                    if (currentElement.MoveChildUp(currentNode.Id, true, true))
+                    if (parentElement.MoveChildUp(currentNode.Id, true, true))
                     {
                         control = FindControl(HnTools.GetSectionId(currentNode.Id));
                         parent = control.Parent;
@@ -437,8 +437,8 @@ namespace HNConfiguration.PublishingServer
 
                 case "Move Down":
                     currentNode = rootElement.SearchNode(idParts.BaseId);
-                    currentElement = currentNode.ParentNode;
-                    if (currentElement.MoveChildDown(currentNode.Id, true, true))
+                    parentElement = currentNode.ParentNode;
+                    if (parentElement.MoveChildDown(currentNode.Id, true, true))
                     {
                         control = FindControl(HnTools.GetSectionId(currentNode.Id));
                         parent = control.Parent;

@@ -166,7 +166,7 @@ namespace HNConfiguration.Transmission {
 
 			HNNode					hnNode;
 			HNService				hnService;
-			Control					sourceControl, containedControl;
+			Control					sourceControl, containerControl;
 			int						containedControlIndex;
 			bool					pasted;
 			switch ( info.MenuItem ) {
@@ -181,10 +181,10 @@ namespace HNConfiguration.Transmission {
 					hnNode = rootElement.SearchNode( attrIds.BaseId );
 					if( rootElement.MoveChildUp( hnNode.Id, true, true ) ) {
 						sourceControl	= FindControl( HnTools.GetTableRowId( info.SourceId ) );
-						containedControl			= sourceControl.Parent;
-						containedControlIndex		= containedControl.Controls.IndexOf( sourceControl );
-						containedControl.Controls.Remove( sourceControl );
-						containedControl.Controls.AddAt( containedControlIndex - 1, sourceControl );
+						containerControl			= sourceControl.Parent;
+						containedControlIndex		= containerControl.Controls.IndexOf( sourceControl );
+						containerControl.Controls.Remove( sourceControl );
+						containerControl.Controls.AddAt( containedControlIndex - 1, sourceControl );
 						updateServiceUrlMenus();
 					}
 					break;
@@ -192,10 +192,10 @@ namespace HNConfiguration.Transmission {
 					hnNode = rootElement.SearchNode( attrIds.BaseId );
 					if( rootElement.MoveChildDown( hnNode.Id, true, true ) ) {
 						sourceControl	= FindControl( HnTools.GetTableRowId( info.SourceId ) );
-						containedControl			= sourceControl.Parent;
-						containedControlIndex		= containedControl.Controls.IndexOf( sourceControl );
-						containedControl.Controls.Remove( sourceControl );
-						containedControl.Controls.AddAt( containedControlIndex + 1, sourceControl);
+						containerControl			= sourceControl.Parent;
+						containedControlIndex		= containerControl.Controls.IndexOf( sourceControl );
+						containerControl.Controls.Remove( sourceControl );
+						containerControl.Controls.AddAt( containedControlIndex + 1, sourceControl);
 						updateServiceUrlMenus();
 					}
 					break;

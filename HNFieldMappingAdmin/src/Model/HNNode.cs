@@ -255,8 +255,7 @@ namespace HNFieldMappingAdmin.Model {
       }
       for (int i = 0, c = children.Count; i < c; i++) {
 	buffer.Append(i).Append(children[i].Id);
-	bool childChanged = children[i].HashChanged();
-	changed |= childChanged;      
+	changed |= children[i].HashChanged();
       }
 
       buffer.Append(innerText);
