@@ -32,7 +32,7 @@ namespace DalleMex.MasterIndexManager{
     command.Connection = sqlConnection;
 
     StringBuilder sb = new StringBuilder();
-    sb.AppendFormat("select count(*) from [{0}]",((MasterIndexView)view).ToString());
+    sb.AppendFormat("select count(*) from [{0}]",view.ToString());
     if(!string.IsNullOrEmpty(searchDefinition.ToString()))
      sb.AppendFormat(" where {0}",searchDefinition.ToString());
 
@@ -52,7 +52,7 @@ namespace DalleMex.MasterIndexManager{
 
     sb = new StringBuilder();
     sb.Append("select * from(");
-    sb.AppendFormat("select row_number() over (order by {0}) as [rowindex], * from [{1}]",sortField,((MasterIndexView)view).ToString());
+    sb.AppendFormat("select row_number() over (order by {0}) as [rowindex], * from [{1}]",sortField,view.ToString());
     if(!string.IsNullOrEmpty(searchDefinition.ToString()))
      sb.AppendFormat(" where {0}",searchDefinition.ToString());
     sb.Append(") as [iselect]");
@@ -102,7 +102,7 @@ namespace DalleMex.MasterIndexManager{
 
    string connectionString = System.Configuration.ConfigurationSettings.AppSettings["ConString"];
    SqlConnection sqlConnection = new SqlConnection(connectionString);
-   string selectStatement = string.Format(@"SELECT * FROM {0} ", ((MasterIndexView)view).ToString());
+   string selectStatement = string.Format(@"SELECT * FROM {0} ", view.ToString());
    LastExecutionMessage = "";
 
    if(searchDefinition.ToString().Length>0)
@@ -511,7 +511,7 @@ namespace DalleMex.MasterIndexManager{
    string pubMode = "";
    string publishTarget = "";
    string docproffind = "";
-   bool result;
+   bool effective;
    DateTime requestTime;
    SqlCommand command;
    SqlDataReader reader=null;
@@ -618,18 +618,18 @@ namespace DalleMex.MasterIndexManager{
      publishTarget = "Approval";
      if(docproffind == "true")
      {
-      result = false;
+      effective = false;
       resultBool = QueueManager.InsertQueueEntry(docID,prio,requestTime,pubMode
-       ,publishTarget,result,Conn,transaction);
+       ,publishTarget,effective,Conn,transaction);
      }
      if(!resultBool)
      {
       LastExecutionMessage  = LastExecutionMessage + "ERROR: Republish: Queue insert failed for  <b>" + md.PublicationTitle + "</b>";
       return false;
      }
-     result = true;
+     effective = true;
      resultBool = QueueManager.InsertQueueEntry(docID,prio,requestTime,pubMode
-      ,publishTarget,result,Conn,transaction);
+      ,publishTarget,effective,Conn,transaction);
      if(!resultBool)
      {
       LastExecutionMessage  = LastExecutionMessage + "ERROR: Republish: Queue insert failed for  <b>" + md.PublicationTitle + "</b>";
@@ -643,18 +643,18 @@ namespace DalleMex.MasterIndexManager{
      publishTarget = "Production";
      if(docproffind == "true")
      {
-      result = false;
+      effective = false;
       resultBool = QueueManager.InsertQueueEntry(docID,prio,requestTime,pubMode
-       ,publishTarget,result,Conn,transaction);
+       ,publishTarget,effective,Conn,transaction);
      }
      if(!resultBool)
      {
       LastExecutionMessage  = LastExecutionMessage + "ERROR: Republish: Queue insert failed for  <b>" + md.PublicationTitle + "</b>";
       return false;
      }
-     result = true;
+     effective = true;
      resultBool = QueueManager.InsertQueueEntry(docID,prio,requestTime,pubMode
-      ,publishTarget,result,Conn,transaction);
+      ,publishTarget,effective,Conn,transaction);
      if(!resultBool)
      {
       LastExecutionMessage  = LastExecutionMessage + "ERROR: Republish: Queue insert failed for  <b>" + md.PublicationTitle + "</b>";
@@ -1200,10 +1200,10 @@ namespace DalleMex.MasterIndexManager{
    string docproffinddef = "";
    string docproffinddefVal = "";
    // Approval Content Management Move
-   bool result;
-   DateTime requestTime1;
+   bool effective;
+   DateTime requestTime;
    // End Approval Content Management Move
-   string docproffind2nd = "";
+   string docproffind = "";
    try
    {
     sql = "SELECT DOC_TYPE, EFFECTIVE_VERSION_MANAGEMENT FROM MI_DTPROFILES WHERE DOC_TYPE = @DOC_TYPE OR DOC_TYPE='default'";
@@ -1230,9 +1230,9 @@ namespace DalleMex.MasterIndexManager{
     }
     reader.Close();
     if(docproffind1st != "")
-     docproffind2nd = docproffind1stVal;
+     docproffind = docproffind1stVal;
     else if(docproffinddef !="")
-     docproffind2nd = docproffinddefVal;
+     docproffind = docproffinddefVal;
     else
     {
      LastExecutionMessage = LastExecutionMessage + "ERROR: Missing Document Type Profile: " + Main_Doc_Type + " and 'default' Profile";
@@ -1251,16 +1251,16 @@ namespace DalleMex.MasterIndexManager{
      prio = true;
     else
      prio = false;
-    requestTime1 = DateTime.Now;
+    requestTime = DateTime.Now;
     pubMode ="Publish";
     if(Main_Status_App == "Published")
     {
      publishTarget = "Approval";
-     if(docproffind2nd == "true")
+     if(docproffind == "true")
      {
-      result = false;
-      resultBool = QueueManager.InsertQueueEntry(DOC_ID,prio,requestTime1,pubMode
-       ,publishTarget,result,sqlConnection,sqlTransaction);
+      effective = false;
+      resultBool = QueueManager.InsertQueueEntry(DOC_ID,prio,requestTime,pubMode
+       ,publishTarget,effective,sqlConnection,sqlTransaction);
      }
      if(!resultBool)
      {
@@ -1269,9 +1269,9 @@ namespace DalleMex.MasterIndexManager{
      }
      if(Main_Effective_App == "eff")
      {
-      result = true;
-      resultBool = QueueManager.InsertQueueEntry(DOC_ID,prio,requestTime1,pubMode
-       ,publishTarget,result,sqlConnection,sqlTransaction);
+      effective = true;
+      resultBool = QueueManager.InsertQueueEntry(DOC_ID,prio,requestTime,pubMode
+       ,publishTarget,effective,sqlConnection,sqlTransaction);
       if(!resultBool)
       {
        LastExecutionMessage = LastExecutionMessage + "ERROR: Republish: Queue insert failed.";
@@ -1283,11 +1283,11 @@ namespace DalleMex.MasterIndexManager{
     if(Main_Status_Prod == "Published")
     {
      publishTarget = "Production";
-     if(docproffind2nd == "true")
+     if(docproffind == "true")
      {
-      result = false;
-      resultBool = QueueManager.InsertQueueEntry(DOC_ID,prio,requestTime1,pubMode
-       ,publishTarget,result,sqlConnection,sqlTransaction);
+      effective = false;
+      resultBool = QueueManager.InsertQueueEntry(DOC_ID,prio,requestTime,pubMode
+       ,publishTarget,effective,sqlConnection,sqlTransaction);
      }
      if(!resultBool)
      {
@@ -1296,9 +1296,9 @@ namespace DalleMex.MasterIndexManager{
      }
      if(Main_Effective_Prod == "eff")
      {
-      result = true;
-      resultBool = QueueManager.InsertQueueEntry(DOC_ID,prio,requestTime1,pubMode
-       ,publishTarget,result,sqlConnection,sqlTransaction);
+      effective = true;
+      resultBool = QueueManager.InsertQueueEntry(DOC_ID,prio,requestTime,pubMode
+       ,publishTarget,effective,sqlConnection,sqlTransaction);
       if(!resultBool)
       {
        LastExecutionMessage = LastExecutionMessage + "ERROR: Republish: Queue insert failed.";

@@ -130,9 +130,9 @@ namespace DalleMex.MasterIndexManager
             if (log.IsDebugEnabled) log.DebugFormat("sql [{0}]",cmd.CommandText);
 			cmd.Connection = con ;
 
-			SqlDataAdapter myCmd = new SqlDataAdapter(cmd);
+			SqlDataAdapter da = new SqlDataAdapter(cmd);
 
-			myCmd.Fill(ds, "VIEW");
+			da.Fill(ds, "VIEW");
 
 			dw.Table = ds.Tables["VIEW"];
 
@@ -187,11 +187,11 @@ namespace DalleMex.MasterIndexManager
 		cmd.Connection = con ;
 		cmd.Parameters.AddWithValue("@topicID", topicID);
 
-		SqlDataAdapter myCmd = new SqlDataAdapter(cmd);
+		SqlDataAdapter da = new SqlDataAdapter(cmd);
 
 		try
 		{
-			myCmd.Fill(ds, "VIEW");
+			da.Fill(ds, "VIEW");
 
 			dw.Table = ds.Tables["VIEW"];
 		}
@@ -375,11 +375,11 @@ namespace DalleMex.MasterIndexManager
 		cmd.CommandText = sql;
 		cmd.Connection = con ;
 
-		SqlDataAdapter myCmd = new SqlDataAdapter(cmd);
+		SqlDataAdapter da = new SqlDataAdapter(cmd);
 
 		try
 		{
-			myCmd.Fill(ds, "VIEW");
+			da.Fill(ds, "VIEW");
 
 			dw.Table = ds.Tables["VIEW"];
 
@@ -439,11 +439,11 @@ namespace DalleMex.MasterIndexManager
 		cmd.Parameters.AddWithValue("@audience", audience);
 		cmd.Parameters.AddWithValue("@effective", effective);
 
-		SqlDataAdapter myCmd = new SqlDataAdapter(cmd);
+		SqlDataAdapter da = new SqlDataAdapter(cmd);
 
 		try
 		{
-			myCmd.Fill(ds, "VIEW");
+			da.Fill(ds, "VIEW");
 
 			dw.Table = ds.Tables["VIEW"];
 		}

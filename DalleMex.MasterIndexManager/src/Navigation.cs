@@ -28,9 +28,9 @@ namespace DalleMex.MasterIndexManager
 		{
 			// Shown in the designer in place of the real output, since the tree needs
 			// XmlDataSource, which is only set at run time.
-			string builder = @"<a style=""FONT-SIZE: 8pt; COLOR: red; FONT-FAMILY: Verdana, Tahoma, Arial""><b>TNavigation Web Server Control</b><br><font color=blue size=1>(DalleMex.Framework.Web.UI.TNavigation)</font><br>";
-			builder += "<font color=darkred size=2>This control cannot be rendered at design time.</font></a>";
-			return builder;
+			string designTimeText = @"<a style=""FONT-SIZE: 8pt; COLOR: red; FONT-FAMILY: Verdana, Tahoma, Arial""><b>TNavigation Web Server Control</b><br><font color=blue size=1>(DalleMex.Framework.Web.UI.TNavigation)</font><br>";
+			designTimeText += "<font color=darkred size=2>This control cannot be rendered at design time.</font></a>";
+			return designTimeText;
 		}
 	}
 

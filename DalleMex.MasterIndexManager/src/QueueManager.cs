@@ -39,9 +39,9 @@ namespace DalleMex.MasterIndexManager
             {
                 string strSQLStatementSelect = "SELECT * FROM MI_DOC_PUBLICATION_INFO_VIEW Where DOC_ID=@DOC_ID";
 
-                SqlDataAdapter da5 = new SqlDataAdapter(strSQLStatementSelect, MyConnection);
-                da5.SelectCommand.Parameters.AddWithValue("@DOC_ID", docID ?? "");
-                da5.Fill(ds, "MI_DOC_PUBLICATION_INFO_VIEW");
+                SqlDataAdapter da = new SqlDataAdapter(strSQLStatementSelect, MyConnection);
+                da.SelectCommand.Parameters.AddWithValue("@DOC_ID", docID ?? "");
+                da.Fill(ds, "MI_DOC_PUBLICATION_INFO_VIEW");
                 dtv.Table = ds.Tables["MI_DOC_PUBLICATION_INFO_VIEW"];
 
                 MyConnection.Close();
@@ -73,7 +73,7 @@ namespace DalleMex.MasterIndexManager
                 SqlCommand cmd = new SqlCommand();
                 cmd.Connection = conn;
 
-                string str;
+                string sql;
 
                 string whereClause = "";
 
@@ -154,49 +154,49 @@ namespace DalleMex.MasterIndexManager
                 int firstRecord = ((pageIndex - 1) * pageSize) + 1;
                 int lastRecord = (pageIndex * pageSize);
 
-                str = "SELECT * FROM ";
-                str += "(";
-                str += "SELECT ROW_NUMBER() OVER (ORDER BY " + orderby + ") AS Row, ";
-                str += "KeyID ,";
-                str += "DOC_ID,";
-                str += "DETAILS,";
-                str += "SMALL_DOC_ID  ,";
-                str += "PRIORITY  ,";
-                str += "PUB_DATE ,";
-                str += "PUB_ACTION ,";
-                str += "AUDIENCE,";
-                str += "EFFECTIVE ,";
-                str += "STATUS ,";
-                str += "PUB_CATEGORY ,";
-                str += "PUB_TITLE ,";
-                str += "DOCUMENT_TITLE ,";
-                str += "LAST_MOD_BY ,";
-                str += "DISPLAY_VERSION ,";
-                str += "VERSION ,";
-                str += "DOC_TYPE ,";
-                str += "SMALL_PUB_ID ,";
-                str += "PUB_ID ,";
-                str += "FOLDER_ID ,";
-                str += "PUB_DATABASE_PROD ,";
-                str += "FOLDER_PATH ,";
-                str += "REFERENCE_DMS ";
-                str += "DMS ,";
-                str += "SCHEMA_NAME ,";
-                str += "LANGUAGE , ";
-                str += "CONVERT(VARCHAR, PUB_DATE, 20) AS DISPLAY_PUB_DATE, ";
-                str += "KT_SERVER  ";
-                str += " FROM";
-                str += "(";
-                str += "SELECT * ";
-                str += " FROM MI_QUEUE_VIEW ";
-                str += " " + whereClause;
-                str += ") QV";
-                str += ") a";
+                sql = "SELECT * FROM ";
+                sql += "(";
+                sql += "SELECT ROW_NUMBER() OVER (ORDER BY " + orderby + ") AS Row, ";
+                sql += "KeyID ,";
+                sql += "DOC_ID,";
+                sql += "DETAILS,";
+                sql += "SMALL_DOC_ID  ,";
+                sql += "PRIORITY  ,";
+                sql += "PUB_DATE ,";
+                sql += "PUB_ACTION ,";
+                sql += "AUDIENCE,";
+                sql += "EFFECTIVE ,";
+                sql += "STATUS ,";
+                sql += "PUB_CATEGORY ,";
+                sql += "PUB_TITLE ,";
+                sql += "DOCUMENT_TITLE ,";
+                sql += "LAST_MOD_BY ,";
+                sql += "DISPLAY_VERSION ,";
+                sql += "VERSION ,";
+                sql += "DOC_TYPE ,";
+                sql += "SMALL_PUB_ID ,";
+                sql += "PUB_ID ,";
+                sql += "FOLDER_ID ,";
+                sql += "PUB_DATABASE_PROD ,";
+                sql += "FOLDER_PATH ,";
+                sql += "REFERENCE_DMS ";
+                sql += "DMS ,";
+                sql += "SCHEMA_NAME ,";
+                sql += "LANGUAGE , ";
+                sql += "CONVERT(VARCHAR, PUB_DATE, 20) AS DISPLAY_PUB_DATE, ";
+                sql += "KT_SERVER  ";
+                sql += " FROM";
+                sql += "(";
+                sql += "SELECT * ";
+                sql += " FROM MI_QUEUE_VIEW ";
+                sql += " " + whereClause;
+                sql += ") QV";
+                sql += ") a";
                 
-                str = str + " WHERE Row BETWEEN " + firstRecord + " AND " + lastRecord;
-                str += " for xml raw, elements";
-                str = str + ";SELECT @TotalCount = COUNT(*) FROM MI_QUEUE_VIEW " + whereClause;
-                cmd.CommandText = str.ToString();
+                sql = sql + " WHERE Row BETWEEN " + firstRecord + " AND " + lastRecord;
+                sql += " for xml raw, elements";
+                sql = sql + ";SELECT @TotalCount = COUNT(*) FROM MI_QUEUE_VIEW " + whereClause;
+                cmd.CommandText = sql;
 
                 SqlParameter TotalCountparam = new SqlParameter("@TotalCount", SqlDbType.Int);
                 TotalCountparam.Direction = ParameterDirection.Output;
@@ -359,8 +359,8 @@ namespace DalleMex.MasterIndexManager
 				myCommand.CommandText = strSQLStatementSelect;
 				myCommand.Connection = MyConnection;
 
-				SqlDataAdapter da5 = new SqlDataAdapter(myCommand);
-				da5.Fill(ds, "MI_QUEUE_VIEW");
+				SqlDataAdapter da = new SqlDataAdapter(myCommand);
+				da.Fill(ds, "MI_QUEUE_VIEW");
                 dtv.Table = ds.Tables["MI_QUEUE_VIEW"];
 					
 			}
@@ -517,8 +517,8 @@ namespace DalleMex.MasterIndexManager
 
 				myCommand.Connection = MyConnection;
 					
-				SqlDataAdapter da5 = new SqlDataAdapter(myCommand);
-				da5.Fill(ds, "MI_QUEUE_VIEW");
+				SqlDataAdapter da = new SqlDataAdapter(myCommand);
+				da.Fill(ds, "MI_QUEUE_VIEW");
 
 
 
@@ -1138,8 +1138,8 @@ namespace DalleMex.MasterIndexManager
 					for (int i=0; i < arrSplit.Length; i++)
 					{
 						string[] arrSplitString =  arrSplit[i].Split('=');
-						string s2 = arrSplitString[1];
-						switch(s2)
+						string value = arrSplitString[1];
+						switch(value)
 						{
 							case "%PUB_UNID%":
 								replaceurl = replaceurl.Replace("%PUB_UNID%", row["PUB_ID"].ToString());

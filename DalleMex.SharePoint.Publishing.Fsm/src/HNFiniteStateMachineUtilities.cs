@@ -322,7 +322,7 @@ namespace DalleMex.SharePoint.Publishing.Fsm
                 {
                     bool downVersioning = (hnMainEntry.Version.Value < currentMainEntry.Version.Value);
                     bool neverPublished = (hnMainEntry.Source.IsNull && !hnMainEntry.IsPublished(HNQueueEntry.HNEffective.Effective, HNQueueEntry.HNAudience.Approval) && !hnMainEntry.IsPublished(HNQueueEntry.HNEffective.Effective, HNQueueEntry.HNAudience.Production));
-                    if ((((((downVersioning || neverPublished)))))) {
+                    if (downVersioning || neverPublished) {
                         do {
                             currentMainEntry.DocId = Guid.NewGuid().GetHashCode().ToString();
         				    hnMainEntry            = masterIndexDatabase.GetMainEntry(currentMainEntry.DocId, false);

@@ -151,10 +151,10 @@ namespace HNS
 		{
 			// Picking a font from the list copies its name into the text box and ticks the font
 			// check, so Add records it.
-			string tempstring = HNS_FormattingMatcherFontListBox.SelectedItem.Text;
+			string fontName = HNS_FormattingMatcherFontListBox.SelectedItem.Text;
 
 			HNS_FormattingMatcherFontCheckBox.Checked = true;
-			HNS_FormattingMatcherFontTextBox.Text = tempstring;
+			HNS_FormattingMatcherFontTextBox.Text = fontName;
 			Visible = true;
 		}
 

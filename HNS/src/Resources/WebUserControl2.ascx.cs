@@ -90,9 +90,9 @@ namespace HNS.Resources {
 			}
 
 			string conString = ConfigurationSettings.AppSettings["ConString"];
-			SqlConnection sqlConnection1 = new SqlConnection(conString); 
-			sqlConnection1.Open();
-			SqlTransaction transaction = sqlConnection1.BeginTransaction(IsolationLevel.ReadCommitted); 
+			SqlConnection sqlConnection = new SqlConnection(conString); 
+			sqlConnection.Open();
+			SqlTransaction transaction = sqlConnection.BeginTransaction(IsolationLevel.ReadCommitted); 
 			
 			try {
 				Populate_Schema();
@@ -105,17 +105,17 @@ namespace HNS.Resources {
 					// The lookup runs in the same transaction as the write that follows. Its
 					// result is "Insert", "Update" or an exception message, and the message is
 					// shown as it is.
-					string sameSchemaRes = FIND_SAME_SCHEMA(SCHEMA_NAME, sqlConnection1, transaction);
+					string sameSchemaRes = FIND_SAME_SCHEMA(SCHEMA_NAME, sqlConnection, transaction);
 					if (sameSchemaRes == "Insert"){
-						string insertReturn = INSERT_MI_SCHEMA(SCHEMA_NAME, SCHEMA_DATA, sqlConnection1, transaction);
+						string insertReturn = INSERT_MI_SCHEMA(SCHEMA_NAME, SCHEMA_DATA, sqlConnection, transaction);
 						if (insertReturn == "inserted"){
 							// Commit only when the write reported success. The finally block then
 							// finds the transaction finished and leaves it alone.
 							transaction.Commit();
-							sqlConnection1.Close();
+							sqlConnection.Close();
 						} else {
 							transaction.Rollback();
-							sqlConnection1.Close();
+							sqlConnection.Close();
 							HNS_ErrorLabel.Text = insertReturn;
 						}
 					} else if (sameSchemaRes == "Update") {
@@ -128,7 +128,7 @@ namespace HNS.Resources {
 				// Failures in Populate_Schema and in serializing the schema also end up here.
 				HNS_ErrorLabel.Text = "Unknown Error: " + ex.Message;
 				transaction.Rollback();
-				sqlConnection1.Close();
+				sqlConnection.Close();
 			} finally	{
 				// After Commit or Rollback the transaction's Connection is null, so this only
 				// rolls back when the try ended with the transaction still open. That happens with
@@ -136,9 +136,9 @@ namespace HNS.Resources {
 				if (transaction.Connection != null) {
 					transaction.Rollback();
 				}
-				if (sqlConnection1 != null) 
-					if(sqlConnection1.State == ConnectionState.Open) {
-					sqlConnection1.Close();
+				if (sqlConnection != null) 
+					if(sqlConnection.State == ConnectionState.Open) {
+					sqlConnection.Close();
 				}
 				Update_Open_File();
 			}
@@ -153,9 +153,9 @@ namespace HNS.Resources {
 			}
 
 			string conString = ConfigurationSettings.AppSettings["ConString"];
-			SqlConnection sqlConnection1 = new SqlConnection(conString); 
-			sqlConnection1.Open();
-			SqlTransaction transaction = sqlConnection1.BeginTransaction(IsolationLevel.ReadCommitted); 
+			SqlConnection sqlConnection = new SqlConnection(conString); 
+			sqlConnection.Open();
+			SqlTransaction transaction = sqlConnection.BeginTransaction(IsolationLevel.ReadCommitted); 
 			
 			try	{
 				Populate_Schema();
@@ -163,15 +163,15 @@ namespace HNS.Resources {
 				string SCHEMA_NAME = System.IO.Path.GetFileNameWithoutExtension(HNS_FileNameTextBox.Text);
 				string SCHEMA_DATA = Schema.ToXmlString();
 				if (SCHEMA_DATA != "" && SCHEMA_NAME != "") {
-					string sameSchemaRes = FIND_SAME_SCHEMA(SCHEMA_NAME, sqlConnection1, transaction);
+					string sameSchemaRes = FIND_SAME_SCHEMA(SCHEMA_NAME, sqlConnection, transaction);
 					if (sameSchemaRes == "Update"){
-						string updateReturn = UPDATE_MI_SCHEMA(SCHEMA_NAME, SCHEMA_DATA, sqlConnection1, transaction);
+						string updateReturn = UPDATE_MI_SCHEMA(SCHEMA_NAME, SCHEMA_DATA, sqlConnection, transaction);
 						if (updateReturn == "updated"){
 							transaction.Commit();
-							sqlConnection1.Close();
+							sqlConnection.Close();
 						} else {
 							transaction.Rollback();
-							sqlConnection1.Close();
+							sqlConnection.Close();
 							HNS_ErrorLabel.Text = updateReturn;
 						}
 					} else if (sameSchemaRes == "Insert") {
@@ -183,16 +183,16 @@ namespace HNS.Resources {
 			} catch (Exception ex) {
 				HNS_ErrorLabel.Text = "Unknown Error: " + ex.Message;
 				transaction.Rollback();
-				sqlConnection1.Close();
+				sqlConnection.Close();
 			} finally {
 				// As in the insert handler, this only rolls back when the try left the transaction
 				// neither committed nor rolled back.
 				if (transaction.Connection != null) {
 					transaction.Rollback();
 				}
-				if (sqlConnection1 != null) 
-					if(sqlConnection1.State == ConnectionState.Open) {
-					sqlConnection1.Close();
+				if (sqlConnection != null) 
+					if(sqlConnection.State == ConnectionState.Open) {
+					sqlConnection.Close();
 				}
 				Update_Open_File();
 			}
@@ -210,14 +210,14 @@ namespace HNS.Resources {
 				// row stored under "Manual.xml", not one stored as "Manual".
 				string SCHEMA_NAME = HNS_FileNameTextBox.Text;
 				string conString = ConfigurationSettings.AppSettings["ConString"];
-				SqlConnection sqlConnection1 = new SqlConnection(conString); 
-				sqlConnection1.Open();
+				SqlConnection sqlConnection = new SqlConnection(conString); 
+				sqlConnection.Open();
 				string sqlQuery = "DELETE FROM MI_SCHEMA WHERE SCHEMA_NAME = @SCHEMA_NAME";
-				SqlCommand command = new SqlCommand(sqlQuery, sqlConnection1);
+				SqlCommand command = new SqlCommand(sqlQuery, sqlConnection);
 				command.Parameters.Add("@SCHEMA_NAME", System.Data.SqlDbType.VarChar).Value = SCHEMA_NAME;
 				// Execute the command
 				command.ExecuteNonQuery(); 
-				sqlConnection1.Close();
+				sqlConnection.Close();
 			} catch	(Exception ex) {
 				HNS_ErrorLabel.Text = ex.Message;
 			} finally {
@@ -252,12 +252,12 @@ namespace HNS.Resources {
 			Schema.previousFile = HNS_MainDropDownList.SelectedItem.Text;
 			string fileName = Schema.openFile;
 			string conString = ConfigurationSettings.AppSettings["ConString"];
-			SqlConnection sqlConnection1 = new SqlConnection(conString); 
+			SqlConnection sqlConnection = new SqlConnection(conString); 
 			string sqlQuery = "SELECT Top 1 SCHEMA_DATA FROM MI_SCHEMA WHERE SCHEMA_NAME = @SCHEMA_NAME";
 			string sqlResponse = "";
-			SqlCommand command = new SqlCommand(sqlQuery, sqlConnection1);
+			SqlCommand command = new SqlCommand(sqlQuery, sqlConnection);
 			command.Parameters.Add("@SCHEMA_NAME", System.Data.SqlDbType.VarChar).Value = fileName;
-			sqlConnection1.Open();
+			sqlConnection.Open();
 			SqlDataReader sqlReader = command.ExecuteReader();
 			if (sqlReader.Read()) {
 				if (sqlReader.IsDBNull(0)) {
@@ -269,7 +269,7 @@ namespace HNS.Resources {
 				HNS_ErrorLabel.Text = "Error SCHEMA_NAME not found or connection failes";
 			}
 			sqlReader.Close();
-			sqlConnection1.Close();
+			sqlConnection.Close();
 			if (sqlResponse == "") {
 				return;
 			}
@@ -608,10 +608,10 @@ namespace HNS.Resources {
 		/// </summary>
 		public void Update_Open_File() {
 			string conString = ConfigurationSettings.AppSettings["ConString"];
-			SqlConnection sqlConnection1 = new SqlConnection(conString); 
-			sqlConnection1.Open();
+			SqlConnection sqlConnection = new SqlConnection(conString); 
+			sqlConnection.Open();
 			string sqlQuery = "SELECT SCHEMA_NAME FROM MI_SCHEMA";
-			SqlCommand command = new SqlCommand(sqlQuery, sqlConnection1);
+			SqlCommand command = new SqlCommand(sqlQuery, sqlConnection);
 			SqlDataReader sqlReader = command.ExecuteReader();
 			HNS_MainDropDownList.Items.Clear();
 			// With the empty first item, no profile starts selected, so picking any stored one
@@ -621,7 +621,7 @@ namespace HNS.Resources {
 				HNS_MainDropDownList.Items.Add(sqlReader.GetString(0));
 			}
 			sqlReader.Close();
-			sqlConnection1.Close();
+			sqlConnection.Close();
 		}
 		
 		/// <summary>

@@ -500,11 +500,11 @@ namespace HNS.WebForms
 				// A non-empty subtraction field must both start and end with a double quote. For
 				// example, "\"Title\"" passes and "Title\"" fails. An empty field is accepted and
 				// stored empty.
-				string temp = "\"";
+				string quotemark = "\"";
 
 				if(HNS_SubtractionMatchersProducingTargetTopicTitleTB.Text.Length > 0)
 				{
-					if(!HNS_SubtractionMatchersProducingTargetTopicTitleTB.Text.StartsWith(temp) || !HNS_SubtractionMatchersProducingTargetTopicTitleTB.Text.EndsWith(temp))
+					if(!HNS_SubtractionMatchersProducingTargetTopicTitleTB.Text.StartsWith(quotemark) || !HNS_SubtractionMatchersProducingTargetTopicTitleTB.Text.EndsWith(quotemark))
 					{
 						this.FindControl("ErrorLabel").Visible = true;
 						ErrorLabel.Text = "The 'Subtraction Matchers Producing Target Topic Title' you entered is invalid, Missing the quotes ( " + '\u0022' + " ).";
@@ -514,7 +514,7 @@ namespace HNS.WebForms
 
 				if(HNS_SubtractionMatchersProducingPublicationTitleTB.Text.Length > 0)
 				{
-					if(!HNS_SubtractionMatchersProducingPublicationTitleTB.Text.StartsWith(temp) || !HNS_SubtractionMatchersProducingPublicationTitleTB.Text.EndsWith(temp))
+					if(!HNS_SubtractionMatchersProducingPublicationTitleTB.Text.StartsWith(quotemark) || !HNS_SubtractionMatchersProducingPublicationTitleTB.Text.EndsWith(quotemark))
 					{
 						this.FindControl("ErrorLabel").Visible = true;
 						ErrorLabel.Text = "The 'Subtraction Matchers Producing Publication Title' you entered is invalid, Missing the quotes ( " + '\u0022' + " ).";
@@ -573,17 +573,17 @@ namespace HNS.WebForms
 			this.FindControl("StyleMatcherUserControl1").Visible = false;
 			this.FindControl("SearchParametersUserControl1").Visible = false;
 			this.FindControl("SearchConfigurationUserControl1").Visible = true;
-			SearchConfigurationUserControl hNS_SearchConfigurationUserControl1 = (SearchConfigurationUserControl)this.FindControl("SearchConfigurationUserControl1");
+			SearchConfigurationUserControl searchConfiguration = (SearchConfigurationUserControl)this.FindControl("SearchConfigurationUserControl1");
             
 			// The database box is disabled only for the exact text "The Same Publication". Every
 			// other selection enables it.
 			if (this.HNS_SearchForTargetInDropDownList.SelectedItem.Text == "The Same Publication")
 			{
-				hNS_SearchConfigurationUserControl1.HNS_SearchConfigurationDBToSearchTBox.Enabled = false;
+				searchConfiguration.HNS_SearchConfigurationDBToSearchTBox.Enabled = false;
 			}
 			else
 			{
-				hNS_SearchConfigurationUserControl1.HNS_SearchConfigurationDBToSearchTBox.Enabled = true;
+				searchConfiguration.HNS_SearchConfigurationDBToSearchTBox.Enabled = true;
 			}            
 		}
 
@@ -600,28 +600,28 @@ namespace HNS.WebForms
 			this.FindControl("StyleMatcherUserControl1").Visible = false;
 			this.FindControl("SearchConfigurationUserControl1").Visible = false;
 			this.FindControl("SearchParametersUserControl1").Visible = true;
-			SearchParametersUserControl hNS_SearchParametersUserControl1 = (SearchParametersUserControl)this.FindControl("SearchParametersUserControl1");
-			string temp = "\"";
+			SearchParametersUserControl searchParameters = (SearchParametersUserControl)this.FindControl("SearchParametersUserControl1");
+			string quotemark = "\"";
             
 			// When both search parameter boxes are empty, the topic title box is seeded with "%T".
-			if (hNS_SearchParametersUserControl1.HNS_SearchParametersTargetTopicTitleTBox.Text == "" && hNS_SearchParametersUserControl1.HNS_SearchParametersPublicationTitleTB.Text == "")
+			if (searchParameters.HNS_SearchParametersTargetTopicTitleTBox.Text == "" && searchParameters.HNS_SearchParametersPublicationTitleTB.Text == "")
 			{
-				hNS_SearchParametersUserControl1.HNS_SearchParametersTargetTopicTitleTBox.Text = "%T";
+				searchParameters.HNS_SearchParametersTargetTopicTitleTBox.Text = "%T";
 			}
             
 			// If the topic title subtraction is exactly "\"\"" and the publication subtraction is
 			// quoted with content, such as "\"P\"" of length 3, the topic title box is cleared.
 			// This also removes a "%T" seeded just above.
-			if (HNS_SubtractionMatchersProducingTargetTopicTitleTB.Text  == "\"\"" && HNS_SubtractionMatchersProducingPublicationTitleTB.Text.StartsWith(temp) && HNS_SubtractionMatchersProducingPublicationTitleTB.Text.EndsWith(temp) && HNS_SubtractionMatchersProducingPublicationTitleTB.Text.Length > 2)
+			if (HNS_SubtractionMatchersProducingTargetTopicTitleTB.Text  == "\"\"" && HNS_SubtractionMatchersProducingPublicationTitleTB.Text.StartsWith(quotemark) && HNS_SubtractionMatchersProducingPublicationTitleTB.Text.EndsWith(quotemark) && HNS_SubtractionMatchersProducingPublicationTitleTB.Text.Length > 2)
 			{
-				hNS_SearchParametersUserControl1.HNS_SearchParametersTargetTopicTitleTBox.Text = "";
+				searchParameters.HNS_SearchParametersTargetTopicTitleTBox.Text = "";
 			}
             
 			// A quoted publication subtraction with content sets the publication title box to
 			// "%P". This runs last, so it can apply together with the clearing above.
-			if (HNS_SubtractionMatchersProducingPublicationTitleTB.Text != "\"\"" && HNS_SubtractionMatchersProducingPublicationTitleTB.Text.StartsWith(temp) && HNS_SubtractionMatchersProducingPublicationTitleTB.Text.EndsWith(temp) && HNS_SubtractionMatchersProducingPublicationTitleTB.Text.Length > 2)
+			if (HNS_SubtractionMatchersProducingPublicationTitleTB.Text != "\"\"" && HNS_SubtractionMatchersProducingPublicationTitleTB.Text.StartsWith(quotemark) && HNS_SubtractionMatchersProducingPublicationTitleTB.Text.EndsWith(quotemark) && HNS_SubtractionMatchersProducingPublicationTitleTB.Text.Length > 2)
 			{
-				hNS_SearchParametersUserControl1.HNS_SearchParametersPublicationTitleTB.Text = "%P";
+				searchParameters.HNS_SearchParametersPublicationTitleTB.Text = "%P";
 			}
 		}
 
