@@ -89,7 +89,7 @@ namespace DalleMex.Administration.Web
         public XmlDocument GetQueueViewSqlPaging(string requestType, string requestActionType, string sortColumn, int currPage, int pageSize)
         {
             RequestQueueType rt = RequestQueueType.AllRequests; 
-            RequestQueueActionType rt2 = RequestQueueActionType.All;
+            RequestQueueActionType requestAction = RequestQueueActionType.All;
 
             #region Switch to get the correct enums
 
@@ -136,24 +136,24 @@ namespace DalleMex.Administration.Web
 			{
 				case "All":
 				{
-					rt2 = RequestQueueActionType.All;
+					requestAction = RequestQueueActionType.All;
 					break;
 				}
 				case "Delete":
 				{
-					rt2 = RequestQueueActionType.Delete;
+					requestAction = RequestQueueActionType.Delete;
 					break;
 				}
 				case "Publish":
 				{
-					rt2 = RequestQueueActionType.Publish;
+					requestAction = RequestQueueActionType.Publish;
 					break;
 				}
 			}
 
 			#endregion
 
-			System.Data.DataSet objPage = QueueManager.GetQueueViewSqlPaging(rt, rt2, new SearchDefinition(), sortColumn, currPage, pageSize);
+			System.Data.DataSet objPage = QueueManager.GetQueueViewSqlPaging(rt, requestAction, new SearchDefinition(), sortColumn, currPage, pageSize);
 
 			XmlDocument xmlReturn = new XmlDocument();
 			xmlReturn.LoadXml(objPage.Tables["MI_QUEUE_VIEW"].DataSet.GetXml());
@@ -171,7 +171,7 @@ namespace DalleMex.Administration.Web
 			currPage--;
 
 			RequestQueueType rt = RequestQueueType.AllRequests; 
-            RequestQueueActionType rt2 = RequestQueueActionType.All;
+            RequestQueueActionType requestAction = RequestQueueActionType.All;
 
 			#region Switch to get the correct enums
 
@@ -218,24 +218,24 @@ namespace DalleMex.Administration.Web
 			{
 				case "All":
 				{
-					rt2 = RequestQueueActionType.All;
+					requestAction = RequestQueueActionType.All;
 					break;
 				}
 				case "Delete":
 				{
-					rt2 = RequestQueueActionType.Delete;
+					requestAction = RequestQueueActionType.Delete;
 					break;
 				}
 				case "Publish":
 				{
-					rt2 = RequestQueueActionType.Publish;
+					requestAction = RequestQueueActionType.Publish;
 					break;
 				}
 			}
 
 			#endregion
 
-			System.Data.DataView objPage = QueueManager.GetQueueView(rt, rt2, new SearchDefinition(), sortColumn);
+			System.Data.DataView objPage = QueueManager.GetQueueView(rt, requestAction, new SearchDefinition(), sortColumn);
 			XmlDocument xmlReturn = new XmlDocument();
 			xmlReturn.LoadXml(objPage.Table.DataSet.GetXml());
 	
@@ -267,7 +267,7 @@ namespace DalleMex.Administration.Web
 		public XmlDocument GetFilteredQueueView(string requestType, string requestActionType, string filter, string sortColumn, int currPage, int pageSize)
 		{
 			RequestQueueType rt = RequestQueueType.AllRequests; 
-			RequestQueueActionType rt2 = RequestQueueActionType.All;
+			RequestQueueActionType requestAction = RequestQueueActionType.All;
 
 			SearchDefinition sd = new SearchDefinition(filter);
 
@@ -316,24 +316,24 @@ namespace DalleMex.Administration.Web
 			{
 				case "All":
 				{
-					rt2 = RequestQueueActionType.All;
+					requestAction = RequestQueueActionType.All;
 					break;
 				}
 				case "Delete":
 				{
-					rt2 = RequestQueueActionType.Delete;
+					requestAction = RequestQueueActionType.Delete;
 					break;
 				}
 				case "Publish":
 				{
-					rt2 = RequestQueueActionType.Publish;
+					requestAction = RequestQueueActionType.Publish;
 					break;
 				}
 			}
 
 			#endregion
 
-			return QueueManager.GetQueueView(rt, rt2, sd, sortColumn, currPage, pageSize);
+			return QueueManager.GetQueueView(rt, requestAction, sd, sortColumn, currPage, pageSize);
 		}
 
 		#endregion

@@ -52,7 +52,7 @@ namespace DalleMex.Administration.Web {
 			String schemaName = "";
 			String tempFolder = "";
 			String tempFile = "";
-			String uploadSuccessScreen = System.Configuration.ConfigurationManager.AppSettings[ "UploadSuccessful" ].ToString().ToString();
+			String uploadSuccessScreen = System.Configuration.ConfigurationManager.AppSettings[ "UploadSuccessful" ].ToString();
 			String uploadFailedScreen = System.Configuration.ConfigurationManager.AppSettings[ "UploadFailed" ].ToString();
 
 			/*Assign All Parameters to Local variables*/
@@ -169,14 +169,12 @@ namespace DalleMex.Administration.Web {
 
 				if( Directory.Exists( XsltDir ) ) {
 					string[] dirs = Directory.GetDirectories( XsltDir );
-					String d;
-					d = XsltDir;
 					// Add file reference
-					string[] files = Directory.GetFiles( d, "*.xsl*" );
+					string[] files = Directory.GetFiles( XsltDir, "*.xsl*" );
 
 					foreach( string f in files ) {
 						XmlElement el = retVal.CreateElement( "Xslt" );
-						if( d.GetHashCode() == ( "xml" ).GetHashCode() ) {
+						if( XsltDir.GetHashCode() == ( "xml" ).GetHashCode() ) {
 							el.InnerText = Path.GetFileName( f );
 						} else {
 							el.InnerText = Path.GetFileName( f );
@@ -204,10 +202,8 @@ namespace DalleMex.Administration.Web {
 
 				if( Directory.Exists( JoboptionsDir ) ) {
 					string[] dirs = Directory.GetDirectories( JoboptionsDir );
-					String d;
-					d = JoboptionsDir;
 
-					string[] files = Directory.GetFiles( d, "*.joboptions*" );
+					string[] files = Directory.GetFiles( JoboptionsDir, "*.joboptions*" );
 
 					foreach( string f in files ) {
 						XmlElement el = retVal.CreateElement( "joboptions" );
@@ -232,14 +228,12 @@ namespace DalleMex.Administration.Web {
 			retVal.LoadXml( "<DalleMexWatermarking/>" );
 			try {
 
-				String JoboptionsDir = ConfigurationManager.AppSettings[ "Watermarking" ];
+				String WatermarkingDir = ConfigurationManager.AppSettings[ "Watermarking" ];
 
-				if( Directory.Exists( JoboptionsDir ) ) {
-					String[] dirs = Directory.GetDirectories( JoboptionsDir );
-					String d;
-					d = JoboptionsDir;
+				if( Directory.Exists( WatermarkingDir ) ) {
+					String[] dirs = Directory.GetDirectories( WatermarkingDir );
 
-					string[] files = Directory.GetFiles( d, "*.doc*" );
+					string[] files = Directory.GetFiles( WatermarkingDir, "*.doc*" );
 
 					foreach( string f in files ) {
 						XmlElement el = retVal.CreateElement( "watermarking" );

@@ -102,7 +102,7 @@ namespace DalleMex.SharePoint.SiteCreation
                         try
                         {
                             // Returns null or a non-existing web when the subsite is absent. Both
-                            // cases ralnezo to creation, so a repeated activation reuses the existing
+                            // cases lead to creation, so a repeated activation reuses the existing
                             // subsite.
                             SPWeb intranetWeb = webCollection["Intranet6"];
 

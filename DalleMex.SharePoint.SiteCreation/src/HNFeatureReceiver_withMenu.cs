@@ -195,8 +195,8 @@ namespace DalleMex.SharePoint.SiteCreation
 
                                     // Example:
                                     // "{site}/Intranet6/_layouts/dallemex/HNAdminWebServices/pages/masterindex.aspx".
-                                    string webServer = string.Format("{0}/{1}", this.publishingSiteUrl, @"_layouts/dallemex/HNAdminWebServices/pages/masterindex.aspx");
-                                    SPNavigationNode webLookup = new SPNavigationNode("DalleMex Administration", webServer, true);
+                                    string hnAdminWebServerUrl = string.Format("{0}/{1}", this.publishingSiteUrl, @"_layouts/dallemex/HNAdminWebServices/pages/masterindex.aspx");
+                                    SPNavigationNode webLookup = new SPNavigationNode("DalleMex Administration", hnAdminWebServerUrl, true);
                                     hnAdminUrl = webLookup.Url;
                                     hyperNode.Children.AddAsFirst(webLookup);
 
@@ -219,18 +219,18 @@ namespace DalleMex.SharePoint.SiteCreation
                     {
                     }
                 }
-                catch (Exception ex2)
+                catch (Exception ex)
                 {
                     // Reads the field, not the SystemLog property. Activation never creates the
                     // log, so this branch only runs if something else touched SystemLog first.
                     if (systemLog != null)
                     {
-                        systemLog.CreateError("Error: " + ex2.Message + ex2.StackTrace);
-                        HnLogger.Monitor(traceCategory, "Error: " + ex2.Message + ex2.StackTrace);
+                        systemLog.CreateError("Error: " + ex.Message + ex.StackTrace);
+                        HnLogger.Monitor(traceCategory, "Error: " + ex.Message + ex.StackTrace);
                     }
                     else
                     {
-                        HnLogger.Monitor(traceCategory, "Error: " + ex2.Message + ex2.StackTrace);
+                        HnLogger.Monitor(traceCategory, "Error: " + ex.Message + ex.StackTrace);
                     }
                 }
             }

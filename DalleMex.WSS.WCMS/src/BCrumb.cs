@@ -149,15 +149,15 @@ namespace DalleMex.WSS.WCMS {
                                                 parentDocUnid = parentSPUDLiteItem["PARENT_DOC_UNID"].ToString();
                                             }
 
-                                            string parentDocUnid1 = "";
+                                            string parentTopicDocUnid = "";
                                             if (parentSPUDLiteItem != null && parentSPUDLiteItem["DOC_UNID"] != null) {
-                                                parentDocUnid1 = parentSPUDLiteItem["DOC_UNID"].ToString();
+                                                parentTopicDocUnid = parentSPUDLiteItem["DOC_UNID"].ToString();
                                             }
                                             if (this.Context.Request.Url.AbsolutePath.ToLower().IndexOf("hnfullscreendefault.aspx") > -1
                                                 || this.Context.Request.Url.AbsolutePath.ToLower().IndexOf("mode=fullscreen") > -1) {
-                                                parentTopicFileUrl = listUrl + "/" + pubId + "/" + parentDocUnid1 + "/hnfullscreenDefault.aspx" + urlParams;
+                                                parentTopicFileUrl = listUrl + "/" + pubId + "/" + parentTopicDocUnid + "/hnfullscreenDefault.aspx" + urlParams;
                                             }else{
-                                                parentTopicFileUrl = listUrl + "/" + pubId + "/" + parentDocUnid1 + "/topic.aspx" + urlParams;
+                                                parentTopicFileUrl = listUrl + "/" + pubId + "/" + parentTopicDocUnid + "/topic.aspx" + urlParams;
                                             }
                                             parentBCrumbs += " » " + "<a href=\"" + parentTopicFileUrl + "\">" + parentTopicTitle + "</a>~";
                                         }
@@ -242,18 +242,18 @@ namespace DalleMex.WSS.WCMS {
                     tdPubCategoryInnerHtml = pubTitle;
                 }
 
-                string str = "";
+                string parentTopicsHtml = "";
                 if (currTopicDocLevel > 0) {
                     if (parentBCrumbs != "") {
                         string[] strArr = parentBCrumbs.Split('~');
                         int length = strArr.Length - 1;
 
                         for (int i = length; i >= 0; i--) {
-                            str += strArr[i];
+                            parentTopicsHtml += strArr[i];
                         }
                     }
-                    if (str != "") {
-                        tools.ReplacePlaceholder(ctrlHtml, "{lnkParentTopics_innerHTML}", str);
+                    if (parentTopicsHtml != "") {
+                        tools.ReplacePlaceholder(ctrlHtml, "{lnkParentTopics_innerHTML}", parentTopicsHtml);
                     }
                     else {
                         tools.ReplacePlaceholder(ctrlHtml, "{lnkParentTopics_innerHTML}", "");

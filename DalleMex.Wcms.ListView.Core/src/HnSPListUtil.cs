@@ -171,10 +171,10 @@ namespace DalleMex.Wcms.ListView.Core
                             for (int viewFieldIdx = 0; viewFieldIdx < viewFieldCount; viewFieldIdx++)
                             {
                                 HnLViewField lViewField = viewUtil.Fields[viewFieldIdx];
-                                    string fieldName1 = lViewField.Name;
+                                    string viewFieldName = lViewField.Name;
                                     string fieldType = lViewField.FieldType;
 
-                                    HnLViewRowValue lViewRowValue = new HnLViewRowValue(fieldName1);
+                                    HnLViewRowValue lViewRowValue = new HnLViewRowValue(viewFieldName);
                                     HnLViewRowValuePartCollection listItemValues = HnSPListUtil.GetSPListItemValueParts(view, lViewField,
                                                                          parentList.Fields.GetFieldByInternalName(lViewField.Name),
                                                                          itemId,
@@ -249,19 +249,19 @@ namespace DalleMex.Wcms.ListView.Core
                                
 
                         }
-                        bool flag = false;
+                        bool groupExists = false;
 
                         foreach (HnLViewGroup s in viewUtil.Groups)
                         {
                             if (s.GroupBy == group.GroupBy)
                             {
-                                flag = true;
+                                groupExists = true;
                                 break;
                             }
                             
                            
                         }
-                        if (!flag)
+                        if (!groupExists)
                         {
                             viewUtil.Groups.Add(group);
                         }
