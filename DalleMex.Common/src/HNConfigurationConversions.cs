@@ -118,8 +118,8 @@ namespace DalleMex.Common
 			}
 			catch 
 			{
-				string XML = "/DallemexConfiguration/Conversions";
-				throw new ArgumentException( string.Format("Invalid or missing configuration settings for {0}: {1}{2}'{3}'.",scope,identifier,System.Environment.NewLine,XML), XML );
+				string path = "/DallemexConfiguration/Conversions";
+				throw new ArgumentException( string.Format("Invalid or missing configuration settings for {0}: {1}{2}'{3}'.",scope,identifier,System.Environment.NewLine,path), path );
 			}
 
 			//

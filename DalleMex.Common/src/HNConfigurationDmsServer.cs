@@ -328,14 +328,14 @@ namespace DalleMex.Common
                     case HNConfigurationSection.EventRouter:
                         break;
                     case HNConfigurationSection.DocumentManagementSystem:
-                        DocumentManagementSystem = new HNCDocumentManagementSystem("/DallemexConfiguration/DmsServer/DocumentManagementSystem", ConfigurationXmlDocument);
+                        DocumentManagementSystem = new HNCDocumentManagementSystem(NamesXML.Path_DocumentManagementSystem, ConfigurationXmlDocument);
                         break;
                     case HNConfigurationSection.FilesystemConnector:
-                        FilesystemConnector = new HNFilesystemConnector("/DallemexConfiguration/DmsServer/FilesystemConnector", ConfigurationXmlDocument);
+                        FilesystemConnector = new HNFilesystemConnector(NamesXML.Path_FileSystemConnector, ConfigurationXmlDocument);
                         break;
                     default:
-                        DocumentManagementSystem = new HNCDocumentManagementSystem("/DallemexConfiguration/DmsServer/DocumentManagementSystem", ConfigurationXmlDocument);
-                        FilesystemConnector = new HNFilesystemConnector("/DallemexConfiguration/DmsServer/FilesystemConnector", ConfigurationXmlDocument);
+                        DocumentManagementSystem = new HNCDocumentManagementSystem(NamesXML.Path_DocumentManagementSystem, ConfigurationXmlDocument);
+                        FilesystemConnector = new HNFilesystemConnector(NamesXML.Path_FileSystemConnector, ConfigurationXmlDocument);
                         break;
                 } // switch
             }
@@ -351,21 +351,21 @@ namespace DalleMex.Common
 
         public HNConfigurationDmsServer(HNConfigurationSection Section, HNConfigurationTyp typ) {
             try {
-                string savepath;
+                string searchPath;
                 switch (Section) {
                     case HNConfigurationSection.EventRouter:
                         break;
                     case HNConfigurationSection.DocumentManagementSystem:
-                        savepath = NamesXML.Search_DocumentManagementSystem(Enum.GetName(typeof(HNConfigurationTyp), typ));
-                        DocumentManagementSystem = new HNCDocumentManagementSystem(savepath, ConfigurationXmlDocument);
+                        searchPath = NamesXML.Search_DocumentManagementSystem(Enum.GetName(typeof(HNConfigurationTyp), typ));
+                        DocumentManagementSystem = new HNCDocumentManagementSystem(searchPath, ConfigurationXmlDocument);
                         break;
                     case HNConfigurationSection.FilesystemConnector:
-                        FilesystemConnector = new HNFilesystemConnector("/DallemexConfiguration/DmsServer/FilesystemConnector", ConfigurationXmlDocument);
+                        FilesystemConnector = new HNFilesystemConnector(NamesXML.Path_FileSystemConnector, ConfigurationXmlDocument);
                         break;
                     default:
-                        savepath = NamesXML.Search_DocumentManagementSystem(Enum.GetName(typeof(HNConfigurationTyp), typ));
-                        DocumentManagementSystem = new HNCDocumentManagementSystem(savepath, ConfigurationXmlDocument);
-                        FilesystemConnector = new HNFilesystemConnector("/DallemexConfiguration/DmsServer/FilesystemConnector", ConfigurationXmlDocument);
+                        searchPath = NamesXML.Search_DocumentManagementSystem(Enum.GetName(typeof(HNConfigurationTyp), typ));
+                        DocumentManagementSystem = new HNCDocumentManagementSystem(searchPath, ConfigurationXmlDocument);
+                        FilesystemConnector = new HNFilesystemConnector(NamesXML.Path_FileSystemConnector, ConfigurationXmlDocument);
                         break;
                 } // switch
             } catch (Exception e) {

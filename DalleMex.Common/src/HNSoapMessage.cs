@@ -269,9 +269,8 @@ namespace DalleMex.Common
 
                 byte[]  checkString          = System.Convert.FromBase64String(dallemexEncryptCheckString);
                 byte[]  finalBuffer          = encryptor.TransformFinalBlock(checkString, 0, checkString.Length);
-                string  encryptedCheckString = System.Convert.ToBase64String(finalBuffer);
 
-                return encryptedCheckString;
+                return System.Convert.ToBase64String(finalBuffer);
             }
             catch (Exception ex)
             {

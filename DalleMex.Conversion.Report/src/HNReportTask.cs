@@ -200,7 +200,7 @@ namespace DalleMex.Conversion.Report
                 if(fieldDocumentXmls.ContainsKey("?Attachments?"))
                 {
                     string fieldDocumentXml = fieldDocumentXmls["?Attachments?"];
-                    documentXml = documentXml.Replace(fieldDocumentXml, string.Format("<attachments>", reportDate));
+                    documentXml = documentXml.Replace(fieldDocumentXml, "<attachments>");
                 }
 
                 string itemTemplateXml = null;
@@ -210,7 +210,7 @@ namespace DalleMex.Conversion.Report
                 {
                     string fieldDocumentXml = fieldDocumentXmls["?ReportItemStart?"];
                     itemStartIndex = documentXml.IndexOf(fieldDocumentXml);       
-                    string tempXml = documentXml.Substring(0, itemStartIndex); 
+                    string precedingXml = documentXml.Substring(0, itemStartIndex); 
 
                     fieldDocumentXml = fieldDocumentXmls["?ReportItemEnd?"];
                     itemEndIndex = documentXml.IndexOf(fieldDocumentXml) + fieldDocumentXml.Length;
@@ -218,14 +218,14 @@ namespace DalleMex.Conversion.Report
                     switch(layoutMode)
                     {
                         default: 
-                            int itemStartIndex1 = tempXml.LastIndexOf("<w:p>");
-                            int itemStartIndex2 = tempXml.LastIndexOf("<w:p ");
+                            int itemStartIndex1 = precedingXml.LastIndexOf("<w:p>");
+                            int itemStartIndex2 = precedingXml.LastIndexOf("<w:p ");
                             itemStartIndex = itemStartIndex1 < itemStartIndex2 ? itemStartIndex2 : itemStartIndex1;
                             itemEndIndex = documentXml.IndexOf("</w:p>", itemEndIndex) + 6;
                             break;
                         case "table":
-                            itemStartIndex1 = tempXml.LastIndexOf("<w:tr>");
-                            itemStartIndex2 = tempXml.LastIndexOf("<w:tr ");
+                            itemStartIndex1 = precedingXml.LastIndexOf("<w:tr>");
+                            itemStartIndex2 = precedingXml.LastIndexOf("<w:tr ");
                             itemStartIndex = itemStartIndex1 < itemStartIndex2 ? itemStartIndex2 : itemStartIndex1;
                             itemEndIndex = documentXml.IndexOf("</w:tr>", itemEndIndex) + 7;
                             break;
@@ -286,9 +286,9 @@ namespace DalleMex.Conversion.Report
 
                                     itemStartIndex = itemXml.IndexOf(fieldDocumentXml);       
                                     itemEndIndex = itemStartIndex + fieldDocumentXml.Length;        
-                                    string tempXml = itemXml.Substring(0, itemStartIndex);                                    
-                                    int itemStartIndex1   = tempXml.LastIndexOf("<w:p>");
-                                    int itemStartIndex2   = tempXml.LastIndexOf("<w:p ");
+                                    string precedingXml = itemXml.Substring(0, itemStartIndex);                                    
+                                    int itemStartIndex1   = precedingXml.LastIndexOf("<w:p>");
+                                    int itemStartIndex2   = precedingXml.LastIndexOf("<w:p ");
                                     itemStartIndex        = itemStartIndex1 < itemStartIndex2 ? itemStartIndex2 : itemStartIndex1;
                                     itemEndIndex          = itemXml.IndexOf("</w:p>", itemEndIndex) + 6;
 
@@ -374,18 +374,18 @@ namespace DalleMex.Conversion.Report
 
                 documentXml = documentXml.Replace("<itemTemplateXml>", itemsXml.ToString());
 
-                using(StreamWriter sr = new StreamWriter(new FileStream(
+                using(StreamWriter sw = new StreamWriter(new FileStream(
                     Path.Combine(templateDir, "word\\document.xml"), FileMode.Create, FileAccess.Write,
                     FileShare.ReadWrite | FileShare.Delete)))
                 {
-                    sr.Write(documentXml);
+                    sw.Write(documentXml);
                 }
          
-                using(StreamWriter sr = new StreamWriter(new FileStream(
+                using(StreamWriter sw = new StreamWriter(new FileStream(
                     Path.Combine(templateDir, "word\\styles.xml"), FileMode.Create, FileAccess.Write,
                     FileShare.ReadWrite | FileShare.Delete)))
                 {
-                    sr.Write(stylesXml);
+                    sw.Write(stylesXml);
                 }
                 
                 if(!string.IsNullOrEmpty(numberingXml))
@@ -407,11 +407,11 @@ namespace DalleMex.Conversion.Report
                         documentRelsXml = documentRelsXml.Replace(
                             "</Relationships>", 
                             string.Format("<Relationship Id=\"rId{0}\" Type=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships/numbering\" Target=\"numbering.xml\"/></Relationships>", rId));
-                        using(StreamWriter sr = new StreamWriter(new FileStream(
+                        using(StreamWriter sw = new StreamWriter(new FileStream(
                             Path.Combine(templateDir, "word\\_rels\\document.xml.rels"), FileMode.Create, FileAccess.Write,
                             FileShare.ReadWrite | FileShare.Delete)))
                         {
-                            sr.Write(documentRelsXml);
+                            sw.Write(documentRelsXml);
                         }
 
                         string contentTypesXml = null;
@@ -425,19 +425,19 @@ namespace DalleMex.Conversion.Report
                         contentTypesXml = contentTypesXml.Replace(
                             "</Types>", 
                             "<Override PartName=\"/word/numbering.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.wordprocessingml.numbering+xml\"/></Types>");
-                        using(StreamWriter sr = new StreamWriter(new FileStream(
+                        using(StreamWriter sw = new StreamWriter(new FileStream(
                             Path.Combine(templateDir, "[Content_Types].xml"), FileMode.Create, FileAccess.Write,
                             FileShare.ReadWrite | FileShare.Delete)))
                         {
-                            sr.Write(contentTypesXml);
+                            sw.Write(contentTypesXml);
                         }
                     }
 
-                    using(StreamWriter sr = new StreamWriter(new FileStream(
+                    using(StreamWriter sw = new StreamWriter(new FileStream(
                         Path.Combine(templateDir, "word\\numbering.xml"), FileMode.Create, FileAccess.Write,
                         FileShare.ReadWrite | FileShare.Delete)))
                     {
-                        sr.Write(numberingXml);
+                        sw.Write(numberingXml);
                     }
                 }
       

@@ -33,10 +33,9 @@ namespace DalleMex.Schema.Model
 		public string ToXmlString(string indent)
 		{
             // The title is always written, even when empty.
-            string ostr = indent + "<frontmatter frontmattertopictitle=\"" 
+            return indent + "<frontmatter frontmattertopictitle=\"" 
                 + HNSchema.EncodeAttributeValue(FrontMatterTopicTitle) + "\" />" 
                 + Environment.NewLine;
-            return ostr;
 		}
 
 		/// <summary>

@@ -932,10 +932,10 @@ namespace DalleMex.Common.Transformation
                     // This selects the lane element that contains a matching request, not the
                     // request itself. The lane's element name gives the priority, and the first
                     // lane in document order wins.
-                    XmlNode requestNode = doc.SelectSingleNode(string.Format("/Queue/*[Request/@FolderName='{0}']", folderName));
-                    if (requestNode != null)
+                    XmlNode queueNode = doc.SelectSingleNode(string.Format("/Queue/*[Request/@FolderName='{0}']", folderName));
+                    if (queueNode != null)
                     {
-                        switch (requestNode.LocalName)
+                        switch (queueNode.LocalName)
                         {
                             case "Low":
                                 return HNRequestPriority.Low;

@@ -1562,9 +1562,9 @@ namespace DalleMex.Common.Transformation
 						}
 					}
 
-                    // 9 is the length of "{request."; the extra 1 drops the closing '}'. Anything
+                    // tagLength skips "{request."; the extra 1 drops the closing '}'. Anything
                     // from the first quote or bracket onward is cut off, and spaces are trimmed.
-                    tokenPath = placeHolder.Substring(9, placeHolder.Length - 10);
+                    tokenPath = placeHolder.Substring(tagLength, placeHolder.Length - tagLength - 1);
 					tag = tokenPath.IndexOfAny(new char[] { '\'', '[' });
 					if (tag > 0)
 					{

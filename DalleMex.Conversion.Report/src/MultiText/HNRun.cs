@@ -31,7 +31,7 @@ namespace DalleMex.Conversion.Report.MultiText
                     break;
                 case "font":
                     string val;
-                    int temp;
+                    int index;
                     foreach(XmlAttribute attr in node.Attributes)
                     {
                         switch(attr.LocalName)
@@ -70,14 +70,14 @@ namespace DalleMex.Conversion.Report.MultiText
                                 break;
                             case "style":
                                 val = attr.Value;
-                                temp = val.IndexOf("background-color:");
-                                if(temp > -1)
+                                index = val.IndexOf("background-color:");
+                                if(index > -1)
                                 {
-                                    val = val.Substring(temp + 17);
-                                    temp = val.IndexOf(";");
-                                    if(temp > -1)
+                                    val = val.Substring(index + 17);
+                                    index = val.IndexOf(";");
+                                    if(index > -1)
                                     {
-                                        val = val.Substring(0, temp);
+                                        val = val.Substring(0, index);
                                     }
                                     runProperties.BackgroundColor = val.Trim();
                                 }

@@ -197,15 +197,15 @@ namespace DalleMex.Common.Configuration.Conversions
 				xmlProcessingInstructions = new StringCollection();
 				properties		= new NameValueCollection(globalProperties);
 				lastReadConfigurationProperty = "Properties/Property";
-				string tempKey, tempValue;
+				string propertyName, propertyValue;
 				XmlNodeList propertyNodes = node.SelectNodes("Properties/Property");	
 				for (int i = 0, len = propertyNodes.Count; i < len; i++)
 				{
-					tempKey   = propertyNodes[i].Attributes["Name"].Value;
-					tempValue = propertyNodes[i].Attributes["Value"].Value;
-					if (tempKey.StartsWith("XmlPI"))
-						   xmlProcessingInstructions.Add(tempValue);
-					properties.Set(tempKey, tempValue);
+					propertyName  = propertyNodes[i].Attributes["Name"].Value;
+					propertyValue = propertyNodes[i].Attributes["Value"].Value;
+					if (propertyName.StartsWith("XmlPI"))
+						   xmlProcessingInstructions.Add(propertyValue);
+					properties.Set(propertyName, propertyValue);
 				}
 				tasks = new CfgTaskCollection(node.SelectSingleNode("Tasks"), onError, globalProperties);
 			}

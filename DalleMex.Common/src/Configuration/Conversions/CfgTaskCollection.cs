@@ -43,31 +43,31 @@ namespace DalleMex.Common.Configuration.Conversions
 			NameValueCollection globalProperties)
 		{
 			if (node == null) return;
-			string txt = "tasks";
-			string ln = "";
+			string sectionName = "tasks";
+			string currentAttribute = "";
 			try
 			{
-				ln = "@ProcessSequential";
+				currentAttribute = "@ProcessSequential";
 				if (node.Attributes["ProcessSequential"] != null)
 					processSequential = string.Equals(node.Attributes["ProcessSequential"].Value, "yes", StringComparison.CurrentCultureIgnoreCase);
 			}
 			catch
 			{
-				string ntxt = "";
+				string path = "";
 				try
 				{
 					for (XmlNode XN = node; XN != null; XN = XN.ParentNode)
 					{
 						if (XN.NodeType == XmlNodeType.Element)
 						{
-							ntxt = "/" + XN.Name + ntxt;
+							path = "/" + XN.Name + path;
 						}
 					}
 				}
 				catch { }
 				throw new ArgumentException(string.Format(
 					"Invalid or missing configuration settings for {0}: {1}{2}'{3}'.",
-					txt, ln, Environment.NewLine, ntxt), ntxt);
+					sectionName, currentAttribute, Environment.NewLine, path), path);
 			}
 			// Only the attribute read above is wrapped; errors from CfgTask propagate unchanged.
 			// Tasks keep document order.

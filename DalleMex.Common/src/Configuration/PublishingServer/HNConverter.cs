@@ -117,53 +117,53 @@ namespace DalleMex.Common.Configuration.PublishingServer
 
 		public HNConverter(XmlNode node)
 		{
-			string txt = "converter";
-			string ln = "";
+			string sectionName = "converter";
+			string currentAttribute = "";
 			try
 			{
 				// Determines the conversion output format based on input formats
-				ln = "Case";
-				string vtxt = "";
-				string etxt = "";
+				currentAttribute = "Case";
+				string contentType = "";
+				string extension = "";
 				XmlNodeList nl = node.SelectNodes("Case");
 				_ContentTypes = new HNSelectContentTypeCase[nl.Count];
 				for (int i = 0; i < nl.Count; i++)
 				{
-					ln = "Case/@Value";
-					vtxt = nl[i].Attributes["Value"].Value;
-					ln = "Case/@RestrictToExtension";
+					currentAttribute = "Case/@Value";
+					contentType = nl[i].Attributes["Value"].Value;
+					currentAttribute = "Case/@RestrictToExtension";
 					// An absent attribute gives ""; a present one other than "*" gets a ";" terminator, so
 					// "PDF;Doc" is stored as "pdf;doc;".
-					etxt = nl[i].Attributes["RestrictToExtension"] == null ? "" : (nl[i].Attributes["RestrictToExtension"].Value == "*" ? "*" : nl[i].Attributes["RestrictToExtension"].Value + ";");
-					_ContentTypes[i] = new HNSelectContentTypeCase(vtxt, etxt);
+					extension = nl[i].Attributes["RestrictToExtension"] == null ? "" : (nl[i].Attributes["RestrictToExtension"].Value == "*" ? "*" : nl[i].Attributes["RestrictToExtension"].Value + ";");
+					_ContentTypes[i] = new HNSelectContentTypeCase(contentType, extension);
 				}
 				// Normally textual output
-				ln = "Output";
+				currentAttribute = "Output";
 				nl = node.SelectNodes("Output");
 				_hnOutputs = new HNOutput[nl.Count];
 				for (int i = 0; i < nl.Count; i++)
 				{
-					ln = "Output/@Format";
+					currentAttribute = "Output/@Format";
 					_hnOutputs[i] = new HNOutput(nl[i]);
 				}
 			}
 			catch
 			{
-				string ntxt = "";
+				string path = "";
 				try
 				{
 					for (XmlNode XN = node; XN != null; XN = XN.ParentNode)
 					{
 						if (XN.NodeType == XmlNodeType.Element)
 						{
-							ntxt = "/" + XN.Name + ntxt;
+							path = "/" + XN.Name + path;
 						}
 					}
 				}
 				catch { }
 				throw new ArgumentException(string.Format(
 					"Invalid or missing configuration settings for {0}: {1}{2}'{3}'.",
-					txt, ln, Environment.NewLine, ntxt), ntxt);
+					sectionName, currentAttribute, Environment.NewLine, path), path);
 			}
 		}
 

@@ -58,7 +58,7 @@ namespace DalleMex.Common.Configuration.PublishingServer
 		/// <param name="node">The xml node to construct the object from</param>
 		public HNMasterIndex(XmlNode node)
 		{
-			string active = "master index";
+			string sectionName = "master index";
 			// attributeName tracks the attribute being read, so the exception below names the one
 			// that failed.
 			string attributeName = "";
@@ -101,7 +101,7 @@ namespace DalleMex.Common.Configuration.PublishingServer
 					}
 				}
 				catch { }
-				throw new ArgumentException(string.Format("Invalid or missing configuration settings for {0}: {1}{2}'{3}'.", active, attributeName,
+				throw new ArgumentException(string.Format("Invalid or missing configuration settings for {0}: {1}{2}'{3}'.", sectionName, attributeName,
 					Environment.NewLine, nodePath), nodePath);
 			}
 		}

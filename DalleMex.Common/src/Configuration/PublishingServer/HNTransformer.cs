@@ -94,17 +94,17 @@ namespace DalleMex.Common.Configuration.PublishingServer
 			}
 			catch 
 			{
-				string XML = "";
+				string path = "";
 				try
 				{
 					for( XmlNode xmlNode = node; xmlNode != null; xmlNode = xmlNode.ParentNode )
 					{
 						if( xmlNode.NodeType == XmlNodeType.Element )
-							XML = "/" + xmlNode.Name + XML;
+							path = "/" + xmlNode.Name + path;
 					}
 				}
 				catch { }
-				throw new ArgumentException( string.Format("Invalid or missing configuration settings for {0}: {1}{2}'{3}'.",scope,identifier,System.Environment.NewLine,XML), XML );
+				throw new ArgumentException( string.Format("Invalid or missing configuration settings for {0}: {1}{2}'{3}'.",scope,identifier,System.Environment.NewLine,path), path );
 			}
 			#endregion	
 		}
@@ -206,17 +206,17 @@ namespace DalleMex.Common.Configuration.PublishingServer
 			}
 			catch 
 			{
-				string XML = "";
+				string path = "";
 				try
 				{
 					for( XmlNode xmlNode = node; xmlNode != null; xmlNode = xmlNode.ParentNode )
 					{
 						if( xmlNode.NodeType == XmlNodeType.Element )
-							XML = "/" + xmlNode.Name + XML;
+							path = "/" + xmlNode.Name + path;
 					}
 				}
 				catch { }
-				throw new ArgumentException( string.Format("Invalid or missing configuration settings for {0}: {1}{2}'{3}'.",scope,identifier,System.Environment.NewLine,XML), XML );
+				throw new ArgumentException( string.Format("Invalid or missing configuration settings for {0}: {1}{2}'{3}'.",scope,identifier,System.Environment.NewLine,path), path );
 			}			
 			#endregion
 		}

@@ -61,7 +61,7 @@ namespace DalleMex.Common.Configuration.Transmission
 			}
 			catch 
 			{
-				string XML = "";
+				string path = "";
 				try
 				{
 					// Builds the element path from the root, for example "/A/B/EventRouter", so
@@ -69,11 +69,11 @@ namespace DalleMex.Common.Configuration.Transmission
 					for( XmlNode xmlNode = node; xmlNode != null; xmlNode = xmlNode.ParentNode )
 					{
 						if( xmlNode.NodeType == XmlNodeType.Element )
-							XML = "/" + xmlNode.Name + XML;
+							path = "/" + xmlNode.Name + path;
 					}
 				}
 				catch { }
-				throw new ArgumentException( string.Format("Invalid or missing configuration settings for {0}: {1}{2}'{3}'.",scope,identifier,System.Environment.NewLine,XML), XML );
+				throw new ArgumentException( string.Format("Invalid or missing configuration settings for {0}: {1}{2}'{3}'.",scope,identifier,System.Environment.NewLine,path), path );
 			}			
 			#endregion
 		}
