@@ -590,8 +590,8 @@ namespace DalleMex.Conversion.Hypertext.DocXParser {
           newTopic.RevHeading = "";
           string headingTitle = "";
           // Look for title text
-          XmlNodeList otherNodes = ndParagraph.SelectNodes(".//w:r[not(ancestor::w:sectPr) and not(descendant::w:vanish)]", documentNsmgr);
-          foreach (XmlNode ndRun in otherNodes) {
+          XmlNodeList headingRunNodes = ndParagraph.SelectNodes(".//w:r[not(ancestor::w:sectPr) and not(descendant::w:vanish)]", documentNsmgr);
+          foreach (XmlNode ndRun in headingRunNodes) {
             if (ndRun.HasChildNodes) {
               foreach (XmlNode ndRunContent in ndRun.ChildNodes) {
                 // A tab becomes a space, but only once some text exists, so leading tabs add

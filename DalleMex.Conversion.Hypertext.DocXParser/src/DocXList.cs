@@ -5,6 +5,7 @@ using System.Xml;
 using System.Reflection;
 using DalleMex.Conversion.Hypertext.Parser;
 using DalleMex.Conversion.Hypertext.Parser.AttributeTypes;
+using DalleMex.Conversion.Hypertext.Parser.SimpleTypes;
 using DalleMex.Common;
 using log4net;
 using System.Collections;
@@ -153,8 +154,8 @@ namespace DalleMex.Conversion.Hypertext.DocXParser
             HnListItemBulletElement bullet = listItem.Bullet;
 
             HnLength length;
-            double tmpWidth;
-            if (this.combinedStyleAttributes.BulletType == "Image")
+            double bulletTextWidth;
+            if (this.combinedStyleAttributes.BulletType == HnListItemBulletTypes.Image)
             {
                 string sourceFileName = this.combinedStyleAttributes.BulletImageSource;
                 // Image bullets are copied per topic by renaming the "topic0_" prefix to this
@@ -163,7 +164,7 @@ namespace DalleMex.Conversion.Hypertext.DocXParser
                 this.attributes.BulletImageSource = destFileName;
 
                 // Image bullets use a fixed width of 4 points instead of a measured text width.
-                tmpWidth = 4.0;
+                bulletTextWidth = 4.0;
 
                 string resourcesDir = Path.Combine(docXTopic.DocumentSettings.OutputDirectoryPath, docXTopic.DocumentSettings.ResourcesSubDirectory);
                 string sourcePath = Path.Combine(resourcesDir, sourceFileName);
@@ -298,11 +299,11 @@ namespace DalleMex.Conversion.Hypertext.DocXParser
                     fontStyle |= FontStyle.Underline;
 
                 using (Font font = new Font(fontName, emSize, fontStyle))
-                    tmpWidth = DocXTools.GetTextLength(bullet.Attributes.Text, font);
+                    bulletTextWidth = DocXTools.GetTextLength(bullet.Attributes.Text, font);
                 // A measurement that fails as NaN counts as zero width.
-                if (Double.IsNaN(tmpWidth))
+                if (Double.IsNaN(bulletTextWidth))
                 {
-                    tmpWidth = 0;
+                    bulletTextWidth = 0;
                 }
             }
 
@@ -317,7 +318,7 @@ namespace DalleMex.Conversion.Hypertext.DocXParser
             // The first line text start includes the hanging padding; textStart is where the
             // bullet ends on the first line.
             double paragraphFirstLineStart = paragraphMarginLeft + paragraphPaddingLeft;
-            double textStart = paragraphMarginLeft + paragraphIndent + tmpWidth;
+            double textStart = paragraphMarginLeft + paragraphIndent + bulletTextWidth;
 
             double tabStop = Double.NaN;
             length = new HnLength(bullet.Attributes.SpaceAfter, "pt");
@@ -408,8 +409,8 @@ namespace DalleMex.Conversion.Hypertext.DocXParser
             // by the bullet width; type2: the bullet ends before the first-line start; type3: the
             // bullet reaches or passes it.
             bool type1 = tabStop <= paragraphFirstLineStart;
-            bool type2 = paragraphFirstLineStart < tabStop && paragraphMarginLeft + paragraphIndent + tmpWidth < paragraphFirstLineStart;
-            bool type3 = paragraphFirstLineStart <= paragraphMarginLeft + paragraphIndent + tmpWidth;
+            bool type2 = paragraphFirstLineStart < tabStop && paragraphMarginLeft + paragraphIndent + bulletTextWidth < paragraphFirstLineStart;
+            bool type3 = paragraphFirstLineStart <= paragraphMarginLeft + paragraphIndent + bulletTextWidth;
 
             this.Attributes.ListLayout = type1 ? "type1" : type2 ? "type2" : type3 ? "type3" : "obsolete";
 
@@ -441,8 +442,8 @@ namespace DalleMex.Conversion.Hypertext.DocXParser
             // of list paragraphs.
             this.docXSettings.CurrentParagraphStyleId = styleId; // In section properties, the paragraph style id of all List Paragraphs is necessary
 
-            DocXParagraphBase listContents = new DocXParagraphBase(docXTopic);
-            listContents.LoadContents(pNode, listItem.Contents);
+            DocXParagraphBase paragraphParser = new DocXParagraphBase(docXTopic);
+            paragraphParser.LoadContents(pNode, listItem.Contents);
             listItems.Add(listItem);
         }
 

@@ -141,7 +141,7 @@ namespace DalleMex.Conversion.Hypertext.DocXParser
                 {
                     switch (node.TagName)
                     {
-                        case "char":
+                        case HnCharacterElement.ElementName:
                             sChr = (HnCharacterElement)node;
                             // Text buffered so far belongs to the outer run's font, so it is
                             // measured before the child run changes the font.
@@ -154,14 +154,14 @@ namespace DalleMex.Conversion.Hypertext.DocXParser
                                 left, tabs);
                             break;
 
-                        case "image":
+                        case HnImageElement.ElementName:
                             sImg = (HnImageElement)node;
                             // Image width is taken as pixels at 96 dpi and turned into points: 96
                             // px becomes 72 pt.
                             left += double.Parse(sImg.Attributes.Width) * 72 / 96;
                             break;
 
-                        case "symbol":
+                        case HnSymbolElement.ElementName:
                             sTab = (HnSymbolElement)node;
                             text = sTab.Attributes.Special;
                             if (text == HnSymbolTypeAttribute.GetName(HnSymbolTypes.Tab))
@@ -220,11 +220,10 @@ namespace DalleMex.Conversion.Hypertext.DocXParser
                 left += getTextWidth(sbText.ToString(), cac);
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // Any failure leaves the position counted so far, and tabs not yet reached get no
                 // width.
-                ex.Message.ToString();
             }
 
             return left;
@@ -274,9 +273,8 @@ namespace DalleMex.Conversion.Hypertext.DocXParser
                     list.Add(hangingLeft);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                ex.Message.ToString();
             }
 
             return list;
@@ -304,17 +302,17 @@ namespace DalleMex.Conversion.Hypertext.DocXParser
                     // uses the major font; other paragraphs use the minor font.
                     fn = ((olvl != null) && (olvl.Value != "9")) ? docXSettings.MajorFontName : docXSettings.MinorFontName;
                 }
-                System.Drawing.FontStyle defFs = System.Drawing.FontStyle.Regular;
+                System.Drawing.FontStyle fontStyle = System.Drawing.FontStyle.Regular;
                 if (cac.Bold != "")
-                { defFs |= System.Drawing.FontStyle.Bold; }
+                { fontStyle |= System.Drawing.FontStyle.Bold; }
                 if (cac.Italic != "")
-                { defFs |= System.Drawing.FontStyle.Italic; }
+                { fontStyle |= System.Drawing.FontStyle.Italic; }
                 if (cac.Strike != "")
-                { defFs |= System.Drawing.FontStyle.Strikeout; }
+                { fontStyle |= System.Drawing.FontStyle.Strikeout; }
                 if (cac.Underline != "")
-                { defFs |= System.Drawing.FontStyle.Underline; }
-                using (Font defFont = new Font(fn, fs, defFs))
-                    width = DocXTools.GetTextLength(text, defFont);
+                { fontStyle |= System.Drawing.FontStyle.Underline; }
+                using (Font font = new Font(fn, fs, fontStyle))
+                    width = DocXTools.GetTextLength(text, font);
             }
             return width;
         }

@@ -805,7 +805,7 @@ namespace DalleMex.Conversion.Hypertext.DocXParser
 								// swapped back afterwards.
 								docXTopic.xmlNamespaceManager = new XmlNamespaceManager(fdoc.NameTable);
 
-								XmlDocument tmpFRels = docXTopic.Document.documentRels;
+								XmlDocument savedDocumentRels = docXTopic.Document.documentRels;
 
                                 docXTopic.Document.documentRels = DocXDocument.GetRelsXmlDocument(path);
 
@@ -872,7 +872,7 @@ namespace DalleMex.Conversion.Hypertext.DocXParser
 										// The relationships and the namespace manager are restored
 										// before continuing with the next node of this run.
 										docXTopic.Document.documentRels = 
-											tmpFRels;
+											savedDocumentRels;
 										docXTopic.xmlNamespaceManager = this.nsmgr;
 										continue;
 									}
@@ -887,7 +887,7 @@ namespace DalleMex.Conversion.Hypertext.DocXParser
                                             docXTopic.NumberedFootnotes.Add(footnote);
                                         }
 										docXTopic.Document.documentRels = 
-											tmpFRels;
+											savedDocumentRels;
 									}
 								}
 
@@ -1046,8 +1046,8 @@ namespace DalleMex.Conversion.Hypertext.DocXParser
 						{
 							// Text box content is parsed as a full body and its elements added
 							// inline in the VML element.
-							var txt = new DocXBody(vmlChildNode, docXTopic);
-							contents.AddRange(txt.Contents.AllElements);
+							var textBoxBody = new DocXBody(vmlChildNode, docXTopic);
+							contents.AddRange(textBoxBody.Contents.AllElements);
 							continue;
 						}
 						processVml(vmlChildNode);
@@ -1258,8 +1258,8 @@ namespace DalleMex.Conversion.Hypertext.DocXParser
 		{
 			if (fieldContentsText == null) fieldContentsText = new StringBuilder();
 			
-			string v = instrTextNode.InnerText.Trim();
-			if (v == "FORMDROPDOWN")
+			string instruction = instrTextNode.InnerText.Trim();
+			if (instruction == "FORMDROPDOWN")
 			{
 				// Get the result
 				XmlNode result = instrTextNode.SelectSingleNode("preceding::w:ddList[1]", nsmgr);
@@ -1289,7 +1289,7 @@ namespace DalleMex.Conversion.Hypertext.DocXParser
 					}
 				}
 			}
-			else if (v == "FORMCHECKBOX")
+			else if (instruction == "FORMCHECKBOX")
 			{
 				// Get the result
 				XmlNode result = instrTextNode.SelectSingleNode("preceding::w:checkBox[1]", nsmgr);
@@ -1320,7 +1320,7 @@ namespace DalleMex.Conversion.Hypertext.DocXParser
 					fieldContentsText.AppendFormat("FORMCHECKBOX \"{0}\"", checkValue);
 				}
 			}
-			else if (v.StartsWith("AUTONUM"))
+			else if (instruction.StartsWith("AUTONUM"))
 			{
 				int level = 0;
 				// A heading paragraph resets the body-level counter at index 0, so plain AUTONUM
@@ -1367,40 +1367,40 @@ namespace DalleMex.Conversion.Hypertext.DocXParser
 						level = 0;
 						break;
 				}
-				string n = "";
+				string numberText = "";
 				// The counter is incremented before formatting, so the first AUTONUM at a level
 				// prints 1 (or I, i, A, a).
 				docXSettings.AutonumFieldIndices[level]++;
 				// The lower-case check comes first, so "arabic" matches in any case, while the
 				// roman and alphabetic checks are case-sensitive: "ROMAN" gives upper-roman and
 				// "roman" lower-roman.
-				if (v.ToLower().IndexOf("arabic") > -1)
+				if (instruction.ToLower().IndexOf("arabic") > -1)
 				{
-					n = DocXTools.GetNumberFormatString("decimal", docXSettings.AutonumFieldIndices[level]);
+					numberText = DocXTools.GetNumberFormatString("decimal", docXSettings.AutonumFieldIndices[level]);
 				}
-				else if (v.IndexOf("ROMAN") > -1)
+				else if (instruction.IndexOf("ROMAN") > -1)
 				{
-					n = DocXTools.GetNumberFormatString("upper-roman", docXSettings.AutonumFieldIndices[level]);
+					numberText = DocXTools.GetNumberFormatString("upper-roman", docXSettings.AutonumFieldIndices[level]);
 				}
-				else if (v.IndexOf("roman") >-1)
+				else if (instruction.IndexOf("roman") >-1)
 				{
-					n = DocXTools.GetNumberFormatString("lower-roman", docXSettings.AutonumFieldIndices[level]);
+					numberText = DocXTools.GetNumberFormatString("lower-roman", docXSettings.AutonumFieldIndices[level]);
 				}
-				else if (v.IndexOf("ALPHABETIC") > -1)
+				else if (instruction.IndexOf("ALPHABETIC") > -1)
 				{
-					n = DocXTools.GetNumberFormatString("upper-letter", docXSettings.AutonumFieldIndices[level]);
+					numberText = DocXTools.GetNumberFormatString("upper-letter", docXSettings.AutonumFieldIndices[level]);
 				}
-				else if (v.IndexOf("alphabetic") > -1)
+				else if (instruction.IndexOf("alphabetic") > -1)
 				{
-					n = DocXTools.GetNumberFormatString("lower-letter", docXSettings.AutonumFieldIndices[level]);
+					numberText = DocXTools.GetNumberFormatString("lower-letter", docXSettings.AutonumFieldIndices[level]);
 				}
 				else
 				{
 					// With no known keyword, the last word of the instruction is passed as the
 					// number format name.
-					n = DocXTools.GetNumberFormatString(v.Substring(v.LastIndexOf(" ")+1), docXSettings.AutonumFieldIndices[level]);
+					numberText = DocXTools.GetNumberFormatString(instruction.Substring(instruction.LastIndexOf(" ")+1), docXSettings.AutonumFieldIndices[level]);
 				}
-				fieldContentsText.AppendFormat("AUTONUM \"{0}\"", n);
+				fieldContentsText.AppendFormat("AUTONUM \"{0}\"", numberText);
 			}
 			else
 			{

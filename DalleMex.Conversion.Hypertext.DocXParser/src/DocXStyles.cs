@@ -7,6 +7,7 @@ using System.IO;
 
 using DalleMex.Conversion.Hypertext.Parser;
 using DalleMex.Conversion.Hypertext.Parser.AttributeTypes;
+using DalleMex.Conversion.Hypertext.Parser.SimpleTypes;
 
 namespace DalleMex.Conversion.Hypertext.DocXParser
 {
@@ -57,7 +58,7 @@ namespace DalleMex.Conversion.Hypertext.DocXParser
             StringCollection processedParaStyles = new StringCollection();
             StringCollection processedListStyles = new StringCollection();
             StringCollection processedTableStyles = new StringCollection();
-            StringCollection processedNumIds = new StringCollection();
+            StringCollection listLinkedParaStyles = new StringCollection();
 
             string str;
             XmlNode node, parentNode;
@@ -118,9 +119,9 @@ namespace DalleMex.Conversion.Hypertext.DocXParser
                     for (int i = 0, ni = nodes.Count; i < ni; i++) {
                         node = nodes[i];
                         str = node.Attributes["w:numId"].Value;
-                        filePath = node.SelectSingleNode(@"w:abstractNumId/@w:val", numNsmgr).Value;
+                        string abstractNumId = node.SelectSingleNode(@"w:abstractNumId/@w:val", numNsmgr).Value;
                         if (!abstractNumIds.ContainsKey(str)) {
-                            abstractNumIds.Add(str, filePath);
+                            abstractNumIds.Add(str, abstractNumId);
                         }
                     }
                 }
@@ -167,9 +168,9 @@ namespace DalleMex.Conversion.Hypertext.DocXParser
                         processedParaStyles.Add(str);
                         // linked list styles
                         if (paragraphStyles[str] != null) {
-                            filePath = paragraphStyles[str].LinkedListStyleListId;
-                            if (filePath != "" && !processedNumIds.Contains(str)) {
-                                processedNumIds.Add(str);
+                            string linkedListId = paragraphStyles[str].LinkedListStyleListId;
+                            if (linkedListId != "" && !listLinkedParaStyles.Contains(str)) {
+                                listLinkedParaStyles.Add(str);
                             }
                             // linked list style mini-fixes
                             if (paragraphStyles[str].Attributes.CharacterStyle.FontName == "") {
@@ -189,9 +190,9 @@ namespace DalleMex.Conversion.Hypertext.DocXParser
                     addParagraphStyle(docXSettings.ParagraphStyleId, docXSettings);
                     processedParaStyles.Add(docXSettings.ParagraphStyleId);
                     if (paragraphStyles[docXSettings.ParagraphStyleId] != null) {
-                        filePath = paragraphStyles[docXSettings.ParagraphStyleId].LinkedListStyleListId;
-                        if (filePath != "" && !processedNumIds.Contains(docXSettings.ParagraphStyleId)) {
-                            processedNumIds.Add(docXSettings.ParagraphStyleId);
+                        string linkedListId = paragraphStyles[docXSettings.ParagraphStyleId].LinkedListStyleListId;
+                        if (linkedListId != "" && !listLinkedParaStyles.Contains(docXSettings.ParagraphStyleId)) {
+                            listLinkedParaStyles.Add(docXSettings.ParagraphStyleId);
                         }
                     }
                 }
@@ -243,16 +244,16 @@ namespace DalleMex.Conversion.Hypertext.DocXParser
                         throw new HnXmlParserException("Can not process style information.", ex);
                     }
                 }
-                for (int i = 0, ni = processedNumIds.Count; i < ni; i++) {
+                for (int i = 0, ni = listLinkedParaStyles.Count; i < ni; i++) {
                     try {
-                        str = processedNumIds[i];
+                        str = listLinkedParaStyles[i];
                         // paragraphs whose list comes only from their paragraph style
                         if (xmlDoc.SelectNodes(@"/w:document/w:body//w:p[w:pPr/w:pStyle/@w:val='" + str + @"'][not(w:pPr/w:numPr)]", xmlNsmgr).Count > 0) {
-                            filePath = paragraphStyles[str].LinkedListStyleListId;
+                            string numId = paragraphStyles[str].LinkedListStyleListId;
                             string lvl = paragraphStyles[str].LinkedListStyleListLevel;
-                            str = HnListElement.GetStyleId(filePath, lvl);
+                            str = HnListElement.GetStyleId(numId, lvl);
                             if (!processedListStyles.Contains(str)) {
-                                addListStyle(str, filePath, lvl, docXSettings);
+                                addListStyle(str, numId, lvl, docXSettings);
                                 processedListStyles.Add(str);
                                 try {
                                     if (lvl != "0") {
@@ -268,8 +269,8 @@ namespace DalleMex.Conversion.Hypertext.DocXParser
                                                 if (!string.IsNullOrEmpty(textTemplate)) {
 
                                                     if (textTemplate.IndexOf("%" + (j + 1).ToString()) > -1) {
-                                                        str = HnListElement.GetStyleId(filePath, lvl);
-                                                        addListStyle(str, filePath, lvl, docXSettings);
+                                                        str = HnListElement.GetStyleId(numId, lvl);
+                                                        addListStyle(str, numId, lvl, docXSettings);
                                                         processedListStyles.Add(str);
                                                     }
                                                 }
@@ -541,29 +542,29 @@ namespace DalleMex.Conversion.Hypertext.DocXParser
                 if (lvlNode.SelectSingleNode(@"w:isLgl", nsmgr) == null) {
                     lac.BulletType = DocXTools.AttributeValue(lvlNode.SelectSingleNode(@"w:numFmt/@w:val", nsmgr), lac.BulletType);
                 }
-                lac.ListType = lac.BulletType == "bullet" ? "Unordered" : "Ordered";
+                lac.ListType = lac.BulletType == "bullet" ? HnListTypes.Unordered : HnListTypes.Ordered;
                 lac.BulletAlign = DocXTools.AttributeValue(lvlNode.SelectSingleNode(@"w:lvlJc/@w:val", nsmgr), lac.BulletAlign);
                 lac.BulletStart = DocXTools.AttributeValue(lvlNode.SelectSingleNode(@"w:start/@w:val", nsmgr), lac.BulletStart);
                 if (string.IsNullOrEmpty(lac.BulletStart)) {
                     lac.BulletStart = "0";
                 }
-                string wingdingsCharset = "00";
+                string bulletCharset = "00";
                 try {
-                    string wingdingsFontName = "";
-                    if (wingdingsFontName == "") {
-                        wingdingsFontName = DocXTools.AttributeValue(lvlNode.SelectSingleNode(@"w:rPr/w:rFonts/@w:hAnsi", nsmgr), "");
+                    string bulletFontName = "";
+                    if (bulletFontName == "") {
+                        bulletFontName = DocXTools.AttributeValue(lvlNode.SelectSingleNode(@"w:rPr/w:rFonts/@w:hAnsi", nsmgr), "");
                     }
-                    if (wingdingsFontName == "") {
-                        wingdingsFontName = DocXTools.AttributeValue(lvlNode.SelectSingleNode(@"w:rPr/w:rFonts/@w:ascii", nsmgr), "");
+                    if (bulletFontName == "") {
+                        bulletFontName = DocXTools.AttributeValue(lvlNode.SelectSingleNode(@"w:rPr/w:rFonts/@w:ascii", nsmgr), "");
                     }
-                    if (wingdingsFontName == "") {
-                        wingdingsFontName = docXSettings.MinorFontName;
+                    if (bulletFontName == "") {
+                        bulletFontName = docXSettings.MinorFontName;
                     }
 
-                    wingdingsCharset = docXSettings.FontCharsets[wingdingsFontName];
+                    bulletCharset = docXSettings.FontCharsets[bulletFontName];
                     // "Bad" charset?
-                    if (wingdingsCharset == null || wingdingsCharset.Length != 2) {
-                        wingdingsCharset = "00";
+                    if (bulletCharset == null || bulletCharset.Length != 2) {
+                        bulletCharset = "00";
                     }
 
                     if (DocXStyles.log.IsDebugEnabled) {
@@ -575,8 +576,8 @@ namespace DalleMex.Conversion.Hypertext.DocXParser
                                     "FillListLevelStyle [{0}.{1}]: fontName='{2}'; charset='{3}'",
                                     abstractNumId,
                                     ilvl,
-                                    wingdingsFontName,
-                                    wingdingsCharset);
+                                    bulletFontName,
+                                    bulletCharset);
                             }
                         } catch { }
                     }
@@ -587,9 +588,9 @@ namespace DalleMex.Conversion.Hypertext.DocXParser
                             "Failed to get list bullet fontname/charset [{0}].",
                             exc.Message);
                     }
-                    wingdingsCharset = "00";
+                    bulletCharset = "00";
                 }
-                if (wingdingsCharset == "02") {
+                if (bulletCharset == "02") {
                     lac.BulletTextTemplate = DocXTools.Normalize(DocXTools.AttributeValue(lvlNode.SelectSingleNode(@"w:lvlText/@w:val", nsmgr), lac.BulletTextTemplate));
                 } else {
                     lac.BulletTextTemplate = DocXTools.AttributeValue(lvlNode.SelectSingleNode(@"w:lvlText/@w:val", nsmgr), lac.BulletTextTemplate);
@@ -607,8 +608,8 @@ namespace DalleMex.Conversion.Hypertext.DocXParser
                             DocXTools.AttributeValue(lvlNode.SelectSingleNode(@"w:lvlRestart/@w:val", nsmgr), lac["lvlRestart"].Value));
                 }
             } else {
-                lac.ListType = "Unordered";
-                lac.BulletType = "Image";
+                lac.ListType = HnListTypes.Unordered;
+                lac.BulletType = HnListItemBulletTypes.Image;
                 HnImageElement imageElement = new HnImageElement();
                 XmlNode lvlPicBulletIdNode = lvlNode.SelectSingleNode(@"/w:numbering/w:numPicBullet[@w:numPicBulletId='" + wLvlPicBulletId + @"']/w:pict/v:shape/v:imagedata/@r:id", nsmgr);
                 XmlDocument numDocRels = DocXDocument.GetRelsXmlDocument(numDocPath);

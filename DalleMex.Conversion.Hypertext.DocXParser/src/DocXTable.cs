@@ -75,7 +75,7 @@ namespace DalleMex.Conversion.Hypertext.DocXParser {
             WordMLCellInfo currentWordMLCellInfo = null;
             string insideHBorder = "", insideVBorder = "";
             int startGridIndex, colspan;
-            string cnfStyle, cellMergingFirst, cellMergingContinue;
+            string cnfStyle, horizontalMerge, verticalMerge;
             string border;
             string cellRightBorder, cellBottomBorder;
 
@@ -158,7 +158,7 @@ namespace DalleMex.Conversion.Hypertext.DocXParser {
                     startGridIndex = gridBefore;
 
                     XmlNodeList cells = wRow.SelectNodes("./w:tc | ./*/w:tc | ./*/*/w:tc", nsmgr);
-                    for (int i = 0, n1 = cells.Count; i < n1 && i < columnCount; i++) {
+                    for (int i = 0, cellCount = cells.Count; i < cellCount && i < columnCount; i++) {
                         XmlNode wCell = cells[i];
 
                         /// 3) table cell style modifications:
@@ -177,10 +177,10 @@ namespace DalleMex.Conversion.Hypertext.DocXParser {
 
                         cnfStyle = DocXTools.AttributeValue(wCell.SelectSingleNode("w:tcPr/w:cnfStyle/@w:val", nsmgr), "000000000000");
                         colspan = DocXTools.AttributeInteger(wCell.SelectSingleNode("w:tcPr/w:gridSpan/@w:val", nsmgr), 1);
-                        cellMergingFirst = DocXTools.AttributeValue(wCell.SelectSingleNode("w:tcPr/w:hMerge/@w:val", nsmgr), wCell.SelectSingleNode("w:tcPr/w:hMerge", nsmgr) != null ? "continue" : null);
-                        cellMergingContinue = DocXTools.AttributeValue(wCell.SelectSingleNode("w:tcPr/w:vMerge/@w:val", nsmgr), wCell.SelectSingleNode("w:tcPr/w:vMerge", nsmgr) != null ? "continue" : null);
+                        horizontalMerge = DocXTools.AttributeValue(wCell.SelectSingleNode("w:tcPr/w:hMerge/@w:val", nsmgr), wCell.SelectSingleNode("w:tcPr/w:hMerge", nsmgr) != null ? "continue" : null);
+                        verticalMerge = DocXTools.AttributeValue(wCell.SelectSingleNode("w:tcPr/w:vMerge/@w:val", nsmgr), wCell.SelectSingleNode("w:tcPr/w:vMerge", nsmgr) != null ? "continue" : null);
 
-                        if (cellMergingFirst != "continue") {
+                        if (horizontalMerge != "continue") {
                             currentCell = new HnTableCellElement();
                             row.Cells.Add(currentCell);
 
@@ -205,8 +205,8 @@ namespace DalleMex.Conversion.Hypertext.DocXParser {
                             }
                         }
                         /// <w:vMerge w:val="continue"/>
-                        if (cellMergingContinue != null) {
-                            switch (cellMergingContinue) {
+                        if (verticalMerge != null) {
+                            switch (verticalMerge) {
                                 case "restart":
                                     // nothing to do since this is the initial cell 
                                     break;
@@ -219,7 +219,7 @@ namespace DalleMex.Conversion.Hypertext.DocXParser {
                                     break;
                             }
                         }
-                        if ((colspan == 1) && (cellMergingFirst == null) && (cellMergingContinue == null)) {
+                        if ((colspan == 1) && (horizontalMerge == null) && (verticalMerge == null)) {
                             XmlNode wCellWidth = wCell.SelectSingleNode("w:tcPr/w:tcW", nsmgr);
                             if ((wCellWidth != null) && (DocXTools.AttributeValue(wCellWidth.Attributes["w:type"], "") == "dxa")) {
                                 double columnWidth = DocXTools.AttributeDouble(wCellWidth.Attributes["w:w"], 20, 0);
@@ -305,7 +305,7 @@ namespace DalleMex.Conversion.Hypertext.DocXParser {
                             docXSettings.ParagraphStyleId = styleName;
 
                             if (wCell != null) {
-                                if (cellMergingFirst != "continue" || wCell.SelectSingleNode("*//w:r", nsmgr) != null) {
+                                if (horizontalMerge != "continue" || wCell.SelectSingleNode("*//w:r", nsmgr) != null) {
                                     new DocXBlockParser(docXTopic).Parse(wCell, currentCell.Contents);
                                 }
                             }

@@ -55,7 +55,6 @@ namespace DalleMex.Conversion.Hypertext.DocXParser
             {
                 try
                 {
-                    string traceElementNumber = string.Empty;
                     // Text, whitespace and comment nodes are skipped; only elements produce
                     // blocks.
                     if (n.NodeType != XmlNodeType.Element) continue;
@@ -70,7 +69,7 @@ namespace DalleMex.Conversion.Hypertext.DocXParser
                                 // A list paragraph can only merge into the block just added, so
                                 // any paragraph, table or annotation in between starts a new list
                                 // even when the hash matches.
-                                bool secondListPara = contents.Count > 0 ? string.Compare(contents[contents.Count - 1].TagName, "list") == 0 : false;
+                                bool secondListPara = contents.Count > 0 ? string.Compare(contents[contents.Count - 1].TagName, HnListElement.ElementName) == 0 : false;
 
                                 bool addList = true;
                                 bool isNextList = false;

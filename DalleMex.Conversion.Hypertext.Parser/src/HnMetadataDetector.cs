@@ -187,7 +187,7 @@ namespace DalleMex.Conversion.Hypertext.Parser
 								}
 								else if (metaDataMapping.CollectMultipleValues)
 								{
-									for (int j = 0, count2 = hnMetaInfoElement.Items.Count; j < count2; j++)
+									for (int j = 0, itemCount = hnMetaInfoElement.Items.Count; j < itemCount; j++)
 									{
 										addValidValue(hnMetaInfoElement.Items[j], type, newValueList, true);
 									}
@@ -213,7 +213,7 @@ namespace DalleMex.Conversion.Hypertext.Parser
 								else if (metaDataMapping.CollectMultipleValues)
 								{
 									StringBuilder sb = new StringBuilder();
-									for (int j = 0, count3 = hnMetaInfoElement.Items.Count; j < count3; j++)
+									for (int j = 0, itemCount = hnMetaInfoElement.Items.Count; j < itemCount; j++)
 									{
 										if (hnMetaInfoElement.Items[j] != "") sb.Append(hnMetaInfoElement.Items[j]).Append(";");
 									}
@@ -245,7 +245,7 @@ namespace DalleMex.Conversion.Hypertext.Parser
 							else
 							{
 								hnMetaInfoElement.Items.Clear();
-								for (int j = 0, count4 = newValueList.Count; j < count4; j++)
+								for (int j = 0, newValueCount = newValueList.Count; j < newValueCount; j++)
 									hnMetaInfoElement.Items.Add(newValueList[j]);
 							}
 						}

@@ -29,15 +29,15 @@ namespace DalleMex.Conversion.Hypertext.Parser
 
         internal override HnNode Clone(bool deep)
         {
-            HnRevInfosElement tmpNode = new HnRevInfosElement(this);
+            HnRevInfosElement clone = new HnRevInfosElement(this);
             // Without a deep copy the clone keeps an empty list. With a deep copy each child is
             // cloned in index order. Clones with an id already present are dropped by Add.
-            tmpNode.revInfoList = new HnRevInfoElementCollection();
+            clone.revInfoList = new HnRevInfoElementCollection();
             if (deep)
             {
-                for (int i=0, j=this.revInfoList.Count; i<j; i++) tmpNode.revInfoList.Add((HnRevInfoElement)this.revInfoList[i].Clone(deep));
+                for (int i=0, j=this.revInfoList.Count; i<j; i++) clone.revInfoList.Add((HnRevInfoElement)this.revInfoList[i].Clone(deep));
             }             
-            return tmpNode;
+            return clone;
         }
 
         /// <summary>

@@ -235,7 +235,7 @@ namespace DalleMex.Conversion.Hypertext.Parser
                 {
                     switch (blockContents[i].TagName)
                     {
-                        case "para":
+                        case HnParagraphElement.ElementName:
                             HnParagraphElement p = (HnParagraphElement)blockContents[i];
                             p.Attributes.Add(new HnAttribute("isFirst", "1"));
                             // Setting i to j ends the loop, so only the first paragraph or list
@@ -243,7 +243,7 @@ namespace DalleMex.Conversion.Hypertext.Parser
                             // skipped and the search continues.
                             i = j;//first only
                             break;
-                        case "list":
+                        case HnListElement.ElementName:
                             HnListElement l = (HnListElement)blockContents[i];
                             l.Attributes.Add(new HnAttribute("isFirst", "1"));
                             i = j;//first only
@@ -257,7 +257,7 @@ namespace DalleMex.Conversion.Hypertext.Parser
             i = 0;
             j = styles.ListStyles.Count;
             HnListStyleElement listStyle;
-            string text = string.Empty, tempStr = string.Empty, targetStr = string.Empty;
+            string text = string.Empty, prefix = string.Empty;
             for (; i < j; i++)
             {
                 listStyle = styles.ListStyles[i];
@@ -270,8 +270,8 @@ namespace DalleMex.Conversion.Hypertext.Parser
                         // becomes "topic{SeqNum}_", so the styles markup carries this topic's
                         // number. With SeqNum "12", "topic0_" becomes "topic12_". Sources that are
                         // null or empty are skipped.
-                        tempStr = string.Format("topic{0}_", hnTopic.DocumentSettings.Topic_SeqNum);
-                        listStyle.Attributes.BulletImageSource = text.Replace("topic0_", tempStr);
+                        prefix = string.Format("topic{0}_", hnTopic.DocumentSettings.Topic_SeqNum);
+                        listStyle.Attributes.BulletImageSource = text.Replace("topic0_", prefix);
                     }
                 }
             }
@@ -290,12 +290,12 @@ namespace DalleMex.Conversion.Hypertext.Parser
                     if (listStyle.Attributes.BulletImageSource != null && listStyle.Attributes.BulletImageSource != "")
                     {
                         text = listStyle.Attributes.BulletImageSource;
-                        tempStr = string.Format("topic{0}_", hnTopic.DocumentSettings.Topic_SeqNum);
+                        prefix = string.Format("topic{0}_", hnTopic.DocumentSettings.Topic_SeqNum);
                         // This undoes the earlier replacement once the styles markup is built, so
                         // the style objects go back to "topic0_" before the content is written and
                         // before any later call. With SeqNum "12", every "topic12_" becomes
                         // "topic0_" again.
-                        listStyle.Attributes.BulletImageSource = text.Replace(tempStr, "topic0_");
+                        listStyle.Attributes.BulletImageSource = text.Replace(prefix, "topic0_");
                     }
                 }
             }

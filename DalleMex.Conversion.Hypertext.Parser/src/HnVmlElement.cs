@@ -26,7 +26,7 @@ namespace DalleMex.Conversion.Hypertext.Parser
 
 		public override string TagName
 		{
-			get { return "v"; }
+			get { return ElementName; }
 		}
 
 		/// <include file='Documentation/DocMain.xml' path='DocMain/Class[@name="HnImageElement"]/Member[@name="VmlTagString"]/*' />

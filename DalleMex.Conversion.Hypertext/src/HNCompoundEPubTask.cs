@@ -137,11 +137,11 @@ namespace DalleMex.Conversion.Hypertext
 
                     try
                     {
-                        inputFiles = inputFileList[fileIndex].Trim();
-                        log.DebugFormat("Processing subdocument '{0}'", inputFiles);
+                        string sourceFile = inputFileList[fileIndex].Trim();
+                        log.DebugFormat("Processing subdocument '{0}'", sourceFile);
 
                         // Create input and output file paths
-                        string inputFile = Path.Combine(tempFolder, Path.GetFileName(HttpUtility.UrlDecode(inputFiles.Replace("+", "%2b"))));
+                        string inputFile = Path.Combine(tempFolder, Path.GetFileName(HttpUtility.UrlDecode(sourceFile.Replace("+", "%2b"))));
                         if (File.Exists(inputFile))
                         {
                             // Construct a new file name
@@ -158,18 +158,18 @@ namespace DalleMex.Conversion.Hypertext
                         int currentIndex = fileIndex;
                         // Entries that are neither http(s) addresses nor rooted paths are not
                         // fetched, so they fail the existence check below.
-                        if (inputFiles.StartsWith("http://") || inputFiles.StartsWith("https://"))
+                        if (sourceFile.StartsWith("http://") || sourceFile.StartsWith("https://"))
                         {
-                            inputFiles = HttpUtility.UrlDecode(inputFiles.Replace("+", "%2b"));
-                            WebUtilities.GetHttpFile(inputFiles, inputFile, credentials, webProxy);
+                            sourceFile = HttpUtility.UrlDecode(sourceFile.Replace("+", "%2b"));
+                            WebUtilities.GetHttpFile(sourceFile, inputFile, credentials, webProxy);
                         }
-                        else if (Path.IsPathRooted(inputFiles))
+                        else if (Path.IsPathRooted(sourceFile))
                         {
                             // Retrieve from file system
-                            FSUtilities.GetFileSystemFile(inputFiles, inputFile);
+                            FSUtilities.GetFileSystemFile(sourceFile, inputFile);
                         }
                         if (!File.Exists(inputFile))
-                            throw new Exception(String.Format("Failed to access file '{0}'", inputFiles));
+                            throw new Exception(String.Format("Failed to access file '{0}'", sourceFile));
 
                         // Create OutputFile
                         string outputFilePath = Path.ChangeExtension(inputFile, ".epub");
@@ -230,7 +230,7 @@ namespace DalleMex.Conversion.Hypertext
                                     }
                                     if (epubRequestStatus != "completed")
                                     {
-                                        throw new Exception(String.Format("Creating EPub from '{0}' failed.", inputFiles));
+                                        throw new Exception(String.Format("Creating EPub from '{0}' failed.", sourceFile));
                                     }
                                     epubFileIsCreated = true;
                                 }
@@ -251,7 +251,7 @@ namespace DalleMex.Conversion.Hypertext
                                 break;
                         }
                         if (!epubFileIsCreated)
-                            throw new Exception(String.Format("Unsupported file format of file '{0}'", inputFiles));
+                            throw new Exception(String.Format("Unsupported file format of file '{0}'", sourceFile));
 
                         // Add file to list
                         outputFileList.Add(outputFilePath);

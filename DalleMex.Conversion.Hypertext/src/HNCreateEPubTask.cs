@@ -92,7 +92,7 @@ namespace DalleMex.Conversion.Hypertext
                     // prepended to every topic below, so each transform sees all topics, not just
                     // its own.
                     topicReferencesXmlBuilder.AppendLine("<references>");
-                    for (int fileIndex = 0, fileNum = 1; fileIndex < files.Length; fileIndex++, fileNum++)
+                    for (int fileIndex = 0; fileIndex < files.Length; fileIndex++)
                     {
                         reference = null;
                         using (FileStream readerStream = new FileStream(files[fileIndex], FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete))
@@ -107,7 +107,7 @@ namespace DalleMex.Conversion.Hypertext
                     topicReferencesXmlBuilder.AppendLine("</references>");
 
                     // Creating the real topic documents now , adding ref to the file with all of them 
-                    for (int fileIndex = 0, fileNum = 1; fileIndex < files.Length; fileIndex++, fileNum++)
+                    for (int fileIndex = 0; fileIndex < files.Length; fileIndex++)
                     {
                         log.DebugFormat("Converting '{0}'", files[fileIndex]);
 
@@ -148,7 +148,7 @@ namespace DalleMex.Conversion.Hypertext
                         // creting the images folder if there is none only if there is any actual images in the source dir.
                         if (!Directory.Exists(opsImagesFolder)) Directory.CreateDirectory(opsImagesFolder);
 
-                        for (int fileIndex = 0, fileNum = 1; fileIndex < files.Length; fileIndex++, fileNum++)
+                        for (int fileIndex = 0; fileIndex < files.Length; fileIndex++)
                         {
                             reference = Path.GetFileName(files[fileIndex]);
                             // Image ids are file names without extension and media types come from

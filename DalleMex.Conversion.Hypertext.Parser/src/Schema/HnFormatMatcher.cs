@@ -230,12 +230,12 @@ namespace DalleMex.Conversion.Hypertext.Parser.Schema
 
 				switch (childNode.TagName)
 				{
-					case "char":
+					case HnCharacterElement.ElementName:
 						HnCharacterElement ch = (HnCharacterElement)childNode;
 						childIsMatched = isFormatMatching(ch.CombinedStyleAttributes);
 						break;
-					case "content":
-					case "link":
+					case HnContentElement.ElementName:
+					case HnLinkElement.ElementName:
 						// Content and link children can match only when the detector allows it and
 						// the parent matched; their own character style is never tested.
 						childIsMatched = DetectorEntry.Detector.AllowMatchInLinkingElements &&
@@ -303,12 +303,12 @@ namespace DalleMex.Conversion.Hypertext.Parser.Schema
 
 				switch (childNode.TagName)
 				{
-					case "char":
+					case HnCharacterElement.ElementName:
 						HnCharacterElement ch = (HnCharacterElement)childNode;
 						childIsMatched = isFormatMatching(ch.CombinedStyleAttributes);
 						break;
-					case "content":
-					case "link":
+					case HnContentElement.ElementName:
+					case HnLinkElement.ElementName:
 						childIsMatched = DetectorEntry.Detector.AllowMatchInLinkingElements &&
 							parentIsMatched;
 						break;

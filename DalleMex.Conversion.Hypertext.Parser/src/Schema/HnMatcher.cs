@@ -276,26 +276,26 @@ namespace DalleMex.Conversion.Hypertext.Parser.Schema
 			HnNode node = null;
 			HnTextNode textNode = null;
 			string nodeInnerText;
-			// Offsets are in the combined inner text of nodes; nodeStart and smartStart bracket
-			// the current node as [nodeStart, smartStart).
+			// Offsets are in the combined inner text of nodes; nodeStart and nodeEnd bracket
+			// the current node as [nodeStart, nodeEnd).
 			int matchNodesStart = matchStart;
 			int matchNodesEnd = matchStart + matchLength;
 			int nodeStart = 0;
-			int smartStart = 0;
+			int nodeEnd = 0;
 			
 			for (int i = 0, ii = nodes.Length; i < ii; i++)
 			{
 				node = nodes[i];
 				nodeInnerText = node.InnerText;
-				// smartStart holds the end of the previous node, which is where this one begins.
-				nodeStart = smartStart;
+				// nodeEnd holds the end of the previous node, which is where this one begins.
+				nodeStart = nodeEnd;
 
-				smartStart = nodeStart + nodeInnerText.Length;
+				nodeEnd = nodeStart + nodeInnerText.Length;
 
 				// Case 0: Node # completely outside the match, i.e. no change required:
 				//			<----- node -------->
 				// |--------------------- +++ match
-				if (smartStart < matchNodesStart || matchNodesEnd < nodeStart)
+				if (nodeEnd < matchNodesStart || matchNodesEnd < nodeStart)
 				{
 					newNodes.Add(node);
 
@@ -321,7 +321,7 @@ namespace DalleMex.Conversion.Hypertext.Parser.Schema
 				//									------------------------ +++ (match)
 				//				   							 <-- node   -->
 				//						-------------------------------- +++ (match)
-				else if (matchNodesStart <= nodeStart && smartStart <= matchNodesEnd)
+				else if (matchNodesStart <= nodeStart && nodeEnd <= matchNodesEnd)
 				{
 					if (isPrecedingContent)
 						subtractedPrecedingContents.Add(node);
@@ -346,20 +346,20 @@ namespace DalleMex.Conversion.Hypertext.Parser.Schema
 					textNode = (HnTextNode)node;
 					// Match strictly inside this text node: cut it out in place; nothing is
 					// recorded as preceding or following.
-					if (nodeStart < matchNodesStart && matchNodesEnd < smartStart)
+					if (nodeStart < matchNodesStart && matchNodesEnd < nodeEnd)
 					{
 						textNode.Text = nodeInnerText.Remove(matchNodesStart - nodeStart, matchLength);
 						
 						isPrecedingContent = false;
 						isFollowingContent = false;
 					}
-					else if (nodeStart < matchNodesStart && matchNodesStart < smartStart && smartStart <= matchNodesEnd)
+					else if (nodeStart < matchNodesStart && matchNodesStart < nodeEnd && nodeEnd <= matchNodesEnd)
 					{
 						subtractedFollowingContents.Add(new HnTextNode(nodeInnerText.Substring(matchNodesStart - nodeStart)));
 
 						textNode.Text = nodeInnerText.Substring(0, matchNodesStart - nodeStart);
 					}
-					else if (matchNodesStart <= nodeStart && nodeStart < matchNodesEnd && matchNodesEnd <= smartStart)
+					else if (matchNodesStart <= nodeStart && nodeStart < matchNodesEnd && matchNodesEnd <= nodeEnd)
 					{
 						if (isPrecedingContent)
 							subtractedPrecedingContents.Add(new HnTextNode(nodeInnerText.Substring(0, matchNodesEnd - nodeStart)));

@@ -275,22 +275,22 @@ namespace DalleMex.Conversion.Hypertext.Parser.Schema
 			int matchNodesStart = matchStart;
 			int matchNodesEnd = matchStart + matchLength;
 			int nodeStart = 0;
-			int smartStart = 0;
+			int nodeEnd = 0;
 
-			int tempInt;
-			HnNode splitNode, tempNode;
+			int splitOffset;
+			HnNode splitNode, textNode;
 			IHnParentElement leftClone, rightClone;
 			for (int i = 0, ii = originalInlineContents.Count; i < ii; i++)
 			{
 				splitNode = originalInlineContents[i];
 				nodeInnerText = splitNode.InnerText;
-				nodeStart = smartStart;
+				nodeStart = nodeEnd;
 				// Lengths exclude separators so they agree with the offsets computed from the
 				// split text in FindMatch.
-				smartStart = nodeStart + nodeInnerText.Replace(HnMatcher.SequenceSeparator, "").Length;
+				nodeEnd = nodeStart + nodeInnerText.Replace(HnMatcher.SequenceSeparator, "").Length;
 
 				// Case 1: split node # completely resides within the match
-				if (matchNodesStart <= nodeStart && smartStart <= matchNodesEnd)
+				if (matchNodesStart <= nodeStart && nodeEnd <= matchNodesEnd)
 				{
 					if (placeHolder == null)
 					{
@@ -300,16 +300,16 @@ namespace DalleMex.Conversion.Hypertext.Parser.Schema
 					placeHolder.Contents.Add(splitNode);
 				}
 				// Case 2: split node # mutual exclusive with the left match's end
-				else if (nodeStart < matchNodesStart && smartStart > matchNodesStart && smartStart <= matchNodesEnd)
+				else if (nodeStart < matchNodesStart && nodeEnd > matchNodesStart && nodeEnd <= matchNodesEnd)
 				{
 					placeHolder = new HnPlaceholderElement();
 					if (splitNode is HnTextNode)
 					{
 						// Example: node "abcdef" at 0, match from 2: "ab" stays outside and "cdef"
 						// goes into the placeholder.
-						tempInt = matchNodesStart - nodeStart;
-						newCollection.Add(new HnTextNode(nodeInnerText.Substring(0, tempInt)));
-						placeHolder.Contents.Add(new HnTextNode(nodeInnerText.Substring(tempInt)));
+						splitOffset = matchNodesStart - nodeStart;
+						newCollection.Add(new HnTextNode(nodeInnerText.Substring(0, splitOffset)));
+						placeHolder.Contents.Add(new HnTextNode(nodeInnerText.Substring(splitOffset)));
 						newCollection.Add(placeHolder);
 					}
 					else
@@ -319,15 +319,15 @@ namespace DalleMex.Conversion.Hypertext.Parser.Schema
 						// text before the offset and the right clone to text after it.
 						leftClone = (IHnParentElement)splitNode.Clone(true);
 						rightClone = (IHnParentElement)splitNode.Clone(true);
-						tempNode = getTextNode(leftClone, matchNodesStart - nodeStart);
-						split(tempNode, leftClone, null, rightClone, splitNodeInnerTextIndex);
+						textNode = getTextNode(leftClone, matchNodesStart - nodeStart);
+						split(textNode, leftClone, null, rightClone, splitNodeInnerTextIndex);
 						newCollection.Add((HnNode)leftClone);
 						placeHolder.Contents.Add((HnNode)rightClone);
 						newCollection.Add(placeHolder);
 					}
 				}
 				// Case 3: split node # mutual exclusive with the right match's start
-				else if (nodeStart < matchNodesEnd && smartStart >= matchNodesEnd && matchNodesStart <= nodeStart)
+				else if (nodeStart < matchNodesEnd && nodeEnd >= matchNodesEnd && matchNodesStart <= nodeStart)
 				{
 					if (placeHolder == null)
 					{
@@ -337,34 +337,34 @@ namespace DalleMex.Conversion.Hypertext.Parser.Schema
 
 					if (splitNode is HnTextNode)
 					{
-						tempInt = matchNodesEnd - nodeStart;
-						placeHolder.Contents.Add(new HnTextNode(nodeInnerText.Substring(0, tempInt)));
-						newCollection.Add(new HnTextNode(nodeInnerText.Substring(tempInt)));
+						splitOffset = matchNodesEnd - nodeStart;
+						placeHolder.Contents.Add(new HnTextNode(nodeInnerText.Substring(0, splitOffset)));
+						newCollection.Add(new HnTextNode(nodeInnerText.Substring(splitOffset)));
 					}
 					else
 					{
 						splitNodeInnerTextIndex = -1;
 						leftClone = (IHnParentElement)splitNode.Clone(true);
 						rightClone = (IHnParentElement)splitNode.Clone(true);
-						tempNode = getTextNode(leftClone, matchNodesEnd - nodeStart);
-						split(tempNode, leftClone, null, rightClone, splitNodeInnerTextIndex);
+						textNode = getTextNode(leftClone, matchNodesEnd - nodeStart);
+						split(textNode, leftClone, null, rightClone, splitNodeInnerTextIndex);
 						placeHolder.Contents.Add((HnNode)leftClone);
 						newCollection.Add((HnNode)rightClone);
 					}
 				}
 				// Case 4: split node # encapsulates the whole match
-				else if (nodeStart < matchNodesStart && smartStart > matchNodesEnd)
+				else if (nodeStart < matchNodesStart && nodeEnd > matchNodesEnd)
 				{
 					placeHolder = new HnPlaceholderElement();
 					if (splitNode is HnTextNode)
 					{
 						// Example: node "abcdef" at 0, match 2..4: "ab", placeholder "cd", then
 						// "ef".
-						tempInt = matchNodesStart - nodeStart;
-						newCollection.Add(new HnTextNode(nodeInnerText.Substring(0, tempInt)));
-						placeHolder.Contents.Add(new HnTextNode(nodeInnerText.Substring(tempInt, matchLength)));
+						splitOffset = matchNodesStart - nodeStart;
+						newCollection.Add(new HnTextNode(nodeInnerText.Substring(0, splitOffset)));
+						placeHolder.Contents.Add(new HnTextNode(nodeInnerText.Substring(splitOffset, matchLength)));
 						newCollection.Add(placeHolder);
-						newCollection.Add(new HnTextNode(nodeInnerText.Substring(tempInt + matchLength)));
+						newCollection.Add(new HnTextNode(nodeInnerText.Substring(splitOffset + matchLength)));
 					}
 					else
 					{
@@ -372,16 +372,16 @@ namespace DalleMex.Conversion.Hypertext.Parser.Schema
 						splitNodeInnerTextIndex = -1;
 						leftClone = (IHnParentElement)splitNode.Clone(true);
 						rightClone = (IHnParentElement)splitNode.Clone(true);
-						tempNode = getTextNode(leftClone, matchNodesStart - nodeStart);
-						split(tempNode, leftClone, null, rightClone, splitNodeInnerTextIndex);
+						textNode = getTextNode(leftClone, matchNodesStart - nodeStart);
+						split(textNode, leftClone, null, rightClone, splitNodeInnerTextIndex);
 						newCollection.Add((HnNode)leftClone);
 						// Get middle clone
 						splitNodeInnerTextIndex = -1;
 						// The right part is split again at the match length to separate the
 						// matched middle from the trailing text.
 						leftClone = (IHnParentElement)((HnNode)rightClone).Clone(true);
-						tempNode = getTextNode(leftClone, matchLength);
-						split(tempNode, leftClone, null, rightClone, splitNodeInnerTextIndex);
+						textNode = getTextNode(leftClone, matchLength);
+						split(textNode, leftClone, null, rightClone, splitNodeInnerTextIndex);
 						placeHolder.Contents.Add((HnNode)leftClone);
 						newCollection.Add(placeHolder);
 						newCollection.Add((HnNode)rightClone);

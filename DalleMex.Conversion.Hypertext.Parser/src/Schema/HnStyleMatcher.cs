@@ -333,7 +333,7 @@ namespace DalleMex.Conversion.Hypertext.Parser.Schema
 
 				switch (childNode.TagName)
 				{
-					case "char":
+					case HnCharacterElement.ElementName:
 
 						hnCharacterElement = (HnCharacterElement)childNode;
 						hnCharacterStyleElement = DetectorEntry.Detector.Topic.TopicElement.Styles.CharacterStyles[hnCharacterElement.Attributes.Class];
@@ -378,8 +378,8 @@ namespace DalleMex.Conversion.Hypertext.Parser.Schema
 						}
 						break;
 
-					case "content":
-					case "link":
+					case HnContentElement.ElementName:
+					case HnLinkElement.ElementName:
 
 						if (DetectorEntry.Detector.AllowMatchInLinkingElements)
 						{
@@ -458,7 +458,7 @@ namespace DalleMex.Conversion.Hypertext.Parser.Schema
 
 				switch (childNode.TagName)
 				{
-					case "char":
+					case HnCharacterElement.ElementName:
 
 						hnCharacterElement = (HnCharacterElement)childNode;
 						hnCharacterStyleElement = DetectorEntry.Detector.Topic.TopicElement.Styles.CharacterStyles[hnCharacterElement.Attributes.Class];
@@ -497,8 +497,8 @@ namespace DalleMex.Conversion.Hypertext.Parser.Schema
 						}
 						break;
 
-					case "content":
-					case "link":
+					case HnContentElement.ElementName:
+					case HnLinkElement.ElementName:
 
 						if (DetectorEntry.Detector.AllowMatchInLinkingElements)
 						{

@@ -242,9 +242,8 @@ namespace DalleMex.Conversion.Hypertext.EPub
 					}
 				}
 			}
-			catch (Exception ex)
+			catch (Exception)
 			{
-				string errormessage = ex.Message;
 			}
 		}
 
