@@ -802,10 +802,10 @@ namespace DalleMex.Setup.PlugIn.Transformation.KTServices
 
 
                 // Remove DalleMex Conversion Webservices
-                string installationValue = RegistryUtilities.GetDalleMexValue(this.RegistryKeyName, "ConversionWebServicesVirtualDirectoryName");
-                if (!string.IsNullOrEmpty(installationValue))
+                string virtualDirectoryName = RegistryUtilities.GetDalleMexValue(this.RegistryKeyName, "ConversionWebServicesVirtualDirectoryName");
+                if (!string.IsNullOrEmpty(virtualDirectoryName))
                 {
-                    IISUtilities.RemoveVirtualDirectory(installationValue, IISUtilities.DalleMexWebSiteName, true, null);
+                    IISUtilities.RemoveVirtualDirectory(virtualDirectoryName, IISUtilities.DalleMexWebSiteName, true, null);
                     RegistryUtilities.RemoveDalleMexValue(this.RegistryKeyName, "ConversionWebServicesVirtualDirectoryName");
                 }
 
@@ -870,8 +870,7 @@ namespace DalleMex.Setup.PlugIn.Transformation.KTServices
                 // Update values in registry
                 if (orgCount != parsedValues.Count)
                 {
-                    string stringValue = string.Join(";", (string[])parsedValues.ToArray(typeof(string)));
-                    keySystemPath.SetValue("Path", stringValue);
+                    keySystemPath.SetValue("Path", string.Join(";", (string[])parsedValues.ToArray(typeof(string))));
                 }
 
                 return true;

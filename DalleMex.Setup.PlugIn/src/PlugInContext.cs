@@ -1702,11 +1702,11 @@ namespace DalleMex.Setup.PlugIn
         {
             try
             {
-                Stream iconStream = Assembly.GetEntryAssembly().GetManifestResourceStream(getFullResourceName(resourceName));
+                Stream imageStream = Assembly.GetEntryAssembly().GetManifestResourceStream(getFullResourceName(resourceName));
 
-                if (iconStream != null)
+                if (imageStream != null)
                 {
-                    return Image.FromStream(iconStream);
+                    return Image.FromStream(imageStream);
                 }
             }
             catch

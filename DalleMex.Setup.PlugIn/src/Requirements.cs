@@ -179,9 +179,9 @@ namespace DalleMex.Setup.PlugIn
       {
         if(!isWssChecked)
         {
-          string buildVersion = Utilities.RegistryUtilities.GetLocalMachineValue(@"SOFTWARE\Microsoft\Shared Tools\Web Server Extensions\12.0", "SharePoint");
+          string sharePointValue = Utilities.RegistryUtilities.GetLocalMachineValue(@"SOFTWARE\Microsoft\Shared Tools\Web Server Extensions\12.0", "SharePoint");
           // Only the exact, case-sensitive string "Installed" counts.
-          isWss = (buildVersion == "Installed");
+          isWss = (sharePointValue == "Installed");
           isWssChecked = true;
         }
 

@@ -338,8 +338,8 @@ namespace DalleMex.Setup {
             // Every optional panel is first disabled and then re-enabled only if a global
             // requirement or a plug-in chosen for install needs it. Running this more than once
             // therefore gives the same result for the same selection.
-            setupPanels["SqlPanelId"].Enabled = false;
-            setupPanels["ServicesPanelId"].Enabled = false;
+            setupPanels[SqlPanel.SetupPanelId].Enabled = false;
+            setupPanels[ServicesPanel.SetupPanelId].Enabled = false;
             // Indices 5 through Count-2 are the services panel, the plug-in panels and the
             // progress panel; the finish panel at Count-1 stays outside the reset. The progress
             // panel is re-enabled at the end of this method.
@@ -349,26 +349,26 @@ namespace DalleMex.Setup {
             }
             if (PlugInContext.GlobalRequirements.Contains("mssql2005") && !PlugInContext.IsDalleMexSqlConfigured)
             {
-                setupPanels["SqlPanelId"].Enabled = true;
+                setupPanels[SqlPanel.SetupPanelId].Enabled = true;
             }
 
             for (int i = 0, j = plugInsToInstall.Count; i < j; i++)
             {
                 PlugInConfiguration plugInPackage = plugInsToInstall[i];
 
-                if (!setupPanels["SqlPanelId"].Enabled && plugInPackage.Requirements.Contains("mssql2005") && !PlugInContext.IsDalleMexSqlConfigured)
+                if (!setupPanels[SqlPanel.SetupPanelId].Enabled && plugInPackage.Requirements.Contains("mssql2005") && !PlugInContext.IsDalleMexSqlConfigured)
                 {
-                    setupPanels["SqlPanelId"].Enabled = true;
+                    setupPanels[SqlPanel.SetupPanelId].Enabled = true;
                 }
-                if (!setupPanels["ServicesPanelId"].Enabled && plugInPackage.Services.Count > 0)
+                if (!setupPanels[ServicesPanel.SetupPanelId].Enabled && plugInPackage.Services.Count > 0)
                 {
-                    setupPanels["ServicesPanelId"].Enabled = true;
+                    setupPanels[ServicesPanel.SetupPanelId].Enabled = true;
                 }
                 SetupPanel panel = setupPanels[plugInPackage.Id];
                 if (panel != null) panel.Enabled = true;
             }
 
-            setupPanels["ProgressPanelId"].Enabled = true;
+            setupPanels[ProgressPanel.SetupPanelId].Enabled = true;
         }
 
         private void previousButton_Click(object sender, EventArgs e)
@@ -629,7 +629,6 @@ namespace DalleMex.Setup {
         {
             // Help errors are ignored so that a missing help file does not stop the wizard.
             try {
-                DateTime tempDateTime = DateTime.Now;
                 Help.ShowHelp(this, helpFile, HelpNavigator.Topic, helpUrl);
             } catch {}
         }
@@ -655,7 +654,6 @@ namespace DalleMex.Setup {
         {
             try {
                 if (!string.Equals("yes", ConfigurationManager.AppSettings["DisplayHelp"], StringComparison.CurrentCultureIgnoreCase)) return;
-                DateTime tempDateTime = DateTime.Now;
                 Help.ShowHelp(this, helpFile, HelpNavigator.Topic, helpUrl);
                 if (string.IsNullOrEmpty(helpWindowTitle))
                     helpWindowTitle = Locales.GetText("help_window_title");

@@ -460,8 +460,8 @@ namespace DalleMex.Taxonomy.Data
                 command.Parameters.Clear();
                 // If the id is null, an empty string is sent instead. The Id getter would have
                 // made up a new id, but this reads the field directly.
-                command.Parameters.Add("@structureId", SqlDbType.NVarChar).Value = (object)this.id ?? String.Empty;
-                command.Parameters.Add("@pubDatabase", SqlDbType.NVarChar).Value = (object)pubDbProfileName ?? String.Empty;
+                command.Parameters.Add("@structureId", SqlDbType.NVarChar).Value = this.id ?? String.Empty;
+                command.Parameters.Add("@pubDatabase", SqlDbType.NVarChar).Value = pubDbProfileName ?? String.Empty;
 
                 reader = command.ExecuteReader();
 
@@ -592,7 +592,7 @@ namespace DalleMex.Taxonomy.Data
 
                         command.CommandText = buf.ToString();
                         command.Parameters.Clear();
-                        command.Parameters.Add("@structureId", SqlDbType.NVarChar).Value = (object)this.id ?? String.Empty;
+                        command.Parameters.Add("@structureId", SqlDbType.NVarChar).Value = this.id ?? String.Empty;
 
                         reader = command.ExecuteReader();
                         while (reader.Read())

@@ -383,7 +383,7 @@ namespace DalleMex.Setup.PlugIn.Utilities
                 DirectoryEntry vDir = webVirtualDir_Search(sitePointer, virtualDirectoryName);
                 if (vDir == null)
                 {
-                    vDir = sitePointer.Children.Add(virtualDirectoryName, "IIsWebVirtualDir");
+                    vDir = sitePointer.Children.Add(virtualDirectoryName, iisSchemaValues.iisWebVirtualDir);
 
                     IISExt.IISApp iisWeb = (IISExt.IISApp)vDir.NativeObject;
                     iisWeb.Put("AppFriendlyName", virtualDirectoryName);
@@ -511,7 +511,7 @@ namespace DalleMex.Setup.PlugIn.Utilities
                 DirectoryEntry vDir = webVirtualDir_Search(sitePointer, virtualDirectoryName);
                 if (vDir == null)
                 {
-                    vDir = sitePointer.Children.Add(virtualDirectoryName, "IIsWebVirtualDir");
+                    vDir = sitePointer.Children.Add(virtualDirectoryName, iisSchemaValues.iisWebVirtualDir);
 
                     IISExt.IISApp iisWeb = (IISExt.IISApp)vDir.NativeObject;
                     iisWeb.Put("AppFriendlyName", virtualDirectoryName);
@@ -611,16 +611,16 @@ namespace DalleMex.Setup.PlugIn.Utilities
                             {
                                 // vDirParent is the site Root, its parent is the web server, and
                                 // that one's parent is the web service.
-                                DirectoryEntry ips = vDirParent.Parent;
-                                DirectoryEntry ws = ips.Parent;
+                                DirectoryEntry webSite = vDirParent.Parent;
+                                DirectoryEntry ws = webSite.Parent;
                                 PlugInLogger.Add("iis_CreateVirtualDirectory_removeEmptyWebSite_begin", websiteName);
 
                                 // DELETE IIsWebServer
-                                ips.Children.Remove(vDirParent);
-                                ips.CommitChanges();
+                                webSite.Children.Remove(vDirParent);
+                                webSite.CommitChanges();
 
                                 // DELETE IIsWebService
-                                ws.Children.Remove(ips);
+                                ws.Children.Remove(webSite);
                                 ws.CommitChanges();
 
                                 done = true;
@@ -704,7 +704,7 @@ namespace DalleMex.Setup.PlugIn.Utilities
                 int maxID = 1;
                 foreach (DirectoryEntry child in IISUtilities.webService.Children)
                 {
-                    if (child.SchemaClassName == "IIsWebServer")
+                    if (child.SchemaClassName == iisSchemaValues.iisWebServer)
                     {
                         // Every IIsWebServer child name is expected to be numeric; a non-numeric
                         // name throws and aborts the creation.
@@ -714,14 +714,14 @@ namespace DalleMex.Setup.PlugIn.Utilities
                     }
                 }
 
-                de = (DirectoryEntry)IISUtilities.webService.Invoke("Create", new object[2] { "IIsWebServer", maxID });
+                de = (DirectoryEntry)IISUtilities.webService.Invoke("Create", new object[2] { iisSchemaValues.iisWebServer, maxID });
                 if (de != null)
                 {
                     #region site
                     IISExt.IISExtServer iis = (IISExt.IISExtServer)de.NativeObject;
                     Hashtable vdp = new Hashtable(16, StringComparer.InvariantCultureIgnoreCase);
                     vdp.Add("ServerComment", siteName);
-                    vdp.Add("KeyType", "IIsWebServer");
+                    vdp.Add("KeyType", iisSchemaValues.iisWebServer);
                     // An empty IP and host header bind all addresses on the port. For example,
                     // port 8080 gives ":8080:".
                     vdp.Add("ServerBindings", String.Format(":{0}:", port));
@@ -734,7 +734,7 @@ namespace DalleMex.Setup.PlugIn.Utilities
                         iis.Put((string)de_.Key, de_.Value);
                     #endregion
                     #region root
-                    DirectoryEntry vDir = de.Children.Add("Root", "IIsWebVirtualDir");
+                    DirectoryEntry vDir = de.Children.Add("Root", iisSchemaValues.iisWebVirtualDir);
                     IISExt.IISApp iisWeb = (IISExt.IISApp)vDir.NativeObject;
                     vdp = new Hashtable(16, StringComparer.InvariantCultureIgnoreCase);
                     vdp.Add("Path", sitePath);
@@ -850,7 +850,7 @@ namespace DalleMex.Setup.PlugIn.Utilities
                 int maxID = 1;
                 foreach (DirectoryEntry child in IISUtilities.webService.Children)
                 {
-                    if (child.SchemaClassName == "IIsWebServer")
+                    if (child.SchemaClassName == iisSchemaValues.iisWebServer)
                     {
                         int id = Convert.ToInt32(child.Name);
                         if (id >= maxID)
@@ -858,14 +858,14 @@ namespace DalleMex.Setup.PlugIn.Utilities
                     }
                 }
 
-                de = (DirectoryEntry)IISUtilities.webService.Invoke("Create", new object[2] { "IIsWebServer", maxID });
+                de = (DirectoryEntry)IISUtilities.webService.Invoke("Create", new object[2] { iisSchemaValues.iisWebServer, maxID });
                 if (de != null)
                 {
                     #region site
                     IISExt.IISExtServer iis = (IISExt.IISExtServer)de.NativeObject;
                     Hashtable vdp = new Hashtable(16, StringComparer.InvariantCultureIgnoreCase);
                     vdp.Add("ServerComment", siteName);
-                    vdp.Add("KeyType", "IIsWebServer");
+                    vdp.Add("KeyType", iisSchemaValues.iisWebServer);
                     // An empty IP and host header bind all addresses on the port.
                     vdp.Add("ServerBindings", String.Format(":{0}:", port));
                     vdp.Add("ServerState", (int)IISStatus.started);
@@ -877,7 +877,7 @@ namespace DalleMex.Setup.PlugIn.Utilities
                         iis.Put((string)de_.Key, de_.Value);
                     #endregion
                     #region root
-                    DirectoryEntry vDir = de.Children.Add("Root", "IIsWebVirtualDir");
+                    DirectoryEntry vDir = de.Children.Add("Root", iisSchemaValues.iisWebVirtualDir);
                     IISExt.IISApp iisWeb = (IISExt.IISApp)vDir.NativeObject;
                     vdp = new Hashtable(16, StringComparer.InvariantCultureIgnoreCase);
                     vdp.Add("Path", sitePath);
@@ -1041,7 +1041,7 @@ namespace DalleMex.Setup.PlugIn.Utilities
                 DirectoryEntries des = root.Children;
                 foreach (DirectoryEntry de in des)
                 {
-                    if (de.SchemaClassName == "IIsWebServer")
+                    if (de.SchemaClassName == iisSchemaValues.iisWebServer)
                     {
                         if (de.Invoke("Get", new object[1] { "ServerComment" }).ToString().ToLower().IndexOf(siteName.ToLower()) > -1)
                         {
