@@ -56,7 +56,7 @@ namespace HNConfiguration.Model {
 		public HNConversions(XmlNode cfgNode) : this() {
 			if (cfgNode == null) return;
 			
-			isEnabled = !cfgNode.LocalName.StartsWith("Disabled_");
+			isEnabled = !cfgNode.LocalName.StartsWith(DisabledPrefix);
 			LoadAttributes(cfgNode);
 				
 			XmlNodeList childNodeList = cfgNode.ChildNodes;

@@ -139,7 +139,7 @@ namespace HNConfiguration.Model
 
             // Switched-off elements are written under a "Disabled_" prefixed tag, which the
             // XmlNode constructors strip back into IsEnabled.
-            writer.WriteStartElement((this.isEnabled ? "" : "Disabled_") + this.TagName);
+            writer.WriteStartElement((this.isEnabled ? "" : DisabledPrefix) + this.TagName);
 
             HNAttribute attr = null;
             string[] atNames = this.attributes.AllAttributeNames;

@@ -70,7 +70,7 @@ namespace HNConfiguration.Model
 
       // A "Disabled_" prefix on the tag marks the element as disabled while it keeps its content,
       // so loading reads the prefix back into isEnabled.
-      this.isEnabled = !cfgNode.LocalName.StartsWith("Disabled_");
+      this.isEnabled = !cfgNode.LocalName.StartsWith(DisabledPrefix);
       this.LoadAttributes(cfgNode);
 
       // Children are taken in document order, and comments and unrecognised nodes are kept as

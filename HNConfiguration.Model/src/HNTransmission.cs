@@ -104,7 +104,7 @@ namespace HNConfiguration.Model
 				return;
 
 			// Enabled/Disabled
-			this.isEnabled = !(cfgNode.LocalName.StartsWith("Disabled_"));
+			this.isEnabled = !(cfgNode.LocalName.StartsWith(DisabledPrefix));
 
 			// Attribute
 			this.LoadAttributes(cfgNode);

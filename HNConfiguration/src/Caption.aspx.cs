@@ -86,34 +86,34 @@ namespace HNConfiguration
 			
 			if(this.isEditMode)
 			{
-				string showMenuFrefAttributes = "";
+				string menuShowRef = "";
 				switch(this.hnElement.XPath)
 				{
 					case "/DallemexConfiguration/DmsServer/FilesystemConnector":
 						this.menu = new HnMenu("menu", "New WatchFolder");
-						showMenuFrefAttributes = menu.GetMenuShowReference(this.hnElement.Id, "New WatchFolder");
+						menuShowRef = menu.GetMenuShowReference(this.hnElement.Id, "New WatchFolder");
 						break;
 						
 					case "/DallemexConfiguration/PublishingServer/KnowledgeTransformation":
 						this.menu = new HnMenu("menu", "New Failover");
-						showMenuFrefAttributes = menu.GetMenuShowReference(this.hnElement.Id, "New Failover");
+						menuShowRef = menu.GetMenuShowReference(this.hnElement.Id, "New Failover");
 						break;
 					
 					case "/DallemexConfiguration/PublishingServer/Converters":
 						this.menu = new HnMenu("menu", "New Select");
-						showMenuFrefAttributes = menu.GetMenuShowReference(this.hnElement.Id, "New Select");
+						menuShowRef = menu.GetMenuShowReference(this.hnElement.Id, "New Select");
 						break;
 						
 					case "/DallemexConfiguration/PublishingServer/Publishers":
 						if(((HNPublishers)this.hnElement).AllPublisherElements.Length > 1)
 						{
 							this.menu = new HnMenu("menu", new string[]{"New Publisher", "Sort Publishers"});
-							showMenuFrefAttributes = menu.GetMenuShowReference(this.hnElement.Id, new string[]{"New Publisher", "Sort Publishers"});
+							menuShowRef = menu.GetMenuShowReference(this.hnElement.Id, new string[]{"New Publisher", "Sort Publishers"});
 						}
 						else
 						{
 							this.menu = new HnMenu("menu", "New Publisher");
-							showMenuFrefAttributes = menu.GetMenuShowReference(this.hnElement.Id, "New Publisher");
+							menuShowRef = menu.GetMenuShowReference(this.hnElement.Id, "New Publisher");
 						}
 						break;
 					
@@ -121,12 +121,12 @@ namespace HNConfiguration
 						if(((HNTransformers)this.hnElement).AllTransformerElements.Length > 1)
 						{
 							this.menu = new HnMenu("menu", new string[]{"New Transformer", "Sort Transformers"});
-							showMenuFrefAttributes = menu.GetMenuShowReference(this.hnElement.Id, new string[]{"New Transformer", "Sort Transformers"});
+							menuShowRef = menu.GetMenuShowReference(this.hnElement.Id, new string[]{"New Transformer", "Sort Transformers"});
 						}
 						else
 						{
 							this.menu = new HnMenu("menu", "New Transformer");
-							showMenuFrefAttributes = menu.GetMenuShowReference(this.hnElement.Id, "New Transformer");
+							menuShowRef = menu.GetMenuShowReference(this.hnElement.Id, "New Transformer");
 						}
 						break;
 						
@@ -134,12 +134,12 @@ namespace HNConfiguration
 						if(((HNDatabases)this.hnElement).AllDatabaseElements.Length > 1)
 						{
 							this.menu = new HnMenu("menu", new string[]{"New Database", "Sort Databases"});
-							showMenuFrefAttributes = menu.GetMenuShowReference(this.hnElement.Id, new string[]{"New Database", "Sort Databases"});
+							menuShowRef = menu.GetMenuShowReference(this.hnElement.Id, new string[]{"New Database", "Sort Databases"});
 						}
 						else
 						{
 							this.menu = new HnMenu("menu", "New Database");
-							showMenuFrefAttributes = menu.GetMenuShowReference(this.hnElement.Id, "New Database");
+							menuShowRef = menu.GetMenuShowReference(this.hnElement.Id, "New Database");
 						}
 						break;
 				}
@@ -155,7 +155,7 @@ namespace HNConfiguration
 					HtmlButton button = new HtmlButton();
 					button.ID = this.hnElement.Id + "MenuButton";
 					button.Attributes["class"]   = "menu";
-					button.Attributes["onclick"] = showMenuFrefAttributes;
+					button.Attributes["onclick"] = menuShowRef;
 					button.Attributes["onblur"]  = this.menu.GetMenuHideReference();
 					HtmlImage img = new HtmlImage();
 					img.Border = 0;

@@ -86,7 +86,7 @@ namespace HNConfiguration.Model.Conversions
 			{
 				// A "Disabled_" prefix on the tag marks the entry as disabled while still loading
 				// its attributes and children.
-				isEnabled = !cfgNode.LocalName.StartsWith("Disabled_");
+				isEnabled = !cfgNode.LocalName.StartsWith(DisabledPrefix);
 				// Attributes
 				LoadAttributes(cfgNode);
 				// Children

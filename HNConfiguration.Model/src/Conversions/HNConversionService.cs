@@ -78,7 +78,7 @@ namespace HNConfiguration.Model.Conversions {
 		public HNConversionService(XmlNode cfgNode) : this() {
 			if (cfgNode == null) return;
 			
-			isEnabled = !cfgNode.LocalName.StartsWith("Disabled_");
+			isEnabled = !cfgNode.LocalName.StartsWith(DisabledPrefix);
 			LoadAttributes(cfgNode);
 				
 			XmlNodeList childNodeList = cfgNode.ChildNodes;

@@ -102,7 +102,7 @@ namespace HNConfiguration.Model.DmsServer
             if(cfgNode == null)
                 return;
 
-            isEnabled = !cfgNode.LocalName.StartsWith("Disabled_");
+            isEnabled = !cfgNode.LocalName.StartsWith(DisabledPrefix);
 
             LoadAttributes(cfgNode);
 

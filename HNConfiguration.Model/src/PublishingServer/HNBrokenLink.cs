@@ -180,7 +180,7 @@ namespace HNConfiguration.Model.PublishingServer
             if(cfgNode == null)
                 return;
 
-            isEnabled = !cfgNode.LocalName.StartsWith("Disabled_");
+            isEnabled = !cfgNode.LocalName.StartsWith(DisabledPrefix);
 
             LoadAttributes(cfgNode);
 

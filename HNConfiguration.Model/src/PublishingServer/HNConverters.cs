@@ -31,7 +31,7 @@ namespace HNConfiguration.Model.PublishingServer
 				return;
 			// Attributes are never loaded here, so any attributes on this tag in the file are lost
 			// when it is written.
-			this.isEnabled = !cfgNode.LocalName.StartsWith("Disabled_");
+			this.isEnabled = !cfgNode.LocalName.StartsWith(DisabledPrefix);
 			XmlNodeList children = cfgNode.ChildNodes;
 			for(int x = 0, cntX = children.Count; x < cntX; x++)
 			{

@@ -55,7 +55,7 @@ namespace HNConfiguration.Model.PublishingServer
 				return;
 
 			// Enabled/Disabled
-			this.isEnabled = !(cfgNode.LocalName.StartsWith("Disabled_"));
+			this.isEnabled = !(cfgNode.LocalName.StartsWith(DisabledPrefix));
 
 			// other nodes
 			XmlNodeList nodes = cfgNode.ChildNodes;

@@ -44,7 +44,7 @@ namespace HNConfiguration.Model.PublishingServer
 			if(cfgNode == null)
 				return;
 			// The tag prefix decides the enabled state before attributes are loaded.
-			this.isEnabled = !cfgNode.LocalName.StartsWith("Disabled_");
+			this.isEnabled = !cfgNode.LocalName.StartsWith(DisabledPrefix);
 			LoadAttributes(cfgNode);
 			XmlNodeList children = cfgNode.ChildNodes;
 			for(int x = 0, cntX = children.Count; x < cntX; x++)

@@ -58,7 +58,7 @@ namespace HNConfiguration.Model.PublishingServer {
 			
 			// A tag name starting with "Disabled_" marks the element as disabled, so the entry is
 			// loaded but switched off.
-			isEnabled = !cfgNode.LocalName.StartsWith("Disabled_");
+			isEnabled = !cfgNode.LocalName.StartsWith(DisabledPrefix);
 			LoadAttributes(cfgNode);
 				
 			XmlNodeList childNodeList = cfgNode.ChildNodes;

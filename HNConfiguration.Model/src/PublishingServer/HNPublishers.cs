@@ -47,7 +47,7 @@ namespace HNConfiguration.Model.PublishingServer
             if(cfgNode == null)
                 return;
 
-            isEnabled = !cfgNode.LocalName.StartsWith("Disabled_");
+            isEnabled = !cfgNode.LocalName.StartsWith(DisabledPrefix);
 
             XmlNodeList children = cfgNode.ChildNodes;
             string subNodeName;

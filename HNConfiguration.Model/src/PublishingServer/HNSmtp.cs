@@ -39,7 +39,7 @@ namespace HNConfiguration.Model.PublishingServer
 				return;
 			// A "Disabled_" prefix on the tag marks a switched-off element; LoadAttributes runs
 			// after this so file values overwrite the defaults declared in the constructor.
-			this.isEnabled = !cfgNode.LocalName.StartsWith("Disabled_");
+			this.isEnabled = !cfgNode.LocalName.StartsWith(DisabledPrefix);
 			LoadAttributes(cfgNode);
 			XmlNodeList children = cfgNode.ChildNodes;
 			for(int x = 0, cntX = children.Count; x < cntX; x++)

@@ -32,7 +32,7 @@ namespace HNConfiguration.Model.PublishingServer {
 			
 			// Only the enabled state is read from the node itself; all content comes from its
 			// children.
-			isEnabled = !cfgNode.LocalName.StartsWith("Disabled_");
+			isEnabled = !cfgNode.LocalName.StartsWith(DisabledPrefix);
 				
 			XmlNodeList childNodeList = cfgNode.ChildNodes;
 			for (int i=0; i<childNodeList.Count; i++) {

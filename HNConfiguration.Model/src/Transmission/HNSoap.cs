@@ -52,7 +52,7 @@ namespace HNConfiguration.Model.Transmission
         return;
       }
 
-      this.isEnabled = !cfgNode.LocalName.StartsWith("Disabled_");
+      this.isEnabled = !cfgNode.LocalName.StartsWith(DisabledPrefix);
       this.LoadAttributes(cfgNode);
 
       XmlNodeList children = cfgNode.ChildNodes;

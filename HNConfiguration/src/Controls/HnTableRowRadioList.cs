@@ -51,7 +51,7 @@ namespace HNConfiguration.Controls
 		{
 			get
 			{
-				ListItem [] returnValue = new ListItem[]
+				return new ListItem[]
 					{
 						new ListItem("Default", ""),
 						new ListItem("Off",     "0"),
@@ -60,7 +60,6 @@ namespace HNConfiguration.Controls
 						new ListItem("Info",    "3"),
 						new ListItem("Verbose", "4")
 					};
-				return returnValue;
 			}
 		}
 
@@ -83,7 +82,7 @@ namespace HNConfiguration.Controls
 		{
 			get
 			{
-				ListItem [] returnValue = new ListItem[]
+				return new ListItem[]
 					{
 						new ListItem("Off",     "0"),
 						new ListItem("Error",   "1"),
@@ -91,7 +90,6 @@ namespace HNConfiguration.Controls
 						new ListItem("Info",    "3"),
 						new ListItem("Verbose", "4")
 					};
-				return returnValue;
 			}
 		}
 

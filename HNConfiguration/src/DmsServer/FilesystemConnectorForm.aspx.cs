@@ -117,7 +117,7 @@ namespace HNConfiguration.DmsServer
 			// not built.
 			if (RemoteScripting.InvokeMethod(this)) return;
 
-			// Get StationTypeName for the element which is to be displayed
+			// Get the node id of the element which is to be displayed
 			string nodeId = Request.QueryString["nodeId"];
 
 			// Get the configuration object (of this Logon-session) and get the root element to be displayed

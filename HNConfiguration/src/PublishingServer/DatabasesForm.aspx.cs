@@ -320,7 +320,7 @@ namespace HNConfiguration.PublishingServer
             if (rootElement == null) return;
 
             HNConfiguration.Model.HNNode node;
-            HNConfiguration.Model.PublishingServer.Databases.HNDatabase newDatabase;
+            HNConfiguration.Model.PublishingServer.Databases.HNDatabase database;
             HnCss css;
             HnTableRow curRow;
             HtmlGenericControl div;
@@ -336,10 +336,10 @@ namespace HNConfiguration.PublishingServer
             switch (info.MenuItem)
             {
                 case "New Attribute":
-                    newDatabase = (HNConfiguration.Model.PublishingServer.Databases.HNDatabase)rootElement.SearchNode(txtControlIds.BaseId);
+                    database = (HNConfiguration.Model.PublishingServer.Databases.HNDatabase)rootElement.SearchNode(txtControlIds.BaseId);
                     css = new HnCss(HnIndents.DbPane, HnStyles.Padding);
                     attributeNames = new StringCollection();
-                    attributeNames.AddRange(newDatabase.Attributes.AllAttributeNames);
+                    attributeNames.AddRange(database.Attributes.AllAttributeNames);
                     // The counter starts at 1 and is pre-incremented, so the suffixes begin at 2.
                     // If "newAttribute" and "newAttribute_2" both exist, the result is
                     // "newAttribute_3".
@@ -351,13 +351,13 @@ namespace HNConfiguration.PublishingServer
                     }
                     // The attribute is added to the model at once with an empty value, before the
                     // user has confirmed its name.
-                    newDatabase.Attributes.Add(new HNConfiguration.Model.HNAttribute(attrName, false, ".*", ""));
+                    database.Attributes.Add(new HNConfiguration.Model.HNAttribute(attrName, false, ".*", ""));
 
                     HnTable attributesTable =
-                        (HnTable)FindControl(newDatabase.Id + "_Attributes");
+                        (HnTable)FindControl(database.Id + "_Attributes");
 
-                    string rowId = HnTools.CreateAttributeId(newDatabase.Id, attrName);
-                    curRow = new HnTableRowText(newDatabase, attrName, css, isEditMode);
+                    string rowId = HnTools.CreateAttributeId(database.Id, attrName);
+                    curRow = new HnTableRowText(database, attrName, css, isEditMode);
 
                     // Attribute name text box requires special formatting and events.
                     div = new HtmlGenericControl("span");
@@ -380,7 +380,7 @@ namespace HNConfiguration.PublishingServer
                     // This table and script registration is definately not cool, but it works for now.
                     // Cannot think of a better way to force the textbox's parent node ID, old name, and
                     // the disabled names.
-                    caParentId.Value = newDatabase.Id;
+                    caParentId.Value = database.Id;
                     caOldName.Value = attrName;
                     caNewName.Value = attrName;
                     builder = new System.Text.StringBuilder();
@@ -392,7 +392,7 @@ namespace HNConfiguration.PublishingServer
                     caDisabledNames.Value = builder.ToString();
 
                     // Expand the database so the new row is visible, then focus its name box.
-                    snControl.AppendExpandedSection(newDatabase.Id);
+                    snControl.AppendExpandedSection(database.Id);
                     snControl.SetInitialFocus("NewAttributeName");
 
                     break;
@@ -429,37 +429,37 @@ namespace HNConfiguration.PublishingServer
                     break;
                 case "Paste Before":
                     node = rootElement.SearchNode(txtControlIds.BaseId);
-                    newDatabase = ((HNConfiguration.Model.PublishingServer.Databases.HNDatabase)copiedNode).Clone();
+                    database = ((HNConfiguration.Model.PublishingServer.Databases.HNDatabase)copiedNode).Clone();
                     // The clipboard node is cloned again for each paste, so repeated pastes insert
                     // separate nodes and the clipboard copy stays untouched. The panel is added
                     // only if the model insert succeeded.
-                    if (!rootElement.InsertChild(rootElement.IndexOf(node), newDatabase)) break;
+                    if (!rootElement.InsertChild(rootElement.IndexOf(node), database)) break;
                     curControl = FindControl(HnTools.GetSectionId(node.Id));
                     parentControl = curControl.Parent;
                     // The pasted panel is built with empty menu references. The
                     // updateDatabaseMenus call right after fills them in, along with new Move Up
                     // and Move Down entries for its neighbours.
-                    parentControl.Controls.AddAt(parentControl.Controls.IndexOf(curControl), createDatabasePanel(newDatabase, "", ""));
+                    parentControl.Controls.AddAt(parentControl.Controls.IndexOf(curControl), createDatabasePanel(database, "", ""));
                     updateDatabaseMenus();
-                    snControl.AppendExpandedSection(newDatabase.Id);
+                    snControl.AppendExpandedSection(database.Id);
                     break;
                 case "Paste After":
                     node = rootElement.SearchNode(txtControlIds.BaseId);
-                    newDatabase = ((HNConfiguration.Model.PublishingServer.Databases.HNDatabase)copiedNode).Clone();
+                    database = ((HNConfiguration.Model.PublishingServer.Databases.HNDatabase)copiedNode).Clone();
                     // When the target is the last child it is appended, otherwise the copy is
                     // inserted at the next index. The control tree below follows the same rule so
                     // panel order keeps matching model order.
                     if ((rootElement.IndexOf(node) == rootElement.AllChildren.Length - 1 ?
-                        rootElement.AddChild(newDatabase) :
-                        rootElement.InsertChild(rootElement.IndexOf(node) + 1, newDatabase)))
+                        rootElement.AddChild(database) :
+                        rootElement.InsertChild(rootElement.IndexOf(node) + 1, database)))
                     {
                         curControl = FindControl(HnTools.GetSectionId(node.Id));
                         parentControl = curControl.Parent;
                         if (parentControl.Controls.IndexOf(curControl) < parentControl.Controls.Count - 1)
-                            parentControl.Controls.AddAt(parentControl.Controls.IndexOf(curControl) + 1, createDatabasePanel(newDatabase, "", ""));
-                        else parentControl.Controls.Add(createDatabasePanel(newDatabase, "", ""));
+                            parentControl.Controls.AddAt(parentControl.Controls.IndexOf(curControl) + 1, createDatabasePanel(database, "", ""));
+                        else parentControl.Controls.Add(createDatabasePanel(database, "", ""));
                         updateDatabaseMenus();
-                        snControl.AppendExpandedSection(newDatabase.Id);
+                        snControl.AppendExpandedSection(database.Id);
                     }
                     break;
                 case "Remove":
@@ -478,21 +478,21 @@ namespace HNConfiguration.PublishingServer
                     }
                     else
                     {
-                        newDatabase = (HNConfiguration.Model.PublishingServer.Databases.HNDatabase)node;
-                        newDatabase.Attributes.Remove(txtControlIds.Extension);
+                        database = (HNConfiguration.Model.PublishingServer.Databases.HNDatabase)node;
+                        database.Attributes.Remove(txtControlIds.Extension);
                         curControl = FindControl(HnTools.GetTableRowId(info.SourceId));
                         curControl.Parent.Controls.Remove(curControl);
                     }
                     break;
                 case "Rename":
-                    newDatabase = (HNConfiguration.Model.PublishingServer.Databases.HNDatabase)rootElement.SearchNode(txtControlIds.BaseId);
+                    database = (HNConfiguration.Model.PublishingServer.Databases.HNDatabase)rootElement.SearchNode(txtControlIds.BaseId);
                     css = new HnCss(HnIndents.DbPane, HnStyles.Padding);
 
                     attributeNames = new StringCollection();
-                    attributeNames.AddRange(newDatabase.Attributes.AllAttributeNames);
+                    attributeNames.AddRange(database.Attributes.AllAttributeNames);
 
-                    HNConfiguration.Model.HNAttribute attribute = newDatabase.Attributes[txtControlIds.Extension];
-                    rowId = HnTools.CreateAttributeId(newDatabase.Id, attribute.Name);
+                    HNConfiguration.Model.HNAttribute attribute = database.Attributes[txtControlIds.Extension];
+                    rowId = HnTools.CreateAttributeId(database.Id, attribute.Name);
 
                     curRow = (HnTableRow)FindControl(HnTools.GetTableRowId(rowId));
 
@@ -509,7 +509,7 @@ namespace HNConfiguration.PublishingServer
                     curRow.LeftCell.Controls.Add(div);
 
                     // This is NOT cool - see previous comment about caParentId, caOldName, and caDisabledNames.
-                    caParentId.Value = newDatabase.Id;
+                    caParentId.Value = database.Id;
                     caOldName.Value = attribute.Name;
                     caNewName.Value = attribute.Name;
                     builder = new System.Text.StringBuilder();

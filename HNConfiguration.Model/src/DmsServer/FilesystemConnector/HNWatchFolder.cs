@@ -53,7 +53,7 @@ namespace HNConfiguration.Model.DmsServer.FilesystemConnector {
 		public HNWatchFolder(XmlNode cfgNode) : this() {
 			if (cfgNode == null) return;
 			
-			isEnabled = !cfgNode.LocalName.StartsWith("Disabled_");
+			isEnabled = !cfgNode.LocalName.StartsWith(DisabledPrefix);
 			LoadAttributes(cfgNode);
 				
 			XmlNodeList childNodeList = cfgNode.ChildNodes;

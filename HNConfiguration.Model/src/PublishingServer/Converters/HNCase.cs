@@ -45,7 +45,7 @@ namespace HNConfiguration.Model.PublishingServer.Converters
 				return;
 			// The tag prefix sets the enabled state before the file attributes overwrite the
 			// defaults.
-			this.isEnabled = !cfgNode.LocalName.StartsWith("Disabled_");
+			this.isEnabled = !cfgNode.LocalName.StartsWith(DisabledPrefix);
 			LoadAttributes(cfgNode);
 			XmlNodeList children = cfgNode.ChildNodes;
 			for(int x = 0, cntX = children.Count; x < cntX; x++)

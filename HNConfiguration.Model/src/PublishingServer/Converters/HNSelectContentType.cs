@@ -32,7 +32,7 @@ namespace HNConfiguration.Model.PublishingServer.Converters {
 		public HNSelectContentType(XmlNode cfgNode) : this() {
 			if (cfgNode == null) return;
 			
-			isEnabled = !cfgNode.LocalName.StartsWith("Disabled_");
+			isEnabled = !cfgNode.LocalName.StartsWith(DisabledPrefix);
 				
 			XmlNodeList childNodeList = cfgNode.ChildNodes;
 			for (int i=0; i<childNodeList.Count; i++) {

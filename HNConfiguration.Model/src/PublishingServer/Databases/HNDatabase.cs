@@ -66,7 +66,7 @@ namespace HNConfiguration.Model.PublishingServer.Databases
 			{
 				// A tag starting with "Disabled_" marks the entry disabled; its attributes and
 				// children are still read.
-				isEnabled = !cfgNode.LocalName.StartsWith("Disabled_");
+				isEnabled = !cfgNode.LocalName.StartsWith(DisabledPrefix);
 				// Attributes
 				LoadAttributes(cfgNode);
 				// Children

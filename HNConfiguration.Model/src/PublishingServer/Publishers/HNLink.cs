@@ -103,7 +103,7 @@ namespace HNConfiguration.Model.PublishingServer.Publishers
 
             // The "Disabled_" prefix is read here, so callers can pass disabled Link nodes as
             // well.
-            isEnabled = !cfgNode.LocalName.StartsWith("Disabled_");
+            isEnabled = !cfgNode.LocalName.StartsWith(DisabledPrefix);
 
             LoadAttributes(cfgNode);
 

@@ -41,7 +41,7 @@ namespace HNConfiguration.Model.PublishingServer.Publishers
 			{
 				// The "Disabled_" tag prefix sets the disabled state; attributes and children
 				// still load.
-				isEnabled = !cfgNode.LocalName.StartsWith("Disabled_");
+				isEnabled = !cfgNode.LocalName.StartsWith(DisabledPrefix);
 				// Attributes
 				LoadAttributes(cfgNode);
 				// Children

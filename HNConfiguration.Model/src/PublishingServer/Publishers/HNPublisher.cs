@@ -109,7 +109,7 @@ namespace HNConfiguration.Model.PublishingServer.Publishers
 
             // A "Disabled_" prefix on the tag marks a commented-out element; it is still loaded in
             // full so it can be re-enabled later without losing data.
-            isEnabled = !cfgNode.LocalName.StartsWith("Disabled_");
+            isEnabled = !cfgNode.LocalName.StartsWith(DisabledPrefix);
 
             // Attributes are loaded before the children so that the declared attributes already
             // exist to receive the values.

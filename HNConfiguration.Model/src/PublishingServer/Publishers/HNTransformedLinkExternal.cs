@@ -70,7 +70,7 @@ namespace HNConfiguration.Model.PublishingServer.Publishers
 				return;
 
 			// Enabled/Disabled
-			this.isEnabled = !(cfgNode.LocalName.StartsWith("Disabled_"));
+			this.isEnabled = !(cfgNode.LocalName.StartsWith(DisabledPrefix));
 
 			// Attribute
 			this.LoadAttributes(cfgNode);

@@ -41,7 +41,7 @@ namespace HNConfiguration.Model.PublishingServer.Publishers
 			{
 				// The "Disabled_" tag prefix sets the disabled state; the entry is still loaded in
 				// full.
-				isEnabled = !cfgNode.LocalName.StartsWith("Disabled_");
+				isEnabled = !cfgNode.LocalName.StartsWith(DisabledPrefix);
 				// Attributes
 				LoadAttributes(cfgNode);
 				// Children

@@ -37,7 +37,7 @@ namespace HNConfiguration.Model.PublishingServer.Publishers
 			if(cfgNode == null)
 				return;
 			// The tag prefix sets the enabled state; Url then comes from the file if present.
-			this.isEnabled = !cfgNode.LocalName.StartsWith("Disabled_");
+			this.isEnabled = !cfgNode.LocalName.StartsWith(DisabledPrefix);
 			LoadAttributes(cfgNode);
 			XmlNodeList children = cfgNode.ChildNodes;
 			for(int x = 0, cntX = children.Count; x < cntX; x++)

@@ -42,7 +42,7 @@ namespace HNConfiguration.Model.PublishingServer.Publishers {
 		public HNTransformedResource(XmlNode cfgNode) : this() {
 			if (cfgNode == null) return;
 			
-			isEnabled = !cfgNode.LocalName.StartsWith("Disabled_");
+			isEnabled = !cfgNode.LocalName.StartsWith(DisabledPrefix);
 			LoadAttributes(cfgNode);
 				
 			XmlNodeList childNodeList = cfgNode.ChildNodes;

@@ -93,7 +93,7 @@ namespace HNConfiguration.Model.PublishingServer.Transformers
 				return;
 
 			// Enabled/Disabled
-			this.isEnabled = !(cfgNode.LocalName.StartsWith("Disabled_"));
+			this.isEnabled = !(cfgNode.LocalName.StartsWith(DisabledPrefix));
 
 			// Attribute
 			this.LoadAttributes(cfgNode);

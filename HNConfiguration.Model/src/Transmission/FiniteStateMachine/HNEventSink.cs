@@ -53,7 +53,7 @@ namespace HNConfiguration.Model.Transmission.FiniteStateMachine
         return;
       }
 
-      this.isEnabled = !cfgNode.LocalName.StartsWith("Disabled_");
+      this.isEnabled = !cfgNode.LocalName.StartsWith(DisabledPrefix);
       this.LoadAttributes(cfgNode);
 
       XmlNodeList children = cfgNode.ChildNodes;

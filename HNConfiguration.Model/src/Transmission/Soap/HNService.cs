@@ -68,7 +68,7 @@ namespace HNConfiguration.Model.Transmission.Soap
 				return;
 
 			// Enabled/Disabled
-			this.isEnabled = !(cfgNode.LocalName.StartsWith("Disabled_"));
+			this.isEnabled = !(cfgNode.LocalName.StartsWith(DisabledPrefix));
 
 			// Attribute
 			this.LoadAttributes(cfgNode);
