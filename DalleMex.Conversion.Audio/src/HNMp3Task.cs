@@ -52,15 +52,15 @@ namespace DalleMex.Conversion.Audio {
                 }
 
                 // Language
-                string speechEnginePhoneticAlphabetCode;
+                string languageId;
                 // Any unlisted or missing language falls back to the default code, which is used
                 // as the Language attribute in the voice query.
                 switch ( language ) {
-                    case "de" : speechEnginePhoneticAlphabetCode = "407"; break;
-                    case "es" : speechEnginePhoneticAlphabetCode = "40a"; break;
-                    case "fr" : speechEnginePhoneticAlphabetCode = "40c"; break;
-                    case "it" : speechEnginePhoneticAlphabetCode = "410"; break;
-                    default   : speechEnginePhoneticAlphabetCode = "409"; break;
+                    case "de" : languageId = "407"; break;
+                    case "es" : languageId = "40a"; break;
+                    case "fr" : languageId = "40c"; break;
+                    case "it" : languageId = "410"; break;
+                    default   : languageId = "409"; break;
                 }
 
                 // Create WAV
@@ -85,7 +85,7 @@ namespace DalleMex.Conversion.Audio {
                     SpVoiceClass spVoiceClass = new SpVoiceClass();
 
                     // Setting the voice
-                    ISpeechObjectTokens spVoiceTokens = spVoiceClass.GetVoices("", string.Format("Language={0};Gender=Female", speechEnginePhoneticAlphabetCode)); ;
+                    ISpeechObjectTokens spVoiceTokens = spVoiceClass.GetVoices("", string.Format("Language={0};Gender=Female", languageId)); ;
 		            // When no female voice matches, the synthesizer keeps its default voice.
 		            if ( spVoiceTokens != null && spVoiceTokens.Count > 0 )
 		            {

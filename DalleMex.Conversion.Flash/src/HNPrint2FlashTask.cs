@@ -231,12 +231,12 @@ namespace DalleMex.Conversion.Flash
         // The name has no ".exe" suffix. Every p2fserver process on the machine is targeted, not
         // just ones started here. A failure on one process is ignored so the rest are still
         // killed.
-        Process[] psrs = System.Diagnostics.Process.GetProcessesByName("p2fserver");
-        for (int i = 0; i < psrs.Length; i++)
+        Process[] processes = System.Diagnostics.Process.GetProcessesByName("p2fserver");
+        for (int i = 0; i < processes.Length; i++)
         {
           try
           {
-            psrs[i].Kill();
+            processes[i].Kill();
           }
           catch { }
         }

@@ -177,8 +177,7 @@ namespace DalleMex.Conversion.MsOffice12 {
 					// first so WaitForProcessStart can pick the process started from this point
 					// on.
 					Type applicationType = Type.GetTypeFromProgID("InfoPath.Application");
-					object applicationObject = Activator.CreateInstance(applicationType);
-					this.Application = (MSOFFICEIP.Application)applicationObject;
+					this.Application = (MSOFFICEIP.Application)Activator.CreateInstance(applicationType);
 
 					// The process is tracked apart from the COM object so it can be killed when
 					// Quit hangs or fails.

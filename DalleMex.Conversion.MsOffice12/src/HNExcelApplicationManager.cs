@@ -98,18 +98,18 @@ namespace DalleMex.Conversion.MsOffice12 {
 					}
 				}
 
-				HNExcelApplication applicationInfo = applications[0];
+				HNExcelApplication application = applications[0];
 				for (int index = 1; index < applications.Length; index++) {
-					if (applications[index].Usage < applicationInfo.Usage)
-						applicationInfo = applications[index];
+					if (applications[index].Usage < application.Usage)
+						application = applications[index];
 				}
 
 				if (log.IsDebugEnabled)
-					log.DebugFormat("Choosen {0}", applicationInfo.ToString());
+					log.DebugFormat("Choosen {0}", application.ToString());
 
-				applicationInfo.RegisterTask(taskToken, taskName);
+				application.RegisterTask(taskToken, taskName);
 
-				return applicationInfo;
+				return application;
 			}
 			catch (Exception exception) {
 				log.ErrorFormat("Failed to get application [{0}].", exception.Message);

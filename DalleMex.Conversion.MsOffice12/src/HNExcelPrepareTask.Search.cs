@@ -8,7 +8,7 @@ namespace DalleMex.Conversion.MsOffice12 {
         /// Best effort, as for Word: saves the workbook's text as "&lt;format&gt;search.txt" in the
         /// search folder, once per format; a failure is only logged as a warning.
         /// </summary>
-        private void createSearchFile(HNExcelApplication applicationInfo, Excel._Workbook document, string searchFilesFolder, string formatName) {
+        private void createSearchFile(HNExcelApplication hnApplication, Excel._Workbook document, string searchFilesFolder, string formatName) {
             try {
                 if (document == null || string.IsNullOrEmpty(searchFilesFolder))
                     return;
@@ -18,7 +18,7 @@ namespace DalleMex.Conversion.MsOffice12 {
                     return;
 
                 object omissing = Type.Missing;
-                using (new HNApplicationSynchronizer("HNExcelApplication", applicationInfo.Monitor)) {
+                using (new HNApplicationSynchronizer("HNExcelApplication", hnApplication.Monitor)) {
                     if (log.IsDebugEnabled) log.DebugFormat("Saving the search text of format '{0}' ...", formatName);
                     document.SaveAs(searchFile, Excel.XlFileFormat.xlUnicodeText, omissing, omissing, omissing, omissing,
                         Excel.XlSaveAsAccessMode.xlNoChange, omissing, omissing, omissing, omissing, omissing);

@@ -80,7 +80,7 @@ namespace DalleMex.Conversion.MsOffice12 {
             StringCollection doneFormats = new StringCollection();
             StringCollection convertedFiles = new StringCollection();
 
-            HNExcelApplication applicationInfo = null;
+            HNExcelApplication hnApplication = null;
             Excel._Application application = null;
             Excel._Workbook document = null;
 
@@ -123,15 +123,15 @@ namespace DalleMex.Conversion.MsOffice12 {
                 // rethrown instead of retried.
                 for (int tryIndex = 3; tryIndex > 0; tryIndex--) {
                     try {
-                        applicationInfo = HNExcelApplicationManager.RegisterTask(request.Token, request.Document.PubTitle.Value);
+                        hnApplication = HNExcelApplicationManager.RegisterTask(request.Token, request.Document.PubTitle.Value);
 
-                        application = applicationInfo.Application;
+                        application = hnApplication.Application;
                         if (application == null)
                             throw new Exception("Failed to start Excel application");
 
                         // Calls into the shared instance are wrapped in the synchronizer together
                         // with the monitor, so no two tasks drive the same Excel at once.
-                        using (new HNApplicationSynchronizer("HNExcelApplication", applicationInfo.Monitor)) {
+                        using (new HNApplicationSynchronizer("HNExcelApplication", hnApplication.Monitor)) {
                             document = application.Workbooks.Open(inputFile, macroCheck, readOnly, omissing, omissing, omissing,
                                                 omissing, omissing, omissing, omissing, omissing, omissing, false, omissing, omissing);
                         }
@@ -180,7 +180,7 @@ namespace DalleMex.Conversion.MsOffice12 {
                                     if (convertedFiles.Contains(outputFile))
                                         break;
 
-                                    using (new HNApplicationSynchronizer("HNExcelApplication", applicationInfo.Monitor)) {
+                                    using (new HNApplicationSynchronizer("HNExcelApplication", hnApplication.Monitor)) {
                                         document.WebOptions.OrganizeInFolder = true;
                                         document.WebOptions.PixelsPerInch = 96;
                                         document.WebOptions.RelyOnCSS = true;
@@ -209,7 +209,7 @@ namespace DalleMex.Conversion.MsOffice12 {
                                         omissing, macroCheck, omissing, omissing, omissing);
                                     onAfterConvert(document, format, request);
                                     convertedFiles.Add(outputFile);
-                                    createSearchFile(applicationInfo, document, searchFilesFolderPath, format.Name);
+                                    createSearchFile(hnApplication, document, searchFilesFolderPath, format.Name);
                                     break;
                                 case "ps":
                                     outputFile += ".ps";
@@ -219,7 +219,7 @@ namespace DalleMex.Conversion.MsOffice12 {
                                     if (convertedFiles.Contains(outputFile))
                                         break;
 
-                                    using (new HNApplicationSynchronizer("HNExcelApplication", applicationInfo.Monitor)) {
+                                    using (new HNApplicationSynchronizer("HNExcelApplication", hnApplication.Monitor)) {
                                         PrinterSettings printerSettings = new PrinterSettings();
                                         PrinterResolution printerResolution = printerSettings.DefaultPageSettings.PrinterResolution;
                                         // The printer's default resolution is applied to every
@@ -257,7 +257,7 @@ namespace DalleMex.Conversion.MsOffice12 {
                                         onAfterConvert(document, format, request);
                                     }
                                     convertedFiles.Add(outputFile);
-                                    createSearchFile(applicationInfo, document, searchFilesFolderPath, format.Name);
+                                    createSearchFile(hnApplication, document, searchFilesFolderPath, format.Name);
                                     break;
                                 case "pdf":
                                     outputFile += ".pdf";
@@ -267,7 +267,7 @@ namespace DalleMex.Conversion.MsOffice12 {
                                     if (convertedFiles.Contains(outputFile))
                                         break;
 
-                                    using (new HNApplicationSynchronizer("HNExcelApplication", applicationInfo.Monitor)) {
+                                    using (new HNApplicationSynchronizer("HNExcelApplication", hnApplication.Monitor)) {
                                         if (log.IsDebugEnabled)
                                             log.DebugFormat("Saving the document to '{0}' ...", outputFile);
 
@@ -278,7 +278,7 @@ namespace DalleMex.Conversion.MsOffice12 {
 
                                     }
                                     convertedFiles.Add(outputFile);
-                                    createSearchFile(applicationInfo, document, searchFilesFolderPath, format.Name);
+                                    createSearchFile(hnApplication, document, searchFilesFolderPath, format.Name);
                                     break;
                                 // An unknown save format saves a copy in the original extension
                                 // and format.
@@ -291,7 +291,7 @@ namespace DalleMex.Conversion.MsOffice12 {
 
                             // The check skips a file that was already produced during this run.
                             if (fileFormat != null && !convertedFiles.Contains(outputFile)) {
-                                using (new HNApplicationSynchronizer("HNExcelApplication", applicationInfo.Monitor)) {
+                                using (new HNApplicationSynchronizer("HNExcelApplication", hnApplication.Monitor)) {
                                     if (log.IsDebugEnabled)
                                         log.DebugFormat("Saving the document to '{0}' ...", outputFile);
 
@@ -302,7 +302,7 @@ namespace DalleMex.Conversion.MsOffice12 {
                                     onAfterConvert(document, format, request);
                                 }
                                 convertedFiles.Add(outputFile);
-                                createSearchFile(applicationInfo, document, searchFilesFolderPath, format.Name);
+                                createSearchFile(hnApplication, document, searchFilesFolderPath, format.Name);
                             }
 
                             if (!doneFormats.Contains(format.Name))
@@ -315,17 +315,17 @@ namespace DalleMex.Conversion.MsOffice12 {
                         if (tryIndex == 1)
                             throw exception;
 
-                        if (applicationInfo != null) {
+                        if (hnApplication != null) {
                             // A message from the monitor means it has seen a real failure in the
                             // application, so retrying stops and that message is reported.
-                            if (!string.IsNullOrEmpty(applicationInfo.Monitor.Message))
-                                throw new Exception(applicationInfo.Monitor.Message);
+                            if (!string.IsNullOrEmpty(hnApplication.Monitor.Message))
+                                throw new Exception(hnApplication.Monitor.Message);
 
                             // The broken instance is killed and the task released before the
                             // retry, so the next RegisterTask starts a fresh process.
-                            try { applicationInfo.Abort(); }
+                            try { hnApplication.Abort(); }
                             catch { }
-                            try { applicationInfo.UnregisterTask(request.Token, request.Document.PubTitle.Value); }
+                            try { hnApplication.UnregisterTask(request.Token, request.Document.PubTitle.Value); }
                             catch { }
                         }
 
@@ -368,13 +368,13 @@ namespace DalleMex.Conversion.MsOffice12 {
                 throw exception;
             }
             finally {
-                if (applicationInfo != null) {
+                if (hnApplication != null) {
                     if (StopImmediately)
-                        applicationInfo.Abort();
+                        hnApplication.Abort();
                     else {
                         // The document is closed before the files are touched, so Excel no longer
                         // holds the input file locked.
-                        applicationInfo.CloseDocument(document);
+                        hnApplication.CloseDocument(document);
                         // Each file is renamed away and back to prove no process still has it
                         // open. If this fails, the instance is killed.
                         try { //Touch
@@ -392,9 +392,9 @@ namespace DalleMex.Conversion.MsOffice12 {
                                     File.Move(tempFileName, fileName);
                                 }
                             }
-                        } catch { applicationInfo.Abort(); }
+                        } catch { hnApplication.Abort(); }
                         // Unregistering may start the idle shutdown for this instance.
-                        applicationInfo.UnregisterTask(request.Token, request.Document.PubTitle.Value);
+                        hnApplication.UnregisterTask(request.Token, request.Document.PubTitle.Value);
                     }
                 }
             }

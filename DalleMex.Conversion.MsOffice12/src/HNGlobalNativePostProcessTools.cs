@@ -76,25 +76,25 @@ namespace DalleMex.Conversion.MsOffice12
 				SortedList sourceList = new SortedList(sourceItemList.Count);
 
 				int n;
-				string itemKey;
-				string itemValue;
-				string fileId = "0";
+				string sourceItem;
+				string sortKey;
+				string digits = "0";
 
 				// The modulo drops the count below 10 after one pass, so the format is "00" for 10
 				// or more entries and "0" otherwise.
 				for(int e=sourceItemList.Count; e > 9; e%= 10)
 				{
-					fileId += "0";
+					digits += "0";
 				}
 				
 				for(int i=0; i < sourceItemList.Count; i++)
 				{
-					itemKey = sourceItemList[i];
+					sourceItem = sourceItemList[i];
 					// Key is the zero-padded source length plus index, e.g. length 12 at index 3
 					// of 40 gives "0012.03", so the list sorts by length and keys stay unique.
-					itemValue = String.Format("{0}.{1}", itemKey.Length.ToString("0000"), i.ToString(fileId));
+					sortKey = String.Format("{0}.{1}", sourceItem.Length.ToString("0000"), i.ToString(digits));
 					
-					sourceList.Add(itemValue, i);
+					sourceList.Add(sortKey, i);
 					hashItemList.Add(System.Guid.NewGuid().ToString());
 				}
 				

@@ -188,7 +188,7 @@ namespace DalleMex.Conversion.MsOffice12
 						new_SaveFormat = WdOpenFormat.wdOpenFormatAuto;
 
 						// Open the input document
-						using (HNApplicationSynchronizer monitor = new HNApplicationSynchronizer("HNWordApplication", hnApplication.Monitor))
+						using (HNApplicationSynchronizer synchronizer = new HNApplicationSynchronizer("HNWordApplication", hnApplication.Monitor))
 						{
 							if (log.IsDebugEnabled) log.DebugFormat("Opening file '{0}' ...", inputFile);
 							document = application.Documents.Open(
@@ -222,7 +222,7 @@ namespace DalleMex.Conversion.MsOffice12
 
 						// TOC and index updates are best-effort: a failure is logged as a warning
 						// and the remaining formats are still produced.
-						using (HNApplicationSynchronizer monitor = new HNApplicationSynchronizer("HNWordApplication", hnApplication.Monitor))
+						using (HNApplicationSynchronizer synchronizer = new HNApplicationSynchronizer("HNWordApplication", hnApplication.Monitor))
 						{
 							try
 							{
@@ -269,7 +269,7 @@ namespace DalleMex.Conversion.MsOffice12
                             // Don't process revisions if protected
 						    if (!isProtected)
 						    {							
-							    using (HNApplicationSynchronizer monitor = new HNApplicationSynchronizer("HNWordApplication", hnApplication.Monitor))
+							    using (HNApplicationSynchronizer synchronizer = new HNApplicationSynchronizer("HNWordApplication", hnApplication.Monitor))
 							    {
 							        if (log.IsDebugEnabled)
 							        {
@@ -394,7 +394,7 @@ namespace DalleMex.Conversion.MsOffice12
 
 									if (!savedFiles.Contains(file))
 									{
-										using (HNApplicationSynchronizer monitor = new HNApplicationSynchronizer("HNWordApplication", hnApplication.Monitor))
+										using (HNApplicationSynchronizer synchronizer = new HNApplicationSynchronizer("HNWordApplication", hnApplication.Monitor))
 										{
 											if (log.IsDebugEnabled)
 											{
@@ -424,7 +424,7 @@ namespace DalleMex.Conversion.MsOffice12
 
 									if (!savedFiles.Contains(file))
 									{
-										using (HNApplicationSynchronizer monitor = new HNApplicationSynchronizer("HNWordApplication", hnApplication.Monitor))
+										using (HNApplicationSynchronizer synchronizer = new HNApplicationSynchronizer("HNWordApplication", hnApplication.Monitor))
 										{
 											if (log.IsDebugEnabled)
 											{
@@ -460,7 +460,7 @@ namespace DalleMex.Conversion.MsOffice12
 
 									if (!savedFiles.Contains(file))
 									{
-										using (HNApplicationSynchronizer monitor = new HNApplicationSynchronizer("HNWordApplication", hnApplication.Monitor))
+										using (HNApplicationSynchronizer synchronizer = new HNApplicationSynchronizer("HNWordApplication", hnApplication.Monitor))
 										{
 											if (log.IsDebugEnabled)
 											{
@@ -497,7 +497,7 @@ namespace DalleMex.Conversion.MsOffice12
 							// produced by an earlier format is not written twice.
 							if (new_SaveFormat != null && !savedFiles.Contains(file))
 							{
-								using (HNApplicationSynchronizer monitor = new HNApplicationSynchronizer("HNWordApplication", hnApplication.Monitor))
+								using (HNApplicationSynchronizer synchronizer = new HNApplicationSynchronizer("HNWordApplication", hnApplication.Monitor))
 								{
 									if (log.IsDebugEnabled)
 									{
@@ -751,7 +751,7 @@ namespace DalleMex.Conversion.MsOffice12
 				object new_Outputfile = searchFile;
 				object wordFormat = WdSaveFormat.wdFormatText;
 
-				using (HNApplicationSynchronizer monitor = new HNApplicationSynchronizer("HNWordApplication", hnApplication.Monitor))
+				using (HNApplicationSynchronizer synchronizer = new HNApplicationSynchronizer("HNWordApplication", hnApplication.Monitor))
 				{
 					if (log.IsDebugEnabled)
 					{ 

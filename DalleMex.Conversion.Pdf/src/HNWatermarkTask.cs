@@ -65,25 +65,25 @@ namespace DalleMex.Conversion.Pdf {
                     }
                 }
 
-                HNPdfWatermarkProcessor pdfService = new HNPdfWatermarkProcessor();
-                pdfService.InputFilePath = inputFilePath;
-                pdfService.WatermarkPortraitFilePath = verticalWatermarkFilePath;
-                pdfService.WatermarkLandscapeFilePath = horizontalWatermarkFilePath;
-                pdfService.WatermarkPosition = watermarkPosition;
-                pdfService.Credentials = credentials;
-                pdfService.OutputFilePath = tempOutputFilePath;
+                HNPdfWatermarkProcessor processor = new HNPdfWatermarkProcessor();
+                processor.InputFilePath = inputFilePath;
+                processor.WatermarkPortraitFilePath = verticalWatermarkFilePath;
+                processor.WatermarkLandscapeFilePath = horizontalWatermarkFilePath;
+                processor.WatermarkPosition = watermarkPosition;
+                processor.Credentials = credentials;
+                processor.OutputFilePath = tempOutputFilePath;
 
-                log.DebugFormat("Applying watermarks to '{0}' and save it to '{1}'", pdfService.InputFilePath, pdfService.OutputFilePath);
+                log.DebugFormat("Applying watermarks to '{0}' and save it to '{1}'", processor.InputFilePath, processor.OutputFilePath);
                 
                 // A false result without an exception leaves the existing output untouched and is
                 // treated as an error.
-                if (pdfService.ApplyWatermark()) {
+                if (processor.ApplyWatermark()) {
                     // File.Move fails when the destination exists, so any old output is deleted
                     // first.
                     if (File.Exists(outputFilePath)) { File.Delete(outputFilePath); }
                     File.Move(tempOutputFilePath, outputFilePath);
                 } else {
-                    throw new Exception(String.Format("Watermark processor failed for '{0}' [{1}]", inputFilePath, pdfService.ErrorMessage));
+                    throw new Exception(String.Format("Watermark processor failed for '{0}' [{1}]", inputFilePath, processor.ErrorMessage));
                 }
             } catch (Exception ex) {
                 // With OnError "continue", the input is copied to the output unwatermarked. Copy

@@ -142,12 +142,12 @@ namespace DalleMex.Transformation
 		{
 			// formatName is placed inside a quoted XPath literal, so it must not contain a single
 			// quote.
-			XmlNode formatNode = xmlDocument.SelectSingleNode(string.Format("/queueInfo/formats/format[@name='{0}']/@status", formatName));
-			if (formatNode == null)
+			XmlNode statusNode = xmlDocument.SelectSingleNode(string.Format("/queueInfo/formats/format[@name='{0}']/@status", formatName));
+			if (statusNode == null)
 			{
 				return "";
 			}
-			return formatNode.Value;
+			return statusNode.Value;
 		}
 
 		public void ChangeFormatStatus(string formatName, string status)
@@ -238,8 +238,8 @@ namespace DalleMex.Transformation
 
 		public bool IsFormatFinished(string formatName)
 		{
-			XmlNode formatNode = xmlDocument.SelectSingleNode(string.Format("/queueInfo/formats/format[@name='{0}']/@status", formatName));
-			if (formatNode == null)
+			XmlNode statusNode = xmlDocument.SelectSingleNode(string.Format("/queueInfo/formats/format[@name='{0}']/@status", formatName));
+			if (statusNode == null)
 			{
 				return false;
 			}
@@ -247,11 +247,11 @@ namespace DalleMex.Transformation
 			{
 				// Any status other than pending or inprogress counts as finished, including failed
 				// and unrecognised values.
-				if (formatNode.Value == "pending")
+				if (statusNode.Value == "pending")
 				{
 					return false;
 				}
-				else if (formatNode.Value == "inprogress")
+				else if (statusNode.Value == "inprogress")
 				{
 					return false;
 				}
@@ -495,8 +495,8 @@ namespace DalleMex.Transformation
 				// The int subtraction runs unchecked, so the difference stays right across a
 				// TickCount wrap, as long as the try takes under about 24.8 days. For example,
 				// start 1000 and end 3500 store "2.500" seconds.
-				double ticks = (endTicks - startTicks) / 1000.0;
-				tryNode.Attributes["ticks"].Value = ticks.ToString("f3");
+				double seconds = (endTicks - startTicks) / 1000.0;
+				tryNode.Attributes["ticks"].Value = seconds.ToString("f3");
 			}
 			catch
 			{

@@ -849,16 +849,16 @@ namespace DalleMex.Transformation
 
 				transformedPubLinkInfos.Clear();
 
-				StringDictionary topicUnids = new StringDictionary();
+				StringDictionary topicSorterList = new StringDictionary();
 				StringDictionary topicNumbers = new StringDictionary();
 				foreach (HNTopicHypertext topic in hnxmlTopics)
 				{
-					topicUnids.Add(topic.Doc_Unid.Value, topic.Doc_Sorter_Heading.Value.ToString());
+					topicSorterList.Add(topic.Doc_Unid.Value, topic.Doc_Sorter_Heading.Value.ToString());
 					topicNumbers.Add(topic.Doc_Unid.Value, topic.Doc_Number.Value);
 				}				
 				foreach (HNTopicHypertext topic in hnxmlTopics)
 				{
-					topic.ApplyConstructionRules(constructionRules, topicUnids, topicNumbers, updateFiles);
+					topic.ApplyConstructionRules(constructionRules, topicSorterList, topicNumbers, updateFiles);
 					// transformedPubLinkInfos is cleared first so repeated calls do not keep links
 					// from an earlier pass.
 					transformedPubLinkInfos.AddRange(topic.TransformedPubLinkInfos);

@@ -248,49 +248,49 @@ namespace DalleMex.Transformation
 					// Formats
 					HNBoolean format = new HNBoolean(sdr, i++);
 					HNString options = new HNString(sdr, i++);
-					HNFormat pf = HNFormat.SourceFormat;
-					pf.IsEnabled = format.Value;
+					HNFormat sourcef = HNFormat.SourceFormat;
+					sourcef.IsEnabled = format.Value;
 					// An options value other than accept, reject or show leaves the format's
 					// default revision mode unchanged.
 					switch (options.Value) 
 					{
 						case "accept":
-							pf.RevisionMode = HNRevisionModes.accept;
+							sourcef.RevisionMode = HNRevisionModes.accept;
 							break;
 						case "reject":
-							pf.RevisionMode = HNRevisionModes.reject;
+							sourcef.RevisionMode = HNRevisionModes.reject;
 							break;
 						case "show":
-							pf.RevisionMode = HNRevisionModes.show;
+							sourcef.RevisionMode = HNRevisionModes.show;
 							break;
 					}
-					req.Formats.Add(pf);
+					req.Formats.Add(sourcef);
 
 					format = new HNBoolean(sdr, i++);
 					options = new HNString(sdr, i++);
-					HNFormat sf = HNFormat.NativeFormat;
-					sf.IsEnabled = format.Value;
+					HNFormat nativef = HNFormat.NativeFormat;
+					nativef.IsEnabled = format.Value;
 					switch (options.Value) 
 					{
 						case "accept":
-							sf.RevisionMode = HNRevisionModes.accept;
+							nativef.RevisionMode = HNRevisionModes.accept;
 							break;
 						case "reject":
-							sf.RevisionMode = HNRevisionModes.reject;
+							nativef.RevisionMode = HNRevisionModes.reject;
 							break;
 						case "show":
-							sf.RevisionMode = HNRevisionModes.show;
+							nativef.RevisionMode = HNRevisionModes.show;
 							break;
 					}
-					req.Formats.Add(sf);
+					req.Formats.Add(nativef);
 
 					// The PDF entry reads two flags, PDF_FORMAT then PDFA_FORMAT, before its
 					// options. It is enabled when either flag is set.
 					format = new HNBoolean(sdr, i++);
-					HNBoolean tpf = new HNBoolean(sdr, i++);
+					HNBoolean pdfaFormat = new HNBoolean(sdr, i++);
 					options = new HNString(sdr, i++);
 					HNFormat pdff = HNFormat.PdfFormat;
-					pdff.IsEnabled = (format.Value || tpf.Value);
+					pdff.IsEnabled = (format.Value || pdfaFormat.Value);
 					switch (options.Value) 
 					{
 						case "accept":
@@ -1128,23 +1128,23 @@ namespace DalleMex.Transformation
 
 						// Formats are looked up by these lowercase names. A missing entry is
 						// stored as its disabled default.
-						HNFormat pf = Formats["source"];
-						if (pf == null) 
-							pf = HNFormat.DisabledSourceFormat;
+						HNFormat sourcef = Formats["source"];
+						if (sourcef == null) 
+							sourcef = HNFormat.DisabledSourceFormat;
 
-						HNBoolean format = new HNBoolean(pf.IsEnabled);
-						HNString options = new HNString(pf.RevisionMode.ToString());
+						HNBoolean format = new HNBoolean(sourcef.IsEnabled);
+						HNString options = new HNString(sourcef.RevisionMode.ToString());
 						sqlComm.Parameters.Add("@SOURCE_FORMAT", SqlDbType.Bit);
 						sqlComm.Parameters["@SOURCE_FORMAT"].Value = format.ToSql(); 
 						sqlComm.Parameters.Add("@SOURCE_OPTIONS", SqlDbType.VarChar);
 						sqlComm.Parameters["@SOURCE_OPTIONS"].Value = options.ToSql(); 
 
-						HNFormat sf = Formats["native"];
-						if (sf == null) 
-							sf = HNFormat.DisabledNativeFormat;
+						HNFormat nativef = Formats["native"];
+						if (nativef == null) 
+							nativef = HNFormat.DisabledNativeFormat;
 
-						format = new HNBoolean(sf.IsEnabled);
-						options = new HNString(sf.RevisionMode.ToString());
+						format = new HNBoolean(nativef.IsEnabled);
+						options = new HNString(nativef.RevisionMode.ToString());
 						sqlComm.Parameters.Add("@HTML_FORMAT", SqlDbType.Bit);
 						sqlComm.Parameters["@HTML_FORMAT"].Value = format.ToSql(); 
 						sqlComm.Parameters.Add("@HTML_OPTIONS", SqlDbType.VarChar);
@@ -1732,7 +1732,7 @@ namespace DalleMex.Transformation
 
 			string name;
 			short seqnum;
-			string outputName;
+			string metaDataType;
 			string metaDataValue;
 
 			StringCollection readers = new StringCollection();
@@ -1744,7 +1744,7 @@ namespace DalleMex.Transformation
 				{
 					// build up metadata list
 					name = metaDataDefault.Name;
-					outputName = metaDataDefault.Type;
+					metaDataType = metaDataDefault.Type;
 					// Default values are trimmed before splitting, so outer blanks never become
 					// part of a value.
 					metaDataValue = metaDataDefault.Value.Trim();
@@ -1752,7 +1752,7 @@ namespace DalleMex.Transformation
 					GlobalMetaData.Add(name, metaDataValue);
 
                     // set publicationReaders
-					if (outputName == "ReaderNames")
+					if (metaDataType == "ReaderNames")
 					{
 						if (metaDataDefault.PublishValuesCheck)
 						{
@@ -1785,7 +1785,7 @@ namespace DalleMex.Transformation
 								metaDataValue = metadataValueList[seqnum - 1].Trim();
 								if (metaDataValue != "")
 								{
-									if (outputName == "Date")
+									if (metaDataType == "Date")
 									{
 										try
 										{
@@ -1798,7 +1798,7 @@ namespace DalleMex.Transformation
 										{
 										}
 									}
-									HNMetaData metaData = new HNMetaData(name, seqnum, outputName, metaDataValue);
+									HNMetaData metaData = new HNMetaData(name, seqnum, metaDataType, metaDataValue);
 									// Duplicates are dropped according to HNMetaData's own
 									// equality.
 									if (!defaultMetaData.Contains(metaData))
@@ -1809,7 +1809,7 @@ namespace DalleMex.Transformation
 						else
 						{
 							seqnum = 1;
-							if (outputName == "Date")
+							if (metaDataType == "Date")
 							{
 								try
 								{
@@ -1820,7 +1820,7 @@ namespace DalleMex.Transformation
 								{
 								}
 							}
-							HNMetaData metaData = new HNMetaData(name, seqnum, outputName, metaDataValue);
+							HNMetaData metaData = new HNMetaData(name, seqnum, metaDataType, metaDataValue);
 							if (!defaultMetaData.Contains(metaData))
 								defaultMetaData.Add(metaData);
 						}
@@ -1926,18 +1926,16 @@ namespace DalleMex.Transformation
 										string reader = matadataItemValue.Trim();
 										if (reader != "")
 										{
-											string readerName = reader;
-											if (!allPublicationReaders.Contains(readerName))
-												allPublicationReaders.Add(readerName);
+											if (!allPublicationReaders.Contains(reader))
+												allPublicationReaders.Add(reader);
 										}
 									}
 								} 
 								else 
 								{
 									string reader = metaDataValue.Trim();
-									string readerName = reader;
-									if (!allPublicationReaders.Contains(readerName))
-										allPublicationReaders.Add(readerName);
+									if (!allPublicationReaders.Contains(reader))
+										allPublicationReaders.Add(reader);
 								}
 							}
 						}
@@ -1976,10 +1974,10 @@ namespace DalleMex.Transformation
 								foreach (XmlNode xmlMetaDataNodeItem in xmlMetaDataNodeList) 
 								{
 									name = (nonStdMetaData.OutputName == "" ? nonStdMetaData.InputName : nonStdMetaData.OutputName);
-									outputName = nonStdMetaData.Type;
+									metaDataType = nonStdMetaData.Type;
 									seqnum = Convert.ToInt16(xmlMetaDataNodeItem.Attributes["seqnum"].Value);
 									metaDataValue = xmlMetaDataNodeItem.InnerText;
-									if (outputName == "Date")
+									if (metaDataType == "Date")
 									{
 										try
 										{
@@ -1990,7 +1988,7 @@ namespace DalleMex.Transformation
 										{
 										}
 									}
-									HNMetaData metaData = new HNMetaData(name, seqnum, outputName, metaDataValue);
+									HNMetaData metaData = new HNMetaData(name, seqnum, metaDataType, metaDataValue);
 									xmlMetaDatas.Add(metaData);
 									xmlOutputNames.Add(name);
 									metaDataValueList = metaDataValueList + ';' + metaDataValue;
@@ -2005,7 +2003,7 @@ namespace DalleMex.Transformation
 								XmlNode xmlMetaDataNodeItem = xmlMetaDataNodeList.Item(0);
 
 								name = (nonStdMetaData.OutputName == "" ? nonStdMetaData.InputName : nonStdMetaData.OutputName);
-								outputName = nonStdMetaData.Type;
+								metaDataType = nonStdMetaData.Type;
 								metaDataValue = xmlMetaDataNodeItem.InnerText;
 								if (nonStdMetaData.PublishValuesCheck && metaDataValue.IndexOf(';') > -1) 
 								{
@@ -2015,7 +2013,7 @@ namespace DalleMex.Transformation
 										metaDataValue = metadataValueList[seqnum - 1].Trim();
 										if (metaDataValue != "")
 										{
-											if (outputName == "Date")
+											if (metaDataType == "Date")
 											{
 												try
 												{
@@ -2026,7 +2024,7 @@ namespace DalleMex.Transformation
 												{
 												}
 											}
-											HNMetaData metaData = new HNMetaData(name, seqnum, outputName, metaDataValue);
+											HNMetaData metaData = new HNMetaData(name, seqnum, metaDataType, metaDataValue);
 											xmlMetaDatas.Add(metaData);
 											xmlOutputNames.Add(name);
 										}
@@ -2035,7 +2033,7 @@ namespace DalleMex.Transformation
 								else 
 								{
 									seqnum = 1;
-									if (outputName == "Date")
+									if (metaDataType == "Date")
 									{
 										try
 										{
@@ -2046,7 +2044,7 @@ namespace DalleMex.Transformation
 										{
 										}
 									}
-									HNMetaData metaData = new HNMetaData(name, seqnum, outputName, metaDataValue);
+									HNMetaData metaData = new HNMetaData(name, seqnum, metaDataType, metaDataValue);
 									xmlMetaDatas.Add(metaData);
 									xmlOutputNames.Add(name);
 								}

@@ -501,26 +501,26 @@ namespace DalleMex.Transformation
                 if (linkHandler == "")
                     linkHandler = constructionRules.DefaultLinkHandler;
                 linkHandler = getHNDecodedParam(linkHandler);
-                externalUrl1 = System.Web.HttpUtility.UrlEncode(linkHandler);
-                tokenValue = tokenValue.Replace("%@linkhandler%", externalUrl1);
+                encodedValue = System.Web.HttpUtility.UrlEncode(linkHandler);
+                tokenValue = tokenValue.Replace("%@linkhandler%", encodedValue);
 
                 indexStart = orgTokenValue.IndexOf("<", indexEnd) + 1;
                 indexEnd = orgTokenValue.IndexOf(">", indexStart);
                 linkTopicId = orgTokenValue.Substring(indexStart, indexEnd - indexStart).Replace("&amp;", "&");
                 linkTopicId = getHNDecodedParam(linkTopicId);
-                externalUrl1 = System.Web.HttpUtility.UrlEncode(linkTopicId);
-                tokenValue = tokenValue.Replace("%@topicid%", externalUrl1);
+                encodedValue = System.Web.HttpUtility.UrlEncode(linkTopicId);
+                tokenValue = tokenValue.Replace("%@topicid%", encodedValue);
                 // The sorter and number lists are keyed by the URL-encoded topic id; a missing key
                 // gives null, which removes the placeholder.
-                tokenValue = tokenValue.Replace("%@topicsorter%", topicSorterList[externalUrl1]);
-                tokenValue = tokenValue.Replace("%@topicnumber%", topicNumberList[externalUrl1]);
+                tokenValue = tokenValue.Replace("%@topicsorter%", topicSorterList[encodedValue]);
+                tokenValue = tokenValue.Replace("%@topicnumber%", topicNumberList[encodedValue]);
 
                 indexStart = orgTokenValue.IndexOf("<", indexEnd) + 1;
                 indexEnd = orgTokenValue.IndexOf(">", indexStart);
                 linkText = orgTokenValue.Substring(indexStart, indexEnd - indexStart).Replace("&amp;", "&");
                 linkText = getHNDecodedParam(linkText);
-                externalUrl1 = System.Web.HttpUtility.UrlEncode(linkText);
-                tokenValue = tokenValue.Replace("%@param%", externalUrl1);
+                encodedValue = System.Web.HttpUtility.UrlEncode(linkText);
+                tokenValue = tokenValue.Replace("%@param%", encodedValue);
 
                 indexStart = orgTokenValue.IndexOf("<", indexEnd) + 1;
                 indexEnd = orgTokenValue.IndexOf(">", indexStart);
@@ -830,22 +830,22 @@ namespace DalleMex.Transformation
                 if (linkHandler == "")
                     linkHandler = constructionRulesDefaultLinkHandler;
                 linkHandler = getHNDecodedParam(linkHandler);
-                externalUrl1 = System.Web.HttpUtility.UrlEncode(linkHandler);
-                tokenValue = tokenValue.Replace("%@linkhandler%", externalUrl1);
+                encodedValue = System.Web.HttpUtility.UrlEncode(linkHandler);
+                tokenValue = tokenValue.Replace("%@linkhandler%", encodedValue);
 
                 indexStart = orgTokenValue.IndexOf("<", indexEnd) + 1;
                 indexEnd = orgTokenValue.IndexOf(">", indexStart);
                 linkTopicId = orgTokenValue.Substring(indexStart, indexEnd - indexStart).Replace("&amp;", "&");
                 linkTopicId = getHNDecodedParam(linkTopicId);
-                externalUrl1 = System.Web.HttpUtility.UrlEncode(linkTopicId);
-                tokenValue = tokenValue.Replace("%@topicid%", externalUrl1);
+                encodedValue = System.Web.HttpUtility.UrlEncode(linkTopicId);
+                tokenValue = tokenValue.Replace("%@topicid%", encodedValue);
 
                 indexStart = orgTokenValue.IndexOf("<", indexEnd) + 1;
                 indexEnd = orgTokenValue.IndexOf(">", indexStart);
                 linkText = orgTokenValue.Substring(indexStart, indexEnd - indexStart).Replace("&amp;", "&");
                 linkText = getHNDecodedParam(linkText);
-                externalUrl1 = System.Web.HttpUtility.UrlEncode(linkText);
-                tokenValue = tokenValue.Replace("%@param%", externalUrl1);
+                encodedValue = System.Web.HttpUtility.UrlEncode(linkText);
+                tokenValue = tokenValue.Replace("%@param%", encodedValue);
 
                 indexStart = orgTokenValue.IndexOf("<", indexEnd) + 1;
                 indexEnd = orgTokenValue.IndexOf(">", indexStart);

@@ -769,12 +769,12 @@ namespace DalleMex.Transformation
 							// Invoke event:
 							if (postUpdateStatus != null) postUpdateStatus(this, new HNTransformationEventInfo(request));
 							
-							DateTime conversionStart = request.TransformationDate.Value;
-							DateTime conversionEnd = DateTime.Now;
-							TimeSpan conversionTime = conversionEnd.Subtract(conversionStart);
+							DateTime transformationStart = request.TransformationDate.Value;
+							DateTime transformationEnd = DateTime.Now;
+							TimeSpan transformationTime = transformationEnd.Subtract(transformationStart);
 							
 							log4net.ThreadContext.Properties["Status"] = "Publication Error";
-							ttlLog.ErrorFormat("Transformation process failed after {0} seconds [{1}]", conversionTime.TotalSeconds.ToString("f3"), exc.Message);
+							ttlLog.ErrorFormat("Transformation process failed after {0} seconds [{1}]", transformationTime.TotalSeconds.ToString("f3"), exc.Message);
 							
 							SendMail(dallemexConfiguration.Smtp.Server, dallemexConfiguration.Smtp.PublicationError, null, null);
 							

@@ -316,12 +316,12 @@ namespace DalleMex.Conversion
 				{
 					if (!string.IsNullOrEmpty(formats[i]))
 					{
-						for (int j = 0, laj = request.Formats.Count; j < laj; j++)
+						for (int j = 0, cnt = request.Formats.Count; j < cnt; j++)
 						{
 							if (string.Equals(formats[i], request.Formats[j].Name, StringComparison.CurrentCultureIgnoreCase) && request.Formats[j].IsEnabled)
 							{
 								format = request.Formats[j];
-								j = laj;
+								j = cnt;
 								i = len;
 							}
 						}

@@ -218,7 +218,7 @@ namespace DalleMex.Conversion
 
 				#region Setting own properties
 				int ind;
-				string exp, pattern, k;
+				string exp, k;
 				string patternForParent = "{parent.Property.";
 				int lenFndParent = patternForParent.Length;
 				for (int i = 0, l = configuredProperties.Count; i < l; i++)
