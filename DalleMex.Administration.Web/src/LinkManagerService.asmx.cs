@@ -17,7 +17,7 @@ namespace DalleMex.Administration.Web {
 		public LinkManagerService() {
 		}
 
-		private XmlDocument getPagedQueueView( XmlDocument org, string xpath )
+		private XmlDocument getPagedView( XmlDocument org, string xpath )
 		{
 			XmlDocument retVal = new XmlDocument();
 			retVal.LoadXml( string.Format( "<NewDataSet TotalItemsInView=\"{0}\"/>", org.DocumentElement.ChildNodes.Count ) );
@@ -52,10 +52,10 @@ namespace DalleMex.Administration.Web {
 			result.LoadXml( LinkManager.GetLinksInTopicView( linktype, linkresult, sortfield, docID, true, "", effective, sd ).Table.DataSet.GetXml() );
 			result.DocumentElement.SetAttribute( "TotalItemsInView", result.DocumentElement.ChildNodes.Count.ToString() );
 			if( result.DocumentElement.ChildNodes.Count > 0 && currPage == 0 && pageSize > 0 && pageSize < result.DocumentElement.ChildNodes.Count ) {
-				return getPagedQueueView( result, string.Format( "/NewDataSet/VIEW[position() > 0 and position() <= {0}]", pageSize ) );
+				return getPagedView( result, string.Format( "/NewDataSet/VIEW[position() > 0 and position() <= {0}]", pageSize ) );
 			}
 			else if( result.DocumentElement.ChildNodes.Count > 0 && currPage > 0 && pageSize > 0 && pageSize < result.DocumentElement.ChildNodes.Count ) {
-				return getPagedQueueView( result, string.Format( "/NewDataSet/VIEW[position() > {0} and position() <= {1}]", currPage * pageSize, ( currPage * pageSize ) + pageSize ) );
+				return getPagedView( result, string.Format( "/NewDataSet/VIEW[position() > {0} and position() <= {1}]", currPage * pageSize, ( currPage * pageSize ) + pageSize ) );
 			}
 			else if( result.DocumentElement.ChildNodes.Count > 0 && currPage > 0 && pageSize > 0 && pageSize > result.DocumentElement.ChildNodes.Count ){
 				return result;
@@ -86,10 +86,10 @@ namespace DalleMex.Administration.Web {
 			result.LoadXml( LinkManager.GetLinksToPublicationView( audience, sortfield, docID, pubID, true, "", effective, sd ).Table.DataSet.GetXml() );
 			result.DocumentElement.SetAttribute( "TotalItemsInView", result.DocumentElement.ChildNodes.Count.ToString() );
 			if( result.DocumentElement.ChildNodes.Count > 0 && currPage == 0 && pageSize > 0 && pageSize < result.DocumentElement.ChildNodes.Count ) {
-				return getPagedQueueView( result, string.Format( "/NewDataSet/VIEW[position() > 0 and position() <= {0}]", pageSize ) );
+				return getPagedView( result, string.Format( "/NewDataSet/VIEW[position() > 0 and position() <= {0}]", pageSize ) );
 			}
 			else if( result.DocumentElement.ChildNodes.Count > 0 && currPage > 0 && pageSize > 0 && pageSize < result.DocumentElement.ChildNodes.Count ) {
-				return getPagedQueueView( result, string.Format( "/NewDataSet/VIEW[position() > {0} and position() <= {1}]", currPage * pageSize, ( currPage * pageSize ) + pageSize ) );
+				return getPagedView( result, string.Format( "/NewDataSet/VIEW[position() > {0} and position() <= {1}]", currPage * pageSize, ( currPage * pageSize ) + pageSize ) );
 			}
 			else if( result.DocumentElement.ChildNodes.Count > 0 && currPage > 0 && pageSize > 0 && pageSize > result.DocumentElement.ChildNodes.Count ){
 				return result;

@@ -96,8 +96,8 @@ namespace DalleMex.KnowledgeTransformation.ConversionService
             // ServiceInstaller.
             try
             {
-                RegistryKey system = Registry.LocalMachine.OpenSubKey(@"System\CurrentControlSet\Services\" + serviceName, true);
-                system.SetValue("Description", description);
+                RegistryKey serviceKey = Registry.LocalMachine.OpenSubKey(@"System\CurrentControlSet\Services\" + serviceName, true);
+                serviceKey.SetValue("Description", description);
             }
             catch
             {

@@ -402,7 +402,7 @@ namespace DalleMex.KnowledgeTransformation.ConversionService
                         log.InfoFormat("Processing request '{0}'", name);
                         // Marked inprogress before matching, so a request with no matching
                         // conversion goes inprogress then failed.
-                        queue.ChangeRequestStatus(name, "inprogress");
+                        queue.ChangeRequestStatus(name, HNQueueStatus.InProgress);
 
                         String extension = request.FileExtension;
                         matchedConversion = null;
@@ -444,7 +444,7 @@ namespace DalleMex.KnowledgeTransformation.ConversionService
                         if (matchedConversion == null)
                         {
                             log.ErrorFormat("Request '{0}' failed [Unsupported file extension '{1}']", name, extension);
-                            queue.ChangeRequestStatus(name, "failed");
+                            queue.ChangeRequestStatus(name, HNQueueStatus.Failed);
                         }
                         else
                         {
@@ -475,12 +475,12 @@ namespace DalleMex.KnowledgeTransformation.ConversionService
                                 if (startParams.ProcessStatus == HNProcessStatus.Success)
                                 {
                                     log.InfoFormat("Request '{0}' completed", name);
-                                    queue.ChangeRequestStatus(name, "completed");
+                                    queue.ChangeRequestStatus(name, HNQueueStatus.Completed);
                                 }
                                 else
                                 {
                                     log.ErrorFormat("Request '{0}' failed", name);
-                                    queue.ChangeRequestStatus(name, "failed");
+                                    queue.ChangeRequestStatus(name, HNQueueStatus.Failed);
                                 }
                             }
                             else
@@ -491,7 +491,7 @@ namespace DalleMex.KnowledgeTransformation.ConversionService
                                 // signalled that it wound down.
                                 evt.WaitOne();
                                 log.ErrorFormat("Request '{0}' timed out", name);
-                                queue.ChangeRequestStatus(name, "failed");
+                                queue.ChangeRequestStatus(name, HNQueueStatus.Failed);
                             }
 
                             // Inner XML is stored whether the request succeeded, failed or timed
@@ -511,7 +511,7 @@ namespace DalleMex.KnowledgeTransformation.ConversionService
                             if (serviceStopped)
                             {
                                 log.InfoFormat("Request '{0}' will be requeued", name);
-                                queue.ChangeRequestStatus(name, "pending");
+                                queue.ChangeRequestStatus(name, HNQueueStatus.Pending);
                                 removeAfterFinish = false;
                             }
                             else
@@ -525,7 +525,7 @@ namespace DalleMex.KnowledgeTransformation.ConversionService
                         if (!String.IsNullOrEmpty(name))
                         {
                             log.ErrorFormat("Request '{0}' failed [{1}]", name, e.Message);
-                            queue.ChangeRequestStatus(name, "failed");
+                            queue.ChangeRequestStatus(name, HNQueueStatus.Failed);
                         }
                     }
                     finally
@@ -536,7 +536,7 @@ namespace DalleMex.KnowledgeTransformation.ConversionService
                             {
                                 // Status "delete" lets the cancel timer remove the request folder
                                 // on a later tick.
-                                queue.ChangeRequestStatus(name, "delete");
+                                queue.ChangeRequestStatus(name, HNQueueStatus.Delete);
                             }
                         }
                         catch

@@ -234,7 +234,7 @@ namespace DalleMex.KnowledgeTransformation.OutputService
 
                 #region   delete   ///////
 
-                string queueName = "delete";
+                string queueName = HNQueueStatus.Delete;
                 try
                 {
                     log.Debug("looking for requests [delete]");
@@ -273,13 +273,13 @@ namespace DalleMex.KnowledgeTransformation.OutputService
                 // finally block, become 'pending' again here. This section and the inprogress
                 // section run before the pending section, so those requests are worked on in this
                 // same pass.
-                queueName = "retry";
+                queueName = HNQueueStatus.Retry;
                 log.Debug("looking for requests [retry]");
                 requestId = this.outputQueue.GetNextRequest(queueName, cancelDate);
 
                 while (!string.IsNullOrEmpty(requestId))
                 {
-                    this.outputQueue.ChangeRequestStatus(requestId, "pending");
+                    this.outputQueue.ChangeRequestStatus(requestId, HNQueueStatus.Pending);
                     //read next request from queue
                     requestId = this.outputQueue.GetNextRequest(queueName, cancelDate);
                 }
@@ -291,14 +291,14 @@ namespace DalleMex.KnowledgeTransformation.OutputService
                 // Passes never overlap, so no request left in 'inprogress' is being worked on by
                 // this service at this point. These requests are reset to 'pending' before the
                 // pending section starts.
-                queueName = "inprogress";
+                queueName = HNQueueStatus.InProgress;
                 log.Debug("looking for requests [inprogress]");
                 requestId = this.outputQueue.GetNextRequest(queueName, cancelDate);
 
                 while (!string.IsNullOrEmpty(requestId))
                 {
                     log.InfoFormat("Changing status of request '{0}' to 'pending'", requestId);
-                    this.outputQueue.ChangeRequestStatus(requestId, "pending");
+                    this.outputQueue.ChangeRequestStatus(requestId, HNQueueStatus.Pending);
                     //read next request from queue
                     requestId = this.outputQueue.GetNextRequest(queueName, cancelDate);
                 }
@@ -308,7 +308,7 @@ namespace DalleMex.KnowledgeTransformation.OutputService
 
                 #region  pending  ////////
 
-                queueName = "pending";
+                queueName = HNQueueStatus.Pending;
                 log.Debug("looking for requests [pending]");
                 requestId = this.outputQueue.GetNextRequest(queueName, cancelDate);
 
@@ -336,7 +336,7 @@ namespace DalleMex.KnowledgeTransformation.OutputService
                             }
                             else
                             {
-                                this.outputQueue.ChangeRequestStatus(request.Token, "delete");
+                                this.outputQueue.ChangeRequestStatus(request.Token, HNQueueStatus.Delete);
                             }
 
                             if (request != null) { request.Dispose(); }
@@ -379,7 +379,7 @@ namespace DalleMex.KnowledgeTransformation.OutputService
                         // Conversion is tracked only while formats are pending or the conversion
                         // is still 'pending' or 'inprogress'. Otherwise readyToPublish stays true
                         // and the request goes straight to the transformer.
-                        if (queueInfo.HasPendingFormats || (conversionStatus == "pending") || (conversionStatus == "inprogress"))
+                        if (queueInfo.HasPendingFormats || (conversionStatus == HNQueueInfoStatus.Pending) || (conversionStatus == HNQueueInfoStatus.InProgress))
                         {
                             // no retry and publish
                             if (!hasToRetryMasterIndexUpdate && (request.Document.PubAction.Value == "Publish"))
@@ -405,7 +405,7 @@ namespace DalleMex.KnowledgeTransformation.OutputService
 
                                     switch (queueRequestInfo.Attributes["Status"].Value)
                                     {
-                                        case "completed":
+                                        case HNQueueStatus.Completed:
 
                                             queueInfo.OnConversionCompleted();
 
@@ -416,7 +416,7 @@ namespace DalleMex.KnowledgeTransformation.OutputService
                                             break;
                                         // A failed conversion is still unpacked into the output
                                         // folder and published; queueInfo records the failure.
-                                        case "failed":
+                                        case HNQueueStatus.Failed:
 
                                             queueInfo.OnConversionFailed();
 
@@ -453,7 +453,7 @@ namespace DalleMex.KnowledgeTransformation.OutputService
 
                                     switch (queueRequestInfo.Status)
                                     {
-                                        case "completed":
+                                        case HNQueueStatus.Completed:
 
                                             queueInfo.OnConversionCompleted();
                                             if (log.IsDebugEnabled) { log.DebugFormat("queueRequestInfo: '{0}' [{1}]", queueRequestInfo.Status, queueRequestInfo.InnerXml); }
@@ -467,14 +467,14 @@ namespace DalleMex.KnowledgeTransformation.OutputService
                                             }
                                             else
                                             {
-                                                this.conversionQueueFileSystem.ChangeRequestStatus(request.Token, "delete");
+                                                this.conversionQueueFileSystem.ChangeRequestStatus(request.Token, HNQueueStatus.Delete);
                                             }
 
                                             break;
                                         // A failed conversion is still copied and published, and
                                         // its queue entry is cleared the same way as for
                                         // 'completed'.
-                                        case "failed":
+                                        case HNQueueStatus.Failed:
 
                                             queueInfo.OnConversionFailed();
 
@@ -487,11 +487,11 @@ namespace DalleMex.KnowledgeTransformation.OutputService
                                             }
                                             else
                                             {
-                                                this.conversionQueueFileSystem.ChangeRequestStatus(request.Token, "delete");
+                                                this.conversionQueueFileSystem.ChangeRequestStatus(request.Token, HNQueueStatus.Delete);
                                             }
 
                                             break;
-                                        case "inprogress":
+                                        case HNQueueStatus.InProgress:
 
                                             // The request waits unless a format can be published
                                             // now. Without WaitForAllFormats and with a status
@@ -519,12 +519,12 @@ namespace DalleMex.KnowledgeTransformation.OutputService
                                             for (int i = 0, l = formatNodes.Count; i < l; i++)
                                             {
                                                 formatName = formatNodes[i].Attributes["name"].Value;
-                                                if (queueInfo.GetFormatStatus(formatName) == "pending")
+                                                if (queueInfo.GetFormatStatus(formatName) == HNQueueInfoStatus.Pending)
                                                 {
                                                     HNFormat format = request.Formats[formatName];
                                                     if ((format != null) && format.IsEnabled)
                                                     {
-                                                        if ((formatNodes[i].Attributes["status"].Value == "completed") &&
+                                                        if ((formatNodes[i].Attributes["status"].Value == HNQueueInfoStatus.Completed) &&
                                                             Directory.Exists(Path.Combine(conversionPath, formatName)))
                                                         {
                                                             copyFolder(Path.Combine(conversionPath, formatName), Path.Combine(path, formatName), false);
@@ -573,15 +573,15 @@ namespace DalleMex.KnowledgeTransformation.OutputService
                                             formatTicks = formatNodes[i].Attributes["ticks"].Value;
                                             queueInfo.ChangeFormatConversionStatus(formatName, formatStatus, formatTicks);
                                             // if not canceled, update request status
-                                            if (queueInfo.GetFormatStatus(formatName) == "pending")
+                                            if (queueInfo.GetFormatStatus(formatName) == HNQueueInfoStatus.Pending)
                                             {
                                                 switch (formatStatus)
                                                 {
-                                                    case "pending":
-                                                    case "inprogress":
+                                                    case HNQueueInfoStatus.Pending:
+                                                    case HNQueueInfoStatus.InProgress:
                                                         break;
                                                     default:
-                                                        queueInfo.ChangeFormatStatus(formatName, "inprogress");
+                                                        queueInfo.ChangeFormatStatus(formatName, HNQueueInfoStatus.InProgress);
                                                         break;
                                                 }
                                             }
@@ -628,17 +628,17 @@ namespace DalleMex.KnowledgeTransformation.OutputService
                             }
 
                             // only change the status if it has not been changed in the meantime (e.g. by a cancel request)
-                            if (this.outputQueue.GetRequestStatus(request.Token).Status == "inprogress")
+                            if (this.outputQueue.GetRequestStatus(request.Token).Status == HNQueueStatus.InProgress)
                             {
                                 // change request status to retry
-                                this.outputQueue.ChangeRequestStatus(request.Token, "retry");
+                                this.outputQueue.ChangeRequestStatus(request.Token, HNQueueStatus.Retry);
                             }
                         }
                         else
                         {
                             // Not ready yet: the request goes back to 'pending' and is checked
                             // again on the next pass.
-                            this.outputQueue.ChangeRequestStatus(request.Token, "pending");
+                            this.outputQueue.ChangeRequestStatus(request.Token, HNQueueStatus.Pending);
                         }
 
                         if (request != null) { request.Dispose(); }
@@ -664,9 +664,9 @@ namespace DalleMex.KnowledgeTransformation.OutputService
                             // its status was changed, and it goes to 'retry' so a later pass picks
                             // it up. A request already put back into 'pending' by the abort
                             // handler above is left alone.
-                            if (!string.IsNullOrEmpty(requestId) && (this.outputQueue.GetRequestStatus(requestId).Status == "inprogress"))
+                            if (!string.IsNullOrEmpty(requestId) && (this.outputQueue.GetRequestStatus(requestId).Status == HNQueueStatus.InProgress))
                             {
-                                this.outputQueue.ChangeRequestStatus(requestId, "retry");
+                                this.outputQueue.ChangeRequestStatus(requestId, HNQueueStatus.Retry);
                             }
                         }
                         catch (Exception ex)

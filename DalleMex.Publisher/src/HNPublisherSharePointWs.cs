@@ -1797,8 +1797,8 @@ namespace DalleMex.Publisher
                     // Every Publication node must have pub_id and pubUrl attributes, otherwise a
                     // NullReferenceException ends the update. The structure and menu-level ids
                     // come from the grandparent node.
-                    pubId = pubNd.Attributes["pub_id"].Value.ToString();
-                    pubUrl = pubNd.Attributes["pubUrl"].Value.ToString();
+                    pubId = pubNd.Attributes["pub_id"].Value;
+                    pubUrl = pubNd.Attributes["pubUrl"].Value;
                     pubTitle = pubNd.InnerText;
 
                     XmlNode pubParent = pubNd.ParentNode;
@@ -1807,12 +1807,12 @@ namespace DalleMex.Publisher
                     {
                         if (pubParent.ParentNode.Attributes["structureid"] != null)
                         {
-                            structureId = pubParent.ParentNode.Attributes["structureid"].Value.ToString();
+                            structureId = pubParent.ParentNode.Attributes["structureid"].Value;
                         }
 
                         if (pubParent.ParentNode.Attributes["id"] != null)
                         {
-                            menulevelId = pubParent.ParentNode.Attributes["id"].Value.ToString();
+                            menulevelId = pubParent.ParentNode.Attributes["id"].Value;
                         }
 
                     }
@@ -1886,7 +1886,7 @@ namespace DalleMex.Publisher
                                       this.publication.ConfigurationDatabase,
                                       Environment.NewLine, publication.RequestDocumentInfo,
                                       exc.Message);
-                    log.InfoFormat("Inserting Taxonomy values for publication into the Sharepoint Library {0}", exc.Message.ToString());
+                    log.InfoFormat("Inserting Taxonomy values for publication into the Sharepoint Library {0}", exc.Message);
                     throw new HNTransformationException(logMessage, exc);
                 }
             }
@@ -1926,8 +1926,6 @@ namespace DalleMex.Publisher
                 pubNode.InnerXml = leafStr;
 
             }
-
-            string vtdString = vtdXml.InnerXml;
 
             // The taxonomy file is rebuilt from the database structure, not from the old file, so
             // any menu levels missing from the database are lost.

@@ -689,11 +689,11 @@ public class HNShadowPublisherSharepointWs : HNPublisher
                   try {
                         string spShadowFolderUrl = this.spShadowPubFolder.Url;
                         if (log.IsDebugEnabled) {
-                            log.DebugFormat("shadowFolderUrl {0}: ", spShadowFolderUrl.ToString());
+                            log.DebugFormat("shadowFolderUrl {0}: ", spShadowFolderUrl);
                         }
                         string decodedSpShadowFolderUrl = HttpUtility.UrlDecode(spShadowFolderUrl);
                         if (log.IsDebugEnabled) {
-                            log.DebugFormat("shadowFolderUrl {0}: ", decodedSpShadowFolderUrl.ToString());
+                            log.DebugFormat("shadowFolderUrl {0}: ", decodedSpShadowFolderUrl);
                         }
                         string sourceDocRefDms = this.publication.Reference_Dms.ToString();
                         int sourceDocRefDmsIdx = sourceDocRefDms.IndexOf("RootFolder=");
@@ -707,7 +707,7 @@ public class HNShadowPublisherSharepointWs : HNPublisher
                         }
                         string sourceDocRefDecodedDms = HttpUtility.UrlDecode(sourceDocRefDms);
                         if (log.IsDebugEnabled) {
-                            log.DebugFormat("sourceDocRefDecodedDms {0}: ", sourceDocRefDecodedDms.ToString());
+                            log.DebugFormat("sourceDocRefDecodedDms {0}: ", sourceDocRefDecodedDms);
                         }
                         // The folder is re-derived only when the decoded DMS reference contains
                         // the shadow folder URL but does not end with it, meaning a sub-path
@@ -733,14 +733,14 @@ public class HNShadowPublisherSharepointWs : HNPublisher
 
                                 if (log.IsDebugEnabled)
                                 {
-                                    log.DebugFormat("sourceDocRootFolder {0} ", sourceDocRootFolder.ToString());
+                                    log.DebugFormat("sourceDocRootFolder {0} ", sourceDocRootFolder);
                                 }
                                 // This replaces the folder field for this and all later topics of
                                 // the same publish run.
                                 this.spShadowPubFolder = getFolder(siteUrl, shadowWebUrl, (pubsShadowFolderPath.Length == 0)?"": pubsShadowFolderPath, sourceDocRootFolder);
 
                                 if (log.IsDebugEnabled) {
-                                    log.DebugFormat("spShadowPubFolder.Url {0}; spShadowPubFolder.Relativeurl : {1} ", spShadowPubFolder.Url.ToString(), spShadowPubFolder.ServerRelativeUrl);
+                                    log.DebugFormat("spShadowPubFolder.Url {0}; spShadowPubFolder.Relativeurl : {1} ", spShadowPubFolder.Url, spShadowPubFolder.ServerRelativeUrl);
                                 }
 
                             }
@@ -850,7 +850,7 @@ public class HNShadowPublisherSharepointWs : HNPublisher
 			}  
 			if (log.IsDebugEnabled)
 			{
-				log.DebugFormat("this.pubTOC:'{0}'", this.pubTOC.ToString());
+				log.DebugFormat("this.pubTOC:'{0}'", this.pubTOC);
 			}
 				
 		}

@@ -530,9 +530,9 @@ namespace DalleMex.SharePoint.Publishing.Fsm
 							    // Maps the list settings to "none", "major" or "minormajor" for
 							    // the switches below.
 							    string versioningMode = (!spList.EnableVersioning ? "none" : (spList.EnableMinorVersions ? "minormajor" : "major"));
-							    // Despite its name, this is true when checkout is not forced or
-							    // the file is currently not checked out.
-							    bool isCheckedOut = (!forceCheckout || (spListItem.File != null && spListItem.File.CheckOutType == Microsoft.SharePoint.SPFile.SPCheckOutType.None));
+							    // True when checkout is not forced or the file is currently not
+							    // checked out.
+							    bool isCheckedIn = (!forceCheckout || (spListItem.File != null && spListItem.File.CheckOutType == Microsoft.SharePoint.SPFile.SPCheckOutType.None));
 							    bool isApproved = (spListItem.ModerationInformation != null && spListItem.ModerationInformation.Status == Microsoft.SharePoint.SPModerationStatusType.Approved);
 
 							    if (isFileBaseType)
@@ -555,7 +555,7 @@ namespace DalleMex.SharePoint.Publishing.Fsm
 										    case "minormajor":
 											    if (forceCheckout)
 											    {
-												    if (!isCheckedOut) break; // do not publish if file was only checkout (SPFile.Ver is already updated)
+												    if (!isCheckedIn) break; // do not publish if file was only checkout (SPFile.Ver is already updated)
 												    onPublish(); 
 												    break;
 											    }
@@ -576,7 +576,7 @@ namespace DalleMex.SharePoint.Publishing.Fsm
 							    // onPublish here.
 							    if (isFileBaseType)
 							    {
-								    if (forceCheckout && !isCheckedOut) return;  // do not publish if file was only checkout (SPFile.Ver is already updated)
+								    if (forceCheckout && !isCheckedIn) return;  // do not publish if file was only checkout (SPFile.Ver is already updated)
 							    }
 							    if (isFileBaseType && !forceCheckout)
 							    {
@@ -936,8 +936,8 @@ namespace DalleMex.SharePoint.Publishing.Fsm
 			    // request.
 			    publish.CopyMetaData();
 
-			    HnLogger.Verbose(traceCategory, string.Format("ProcessSoapMessage [{0}, {1}]", eventType, soapElementName.ToString()));
-			    if (HnEventReceiver.IsTraceEnabled) systemLog.CreateInformation(string.Format("ProcessSoapMessage [{0}, {1}]", eventType, soapElementName.ToString()));
+			    HnLogger.Verbose(traceCategory, string.Format("ProcessSoapMessage [{0}, {1}]", eventType, soapElementName));
+			    if (HnEventReceiver.IsTraceEnabled) systemLog.CreateInformation(string.Format("ProcessSoapMessage [{0}, {1}]", eventType, soapElementName));
 
 			    fsmUtilities.ProcessSoapMessage(publish.SoapMessage);
 		    }

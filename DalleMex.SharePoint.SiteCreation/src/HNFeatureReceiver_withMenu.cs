@@ -196,14 +196,14 @@ namespace DalleMex.SharePoint.SiteCreation
                                     // Example:
                                     // "{site}/Intranet6/_layouts/dallemex/HNAdminWebServices/pages/masterindex.aspx".
                                     string hnAdminWebServerUrl = string.Format("{0}/{1}", this.publishingSiteUrl, @"_layouts/dallemex/HNAdminWebServices/pages/masterindex.aspx");
-                                    SPNavigationNode webLookup = new SPNavigationNode("DalleMex Administration", hnAdminWebServerUrl, true);
-                                    hnAdminUrl = webLookup.Url;
-                                    hyperNode.Children.AddAsFirst(webLookup);
+                                    SPNavigationNode adminNode = new SPNavigationNode("DalleMex Administration", hnAdminWebServerUrl, true);
+                                    hnAdminUrl = adminNode.Url;
+                                    hyperNode.Children.AddAsFirst(adminNode);
 
                                     // Example: "{site}/Intranet6/pages/help.aspx".
                                     string helpUrl = string.Format("{0}/{1}/help.aspx", this.publishingSiteUrl, "pages");
-                                    SPNavigationNode helpLookup = new SPNavigationNode("DalleMex Info", helpUrl, true);
-                                    hyperNode.Children.AddAsLast(helpLookup);
+                                    SPNavigationNode helpPageNode = new SPNavigationNode("DalleMex Info", helpUrl, true);
+                                    hyperNode.Children.AddAsLast(helpPageNode);
 
                                     spNewWeb.Update();
 
@@ -319,11 +319,11 @@ namespace DalleMex.SharePoint.SiteCreation
 
                         // Add the root node cateogry
                         // replace sites text with the publishingSiteUrl
-                        var docLibWeb = new SPNavigationNode("Document Libraries", "/Intranet6/DocumentLibraries/default.aspx", false);
+                        var docLibNode = new SPNavigationNode("Document Libraries", "/Intranet6/DocumentLibraries/default.aspx", false);
                         try
                         {
-                            docLibWeb.Navigation.UseShared = true;
-                            top.Delete(docLibWeb);
+                            docLibNode.Navigation.UseShared = true;
+                            top.Delete(docLibNode);
                         }
                         catch
                         {
@@ -344,22 +344,22 @@ namespace DalleMex.SharePoint.SiteCreation
                         var publicsite = newWeb.Url;
 
                         string hnAdminWebServerUrl = string.Format("{0}/{1}", publicsite, @"_layouts/dallemex/HNAdminWebServices/pages/masterindex.aspx");
-                        var webLookup = new SPNavigationNode("DalleMex Administration", hnAdminWebServerUrl, true);
+                        var adminNode = new SPNavigationNode("DalleMex Administration", hnAdminWebServerUrl, true);
                         try
                         {
-                            hnAdminUrl = webLookup.Url;
+                            hnAdminUrl = adminNode.Url;
 
-                            hyperNode.Children.Delete(webLookup);
+                            hyperNode.Children.Delete(adminNode);
                         }
                         catch
                         {
                         }
 
                         string helpUrl = string.Format("{0}/{1}/help.aspx", publicsite, "pages");
-                        var helpLookup = new SPNavigationNode("DalleMex Info", helpUrl, true);
+                        var helpPageNode = new SPNavigationNode("DalleMex Info", helpUrl, true);
                         try
                         {
-                            hyperNode.Children.Delete(helpLookup);
+                            hyperNode.Children.Delete(helpPageNode);
                         }
                         catch
                         {

@@ -39,7 +39,7 @@ namespace DalleMex.WSS.WCMS {
         private string lPubTitleHref = "";
         private string tdPubCategoryInnerHtml = "";
         private string pubCategory = "";
-        private string urlDms = "";
+        private string relativeWebUrl = "";
         private string urlParams = "";
         private string parentBCrumbs = "";
         
@@ -54,16 +54,16 @@ namespace DalleMex.WSS.WCMS {
         }
 
         private void BindData() {
-            if (this.Context.Request.QueryString["tid"] != null && this.Context.Request.QueryString["tid"].ToString() != "") {
-                topicId = this.Context.Request.QueryString["tid"].ToString();
+            if (this.Context.Request.QueryString["tid"] != null && this.Context.Request.QueryString["tid"] != "") {
+                topicId = this.Context.Request.QueryString["tid"];
                 DOC_UNID = topicId;
             }
-            if (this.Context.Request.QueryString["pid"] != null && this.Context.Request.QueryString["pid"].ToString() != "") {
-                pubId = this.Context.Request.QueryString["pid"].ToString();
+            if (this.Context.Request.QueryString["pid"] != null && this.Context.Request.QueryString["pid"] != "") {
+                pubId = this.Context.Request.QueryString["pid"];
             }
 
-            if (this.Context.Request.QueryString["listName"] != null && this.Context.Request.QueryString["listName"].ToString() != "") {
-                listName = Context.Request.QueryString["listName"].ToString();
+            if (this.Context.Request.QueryString["listName"] != null && this.Context.Request.QueryString["listName"] != "") {
+                listName = Context.Request.QueryString["listName"];
             }
             SPSite currSite = SPContext.Current.Site;
             string currSiteUrl = currSite.Url;
@@ -72,25 +72,25 @@ namespace DalleMex.WSS.WCMS {
             if (currSite != null) {
                 //in some language sites the list lives in a sub web, in others directly in the site, so we need to handle it
                 //if web does not exists, opening the sub web throws exception, so better to handle it like the below segment
-                string tmpListUrl = currSite.Url + "/" + listName;
+                string webUrl = currSite.Url + "/" + listName;
                 if (listName.IndexOf("/") > -1) {
-                    tmpListUrl = currSite.Url + "/" + listName;
+                    webUrl = currSite.Url + "/" + listName;
                 }
                 else {
-                    tmpListUrl = currSite.Url;
+                    webUrl = currSite.Url;
                 }
                 try {
-                    SPWeb rootWeb = GetSPWeb(tmpListUrl);
+                    SPWeb rootWeb = GetSPWeb(webUrl);
                     try {
                         SPList lstUDLite = null;
                         try {
                             if (listName.IndexOf("/") > -1 && rootWeb.Url != "/") {
-                                urlDms = rootWeb.Url;
-                                urlDms = urlDms.Replace(currSite.Url, "");//Replacing to get the relative path
-                                if (urlDms != "") {
-                                    urlDms = urlDms.Trim('/');
+                                relativeWebUrl = rootWeb.Url;
+                                relativeWebUrl = relativeWebUrl.Replace(currSite.Url, "");//Replacing to get the relative path
+                                if (relativeWebUrl != "") {
+                                    relativeWebUrl = relativeWebUrl.Trim('/');
                                     //Replacing to get the relative path
-                                    listName = listName.Replace(urlDms, "");
+                                    listName = listName.Replace(relativeWebUrl, "");
                                     listName = listName.Trim('/');
                                 }
                             }

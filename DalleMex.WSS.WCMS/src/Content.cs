@@ -66,18 +66,18 @@ namespace DalleMex.WSS.WCMS {
         }
 
         private void BindData() {
-            if (this.Context.Request.QueryString["tid"] != null && this.Context.Request.QueryString["tid"].ToString() != "") {
-                topicId = this.Context.Request.QueryString["tid"].ToString();
+            if (this.Context.Request.QueryString["tid"] != null && this.Context.Request.QueryString["tid"] != "") {
+                topicId = this.Context.Request.QueryString["tid"];
                 DOC_UNID = topicId;
 
 
             }
-            if (this.Context.Request.QueryString["pid"] != null && this.Context.Request.QueryString["pid"].ToString() != "") {
-                pubId = this.Context.Request.QueryString["pid"].ToString();
+            if (this.Context.Request.QueryString["pid"] != null && this.Context.Request.QueryString["pid"] != "") {
+                pubId = this.Context.Request.QueryString["pid"];
             }
 
-            if (this.Context.Request.QueryString["listName"] != null && this.Context.Request.QueryString["listName"].ToString() != "") {
-                listName = Context.Request.QueryString["listName"].ToString();
+            if (this.Context.Request.QueryString["listName"] != null && this.Context.Request.QueryString["listName"] != "") {
+                listName = Context.Request.QueryString["listName"];
             }
             SPSite thisSite = SPContext.Current.Site;
             string thisSiteUrl = thisSite.Url;
@@ -86,15 +86,15 @@ namespace DalleMex.WSS.WCMS {
 
 
             if (thisSite != null) {
-                string tmpListUrl = thisSite.Url + "/" + listName;
+                string webUrl = thisSite.Url + "/" + listName;
                 if (listName.IndexOf("/") > -1) {
-                    tmpListUrl = thisSite.Url + "/" + listName;
+                    webUrl = thisSite.Url + "/" + listName;
                 }
                 else {
-                    tmpListUrl = thisSite.Url;
+                    webUrl = thisSite.Url;
                 }
                 try {
-                    SPWeb rootWeb = GetSPWeb(tmpListUrl);
+                    SPWeb rootWeb = GetSPWeb(webUrl);
                     try {
                         SPFile thisFile = rootWeb.GetFile(thisSite.Url + "/" + listName + "/" + pubId + "/" + topicId + "/topic.aspx");
                         SPListItem thisSPUDLiteItem = thisFile.Item;

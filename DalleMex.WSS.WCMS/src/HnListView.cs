@@ -101,8 +101,8 @@ namespace DalleMex.WSS.WCMS {
                         view = ck.Value;
                     }
                 }
-                if (Context.Request.QueryString["listName"] != null && Context.Request.QueryString["listName"].ToString() != "") {
-                    viewParam = Context.Request.QueryString["listName"].ToString();
+                if (Context.Request.QueryString["listName"] != null && Context.Request.QueryString["listName"] != "") {
+                    viewParam = Context.Request.QueryString["listName"];
                     listName = viewParam;
                     viewUrl = thisSite.Url + "/" + listName + "/Forms/" + view + ".aspx";
                     ListUrl = viewUrl;

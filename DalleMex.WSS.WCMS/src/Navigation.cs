@@ -31,7 +31,7 @@ namespace DalleMex.WSS.WCMS {
 
         private void BindData() {
             
-            if (Context.Request.QueryString["mode"] != null && Context.Request.QueryString["mode"].ToString() == "fullscreen") {
+            if (Context.Request.QueryString["mode"] != null && Context.Request.QueryString["mode"] == "fullscreen") {
                 tools.HidePlaceholder(ctrlHtml, "divTreeNavigation");
             }
             else

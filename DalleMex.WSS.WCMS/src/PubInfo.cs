@@ -57,24 +57,24 @@ namespace DalleMex.WSS.WCMS
         {
             SPSite current = SPContext.Current.Site;
             string url = current.Url;
-            if (this.Context.Request.QueryString["listName"] != null && this.Context.Request.QueryString["listName"].ToString() != "")
+            if (this.Context.Request.QueryString["listName"] != null && this.Context.Request.QueryString["listName"] != "")
             {
-                listName = this.Context.Request.QueryString["listName"].ToString();
+                listName = this.Context.Request.QueryString["listName"];
             }
 
             // A topicFileUrl set by the caller takes precedence; only when it is blank is the URL
             // built from the query string.
             if (topicFileUrl.Trim() == "")
             {
-                if (this.Context.Request.QueryString["tid"] != null && this.Context.Request.QueryString["tid"].ToString() != "")
+                if (this.Context.Request.QueryString["tid"] != null && this.Context.Request.QueryString["tid"] != "")
                 {
-                    topicId = this.Context.Request.QueryString["tid"].ToString();
+                    topicId = this.Context.Request.QueryString["tid"];
                     DOC_UNID = topicId;
 
                 }
-                if (this.Context.Request.QueryString["pid"] != null && this.Context.Request.QueryString["pid"].ToString() != "")
+                if (this.Context.Request.QueryString["pid"] != null && this.Context.Request.QueryString["pid"] != "")
                 {
-                    pubId = this.Context.Request.QueryString["pid"].ToString();
+                    pubId = this.Context.Request.QueryString["pid"];
                 }
                 this.topicFileUrl = current.Url + "/" + listName + "/"
                         + pubId + "/" + topicId + "/topic.aspx";

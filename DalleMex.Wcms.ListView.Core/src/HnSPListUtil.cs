@@ -211,7 +211,7 @@ namespace DalleMex.Wcms.ListView.Core
                                         }
                                         else
                                         {
-                                            lViewRow.GroupBy = fieldValue.ToString();
+                                            lViewRow.GroupBy = fieldValue;
                                         }
                                     }
                             }
@@ -243,7 +243,7 @@ namespace DalleMex.Wcms.ListView.Core
                                 }
                                 else
                                 {
-                                    group.GroupBy = fieldValue.ToString();
+                                    group.GroupBy = fieldValue;
                                 }
                             }
                                
@@ -437,12 +437,12 @@ namespace DalleMex.Wcms.ListView.Core
             char[] delim = new char[2];
             delim[0] = '/';
             delim[1] = '\\';
-            int iLength = url.LastIndexOfAny(delim);
-            if (iLength > 0)
+            int lastSeparatorIndex = url.LastIndexOfAny(delim);
+            if (lastSeparatorIndex > 0)
             {// this is a valid string
-                return url.Substring(0, iLength);
+                return url.Substring(0, lastSeparatorIndex);
             }
-            else if (iLength == 0 && url.Length != 1)
+            else if (lastSeparatorIndex == 0 && url.Length != 1)
             {  // change to the root
                 return "/";
             }

@@ -407,13 +407,13 @@ public class HNKTConversionWebService : System.Web.Services.WebService
 			HNQueue.RequestInfo request = queue.GetRequestStatus(requestId);
 			if (request == null)
 				throw new Exception(String.Format("Request '{0}' not found", requestId));
-			if ((request.Status != "completed") && (request.Status != "failed"))
+			if ((request.Status != HNQueueStatus.Completed) && (request.Status != HNQueueStatus.Failed))
 			{
 				serviceLog.WarnFormat("queueRequestInfo.Status = '{0}' [{1}]", request.Status, request.InnerXml);
 				return null;
 			}
 
-			if (request.Status == "completed")
+			if (request.Status == HNQueueStatus.Completed)
 			{
 				//// Produce pubtoc
 				HNRequest hnrequest = null;
@@ -641,7 +641,7 @@ public class HNKTConversionWebService : System.Web.Services.WebService
 			}
 			else
 			{
-				queue.ChangeRequestStatus(requestId, "delete");
+				queue.ChangeRequestStatus(requestId, HNQueueStatus.Delete);
 			}
 			return true;
 		}

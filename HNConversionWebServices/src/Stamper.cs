@@ -54,7 +54,7 @@ public class Stamper : WebService
 			double avg = perfomanceStore.PerformanceIndex;
 
 			HNQueue queue = (HNQueue)Application["Queue"];
-			Int32 requestCount = queue.GetRequestCount("pending", "inprogress");
+			Int32 requestCount = queue.GetRequestCount(HNQueueStatus.Pending, HNQueueStatus.InProgress);
 			return (requestCount + 1) * avg;
 		}
 		catch
@@ -120,14 +120,14 @@ public class Stamper : WebService
 			HNQueue.RequestInfo info = queue.GetRequestStatus(sRequestId);
 			if (info == null) throw new Exception(String.Format("Request '{0}' not found", sRequestId));
 			int n = 1;
-			while (info.Status != "completed" && info.Status != "failed")
+			while (info.Status != HNQueueStatus.Completed && info.Status != HNQueueStatus.Failed)
 			{
 				log.DebugFormat("Tracking request '{0}' [{1}]", sRequestId, n++);
 				System.Threading.Thread.Sleep(1000);
 				info = queue.GetRequestStatus(sRequestId);				
 			}
 			log.DebugFormat("Conversion finished [{0}]", info.Status);
-			if (info.Status == "failed") throw new Exception("Conversion failed");
+			if (info.Status == HNQueueStatus.Failed) throw new Exception("Conversion failed");
 			byte[] binary = null;
 			using (System.IO.FileStream fs = new System.IO.FileStream(hnSingleInputXml.OutputFile,
 				System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read | System.IO.FileShare.Write | System.IO.FileShare.Delete))

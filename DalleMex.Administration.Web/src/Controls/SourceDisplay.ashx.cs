@@ -45,8 +45,7 @@ namespace DalleMex.Administration.Web.Controls {
 				Response.Flush();
 			} else {
 				Boolean plainAsHtml = ( source.MIME == "text/plain" && Request.Browser.Browser == "IE" );
-				String mime = plainAsHtml ? "text/html" : source.MIME;
-				Response.ContentType = mime;
+				Response.ContentType = plainAsHtml ? "text/html" : source.MIME;
 				String text = System.Text.Encoding.Default.GetString( source.Blob ).Replace( "encoding=\"utf-16", "encoding=\"utf-8" );
 				Response.Write( plainAsHtml ? "<pre>" + HttpUtility.HtmlEncode( text ) + "</pre>" : text );
 				Response.Flush();

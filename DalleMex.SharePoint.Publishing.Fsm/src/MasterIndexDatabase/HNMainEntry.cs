@@ -310,30 +310,30 @@ namespace DalleMex.SharePoint.Publishing.Fsm.MasterIndexDatabase
 
 					// The list definition and the _hnlistfields metadata are removed so list
 					// schema data does not affect the comparison.
-					var kHNSoapMetadatalistNode =
+					var listDefinitionXmlNode =
 						hNSoapMetadataList.SelectSingleNode(
 							dalleMexPrefix + ":metadata[@name='listdefinitionxml']",
 							xmlNamespaceManager);
 
-					var kArchiveHnlistfieldsNode = hNSoapMetadataList.SelectSingleNode(
+					var listFieldsNode = hNSoapMetadataList.SelectSingleNode(
 						dalleMexPrefix + ":metadata[@name='_hnlistfields']", xmlNamespaceManager);
 
-					if (kHNSoapMetadatalistNode != null)
-						hNSoapMetadataList.RemoveChild(kHNSoapMetadatalistNode);
-					if (kArchiveHnlistfieldsNode != null)
-						hNSoapMetadataList.RemoveChild(kArchiveHnlistfieldsNode);
+					if (listDefinitionXmlNode != null)
+						hNSoapMetadataList.RemoveChild(listDefinitionXmlNode);
+					if (listFieldsNode != null)
+						hNSoapMetadataList.RemoveChild(listFieldsNode);
 
 					if (!String.IsNullOrEmpty(ExcludedMetaDataNames))
 					{
 						foreach (string excludedMetaDataName in ExcludedMetaDataNames.Split(';'))
 						{
-							string names = excludedMetaDataName.Trim();
-							if (!String.IsNullOrEmpty(names))
+							string name = excludedMetaDataName.Trim();
+							if (!String.IsNullOrEmpty(name))
 							{
 								// The name is placed inside the XPath quotes as given, so a name
 								// containing an apostrophe makes the query invalid and stops the
 								// exclusions.
-								XmlNode metatdataNode = hNSoapMetadataList.SelectSingleNode(string.Format(dalleMexPrefix + ":metadata[@name='{0}']", names), xmlNamespaceManager);
+								XmlNode metatdataNode = hNSoapMetadataList.SelectSingleNode(string.Format(dalleMexPrefix + ":metadata[@name='{0}']", name), xmlNamespaceManager);
 								if (metatdataNode != null)
 									hNSoapMetadataList.RemoveChild(metatdataNode);
                             }

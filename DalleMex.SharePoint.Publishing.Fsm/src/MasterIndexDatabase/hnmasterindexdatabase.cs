@@ -1654,7 +1654,7 @@ namespace DalleMex.SharePoint.Publishing.Fsm.MasterIndexDatabase
 				sqlCommand.Parameters.Clear();
 				sqlBuilder = new StringBuilder();
 				sqlBuilder.AppendFormat("select q.DOC_ID from MI_MAIN as m inner join MI_QUEUE as q on q.DOC_ID = m.DOC_ID where m.PUB_ID = @PUB_ID and q.STATUS = '{0}'",
-					"In Progress");
+					HNQueueEntry.HNStatus.InProgressValue);
 				sqlCommand.Parameters.Add("@PUB_ID", System.Data.SqlDbType.VarChar);
 				sqlCommand.Parameters["@PUB_ID"].Value = pubId.ToSql();
 				sqlCommand.CommandText = sqlBuilder.ToString();
@@ -1682,7 +1682,7 @@ namespace DalleMex.SharePoint.Publishing.Fsm.MasterIndexDatabase
 				sqlCommand.Parameters.Clear();
 				sqlBuilder = new StringBuilder();
 				sqlBuilder.AppendFormat("select q.DOC_ID from MI_MAIN as m inner join MI_QUEUE as q on q.DOC_ID = m.DOC_ID where m.PUB_ID = @DOC_ID and (q.STATUS = '{0}' or q.STATUS = '{1}')",
-					"Completed", "Failed");
+					HNQueueEntry.HNStatus.CompletedValue, HNQueueEntry.HNStatus.FailedValue);
 				sqlCommand.Parameters.Add("@DOC_ID", System.Data.SqlDbType.VarChar);
 				sqlCommand.Parameters["@DOC_ID"].Value = docId.ToSql();
 				sqlCommand.CommandText = sqlBuilder.ToString();
@@ -1995,8 +1995,8 @@ namespace DalleMex.SharePoint.Publishing.Fsm.MasterIndexDatabase
 		}
 
 		/// <summary>
-		/// Marks the document's 'In Progress' queue entries as 'Cancel'. These status texts are
-		/// literals, so they must match what the queue processor writes and checks.
+		/// Marks the document's 'In Progress' queue entries as 'Cancel'. These status texts must
+		/// match what the queue processor writes and checks.
 		/// </summary>
 		public void CancelCurrentlyProcessedQueueEntriesByDocId(HNString docId)
 		{
@@ -2004,9 +2004,9 @@ namespace DalleMex.SharePoint.Publishing.Fsm.MasterIndexDatabase
 			{
 				sqlCommand.Parameters.Clear();
 				sqlBuilder = new StringBuilder();
-				sqlBuilder.AppendFormat("update [MI_QUEUE] set STATUS = '{0}'", "Cancel");
+				sqlBuilder.AppendFormat("update [MI_QUEUE] set STATUS = '{0}'", HNQueueEntry.HNStatus.CancelValue);
 				sqlBuilder.AppendFormat(" where DOC_ID = @DOC_ID and STATUS = '{0}'",
-					"In Progress");
+					HNQueueEntry.HNStatus.InProgressValue);
 
 				sqlCommand.Parameters.Add("@DOC_ID", System.Data.SqlDbType.VarChar);
 				sqlCommand.Parameters["@DOC_ID"].Value = docId.ToSql();
@@ -2031,8 +2031,8 @@ namespace DalleMex.SharePoint.Publishing.Fsm.MasterIndexDatabase
 			{
 				sqlCommand.Parameters.Clear();
 				sqlBuilder = new StringBuilder();
-				sqlBuilder.AppendFormat("update [MI_QUEUE] set STATUS = '{0}'", "Cancel");
-				sqlBuilder.AppendFormat(" where STATUS = '{0}' and DOC_ID in(select m.DOC_ID from MI_MAIN as m inner join MI_QUEUE as q on q.DOC_ID=m.DOC_ID where m.PUB_ID=@PUB_ID and q.STATUS='{0}')", "In Progress");
+				sqlBuilder.AppendFormat("update [MI_QUEUE] set STATUS = '{0}'", HNQueueEntry.HNStatus.CancelValue);
+				sqlBuilder.AppendFormat(" where STATUS = '{0}' and DOC_ID in(select m.DOC_ID from MI_MAIN as m inner join MI_QUEUE as q on q.DOC_ID=m.DOC_ID where m.PUB_ID=@PUB_ID and q.STATUS='{0}')", HNQueueEntry.HNStatus.InProgressValue);
 				sqlCommand.Parameters.Add("@PUB_ID", System.Data.SqlDbType.VarChar);
 				sqlCommand.Parameters["@PUB_ID"].Value = pubId.ToSql();
 				sqlCommand.CommandText = sqlBuilder.ToString();
@@ -2054,9 +2054,9 @@ namespace DalleMex.SharePoint.Publishing.Fsm.MasterIndexDatabase
 			{
 				sqlCommand.Parameters.Clear();
 				sqlBuilder = new StringBuilder();
-				sqlBuilder.AppendFormat("update [MI_QUEUE] set STATUS = '{0}'", "Cancel");
+				sqlBuilder.AppendFormat("update [MI_QUEUE] set STATUS = '{0}'", HNQueueEntry.HNStatus.CancelValue);
 				sqlBuilder.AppendFormat(" where STATUS = '{0}' and DOC_ID in (select m.DOC_ID from MI_MAIN as m inner join MI_QUEUE as q on q.DOC_ID=m.DOC_ID where m.FOLDER_ID=@FOLDER_ID and q.STATUS='{0}')",
-					"In Progress");
+					HNQueueEntry.HNStatus.InProgressValue);
 
 				sqlCommand.Parameters.Add("@FOLDER_ID", System.Data.SqlDbType.VarChar);
 				sqlCommand.Parameters["@FOLDER_ID"].Value = folderId.ToSql();

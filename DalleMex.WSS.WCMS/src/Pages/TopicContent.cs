@@ -70,14 +70,14 @@ namespace DalleMex.WSS.WCMS.Pages
 
             // An absent or empty listName leaves pubListName empty, and the list lookup below then
             // throws for lack of a list by that name.
-            if (this.Context.Request.QueryString["listName"] != null && this.Context.Request.QueryString["listName"].ToString() != "")
+            if (this.Context.Request.QueryString["listName"] != null && this.Context.Request.QueryString["listName"] != "")
             {
-                pubListName = this.Context.Request.QueryString["listName"].ToString();
+                pubListName = this.Context.Request.QueryString["listName"];
             }
 
-            if (this.Context.Request.QueryString["pid"] != null && this.Context.Request.QueryString["pid"].ToString() != "")
+            if (this.Context.Request.QueryString["pid"] != null && this.Context.Request.QueryString["pid"] != "")
             {
-                pubId = this.Context.Request.QueryString["pid"].ToString();
+                pubId = this.Context.Request.QueryString["pid"];
             }
             SPSite current = SPContext.Current.Site;
             if (current != null)

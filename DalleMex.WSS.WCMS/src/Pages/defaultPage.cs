@@ -64,7 +64,7 @@ namespace DalleMex.WSS.WCMS.Pages
             {
                 if (Context.Request.QueryString["mode"] != null)
                 { 
-                    if (Context.Request.QueryString["mode"].ToString() == "fullscreen")
+                    if (Context.Request.QueryString["mode"] == "fullscreen")
                     {
                         SPSite site = SPContext.Current.Site;
                         spSiteurl = site.Url;
@@ -125,17 +125,17 @@ namespace DalleMex.WSS.WCMS.Pages
         private void BindData()
         {
 
-            if (Context.Request.QueryString["listName"] != null && Context.Request.QueryString["listName"].ToString() != "")
+            if (Context.Request.QueryString["listName"] != null && Context.Request.QueryString["listName"] != "")
             {
-                pubListName = Context.Request.QueryString["listName"].ToString();
+                pubListName = Context.Request.QueryString["listName"];
             }
-            if (Context.Request.QueryString["pid"] != null && Context.Request.QueryString["pid"].ToString() != "")
+            if (Context.Request.QueryString["pid"] != null && Context.Request.QueryString["pid"] != "")
             {
-                pubId = Context.Request.QueryString["pid"].ToString();
+                pubId = Context.Request.QueryString["pid"];
             }
-            if (Context.Request.QueryString["tid"] != null && Context.Request.QueryString["tid"].ToString() != "")
+            if (Context.Request.QueryString["tid"] != null && Context.Request.QueryString["tid"] != "")
             {
-                topicId = Context.Request.QueryString["tid"].ToString();
+                topicId = Context.Request.QueryString["tid"];
             }
 
 
@@ -334,7 +334,7 @@ namespace DalleMex.WSS.WCMS.Pages
                         }
 
                             System.Web.UI.HtmlControls.HtmlTableCell tdPrevNext = (System.Web.UI.HtmlControls.HtmlTableCell)PlaceHolderMain.FindControl("tdPrevNext");
-                            if (topicType.ToString().ToLower() == "pdf" || topicType.ToString().ToLower() == "html" || topicType.ToString().ToLower() == "nativehtml"  )
+                            if (topicType.ToLower() == "pdf" || topicType.ToLower() == "html" || topicType.ToLower() == "nativehtml"  )
                             {
                                 if (tdPrevNext != null)
                                 {
@@ -354,7 +354,7 @@ namespace DalleMex.WSS.WCMS.Pages
                             }
                             else
                             {
-                                lastView = Context.Request.QueryString["view"].ToString();
+                                lastView = Context.Request.QueryString["view"];
                             }
 
                             System.Web.UI.WebControls.Menu navMenu = (System.Web.UI.WebControls.Menu)PlaceHolderMain.FindControl("NavigationMenuBottomLeft");
@@ -396,7 +396,7 @@ namespace DalleMex.WSS.WCMS.Pages
                        System.Web.UI.LiteralControl ltTempPageTitle = new System.Web.UI.LiteralControl();
                        System.Web.UI.HtmlControls.HtmlTitle ltPageTitle = new System.Web.UI.HtmlControls.HtmlTitle();
 
-                       if (topicType.ToString().ToLower() == "pdf" || topicType.ToString().ToLower() == "html" ||topicType.ToString().ToLower() == "nativehtml" )
+                       if (topicType.ToLower() == "pdf" || topicType.ToLower() == "html" ||topicType.ToLower() == "nativehtml" )
                        {
                            ltTempPageTitle.Text = HttpUtility.HtmlEncode(pubTitle);
                            ltPageTitle.Text = pubTitle;

@@ -70,9 +70,9 @@ namespace DalleMex.WSS.WCMS.Pages
 
                 }
 
-                if (this.Context.Request.QueryString["listName"] != null && this.Context.Request.QueryString["listName"].ToString() != "")
+                if (this.Context.Request.QueryString["listName"] != null && this.Context.Request.QueryString["listName"] != "")
                 {
-                    pubListName = this.Context.Request.QueryString["listName"].ToString();
+                    pubListName = this.Context.Request.QueryString["listName"];
                 }
                 SPSite current = SPContext.Current.Site;
                 // current is dereferenced here before the null check below, so a null site throws

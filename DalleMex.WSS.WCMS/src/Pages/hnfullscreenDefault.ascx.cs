@@ -92,19 +92,19 @@ namespace DalleMex.WSS.WCMS.Pages
 
         private void BindData()
         {
-            if (Context.Request.QueryString["listName"] != null && Context.Request.QueryString["listName"].ToString() != "")
+            if (Context.Request.QueryString["listName"] != null && Context.Request.QueryString["listName"] != "")
             {
-                pubListName = Context.Request.QueryString["listName"].ToString();
+                pubListName = Context.Request.QueryString["listName"];
             }
 
-            if (Context.Request.QueryString["pid"] != null && Context.Request.QueryString["pid"].ToString() != "")
+            if (Context.Request.QueryString["pid"] != null && Context.Request.QueryString["pid"] != "")
             {
-                pubId = Context.Request.QueryString["pid"].ToString();
+                pubId = Context.Request.QueryString["pid"];
             }
 
-            if (Context.Request.QueryString["tid"] != null && Context.Request.QueryString["tid"].ToString() != "")
+            if (Context.Request.QueryString["tid"] != null && Context.Request.QueryString["tid"] != "")
             {
-                topicId = Context.Request.QueryString["tid"].ToString();
+                topicId = Context.Request.QueryString["tid"];
             }
 
             SPSite webSite = SPContext.Current.Site;
@@ -267,7 +267,7 @@ namespace DalleMex.WSS.WCMS.Pages
                 }
 
                 tdTOC = (HtmlTableCell)cp.FindControl("block4");
-                if (topicType.ToString().ToLower() == "pdf" || topicType.ToString().ToLower() == "html" || topicType.ToString().ToLower() == "nativehtml")
+                if (topicType.ToLower() == "pdf" || topicType.ToLower() == "html" || topicType.ToLower() == "nativehtml")
                 {
                     if (tdTOC != null)
                     {
@@ -290,7 +290,7 @@ namespace DalleMex.WSS.WCMS.Pages
                 {
                     LiteralControl title_tag = new LiteralControl();
                     HtmlTitle browser_title = new HtmlTitle();
-                    if (topicType.ToString().ToLower() == "pdf" || topicType.ToString().ToLower() == "html" || topicType.ToString().ToLower() == "nativehtml")
+                    if (topicType.ToLower() == "pdf" || topicType.ToLower() == "html" || topicType.ToLower() == "nativehtml")
                     {
                         title_tag.Text = SPHttpUtility.HtmlEncode(pubTitle);
                         browser_title.Text = pubTitle;

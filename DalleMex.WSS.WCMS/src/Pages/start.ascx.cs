@@ -51,9 +51,9 @@ namespace DalleMex.WSS.WCMS.Pages
 
             try
             {
-                if (Context.Request.QueryString["listName"] != null &&  Context.Request.QueryString["listName"].ToString() != "")
+                if (Context.Request.QueryString["listName"] != null &&  Context.Request.QueryString["listName"] != "")
                 {
-                    pubListName = Context.Request.QueryString["listName"].ToString();
+                    pubListName = Context.Request.QueryString["listName"];
                 }
 
                
