@@ -58,18 +58,18 @@ namespace DalleMex.MasterIndex.Administration
                 string descriptiontext = XmlManifest.SelectSingleNode("configuration/navigation/resources/css/class[@id='descriptiontext']").Attributes["value"].Value;
                 string propertysheet = XmlManifest.SelectSingleNode("configuration/navigation/resources/css/class[@id='propertysheet']").Attributes["value"].Value;
                 string description = "";
-                XmlNode descSchnode = XmlManifest.SelectSingleNode("configuration/description");
+                XmlNode descriptionNode = XmlManifest.SelectSingleNode("configuration/description");
                 // bool.Parse accepts only "true" or "false" in any case; anything else, or a
                 // missing attribute, throws.
-                if (bool.Parse(descSchnode.Attributes["xhtml"].Value))
+                if (bool.Parse(descriptionNode.Attributes["xhtml"].Value))
                 {
                     // InnerXml keeps the child markup so the description is emitted as HTML;
                     // InnerText drops all tags.
-                    description = descSchnode.InnerXml;
+                    description = descriptionNode.InnerXml;
                 }
                 else
                 {
-                    description = descSchnode.InnerText;
+                    description = descriptionNode.InnerText;
                 }
                 mastertable = mastertable.Replace("[DesciptionPlaceHolder]", description);
                 XmlNodeList blocks = XmlManifest.SelectNodes("configuration/navigation/blocks/block");

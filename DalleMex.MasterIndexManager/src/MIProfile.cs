@@ -279,9 +279,9 @@ namespace DalleMex.MasterIndexManager
             {
                 if (_nd.Attributes["EFFECTIVE_VERSION_MANAGEMENT"] != null)
                 {
-                    string retVal = _nd.Attributes["EFFECTIVE_VERSION_MANAGEMENT"].Value;
-                    if (retVal.Length > 0)
-                        return short.Parse(retVal);
+                    string attributeValue = _nd.Attributes["EFFECTIVE_VERSION_MANAGEMENT"].Value;
+                    if (attributeValue.Length > 0)
+                        return short.Parse(attributeValue);
                     return 0;
                 }
                 return 0; //0: no effective version management
@@ -294,9 +294,9 @@ namespace DalleMex.MasterIndexManager
             {
                 if (_nd.Attributes["EFFECTIVE_VERSION_RETENTION"] != null)
                 {
-                    string retVal = _nd.Attributes["EFFECTIVE_VERSION_RETENTION"].Value;
-                    if (retVal.Length > 0)
-                        return short.Parse(retVal);
+                    string attributeValue = _nd.Attributes["EFFECTIVE_VERSION_RETENTION"].Value;
+                    if (attributeValue.Length > 0)
+                        return short.Parse(attributeValue);
                     return -1;
                 }
                 return -1; //-1: no effective version retention strategy

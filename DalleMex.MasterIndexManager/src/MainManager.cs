@@ -599,8 +599,7 @@ namespace DalleMex.MasterIndexManager{
      resultBool = QueueManager.DeleteQueueEntry(docid,Conn,transaction);
      if(!resultBool)
      {
-      string lastMessage = LastExecutionMessage;
-      LastExecutionMessage = lastMessage + "ERROR: Republish: Queue delete failed: " + docid + " - <b>" + md.PublicationTitle + "</b>";
+      LastExecutionMessage = LastExecutionMessage + "ERROR: Republish: Queue delete failed: " + docid + " - <b>" + md.PublicationTitle + "</b>";
       return false;
      }
     }
@@ -734,8 +733,8 @@ namespace DalleMex.MasterIndexManager{
     reader = command.ExecuteReader();
     if(reader.Read())
     {
-     Main_Doc_Type = reader.GetString(0).ToString();
-     Main_Pub_ID = reader.GetString(1).ToString();
+     Main_Doc_Type = reader.GetString(0);
+     Main_Pub_ID = reader.GetString(1);
      Main_Request_Priority = reader.IsDBNull(2)?false:reader.GetBoolean(2);
      if(reader.IsDBNull(3))
       Main_Effective_App = "null";
@@ -755,8 +754,8 @@ namespace DalleMex.MasterIndexManager{
       else
        Main_Effective_Prod = "neff";
      }
-     Main_Status_App = reader.IsDBNull(5)?"null":reader.GetString(5).ToString();
-     Main_Status_Prod = reader.IsDBNull(6)?"null":reader.GetString(6).ToString();
+     Main_Status_App = reader.IsDBNull(5)?"null":reader.GetString(5);
+     Main_Status_Prod = reader.IsDBNull(6)?"null":reader.GetString(6);
 
      reader.Close();
     }
@@ -796,8 +795,7 @@ namespace DalleMex.MasterIndexManager{
        resultBool = QueueManager.DeleteQueueEntry(docid,Conn,transaction);
        if(!resultBool)
        {
-        string lastMessage = LastExecutionMessage;
-        LastExecutionMessage = lastMessage + "ERROR: Republish: Queue delete failed: " + docID + " - <b>" + md.PublicationTitle + "</b>";
+        LastExecutionMessage = LastExecutionMessage + "ERROR: Republish: Queue delete failed: " + docID + " - <b>" + md.PublicationTitle + "</b>";
         return false;
        }
       }
@@ -811,8 +809,7 @@ namespace DalleMex.MasterIndexManager{
      ,Conn,transaction);
     if(!resultBool)
     {
-     string lastMessage = LastExecutionMessage;
-     LastExecutionMessage = lastMessage + "ERROR: Republish: Republish failed: " + docID + " - <b>" + md.PublicationTitle + "</b>";
+     LastExecutionMessage = LastExecutionMessage + "ERROR: Republish: Republish failed: " + docID + " - <b>" + md.PublicationTitle + "</b>";
      return false;
     }
     // End Publish

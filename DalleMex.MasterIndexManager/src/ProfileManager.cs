@@ -534,7 +534,7 @@ namespace DalleMex.MasterIndexManager
 					// Check if there is a profile for the document type
 					cm.CommandText = "select DOC_TYPE from MI_DTPROFILES where DOC_TYPE=@DOC_TYPE";
 					cm.Parameters.Add( "@DOC_TYPE", SqlDbType.VarChar);
-					cm.Parameters["@DOC_TYPE"].Value = (object)profile.DOC_TYPE ?? string.Empty;
+					cm.Parameters["@DOC_TYPE"].Value = profile.DOC_TYPE ?? string.Empty;
 					SqlDataReader dr = cm.ExecuteReader();
 					// The lookup only tests whether any row came back. The reader must be closed
 					// before the next execute on this connection, or that execute fails while the

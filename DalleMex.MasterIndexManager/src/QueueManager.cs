@@ -821,16 +821,16 @@ namespace DalleMex.MasterIndexManager
 			int iIndexFound = key.IndexOf("$$");
 			string docId = key.Substring(0, iIndexFound);
 			int keyLength = key.Length;
-			string tmpstr = key.Substring(iIndexFound + 2, keyLength - iIndexFound - 2);
-			iIndexFound = tmpstr.IndexOf("$$");
-			string pubDate = tmpstr.Substring(0, iIndexFound);
-			tmpstr = tmpstr.Substring(iIndexFound + 2, tmpstr.Length - iIndexFound - 2);
-			iIndexFound = tmpstr.IndexOf("$$");
-			string Action = tmpstr.Substring(0, iIndexFound);
-			tmpstr = tmpstr.Substring(iIndexFound + 2, tmpstr.Length - iIndexFound - 2);
-			iIndexFound = tmpstr.IndexOf("$$");
-			string Audience = tmpstr.Substring(0, iIndexFound);
-			string effective = tmpstr.Substring(iIndexFound + 2, tmpstr.Length - iIndexFound - 2);
+			string remainingKey = key.Substring(iIndexFound + 2, keyLength - iIndexFound - 2);
+			iIndexFound = remainingKey.IndexOf("$$");
+			string pubDate = remainingKey.Substring(0, iIndexFound);
+			remainingKey = remainingKey.Substring(iIndexFound + 2, remainingKey.Length - iIndexFound - 2);
+			iIndexFound = remainingKey.IndexOf("$$");
+			string Action = remainingKey.Substring(0, iIndexFound);
+			remainingKey = remainingKey.Substring(iIndexFound + 2, remainingKey.Length - iIndexFound - 2);
+			iIndexFound = remainingKey.IndexOf("$$");
+			string Audience = remainingKey.Substring(0, iIndexFound);
+			string effective = remainingKey.Substring(iIndexFound + 2, remainingKey.Length - iIndexFound - 2);
 
 			strSQLStatement = "Select STATUS, PUB_ID from MI_QUEUE_VIEW Where KeyID=@KEY";
 			myCommand = new SqlCommand(strSQLStatement, MyConnection);
@@ -1043,19 +1043,16 @@ namespace DalleMex.MasterIndexManager
             if (pubMetaData != null)
             {
 
-                string data;
                 string format = "\r\nPublication Title = {0}\r\nPublication Category = {1}\r\nDocumentTitle = {2}\r\nVersion = {3}\r\nDMS = {4}\r\nLast Modified By = {5}";
-                data = string.Format(format, pubMetaData.PublicationTitle, pubMetaData.PublicationCategory, pubMetaData.DocumentTitle, pubMetaData.Version, pubMetaData.DMS, pubMetaData.LastModifiedBy);
-
-                return data;
+                return string.Format(format, pubMetaData.PublicationTitle, pubMetaData.PublicationCategory, pubMetaData.DocumentTitle, pubMetaData.Version, pubMetaData.DMS, pubMetaData.LastModifiedBy);
             }
             else
                 return  string.Empty;
         }
         public static string GetCurrentSignedUser()
         {
-            WindowsPrincipal winAth = (WindowsPrincipal)Thread.CurrentPrincipal;
-            return winAth.Identity.Name;
+            WindowsPrincipal principal = (WindowsPrincipal)Thread.CurrentPrincipal;
+            return principal.Identity.Name;
             
         }
 		// Returns the currently active KT Servers
@@ -1080,16 +1077,16 @@ namespace DalleMex.MasterIndexManager
 
 				SqlDataReader dr = myCommand.ExecuteReader();
 				
-				string tempStr = "";
+				string activeServers = "";
 				while(dr.Read())
 				{
-					tempStr = tempStr + ((tempStr.Length == 0) ? "Active Servers:<BR>" + dr.GetString(0) : "<BR>" + dr.GetString(0));
+					activeServers = activeServers + ((activeServers.Length == 0) ? "Active Servers:<BR>" + dr.GetString(0) : "<BR>" + dr.GetString(0));
 				}
 				dr.Close();
 
                 if (MyConnection != null && MyConnection.State == ConnectionState.Open)
                     MyConnection.Close();
-                return tempStr;
+                return activeServers;
 			}
 			catch (Exception e_All)
 			{

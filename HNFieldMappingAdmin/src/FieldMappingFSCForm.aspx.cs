@@ -917,9 +917,9 @@ namespace HNFieldMappingAdmin
             TableRow aRow;
             TableCell aCell;
             Table aTable;
-            HtmlGenericControl menuControl;
+            HtmlGenericControl span;
             HtmlImage img;
-            HtmlAnchor aa;
+            HtmlAnchor anchor;
 
             // The file row's id is the file path's hash code in hex, so the same path gives the
             // same row id within the process.
@@ -940,27 +940,27 @@ namespace HNFieldMappingAdmin
             bCell.CssClass = "NavL1Menu";
             bCell.Width = new Unit("1%");
             bCell.VerticalAlign = VerticalAlign.Top;
-            menuControl = new HtmlGenericControl("span");
-            menuControl.Attributes["class"] = "Nav1NoMenu";
+            span = new HtmlGenericControl("span");
+            span.Attributes["class"] = "Nav1NoMenu";
             img = new HtmlImage();
             img.Src = "images/L1NoMenuIcon.png";
             img.Border = 0;                    
-            menuControl.Controls.Add(img);
-            bCell.Controls.Add(menuControl);
+            span.Controls.Add(img);
+            bCell.Controls.Add(span);
             bRow.Cells.Add(bCell);
 
             bCell = new TableCell();
             bCell.CssClass = "NavL1Label";
             bCell.Width = new Unit("99%");
-            menuControl = new HtmlGenericControl("span");
-            aa = new HtmlAnchor();
-            menuControl.Attributes["class"] = "Nav1Link";
-            aa.Attributes["class"] = "NavL1E";
-            aa.HRef = "FieldMappingFileForm.aspx";
-            aa.Target = "contents";
-            aa.Controls.Add(new LiteralControl("File Information"));
-            menuControl.Controls.Add(aa);
-            bCell.Controls.Add(menuControl);
+            span = new HtmlGenericControl("span");
+            anchor = new HtmlAnchor();
+            span.Attributes["class"] = "Nav1Link";
+            anchor.Attributes["class"] = "NavL1E";
+            anchor.HRef = "FieldMappingFileForm.aspx";
+            anchor.Target = "contents";
+            anchor.Controls.Add(new LiteralControl("File Information"));
+            span.Controls.Add(anchor);
+            bCell.Controls.Add(span);
             bRow.Cells.Add(bCell);
 
             aTable.Rows.Add(bRow);
@@ -987,27 +987,27 @@ namespace HNFieldMappingAdmin
             bCell.CssClass = "NavL2Menu";
             bCell.Width = new Unit("1%");
             bCell.VerticalAlign = VerticalAlign.Top;
-            menuControl = new HtmlGenericControl("span");
-            menuControl.Attributes["class"] = "Nav2NoMenu";
+            span = new HtmlGenericControl("span");
+            span.Attributes["class"] = "Nav2NoMenu";
             img = new HtmlImage();
             img.Src = "images/L2NoMenuIcon.png";
             img.Border = 0;
-            menuControl.Controls.Add(img);
-            bCell.Controls.Add(menuControl);
+            span.Controls.Add(img);
+            bCell.Controls.Add(span);
             bRow.Cells.Add(bCell);
 
             bCell = new TableCell();
             bCell.CssClass = "NavL2Label";
             bCell.Width = new Unit("99%");
-            menuControl = new HtmlGenericControl("span");
-            aa = new HtmlAnchor();
-            menuControl.Attributes["class"] = "Nav2Link";
-            aa.Attributes["class"] = "NavL2E";
-            aa.HRef = "FieldMappingFSCForm.aspx";
-            aa.Target = "contents";
-            aa.Controls.Add(new LiteralControl("Field Mappings"));
-            menuControl.Controls.Add(aa);
-            bCell.Controls.Add(menuControl);
+            span = new HtmlGenericControl("span");
+            anchor = new HtmlAnchor();
+            span.Attributes["class"] = "Nav2Link";
+            anchor.Attributes["class"] = "NavL2E";
+            anchor.HRef = "FieldMappingFSCForm.aspx";
+            anchor.Target = "contents";
+            anchor.Controls.Add(new LiteralControl("Field Mappings"));
+            span.Controls.Add(anchor);
+            bCell.Controls.Add(span);
             bRow.Cells.Add(bCell);
 
             aTable.Rows.Add(bRow);

@@ -374,7 +374,7 @@ namespace HNFieldMappingAdmin
             TableCell           tc;
             HtmlGenericControl  span;
             HtmlButton          button;
-            HtmlImage           aControl;
+            HtmlImage           img;
             HtmlAnchor          a;
             HnMenu              menu = new HnMenu("cMenu", new string[] {"New ContentClass"});
             HnMenu              lMenu = new HnMenu("ccMenu", new string[] {"Move Up", "Move Down", "Copy", "Paste Before", "Paste After", "Remove"});
@@ -393,8 +393,8 @@ namespace HNFieldMappingAdmin
             span = new HtmlGenericControl("span"); span.Attributes["class"] = "Nav1Menu";
             button = new HtmlButton(); button.ID = hnId + "MenuButton"; button.Attributes["class"] = "Menu"; 
             button.Attributes["onclick"] = menu.GetMenuShowReference(hnId, new string[0]); button.Attributes["onblur"] = menu.GetMenuHideReference();
-            aControl = new HtmlImage(); aControl.Src = "images/L1MenuIcon.png"; aControl.Border = 0;
-            button.Controls.Add(aControl); 
+            img = new HtmlImage(); img.Src = "images/L1MenuIcon.png"; img.Border = 0;
+            button.Controls.Add(img); 
             span.Controls.Add(button); 
             tc.Controls.Add(span); tr.Cells.Add(tc); 
             tc = new TableCell(); tc.CssClass = "NavL1Label"; tc.Width = Unit.Percentage(99); 
@@ -440,7 +440,7 @@ namespace HNFieldMappingAdmin
             TableCell           tc;
             HtmlGenericControl  span;
             HtmlButton          button;
-            HtmlImage           aControl;
+            HtmlImage           img;
             HtmlAnchor          a;
             
             r.ID = HnTools.GetTableRowId(hnElement.Id);
@@ -451,8 +451,8 @@ namespace HNFieldMappingAdmin
             span = new HtmlGenericControl("span"); span.Attributes["class"] = "NavL2Menu";
             button = new HtmlButton(); button.ID = hnElement.Id + "MenuButton"; button.Attributes["class"] = "Menu";
             button.Attributes["onclick"] = menuShowRef; button.Attributes["onblur"] = menuHideRef;
-            aControl = new HtmlImage(); aControl.Src = "images/L2MenuIcon.png"; aControl.Border = 0;
-            button.Controls.Add(aControl); 
+            img = new HtmlImage(); img.Src = "images/L2MenuIcon.png"; img.Border = 0;
+            button.Controls.Add(img); 
             span.Controls.Add(button); 
             tc.Controls.Add(span); tr.Cells.Add(tc); 
             tc = new TableCell(); tc.CssClass = "NavL2Label"; tc.Width = Unit.Percentage(99); 

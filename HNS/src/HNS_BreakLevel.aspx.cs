@@ -270,7 +270,7 @@ namespace HNS
 			// matchers it goes -1, 0, 1, 2, so the last entry ends selected; an empty list stays
 			// at -1.
 			HNS_AddLevelLbox.Items.Clear();
-			foreach(HNMatcher match in (IList)Schema.hnBreakerLevel.Matchers)
+			foreach(HNMatcher match in Schema.hnBreakerLevel.Matchers)
 			{
 				HNS_AddLevelLbox.Items.Add(match.ToString());
 				HNS_AddLevelLbox.SelectedIndex++;
@@ -306,7 +306,7 @@ namespace HNS
 			Schema = (HNSchema)Session["Schema"];
 
 			HNS_AddLevelLbox.Items.Clear();
-			foreach(HNMatcher match in (IList)Schema.hnBreakerLevel.Matchers)
+			foreach(HNMatcher match in Schema.hnBreakerLevel.Matchers)
 			{
 				HNS_AddLevelLbox.Items.Add(match.ToString());
 				HNS_AddLevelLbox.SelectedIndex++;

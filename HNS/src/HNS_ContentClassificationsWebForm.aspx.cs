@@ -120,7 +120,7 @@ namespace HNS
 			// Same rebuild as in HNS_BreakLevel: the last entry ends selected, and an empty list
 			// stays at -1.
 			HNS_ContentClassificationListBox.Items.Clear();
-			foreach(HNContentClassification contentClassification in(IList) Schema.ContentClassifications)
+			foreach(HNContentClassification contentClassification in Schema.ContentClassifications)
 			{
 				HNS_ContentClassificationListBox.Items.Add(contentClassification.ToString());
 				HNS_ContentClassificationListBox.SelectedIndex++;
@@ -160,7 +160,7 @@ namespace HNS
             Schema = (HNSchema)Session["Schema"];
 
 			HNS_ContentClassificationListBox.Items.Clear();
-			foreach(HNContentClassification contentClassification in (IList)Schema.ContentClassifications)
+			foreach(HNContentClassification contentClassification in Schema.ContentClassifications)
 			{
 				HNS_ContentClassificationListBox.Items.Add(contentClassification.ToString());
 				HNS_ContentClassificationListBox.SelectedIndex++;

@@ -169,21 +169,21 @@ namespace HNS
                                     XmlElement contentClassifications = (XmlElement)nodes.Item(0);
 
                                     nodes = contentClassifications.GetElementsByTagName("classification");
-                                    foreach (XmlElement classification1 in nodes)
+                                    foreach (XmlElement classification in nodes)
                                     {
-                                        Schema.ContentClassifications.Add(HNContentClassification.LoadFromXml(classification1));
+                                        Schema.ContentClassifications.Add(HNContentClassification.LoadFromXml(classification));
                                     }
 
                                     nodes = contentClassifications.GetElementsByTagName("patterntoexclude");
-                                    foreach (XmlElement classification2 in nodes)
+                                    foreach (XmlElement patternToExclude in nodes)
                                     {
-                                        Schema.ContentClassifications.Add(HNContentClassification.LoadFromXml(classification2));
+                                        Schema.ContentClassifications.Add(HNContentClassification.LoadFromXml(patternToExclude));
                                     }
 
                                     nodes = contentClassifications.GetElementsByTagName("formattoexclude");
-                                    foreach (XmlElement classification3 in nodes)
+                                    foreach (XmlElement formatToExclude in nodes)
                                     {
-                                        Schema.ContentClassifications.Add(HNContentClassification.LoadFromXml(classification3));
+                                        Schema.ContentClassifications.Add(HNContentClassification.LoadFromXml(formatToExclude));
                                     }
                                 }
 
@@ -321,22 +321,22 @@ namespace HNS
                                     nodes = contentClassifications.GetElementsByTagName("classification");
                                     if (nodes != null)
                                     {
-                                        foreach (XmlElement classification1 in nodes)
+                                        foreach (XmlElement classification in nodes)
                                         {
-                                            Schema.ContentClassifications.Add(HNContentClassification.LoadFromXml(classification1));
+                                            Schema.ContentClassifications.Add(HNContentClassification.LoadFromXml(classification));
                                         }
                                     }
 
                                     nodes = contentClassifications.GetElementsByTagName("patterntoexclude");
-                                    foreach (XmlElement classification2 in nodes)
+                                    foreach (XmlElement patternToExclude in nodes)
                                     {
-                                        Schema.ContentClassifications.Add(HNContentClassification.LoadFromXml(classification2));
+                                        Schema.ContentClassifications.Add(HNContentClassification.LoadFromXml(patternToExclude));
                                     }
 
                                     nodes = contentClassifications.GetElementsByTagName("formattoexclude");
-                                    foreach (XmlElement classification3 in nodes)
+                                    foreach (XmlElement formatToExclude in nodes)
                                     {
-                                        Schema.ContentClassifications.Add(HNContentClassification.LoadFromXml(classification3));
+                                        Schema.ContentClassifications.Add(HNContentClassification.LoadFromXml(formatToExclude));
                                     }
                                 }
 

@@ -72,19 +72,19 @@ namespace HNFieldMappingAdmin.Controls
         }
         public string GetMenuShowReference(string sourceId, StringCollection disabledItems)
         {
-            StringBuilder disabled = new StringBuilder();
-            // Despite the name, this collects the indexes of enabled items, each followed by ';'.
+            StringBuilder enabledItems = new StringBuilder();
+            // This collects the indexes of enabled items, each followed by ';'.
             // For example, with three items and the second disabled, the result is "0;2;".
             for (int i = 0, iLen = menuItems.Length; i < iLen; i++)
             {
                 if (!disabledItems.Contains(menuItems[i]))
                 {
-                    disabled.Append(i).Append(";");
+                    enabledItems.Append(i).Append(";");
                 }
             }
             // The client script receives the item count and the enabled index list. An item's
             // position in menuItems must match the div ids built in HnMenu_Load.
-            return String.Format("mShow('{0}','{1}',{2},'{3}')", ClientID, sourceId, menuItems.Length, disabled.ToString());
+            return String.Format("mShow('{0}','{1}',{2},'{3}')", ClientID, sourceId, menuItems.Length, enabledItems.ToString());
         }
         public string GetMenuHideReference()
         {

@@ -77,10 +77,10 @@ namespace HNFieldMappingAdmin.Model
         	{
         	    return null;
         	}
-        	HNNode hnNode = (HNNode)this.BaseGet(this.ids[index - 1]);
+        	HNNode movedDown = (HNNode)this.BaseGet(this.ids[index - 1]);
         	this.ids[index] = this.ids[index - 1];
         	this.ids[index - 1] = id;
-        	return hnNode;
+        	return movedDown;
         }
 
         /// <summary>
@@ -95,10 +95,10 @@ namespace HNFieldMappingAdmin.Model
         	{
         	    return null;
         	}
-        	HNNode hnNode = (HNNode)this.BaseGet(this.ids[index + 1]);
+        	HNNode movedUp = (HNNode)this.BaseGet(this.ids[index + 1]);
         	this.ids[index] = this.ids[index + 1];
         	this.ids[index + 1] = id;
-        	return hnNode;
+        	return movedUp;
         }
 
         public void Remove(int index)

@@ -242,8 +242,8 @@ namespace HNS.Resources {
 			// checked as "xml". With no "." LastIndexOf returns -1, so Remove(0, 0) leaves the
 			// whole name.
 			int index = tempFileName.LastIndexOf(pattern);		//get the last index of "."
-			string tempString = tempFileName.Remove(0, index+1);	//remove everthing from index to the beginning
-			string checkString = tempString.ToLower();
+			string extension = tempFileName.Remove(0, index+1);	//remove everthing from index to the beginning
+			string checkString = extension.ToLower();
 			if(checkString == "xml") {
 				Schema.openFile = HNS_MainDropDownList.SelectedItem.Text;
 			} else {
@@ -634,103 +634,103 @@ namespace HNS.Resources {
 		public void Populate_Schema() {
 			switch (Session["Form"].ToString()) {
 				case "HNS_SchemaInformationWebForm":
-					HNS_SchemaInformationWebForm E_HNS_SchemaInformationWebForm = (HNS_SchemaInformationWebForm)this.Page;
-					Schema.SchemaDescription.SchemaDescription = E_HNS_SchemaInformationWebForm.HNS_SchemaDescriptionTB.Text;
+					HNS_SchemaInformationWebForm schemaInformationForm = (HNS_SchemaInformationWebForm)this.Page;
+					Schema.SchemaDescription.SchemaDescription = schemaInformationForm.HNS_SchemaDescriptionTB.Text;
 					break;
 				case "HNS_PublicationHeaderWebForm":
-					HNS_PublicationHeaderWebForm E_HNS_PublicationHeaderWebForm = (HNS_PublicationHeaderWebForm)this.Page;
-					Schema.PublicationHeader.AboutDocumentTitle = E_HNS_PublicationHeaderWebForm.HNS_AboutDocumentTitleTextBox.Text;
+					HNS_PublicationHeaderWebForm publicationHeaderForm = (HNS_PublicationHeaderWebForm)this.Page;
+					Schema.PublicationHeader.AboutDocumentTitle = publicationHeaderForm.HNS_AboutDocumentTitleTextBox.Text;
 					break;
 				case "HNS_TableOfContentsWebForm":
-					HNS_TableOfContentsWebForm E_HNS_TableOfContentsWebForm = (HNS_TableOfContentsWebForm)this.Page;
-					Schema.FrontMatter.FrontMatterTopicTitle = E_HNS_TableOfContentsWebForm.HNS_TableOfContentsTextBox.Text;
-					E_HNS_TableOfContentsWebForm.HNS_TableOfContentsListBox.Items.Clear();
-					foreach(HNBreakerLevel temp in Schema.TableOfContents) {
-						E_HNS_TableOfContentsWebForm.HNS_TableOfContentsListBox.Items.Add(temp.ToString());
+					HNS_TableOfContentsWebForm tableOfContentsForm = (HNS_TableOfContentsWebForm)this.Page;
+					Schema.FrontMatter.FrontMatterTopicTitle = tableOfContentsForm.HNS_TableOfContentsTextBox.Text;
+					tableOfContentsForm.HNS_TableOfContentsListBox.Items.Clear();
+					foreach(HNBreakerLevel level in Schema.TableOfContents) {
+						tableOfContentsForm.HNS_TableOfContentsListBox.Items.Add(level.ToString());
 						// After Clear, SelectedIndex is -1, so each increment moves the selection
 						// to the item just added and the last one ends up selected. Three items
 						// end at index 2. The other list forms below do the same.
-						E_HNS_TableOfContentsWebForm.HNS_TableOfContentsListBox.SelectedIndex += 1;
+						tableOfContentsForm.HNS_TableOfContentsListBox.SelectedIndex += 1;
 					}
-					Schema.FrontMatter.FrontMatterTopicTitle = E_HNS_TableOfContentsWebForm.HNS_TableOfContentsTextBox.Text;
+					Schema.FrontMatter.FrontMatterTopicTitle = tableOfContentsForm.HNS_TableOfContentsTextBox.Text;
 					break;
 				case "HNS_ImageManagementWebForm":
-					HNS_ImageManagementWebForm E_HNS_ImageManagementWebForm = (HNS_ImageManagementWebForm)this.Page;
-					Schema.ImageManagement.ImageMaximumWidth = E_HNS_ImageManagementWebForm.HNS_ImageMaximumWidthTextBox.Text;
-					Schema.ImageManagement.ImageResolution = E_HNS_ImageManagementWebForm.HNS_ImageResolutionTextBox.Text;
-					Schema.ImageManagement.ImagePalette = E_HNS_ImageManagementWebForm.HNS_ImagePaletteDropDownList.SelectedItem.Text;
-					Schema.ImageManagement.ImageDithering = E_HNS_ImageManagementWebForm.HNS_ImageDitheringDropDownList.SelectedItem.Text;
-					Schema.ImageManagement.ImageBitsPerPixel = E_HNS_ImageManagementWebForm.HNS_ImageBitsPerPixelDropDownList.SelectedItem.Text;
-					Schema.ImageManagement.ImageThumbNailsCheck = E_HNS_ImageManagementWebForm.HNS_ThumbNailsCheckBox.Checked;
-					Schema.ImageManagement.ImageThumbNailWidth = E_HNS_ImageManagementWebForm.HNS_ThumbNailWidthTextBox.Text;
-					Schema.ImageManagement.ImageThumbNailHeight = E_HNS_ImageManagementWebForm.HNS_ThumbNailHeightTextBox.Text;
-					Schema.ImageManagement.ImageThumbNailHeight = E_HNS_ImageManagementWebForm.HNS_ThumbNailHeightTextBox.Text;					
-					Schema.ImageManagement.UseMetafileCheck = E_HNS_ImageManagementWebForm.HNS_UseMetafileCheckBox.Checked;
+					HNS_ImageManagementWebForm imageManagementForm = (HNS_ImageManagementWebForm)this.Page;
+					Schema.ImageManagement.ImageMaximumWidth = imageManagementForm.HNS_ImageMaximumWidthTextBox.Text;
+					Schema.ImageManagement.ImageResolution = imageManagementForm.HNS_ImageResolutionTextBox.Text;
+					Schema.ImageManagement.ImagePalette = imageManagementForm.HNS_ImagePaletteDropDownList.SelectedItem.Text;
+					Schema.ImageManagement.ImageDithering = imageManagementForm.HNS_ImageDitheringDropDownList.SelectedItem.Text;
+					Schema.ImageManagement.ImageBitsPerPixel = imageManagementForm.HNS_ImageBitsPerPixelDropDownList.SelectedItem.Text;
+					Schema.ImageManagement.ImageThumbNailsCheck = imageManagementForm.HNS_ThumbNailsCheckBox.Checked;
+					Schema.ImageManagement.ImageThumbNailWidth = imageManagementForm.HNS_ThumbNailWidthTextBox.Text;
+					Schema.ImageManagement.ImageThumbNailHeight = imageManagementForm.HNS_ThumbNailHeightTextBox.Text;
+					Schema.ImageManagement.ImageThumbNailHeight = imageManagementForm.HNS_ThumbNailHeightTextBox.Text;					
+					Schema.ImageManagement.UseMetafileCheck = imageManagementForm.HNS_UseMetafileCheckBox.Checked;
 					
 					break;
 				case "HNS_GlossaryDefinitionsWebForm":
-					HNS_GlossaryDefinitionsWebForm E_HNS_GlossaryDefinitionsWebForm = (HNS_GlossaryDefinitionsWebForm)this.Page;
-					E_HNS_GlossaryDefinitionsWebForm.HNS_GlossaryDefinitionListBox.Items.Clear();
-					foreach(HNGlossaryTerm temp in Schema.GlossaryDefinitions) {
-						E_HNS_GlossaryDefinitionsWebForm.HNS_GlossaryDefinitionListBox.Items.Add(temp.ToString());
-						E_HNS_GlossaryDefinitionsWebForm.HNS_GlossaryDefinitionListBox.SelectedIndex += 1;
+					HNS_GlossaryDefinitionsWebForm glossaryDefinitionsForm = (HNS_GlossaryDefinitionsWebForm)this.Page;
+					glossaryDefinitionsForm.HNS_GlossaryDefinitionListBox.Items.Clear();
+					foreach(HNGlossaryTerm term in Schema.GlossaryDefinitions) {
+						glossaryDefinitionsForm.HNS_GlossaryDefinitionListBox.Items.Add(term.ToString());
+						glossaryDefinitionsForm.HNS_GlossaryDefinitionListBox.SelectedIndex += 1;
 					}
 					break;
 				case "HNS_ContentClassificationsWebForm":
-					HNS_ContentClassificationsWebForm E_HNS_ContentClassificationsWebForm = (HNS_ContentClassificationsWebForm)this.Page;
-					E_HNS_ContentClassificationsWebForm.HNS_ContentClassificationListBox.Items.Clear();
-					foreach(HNContentClassification temp in Schema.ContentClassifications) {
-						E_HNS_ContentClassificationsWebForm.HNS_ContentClassificationListBox.Items.Add(temp.ToString());
-						E_HNS_ContentClassificationsWebForm.HNS_ContentClassificationListBox.SelectedIndex += 1;
+					HNS_ContentClassificationsWebForm contentClassificationsForm = (HNS_ContentClassificationsWebForm)this.Page;
+					contentClassificationsForm.HNS_ContentClassificationListBox.Items.Clear();
+					foreach(HNContentClassification contentClass in Schema.ContentClassifications) {
+						contentClassificationsForm.HNS_ContentClassificationListBox.Items.Add(contentClass.ToString());
+						contentClassificationsForm.HNS_ContentClassificationListBox.SelectedIndex += 1;
 					}
 					break;
 				case "HNS_HyperlinkDetectionWebForm":
-					HNS_HyperlinkDetectionWebForm E_HNS_HyperlinkDetectionWebForm = (HNS_HyperlinkDetectionWebForm)this.Page;
-					E_HNS_HyperlinkDetectionWebForm.HNS_HyperlinkDetectionListBox.Items.Clear();
-					foreach(HNHyperlinkDetection temp in Schema.HyperlinkDetections) {
-						E_HNS_HyperlinkDetectionWebForm.HNS_HyperlinkDetectionListBox.Items.Add(temp.ToString());
-						E_HNS_HyperlinkDetectionWebForm.HNS_HyperlinkDetectionListBox.SelectedIndex += 1;
+					HNS_HyperlinkDetectionWebForm hyperlinkDetectionForm = (HNS_HyperlinkDetectionWebForm)this.Page;
+					hyperlinkDetectionForm.HNS_HyperlinkDetectionListBox.Items.Clear();
+					foreach(HNHyperlinkDetection link in Schema.HyperlinkDetections) {
+						hyperlinkDetectionForm.HNS_HyperlinkDetectionListBox.Items.Add(link.ToString());
+						hyperlinkDetectionForm.HNS_HyperlinkDetectionListBox.SelectedIndex += 1;
 					}
 					break;
 				case "HNS_MetaDataDefaultValuesWebForm":
-					HNS_MetaDataDefaultValuesWebForm E_HNS_MetaDataDefaultValuesWebForm = (HNS_MetaDataDefaultValuesWebForm)this.Page;
-					E_HNS_MetaDataDefaultValuesWebForm.HNS_MetaDataDefaultListBox.Items.Clear();
-					foreach(HNMetaDataDefault temp in Schema.MetaDataDefaults) {
-						E_HNS_MetaDataDefaultValuesWebForm.HNS_MetaDataDefaultListBox.Items.Add(temp.ToString());
-						E_HNS_MetaDataDefaultValuesWebForm.HNS_MetaDataDefaultListBox.SelectedIndex += 1;
+					HNS_MetaDataDefaultValuesWebForm metaDataDefaultValuesForm = (HNS_MetaDataDefaultValuesWebForm)this.Page;
+					metaDataDefaultValuesForm.HNS_MetaDataDefaultListBox.Items.Clear();
+					foreach(HNMetaDataDefault meta in Schema.MetaDataDefaults) {
+						metaDataDefaultValuesForm.HNS_MetaDataDefaultListBox.Items.Add(meta.ToString());
+						metaDataDefaultValuesForm.HNS_MetaDataDefaultListBox.SelectedIndex += 1;
 					}
 					break;
 				case "HNS_MetaDataFilteredValuesWebForm":
-					HNS_MetaDataFilteredValuesWebForm E_HNS_MetaDataFilteredValuesWebForm = (HNS_MetaDataFilteredValuesWebForm)this.Page;
-					E_HNS_MetaDataFilteredValuesWebForm.HNS_MetaDataFilteringListBox.Items.Clear();
-					foreach(HNMetaDataFiltering temp in Schema.MetaDataFilterings) {
-						E_HNS_MetaDataFilteredValuesWebForm.HNS_MetaDataFilteringListBox.Items.Add(temp.ToString());
-						E_HNS_MetaDataFilteredValuesWebForm.HNS_MetaDataFilteringListBox.SelectedIndex += 1;
+					HNS_MetaDataFilteredValuesWebForm metaDataFilteredValuesForm = (HNS_MetaDataFilteredValuesWebForm)this.Page;
+					metaDataFilteredValuesForm.HNS_MetaDataFilteringListBox.Items.Clear();
+					foreach(HNMetaDataFiltering meta in Schema.MetaDataFilterings) {
+						metaDataFilteredValuesForm.HNS_MetaDataFilteringListBox.Items.Add(meta.ToString());
+						metaDataFilteredValuesForm.HNS_MetaDataFilteringListBox.SelectedIndex += 1;
 					}
 					break;
 				case "HNS_MetaDataMappedValuesWebForm":
-					HNS_MetaDataMappedValuesWebForm E_HNS_MetaDataMappedValuesWebForm = (HNS_MetaDataMappedValuesWebForm)this.Page;
-					E_HNS_MetaDataMappedValuesWebForm.HNS_MetaDataMappingListBox.Items.Clear();
-					foreach(HNMetaDataMapping temp in Schema.MetaDataMappings) {
-						E_HNS_MetaDataMappedValuesWebForm.HNS_MetaDataMappingListBox.Items.Add(temp.ToString());
-						E_HNS_MetaDataMappedValuesWebForm.HNS_MetaDataMappingListBox.SelectedIndex += 1;
+					HNS_MetaDataMappedValuesWebForm metaDataMappedValuesForm = (HNS_MetaDataMappedValuesWebForm)this.Page;
+					metaDataMappedValuesForm.HNS_MetaDataMappingListBox.Items.Clear();
+					foreach(HNMetaDataMapping meta in Schema.MetaDataMappings) {
+						metaDataMappedValuesForm.HNS_MetaDataMappingListBox.Items.Add(meta.ToString());
+						metaDataMappedValuesForm.HNS_MetaDataMappingListBox.SelectedIndex += 1;
 					}
 					break;
 				case "HNS_PDFCreationWebForm":
-					HNS_PDFCreationWebForm E_HNS_PDFCreationWebForm = (HNS_PDFCreationWebForm)this.Page;
-					Schema.PdfCreation.JobOptions = E_HNS_PDFCreationWebForm.HNS_PDFCreationJobOptionsDropDownList.SelectedItem.Text;
-					Schema.PdfCreation.Portrait = E_HNS_PDFCreationWebForm.HNS_PDFCreationWatermarkingTemplatePortraitDropDownList.SelectedItem.Text;
-					Schema.PdfCreation.Landscape = E_HNS_PDFCreationWebForm.HNS_WatermarkingTemplateLandscapeDropDownList.SelectedItem.Text;
-					Schema.PdfCreation.PostScriptPrinter = E_HNS_PDFCreationWebForm.HNS_PDFCreationPostScriptPrinterDropDownList.SelectedItem.Text;
-					Schema.PdfCreation.DisabledRadio = E_HNS_PDFCreationWebForm.HNS_PDFCreationWatermarkingDiableRadio.Checked;
-					Schema.PdfCreation.EnabledRadio = E_HNS_PDFCreationWebForm.HNS_PDFCreationWatermarkingEnableRadio.Checked;
-					Schema.PdfCreation.AllPagesRadio = E_HNS_PDFCreationWebForm.HNS_PDFCreationWatermarkingUsageAllPagesRadio.Checked;
-					Schema.PdfCreation.AllPagesExceptFirstPageRadio = E_HNS_PDFCreationWebForm.HNS_PDFCreationWatermarkingUsageAllPagesExceptFirstPage.Checked;
-					Schema.PdfCreation.FirstPageOnlyRadio = E_HNS_PDFCreationWebForm.HNS_PDFCreationWatermarkingUsageFirstPageOnlyRadio.Checked;
+					HNS_PDFCreationWebForm pdfCreationForm = (HNS_PDFCreationWebForm)this.Page;
+					Schema.PdfCreation.JobOptions = pdfCreationForm.HNS_PDFCreationJobOptionsDropDownList.SelectedItem.Text;
+					Schema.PdfCreation.Portrait = pdfCreationForm.HNS_PDFCreationWatermarkingTemplatePortraitDropDownList.SelectedItem.Text;
+					Schema.PdfCreation.Landscape = pdfCreationForm.HNS_WatermarkingTemplateLandscapeDropDownList.SelectedItem.Text;
+					Schema.PdfCreation.PostScriptPrinter = pdfCreationForm.HNS_PDFCreationPostScriptPrinterDropDownList.SelectedItem.Text;
+					Schema.PdfCreation.DisabledRadio = pdfCreationForm.HNS_PDFCreationWatermarkingDiableRadio.Checked;
+					Schema.PdfCreation.EnabledRadio = pdfCreationForm.HNS_PDFCreationWatermarkingEnableRadio.Checked;
+					Schema.PdfCreation.AllPagesRadio = pdfCreationForm.HNS_PDFCreationWatermarkingUsageAllPagesRadio.Checked;
+					Schema.PdfCreation.AllPagesExceptFirstPageRadio = pdfCreationForm.HNS_PDFCreationWatermarkingUsageAllPagesExceptFirstPage.Checked;
+					Schema.PdfCreation.FirstPageOnlyRadio = pdfCreationForm.HNS_PDFCreationWatermarkingUsageFirstPageOnlyRadio.Checked;
 					break;
 				case "HNS_XSLTWebForm":
-					HNS_XSLTWebForm E_HNS_XSLTWebForm = (HNS_XSLTWebForm)this.Page;
-					Schema.Xslt.Filename = E_HNS_XSLTWebForm.HNS_XSLTDropDownList.SelectedItem.Text;
+					HNS_XSLTWebForm xsltForm = (HNS_XSLTWebForm)this.Page;
+					Schema.Xslt.Filename = xsltForm.HNS_XSLTDropDownList.SelectedItem.Text;
 					break;
 			}
 			// Stored back under the same key that Page_Load reads it from.

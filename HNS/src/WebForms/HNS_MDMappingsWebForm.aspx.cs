@@ -104,15 +104,15 @@ namespace HNS.WebForms
 			if (Schema.DirtyFlag) 
 			{
 				HNS_MetadataMappingNameTB.Text = Schema.hnMetaDataMapping.FieldName;
-				((ListControl)HNS_MetadataMappingTypeDropDownList).Items.Clear();
+				HNS_MetadataMappingTypeDropDownList.Items.Clear();
 				// The empty first entry stands for no type chosen. As the first item, it is what
 				// the list selects by default.
 				string[] Types = {"","Text","Number","Date","ReaderNames"};
 				for (int i=0; i<Types.GetLength(0); i++)
 				{
-					((ListControl)HNS_MetadataMappingTypeDropDownList).Items.Add(new ListItem(Types[i]));
+					HNS_MetadataMappingTypeDropDownList.Items.Add(new ListItem(Types[i]));
 				}
-				((ListControl)HNS_MetadataMappingTypeDropDownList).SelectedItem.Text = Schema.hnMetaDataMapping.Type;
+				HNS_MetadataMappingTypeDropDownList.SelectedItem.Text = Schema.hnMetaDataMapping.Type;
 				HNS_MetadataMappingCollectMultipleValuesCheckBox.Checked = Schema.hnMetaDataMapping.CollectMultipleValues;
 				HNS_MetadataMappingPublishValuesAsListCheckBox.Checked = Schema.hnMetaDataMapping.PublishValuesAsList;
 				HNS_MetadataMappingsInheritValuewhenNotMappedCheckBox.Checked = Schema.hnMetaDataMapping.InheritValueWhenNotMapped;
@@ -125,22 +125,22 @@ namespace HNS.WebForms
 				// positions.
 				UpdateMetadata();
 			}
-            if (((ListControl)HNS_MetadataMappingTypeDropDownList).SelectedItem.Text ==  "") 
+            if (HNS_MetadataMappingTypeDropDownList.SelectedItem.Text ==  "") 
             {
-                ((ListControl)HNS_MetadataMappingTypeDropDownList).Items.Clear();
+                HNS_MetadataMappingTypeDropDownList.Items.Clear();
                 string[] Types = { "", "Text", "Number", "Date", "ReaderNames" };
                 for (int i = 0; i < Types.GetLength(0); i++)
                 {
-                    ((ListControl)HNS_MetadataMappingTypeDropDownList).Items.Add(new ListItem(Types[i]));
+                    HNS_MetadataMappingTypeDropDownList.Items.Add(new ListItem(Types[i]));
                 }
-                ((ListControl)HNS_MetadataMappingTypeDropDownList).SelectedItem.Text = Schema.hnMetaDataMapping.Type;
+                HNS_MetadataMappingTypeDropDownList.SelectedItem.Text = Schema.hnMetaDataMapping.Type;
             }
 			// This runs on every load, not only on a type change. That way the locks also apply
 			// when a mapping whose type is ReaderNames is loaded from the model, where
 			// SelectedIndexChanged does not fire. ReaderNames forces collect-multiple off and both
 			// publish-as-list and inherit on. Switching away only re-enables the boxes and keeps
 			// the forced values.
-			if (((ListControl)HNS_MetadataMappingTypeDropDownList).SelectedValue == "ReaderNames") 
+			if (HNS_MetadataMappingTypeDropDownList.SelectedValue == "ReaderNames") 
 			{
                 
 				HNS_MetadataMappingCollectMultipleValuesCheckBox.Checked= false;
@@ -207,7 +207,7 @@ namespace HNS.WebForms
 				if (insertNewItem == true) 
 				{
 					Schema.hnMetaDataMapping.FieldName = HNS_MetadataMappingNameTB.Text;
-					Schema.hnMetaDataMapping.Type = ((ListControl)HNS_MetadataMappingTypeDropDownList).SelectedItem.Text;
+					Schema.hnMetaDataMapping.Type = HNS_MetadataMappingTypeDropDownList.SelectedItem.Text;
 					Schema.hnMetaDataMapping.CollectMultipleValues = HNS_MetadataMappingCollectMultipleValuesCheckBox.Checked;
 					Schema.hnMetaDataMapping.PublishValuesAsList = HNS_MetadataMappingPublishValuesAsListCheckBox.Checked;
 					Schema.hnMetaDataMapping.InheritValueWhenNotMapped = HNS_MetadataMappingsInheritValuewhenNotMappedCheckBox.Checked;
@@ -220,7 +220,7 @@ namespace HNS.WebForms
 				{
                     
 					Schema.hnMetaDataMapping.FieldName = HNS_MetadataMappingNameTB.Text;
-					Schema.hnMetaDataMapping.Type = ((ListControl)HNS_MetadataMappingTypeDropDownList).SelectedItem.Text;
+					Schema.hnMetaDataMapping.Type = HNS_MetadataMappingTypeDropDownList.SelectedItem.Text;
 					Schema.hnMetaDataMapping.CollectMultipleValues = HNS_MetadataMappingCollectMultipleValuesCheckBox.Checked;
 					Schema.hnMetaDataMapping.PublishValuesAsList = HNS_MetadataMappingPublishValuesAsListCheckBox.Checked;
 					Schema.hnMetaDataMapping.InheritValueWhenNotMapped = HNS_MetadataMappingsInheritValuewhenNotMappedCheckBox.Checked;
@@ -512,7 +512,7 @@ namespace HNS.WebForms
 		/// </summary>
 		private void HNS_MetadataMappingTypeDropDownList_SelectedIndexChanged(object sender, System.EventArgs e)
 		{
-			if (((ListControl)HNS_MetadataMappingTypeDropDownList).SelectedValue == "ReaderNames") 
+			if (HNS_MetadataMappingTypeDropDownList.SelectedValue == "ReaderNames") 
 			{
 				HNS_MetadataMappingCollectMultipleValuesCheckBox.Checked= false;
 				HNS_MetadataMappingCollectMultipleValuesCheckBox.Enabled = false;
