@@ -339,6 +339,26 @@ namespace DalleMex.Tests
 		}
 
 		[Fact]
+		public void FilterAndMappingOpenWithTheirStoredTypeSelected()
+		{
+			HnsBrowser b = Open("HNS_MetaDataFilteredValuesWebForm.aspx");
+			b.Post("HNS_MetaDataFilteringAddButton");
+			b.Post("HNS_MetaDataFilteringOkBut", "HNS_MetaDataFilteringInputNameTB", "Dept", "HNS_MetaDataFilteringTypeDropDownList", "Text");
+			b.Post("HNS_MetaDataFilteringModifyButton");
+			Assert.Equal(new[] { "", "Text", "Number", "Date", "ReaderNames" }, b.Items("HNS_MetaDataFilteringTypeDropDownList"));
+			Assert.Equal("Text", b.Value("HNS_MetaDataFilteringTypeDropDownList"));
+
+			b.Get("HNS_MetaDataMappedValuesWebForm.aspx");
+			b.Post("HNS_MetaDataMappingAddButton");
+			b.Post("HNS_MetadataMappingsAddPropertyMatcherBut");
+			b.Post("PropertyMatcherUserControl1$HNS_PropertyMatcherAddButton", "PropertyMatcherUserControl1$HNS_BuiltProperties", "PublicationSubject");
+			b.Post("HNS_MetadataMappingOkBut", "HNS_MetadataMappingNameTB", "Title", "HNS_MetadataMappingTypeDropDownList", "Date");
+			b.Post("HNS_MetaDataMappingModifyButton");
+			Assert.Equal(new[] { "", "Text", "Number", "Date", "ReaderNames" }, b.Items("HNS_MetadataMappingTypeDropDownList"));
+			Assert.Equal("Date", b.Value("HNS_MetadataMappingTypeDropDownList"));
+		}
+
+		[Fact]
 		public void MoveDownWithNoLevelSelectedLeavesTheLevels()
 		{
 			HnsBrowser b = Open("HNS_TableOfContentsWebForm.aspx");
@@ -406,6 +426,19 @@ namespace DalleMex.Tests
 			b.PostFile("HNS_SchemaInformationImportBtn", "File1", "Legacy.xml", ImportedSchema.Replace("HNS>", "lsm>"));
 			b.Post(Nav + "TableOFContentsLinkButton");
 			Assert.Equal(new[] { "Style[Heading 1]," }, b.Items("HNS_TableOfContentsListBox"));
+		}
+
+		[Fact]
+		public void ImportThatFailsSaysWhyAndKeepsNoPartOfTheFile()
+		{
+			HnsBrowser b = Open("HNS_SchemaInformationWebForm.aspx");
+			b.PostFile("HNS_SchemaInformationImportBtn", "File1", "Broken.xml", "<HNS>");
+			Assert.NotEqual("", b.Text("HNS_SchemaErrorLabel"));
+			// With no topicmanipulation the reading stops after the table of contents.
+			b.PostFile("HNS_SchemaInformationImportBtn", "File1", "Partial.xml", ImportedSchema.Replace("topicmanipulation", "other"));
+			Assert.NotEqual("", b.Text("HNS_SchemaErrorLabel"));
+			b.Post(Nav + "TableOFContentsLinkButton");
+			Assert.Empty(b.Items("HNS_TableOfContentsListBox"));
 		}
 
 		const string ImportedSchema = @"<?xml version='1.0'?>

@@ -100,7 +100,15 @@ namespace HNS
                 {
                     XmlDocument doc = new XmlDocument();
                     doc.XmlResolver = null;
-                    doc.Load(File1.PostedFile.InputStream);
+                    try
+                    {
+                        doc.Load(File1.PostedFile.InputStream);
+                    }
+                    catch (XmlException ex)
+                    {
+                        HNS_SchemaErrorLabel.Text = ex.Message;
+                        return;
+                    }
 
                     if (doc.DocumentElement.LocalName == "HNS")
                     {
@@ -245,14 +253,12 @@ namespace HNS
                                     Schema.Xslt = HNXslt.LoadFromXml(xslt);
                                 }
                             }
+                            Response.Redirect("./HNS_SchemaInformationWebForm.aspx", false);
                         }
                         catch (Exception ex)
                         {
+                            Schema.ClearSettings();
                             HNS_SchemaErrorLabel.Text = ex.Message;
-                        }
-                        finally
-                        {
-                            Response.Redirect("./HNS_SchemaInformationWebForm.aspx", false);
                         }
                     }
                     else if (doc.DocumentElement.LocalName == "lsm")
@@ -398,14 +404,12 @@ namespace HNS
                                     Schema.Xslt = HNXslt.LoadFromXml(xslt);
                                 }
                             }
+                            Response.Redirect("./HNS_SchemaInformationWebForm.aspx", false);
                         }
                         catch (Exception ex)
                         {
+                            Schema.ClearSettings();
                             HNS_SchemaErrorLabel.Text = ex.Message;
-                        }
-                        finally
-                        {
-                            Response.Redirect("./HNS_SchemaInformationWebForm.aspx", false);
                         }
                     }
                 }

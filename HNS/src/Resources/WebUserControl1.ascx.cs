@@ -379,8 +379,8 @@ namespace HNS.Resources
                     foreach (HNBreakerLevel level in Schema.TableOfContents)
                     {
                         tableOfContentsForm.HNS_TableOfContentsListBox.Items.Add(level.ToString());
+                        tableOfContentsForm.HNS_TableOfContentsListBox.SelectedIndex++;
                     }
-                    tableOfContentsForm.HNS_TableOfContentsListBox.SelectedIndex++;
                     Schema.FrontMatter.FrontMatterTopicTitle = tableOfContentsForm.HNS_TableOfContentsTextBox.Text;
                     break;
                 case "HNS_ImageManagementWebForm":

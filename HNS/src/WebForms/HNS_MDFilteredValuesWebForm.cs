@@ -67,9 +67,9 @@ namespace HNS.WebForms
 					HNS_MetaDataFilteringTypeDropDownList.Items.Add(new ListItem(arrayListItems[i]));
 				}		
 
-				// This sets the text of the selected item, which after the refill is the first
-				// one, so the stored type shows in position 0.
-				HNS_MetaDataFilteringTypeDropDownList.SelectedItem.Text = Schema.hnMetaDataFiltering.Type;
+				// This selects the item whose text matches the stored type, keeping the empty
+				// entry at position 0.
+				HNS_MetaDataFilteringTypeDropDownList.SelectedIndex = HNS_MetaDataFilteringTypeDropDownList.Items.IndexOf(HNS_MetaDataFilteringTypeDropDownList.Items.FindByText(Schema.hnMetaDataFiltering.Type));
 				HNS_MetaDataFilteringOutputNameTB.Text = Schema.hnMetaDataFiltering.OutputName;
 				HNS_MetaDataFilteringPublishValuesAsListCheckBox.Checked = Schema.hnMetaDataFiltering.PublishValuesCheck;
 				Schema.DirtyFlag = false;

@@ -112,7 +112,7 @@ namespace HNS.WebForms
 				{
 					HNS_MetadataMappingTypeDropDownList.Items.Add(new ListItem(Types[i]));
 				}
-				HNS_MetadataMappingTypeDropDownList.SelectedItem.Text = Schema.hnMetaDataMapping.Type;
+				HNS_MetadataMappingTypeDropDownList.SelectedIndex = HNS_MetadataMappingTypeDropDownList.Items.IndexOf(HNS_MetadataMappingTypeDropDownList.Items.FindByText(Schema.hnMetaDataMapping.Type));
 				HNS_MetadataMappingCollectMultipleValuesCheckBox.Checked = Schema.hnMetaDataMapping.CollectMultipleValues;
 				HNS_MetadataMappingPublishValuesAsListCheckBox.Checked = Schema.hnMetaDataMapping.PublishValuesAsList;
 				HNS_MetadataMappingsInheritValuewhenNotMappedCheckBox.Checked = Schema.hnMetaDataMapping.InheritValueWhenNotMapped;
