@@ -174,6 +174,16 @@ namespace DalleMex.Tests
 		}
 
 		[Fact]
+		public void InputServiceQueuesARushRequestAtHighPriority()
+		{
+			Queue("DOC12", "Publish", "Pending", 0, null);
+			Sql("update MI_QUEUE set PRIORITY=1 where DOC_ID='DOC12'");
+			Run("HN_KTInputService");
+
+			Assert.Equal("High", new HNQueue(Path.Combine(dir, "queue")).GetRequestPriority("DOC12_A1").ToString());
+		}
+
+		[Fact]
 		public void OutputServicePublishesAConvertedRequestInTheMasterIndex()
 		{
 			Queue("DOC2", "Publish", "Pending", 0, null);
@@ -308,6 +318,26 @@ namespace DalleMex.Tests
 			Assert.Equal("In Progress", Status("DOC11", "Publish"));
 			Assert.False(Directory.Exists(Path.Combine(dir, "output", "DOC11_A1")));
 			Assert.Null(new HNQueue(Path.Combine(dir, "output")).GetRequestStatus("DOC11_A1"));
+		}
+
+		[Fact]
+		public void OutputQueueInfoWithNoPublisherTriesHasNoPendingPublishers()
+		{
+			HNOutputQueueInfo queueInfo = new HNOutputQueueInfo(dir);
+			queueInfo.AddPublisher("Ok", "Publications");
+			Assert.False(queueInfo.HasPendingPublishers);
+		}
+
+		[Fact]
+		public void NativeTopicKeepsTheEncodingOfAUnicodeStartFile()
+		{
+			string startFile = Path.Combine(dir, "native", "index.htm");
+			Directory.CreateDirectory(Path.GetDirectoryName(startFile));
+			File.WriteAllText(startFile, "<html>Gr\u00f6\u00dfe \u4e2d</html>", System.Text.Encoding.Unicode);
+			HNTopicNative topic = new HNTopicNative("T1", startFile, "", "index.htm", false, "Index", new HNFormat("native", "Native", ""));
+			topic.ApplyConstructionRules(new HNConstructionRules(), false);
+
+			Assert.Equal("<html>Gr\u00f6\u00dfe \u4e2d</html>", System.Text.Encoding.Unicode.GetString(topic.Attachment.Value));
 		}
 	}
 

@@ -108,8 +108,8 @@ namespace DalleMex.Conversion.MsOffice12
 					StringBuilder outData;
 					using(StreamReader tr = new StreamReader(new FileStream(nativeFiles[i], FileMode.Open, FileAccess.Read, FileShare.Read|FileShare.Write|FileShare.Delete), targetEncoding, true))
 					{
-						targetEncoding = tr.CurrentEncoding;
 						outData = new StringBuilder(tr.ReadToEnd());
+						targetEncoding = tr.CurrentEncoding;
 					}
 
 					// Walking the sorted keys backwards replaces longer sources first, so a bare
@@ -145,8 +145,8 @@ namespace DalleMex.Conversion.MsOffice12
 					StringBuilder outData;
 					using(StreamReader tr = new StreamReader(new FileStream(nativeFiles[i], FileMode.Open, FileAccess.Read, FileShare.Read|FileShare.Write|FileShare.Delete), targetEncoding, true))
 					{
-						targetEncoding = tr.CurrentEncoding;
 						outData = new StringBuilder(tr.ReadToEnd());
+						targetEncoding = tr.CurrentEncoding;
 					}
 
 					for(int s=sourceList.Count - 1; s > -1 ; s--) 
@@ -174,12 +174,12 @@ namespace DalleMex.Conversion.MsOffice12
 					targetEncoding =  System.Text.Encoding.Default;
 					
 					StringBuilder outData;
-					// No BOM detection here, unlike the HTML files, so scripts are read as the
-					// default encoding.
+					// This constructor also honours a byte order mark; without one, scripts are
+					// read as the default encoding.
 					using(StreamReader tr = new StreamReader(new FileStream(nativeFiles[i], FileMode.Open, FileAccess.Read, FileShare.Read|FileShare.Write|FileShare.Delete), targetEncoding))
 					{
-						targetEncoding = tr.CurrentEncoding;
 						outData = new StringBuilder(tr.ReadToEnd());
+						targetEncoding = tr.CurrentEncoding;
 					}
 
 					for(int s=sourceList.Count - 1; s > -1 ; s--) 
@@ -205,8 +205,8 @@ namespace DalleMex.Conversion.MsOffice12
 				StringBuilder targetData;
 				using(StreamReader tr = new StreamReader(new FileStream(nativeStartFilePath, FileMode.Open, FileAccess.Read, FileShare.Read|FileShare.Write|FileShare.Delete), targetEncoding, true))
 				{
-					targetEncoding = tr.CurrentEncoding;
 					targetData = new StringBuilder(tr.ReadToEnd());
+					targetEncoding = tr.CurrentEncoding;
 				}
 
 				// A start page declaring UTF-8 in its meta tag but detected otherwise is reread as

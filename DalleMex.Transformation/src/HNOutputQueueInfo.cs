@@ -306,7 +306,7 @@ namespace DalleMex.Transformation
 				// SelectSingleNode returns the last try of the first publisher that has any tries.
 				// Other publishers are not examined.
 				XmlNode lastTryNode = xmlDocument.SelectSingleNode("/queueInfo/publisher/try[position()=last()]");
-				if (lastTryNode.Attributes["status"] == null)
+				if (lastTryNode == null || lastTryNode.Attributes["status"] == null)
 				{
 					return false;
 				}

@@ -213,7 +213,7 @@ namespace DalleMex.Transformation
 					// document main
 					HNBoolean rushPriority = new HNBoolean(sdr, i++);
 					if (rushPriority.Value)
-						req.Priority = HNRequestPriority.Low;
+						req.Priority = HNRequestPriority.High;
 					else
 						req.Priority = HNRequestPriority.Medium;
 

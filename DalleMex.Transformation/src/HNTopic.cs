@@ -658,8 +658,8 @@ namespace DalleMex.Transformation
 			Encoding encoding = Encoding.Default;
 			string content = null;
 			using(var reader = new StreamReader(new FileStream(filepath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete), encoding, true)) {
-				encoding = reader.CurrentEncoding;
 				content = reader.ReadToEnd();
+				encoding = reader.CurrentEncoding;
 			}
 			if(encoding != Encoding.UTF8 && !string.IsNullOrEmpty(content))
 			{
