@@ -296,4 +296,32 @@ public class ConversionEngineTests
         Assert.Equal(HNProcessStatus.Failed, Convert("stop", "300", "sleep 5").ProcessStatus);
         Assert.Equal(HNProcessStatus.Success, Convert("continue", "300", "sleep 5").ProcessStatus);
     }
+
+    // A batch keeps polling a sub-request that the queue reports as retried, and takes in its folder once it completes
+    [Fact]
+    public void MultiRequest_WaitsForRetriedSubRequest()
+    {
+        string folder = Path.Combine(Path.GetTempPath(), "multi_" + Guid.NewGuid().ToString("n")), parent = Path.Combine(folder, "batch");
+        HNQueue queue = new HNQueue(folder);
+        Directory.CreateDirectory(Path.Combine(folder, "sub"));
+        File.WriteAllText(Path.Combine(folder, "sub", "out.txt"), "x");
+        queue.AddRequest("sub", "Default", HNRequestPriority.High);
+        queue.ChangeRequestStatus("sub", "retry");
+        Directory.CreateDirectory(parent);
+        new HNRequest("batch").Serialize(parent);
+        File.WriteAllText(Path.Combine(parent, "hnMultiRequests.xml"), "<Requests><Request Token='sub' Type='Default' Status='pending' Ticks=''/></Requests>");
+        queue.AddRequest("batch", "MultiRequests", HNRequestPriority.Multi);
+        XmlDocument cfg = new XmlDocument();
+        cfg.LoadXml("<Conversion Name='m' Extensions='.xml' Type='DalleMex.Conversion.HNMultiRequestConversion, DalleMex.Conversion'><Properties><Property Name='sleepTimeout' Value='50'/></Properties><Tasks/></Conversion>");
+        HNConversionThreadStartInfo info = new HNConversionThreadStartInfo(parent);
+        info.ConversionProcessWaitHandle = new AutoResetEvent(false);
+        Thread thread = new Thread(HNConversion.LoadType(new CfgConversion(cfg.DocumentElement, new NameValueCollection()), queue).Convert);
+        thread.Start(info);
+        Thread.Sleep(500);
+        queue.ChangeRequestStatus("sub", "completed");
+        Assert.True(thread.Join(10000));
+        Assert.Equal(HNProcessStatus.Success, info.ProcessStatus);
+        Assert.True(File.Exists(Path.Combine(parent, "sub", "out.txt")));
+        Assert.Null(queue.GetRequestStatus("sub"));
+    }
 }

@@ -224,6 +224,10 @@ namespace DalleMex.Conversion.MsOffice12
 						// and the remaining formats are still produced.
 						using (HNApplicationSynchronizer synchronizer = new HNApplicationSynchronizer("HNWordApplication", hnApplication.Monitor))
 						{
+							// Revision tracking is turned off so that the field updates below and
+							// the revision changes after them are not recorded as new revisions.
+							document.TrackRevisions = false;
+
 							try
 							{
 								log.Debug("Updating TOCs ...");
@@ -253,10 +257,6 @@ namespace DalleMex.Conversion.MsOffice12
 							{
 								log.WarnFormat("Updating indexes failed [{0}].", e.Message);
 							}
-
-							// Revision tracking is turned off so that the field updates above and
-							// the revision changes below are not recorded as new revisions.
-							document.TrackRevisions = false;
 						}
 
 						// Formats are applied in order to the same open document, so an Accepted

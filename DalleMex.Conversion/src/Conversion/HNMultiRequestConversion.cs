@@ -86,7 +86,7 @@ namespace DalleMex.Conversion
 
 					// The loop sleeps before each pass, so even already finished sub-requests wait
 					// at least one interval. There is no overall limit: the loop ends only when no
-					// sub-request is pending or in progress, or when the thread is aborted.
+					// sub-request is pending, in progress or retried, or when the thread is aborted.
 					while (!hasParsedAllSubRequests)
 					{
 						Thread.Sleep(sleepTimeout);
@@ -100,6 +100,7 @@ namespace DalleMex.Conversion
 							{
 								case "pending":
 								case "inprogress":
+								case "retry":
 
 									subRequestInfo = queue.GetRequestStatus(subRequestToken);
 									// A sub-request that has left the queue becomes "unavailable",
@@ -190,7 +191,6 @@ namespace DalleMex.Conversion
 
 									break;
 
-								case "retry":
 								case "unavailable":
 								default:
 									break;
