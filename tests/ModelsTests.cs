@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Xml;
 using DalleMex.License;
+using DalleMex.Schema.Model;
 using HNConfiguration.Model;
 using HNConfiguration.Model.DmsServer;
 using HNConfiguration.Model.DmsServer.FilesystemConnector;
@@ -10,7 +11,7 @@ using Xunit;
 namespace DalleMex.Tests
 {
 	/// <summary>
-	/// HNConfiguration.Model, DalleMex.License and RALNEZO.
+	/// HNConfiguration.Model, DalleMex.Schema.Model, DalleMex.License and RALNEZO.
 	/// </summary>
 	public class ModelsTests
 	{
@@ -133,6 +134,27 @@ namespace DalleMex.Tests
 			Assert.Same(dms, admin.GetActiveDmsServerElement());
 			// appending goes through AddChild; InsertChild takes existing positions only
 			Assert.Throws<ArgumentException>(() => dms.InsertChild(1, new HNFilesystemConnector()));
+		}
+
+		[Fact]
+		public void ASavedSchemaKeepsItsMatchersAndItsMarkedUpValues()
+		{
+			HNSchema schema = new HNSchema();
+			schema.SchemaDescription.SchemaDescription = "a<b>";
+			HNBreakerLevel level = new HNBreakerLevel();
+			level.Matchers.Add(new HNFieldMatcher { FieldName = "Title" });
+			schema.TableOfContents.Add(level);
+			HNContentClassification note = new HNContentClassification { CssClassification = "note" };
+			note.Matcher = new HNPatternMatcher { PatternName = "Note:" };
+			schema.ContentClassifications.Add(note);
+			string written = schema.ToXmlString();
+
+			HNSchema reloaded = HNSchema.LoadFromXml(written);
+			Assert.Equal("Title", ((HNFieldMatcher)((HNBreakerLevel)reloaded.TableOfContents[0]).Matchers[0]).FieldName);
+			Assert.Equal("Note:", ((HNPatternMatcher)((HNContentClassification)reloaded.ContentClassifications[0]).Matcher).PatternName);
+			XmlDocument saved = new XmlDocument();
+			saved.LoadXml(written);
+			Assert.Equal("a<b>", saved.SelectSingleNode("/HNS/description/@schemadescription").Value);
 		}
 
 		[Fact]

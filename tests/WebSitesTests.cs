@@ -293,5 +293,11 @@ namespace DalleMex.Tests
             Assert.True(publication.MoveChildTo(title, 1));
             Assert.Same(title, publication.AllChildren[1]);
         }
+
+        [Fact]
+        public void FieldMapping_AttributeValueEscapesEachCharacterOnce()
+        {
+            Assert.Equal("a&lt;b&gt; &amp; &apos;c&quot;", HNFieldMappingAdmin.Model.HNWebTools.EncodeAttributeValue("a<b> & 'c\""));
+        }
     }
 }

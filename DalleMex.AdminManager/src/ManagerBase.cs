@@ -28,8 +28,8 @@ namespace DalleMex.AdminManager
 	    AdminUser = Administrator,
         /// <summary>
         /// The further profiles the HNConfiguration and HNFieldMappingAdmin pages turn away
-        /// (User, Operator, RestrictedAdmin, ReadOnly, Main, Configuration, Manager);
-        /// GetCurrentSignedUserProfile gives none of them.
+        /// (User, Operator, Main, Configuration, Manager), and two that no page checks
+        /// (RestrictedAdmin, ReadOnly); GetCurrentSignedUserProfile gives none of them.
         /// </summary>
 	    User = Anonymous + 1,
 	    Operator,

@@ -76,9 +76,8 @@ namespace DalleMex.Schema.Model
             XmlNodeList subnods = node.SelectNodes("matcher");
             foreach (XmlNode subnode in subnods)
             {
-                // A matcher element without a type attribute throws here. Only style, format and
-                // pattern are read back, so a field matcher written by ToXmlString is dropped on
-                // reload.
+                // A matcher element without a type attribute throws here. Style, format, pattern
+                // and field matchers are read back; any other type is dropped on reload.
                 switch (subnode.Attributes["type"].Value)
                 {
                     case "style":
@@ -89,6 +88,9 @@ namespace DalleMex.Schema.Model
                         break;
                     case "pattern":
                         hnBreakerLevel.Matchers.Add(HNPatternMatcher.LoadFromXml(subnode));
+                        break;
+                    case "field":
+                        hnBreakerLevel.Matchers.Add(HNFieldMatcher.LoadFromXml(subnode));
                         break;
                 }
             }

@@ -65,8 +65,8 @@ namespace DalleMex.Schema.Model
 
             HNContentClassification hnContentClassification = new HNContentClassification();
 
-            // Only a style matcher is restored. Any other matcher type under the element is
-            // ignored on load, so a format or pattern matcher set here does not round-trip.
+            // A style, format, pattern or field matcher is restored. Any other matcher type under
+            // the element is ignored on load.
             hnContentClassification.CssClassification = HNSchema.DecodeAttributeValue(node.Attributes["cssclassification"]);
 
             XmlNode subnode = node.SelectSingleNode("matcher");
@@ -77,6 +77,15 @@ namespace DalleMex.Schema.Model
                 {
                     case "style":
                         hnContentClassification.Matcher = HNStyleMatcher.LoadFromXml(subnode);
+                        break;
+                    case "format":
+                        hnContentClassification.Matcher = HNFormatMatcher.LoadFromXml(subnode);
+                        break;
+                    case "pattern":
+                        hnContentClassification.Matcher = HNPatternMatcher.LoadFromXml(subnode);
+                        break;
+                    case "field":
+                        hnContentClassification.Matcher = HNFieldMatcher.LoadFromXml(subnode);
                         break;
                 }
             }

@@ -100,8 +100,8 @@ namespace DalleMex.Schema.Model
             XmlNodeList subnods = node.SelectNodes("matcher");
             foreach (XmlNode subnode in subnods)
             {
-                // This is the only loader that accepts field and property matchers. A matcher
-                // without a type attribute throws, and an unknown type is skipped.
+                // This is the only loader that accepts property matchers. A matcher without a
+                // type attribute throws, and an unknown type is skipped.
                 switch (subnode.Attributes["type"].Value)
                 {
                     case "style":

@@ -400,7 +400,7 @@ namespace DalleMex.Schema.Model
 				return "";
 
 			// The result is placed inside double quoted attributes, so quotes must not stay raw.
-			return attributeValue.Replace("<", "&lt;").Replace(">", "&gt;").Replace("&", "&amp;").Replace("'", "&apos;").Replace("\"", "&quot;");
+			return attributeValue.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("'", "&apos;").Replace("\"", "&quot;");
 		}
 
 		/// <summary>

@@ -11,8 +11,8 @@ namespace HNConfiguration
 
 		protected void Page_Load(object sender, System.EventArgs e)
 		{
-      if (ManagerBase.GetCurrentSignedUserProfile() == UserProfile.RestrictedAdmin || 
-          ManagerBase.GetCurrentSignedUserProfile() == UserProfile.ReadOnly)
+      if (ManagerBase.GetCurrentSignedUserProfile() == UserProfile.User || 
+          ManagerBase.GetCurrentSignedUserProfile() == UserProfile.Operator)
       { 
         String masterUrl = ConfigurationSettings.AppSettings["MasterUrl"];      
 			  Response.Redirect(masterUrl + "?reason=No Administrative rights to access this option!");

@@ -53,7 +53,7 @@ namespace DalleMex.Common.Schema
 
             XmlNodeList matchernodelist = node.SelectNodes("matcher");
             
-            // Only style, format and pattern matchers are loaded here; field and property matchers
+            // Only style, format, pattern and field matchers are loaded here; property matchers
             // are dropped, unlike in a metadata mapping. A matcher node without a type attribute
             // throws.
             foreach (XmlNode matchernode in matchernodelist)
@@ -68,6 +68,9 @@ namespace DalleMex.Common.Schema
                         break;
                     case "pattern":
                         bl.Matchers.Add(HNPatternMatcher.LoadFromXml(matchernode));
+                        break;
+                    case "field":
+                        bl.Matchers.Add(HNFieldMatcher.LoadFromXml(matchernode));
                         break;
                 }
             }

@@ -94,6 +94,15 @@ namespace DalleMex.Common.Schema
 					case "style":
 						newHNContentClassification.Matcher = HNStyleMatcher.LoadFromXml(MatcherNode);
 						break;
+					case "format":
+						newHNContentClassification.Matcher = HNFormatMatcher.LoadFromXml(MatcherNode);
+						break;
+					case "pattern":
+						newHNContentClassification.Matcher = HNPatternMatcher.LoadFromXml(MatcherNode);
+						break;
+					case "field":
+						newHNContentClassification.Matcher = HNFieldMatcher.LoadFromXml(MatcherNode);
+						break;
 				}
 			}
 

@@ -272,7 +272,7 @@ namespace DalleMex.Common.Schema
         {
             if (attributeValue != null)
             {
-                return attributeValue.Replace("<", "&lt;").Replace(">", "&gt;").Replace("&", "&amp;").Replace("'", "&apos;").Replace("\"", "&quot;");
+                return attributeValue.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("'", "&apos;").Replace("\"", "&quot;");
             }
             return ("");
         }

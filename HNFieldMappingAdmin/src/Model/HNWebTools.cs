@@ -14,9 +14,9 @@ namespace HNFieldMappingAdmin.Model
         	return attributeValue == null
                 ? ""
                 : attributeValue.ToString().
+                  Replace("&", "&amp;").
                   Replace("<", "&lt;").
                   Replace(">", "&gt;").
-                  Replace("&", "&amp;").
                   Replace("'", "&apos;").
                   Replace("\"", "&quot;");
         }
