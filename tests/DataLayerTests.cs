@@ -155,6 +155,16 @@ namespace DalleMex.Tests
 		}
 
 		[Fact]
+		public void TaxonomyElementsGetIdsOfTheirOwn()
+		{
+			// A large taxonomy: ids made from a 32-bit hash repeat long before 300000 elements.
+			VtdStructure structure = new VtdStructure("en");
+			for (int i = 0; i < 300000; i++)
+				structure.Elements.Add(new VtdElement("en"));
+			Assert.Equal(300000, new System.Collections.Generic.HashSet<string>(structure.Elements.AllIds).Count);
+		}
+
+		[Fact]
 		public void LinksOfAPublishedTopicAreListedWithTheirTargets()
 		{
 			// Two published documents, as the output service leaves them: DOCL1's topic U1 links to DOCL2's topic U2

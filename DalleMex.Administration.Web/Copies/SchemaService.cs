@@ -163,9 +163,14 @@ public class SchemaService : System.Web.Services.WebService
     {
         bool retval = false;
         schemaXml = schemaXml.Replace("%2B", "+");
+        XmlDocument oldSchema = _schmgr.GetSchema(schemaName);
         retval = _schmgr.DeleteSchema(schemaName);
         if(retval)
+        {
             retval = _schmgr.InsertSchema(schemaName, schemaXml);
+            if(!retval && oldSchema.DocumentElement != null)
+                _schmgr.InsertSchema(schemaName, oldSchema.OuterXml);
+        }
         return retval;
     }
     /// <summary>

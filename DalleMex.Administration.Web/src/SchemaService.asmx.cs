@@ -149,10 +149,14 @@ namespace DalleMex.Administration.Web {
 
 			Boolean retVal = false;
 			schemaXml = schemaXml.Replace( "%2B", "+" );
+			XmlDocument oldSchema = _schmgr.GetSchema( schemaName );
 			retVal = _schmgr.DeleteSchema( schemaName );
 
 			if( retVal ) {
 				retVal = _schmgr.InsertSchema( schemaName, schemaXml );
+				if( !retVal && oldSchema.DocumentElement != null ) {
+					_schmgr.InsertSchema( schemaName, oldSchema.OuterXml );
+				}
 			}
 
 			return retVal;

@@ -37,9 +37,8 @@ namespace DalleMex.Taxonomy.Data
                 {
                     // The id is created lazily on first read, so an element with no id gets one
                     // the first time anything reads Id (serializing, Add, Insert). Its value is
-                    // the hash of a new Guid in hex, for example "1a2b3c4d", so different elements
-                    // can end up with the same id.
-                    id = Guid.NewGuid().GetHashCode().ToString("x");
+                    // a new Guid in 32 hex digits, so each element gets an id of its own.
+                    id = Guid.NewGuid().ToString("n");
                 }
 
 				return id;
