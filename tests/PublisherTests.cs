@@ -194,6 +194,23 @@ namespace DalleMex.Tests
 			Assert.Null(Item("Publications", "PUB2/" + Unid(1) + "/topic.aspx"));
 		}
 
+		[Fact]
+		public void AnIndexFileThatCannotBeReadFailsThePublishAndIsKept()
+		{
+			string index = Path.Combine(site, "Publications", "indexDB.xml");
+			string stored = File.ReadAllText(index);
+			File.WriteAllText(index, "<index><indexentry value='Safety'>");
+			try
+			{
+				Assert.ThrowsAny<Exception>(() => Run(Request("PUB11", new[] { 1 }), "SharepointWS"));
+				Assert.Equal("<index><indexentry value='Safety'>", File.ReadAllText(index));
+			}
+			finally
+			{
+				File.WriteAllText(index, stored);
+			}
+		}
+
 		// The request of Request, linked to the taxonomy's menu levels (the DMS's menu data, "structure:level;...").
 		string Linked(string pubId, string menuData)
 		{

@@ -983,9 +983,9 @@ namespace DalleMex.Publisher
             Stream stream = null;
             stream = new MemoryStream();
             XmlDocument xmlDocument = new XmlDocument();
-            // A missing file or any read error gives an empty XmlDocument, with no root element.
-            // Callers then select no nodes, and the file is later rewritten without the old
-            // content.
+            // A missing file gives an empty XmlDocument, with no root element, and callers then
+            // select no nodes. A read or parse error is thrown on to the caller, so the file is
+            // not rewritten without the old content.
             xmlDocument.XmlResolver = null;
             HnSPFolder hnSPFolder = spPubsFolder;
             try
@@ -1003,6 +1003,7 @@ namespace DalleMex.Publisher
             catch (Exception ex)
             {
                 string exMessage = ex.Message;
+                throw;
             }
             return xmlDocument;
         }
