@@ -406,12 +406,20 @@ namespace DalleMex.Tests
 			Assert.Equal("Please import files with the Extension '.xml'", b.Text("HNS_SchemaErrorLabel"));
 			b.PostFile("HNS_SchemaInformationImportBtn", "File1", "Imported.xml", ImportedSchema);
 			Assert.Equal("Imported schema", b.Value("HNS_SchemaDescriptionTB"));
+			// A file that is not taken keeps what the schema holds.
+			b.PostFile("HNS_SchemaInformationImportBtn", "File1", "Notes.txt", "x");
+			b.PostFile("HNS_SchemaInformationImportBtn", "File1", "Other.xml", "<other/>");
 			b.Post(Nav + "TableOFContentsLinkButton");
 			Assert.Equal(new[] { "Style[Heading 1]," }, b.Items("HNS_TableOfContentsListBox"));
 			b.Post(Nav + "HNS_ImageManagementLinkButton");
 			Assert.Equal("Web", b.Value("HNS_ImagePaletteDropDownList"));
 			b.Post(Nav + "HNS_DefaultValuesLinkButton");
 			Assert.Equal(new[] { "Author" }, b.Items("HNS_MetaDataDefaultListBox"));
+			b.Post(Nav + "HNS_XSLTLinkButton");
+			Assert.Equal("Default.xsl", b.Value("HNS_XSLTDropDownList"));
+			// Sections that a file leaves out are skipped, and the ones after them still load.
+			b.Get("HNS_SchemaInformationWebForm.aspx");
+			b.PostFile("HNS_SchemaInformationImportBtn", "File1", "Partial.xml", ImportedSchema.Replace("topicmanipulation", "other").Replace("metadatamanagement", "more"));
 			b.Post(Nav + "HNS_XSLTLinkButton");
 			Assert.Equal("Default.xsl", b.Value("HNS_XSLTDropDownList"));
 		}
@@ -434,8 +442,8 @@ namespace DalleMex.Tests
 			HnsBrowser b = Open("HNS_SchemaInformationWebForm.aspx");
 			b.PostFile("HNS_SchemaInformationImportBtn", "File1", "Broken.xml", "<HNS>");
 			Assert.NotEqual("", b.Text("HNS_SchemaErrorLabel"));
-			// With no topicmanipulation the reading stops after the table of contents.
-			b.PostFile("HNS_SchemaInformationImportBtn", "File1", "Partial.xml", ImportedSchema.Replace("topicmanipulation", "other"));
+			// A matcher with no type stops the reading after the publication header.
+			b.PostFile("HNS_SchemaInformationImportBtn", "File1", "Partial.xml", ImportedSchema.Replace("type=\"style\" ", ""));
 			Assert.NotEqual("", b.Text("HNS_SchemaErrorLabel"));
 			b.Post(Nav + "TableOFContentsLinkButton");
 			Assert.Empty(b.Items("HNS_TableOfContentsListBox"));

@@ -83,9 +83,6 @@ namespace HNS
 
 			if (File1.PostedFile.FileName != null && File1.PostedFile.FileName != "") 
 			{
-				Schema.ClearSettings();
-				Schema.SchemaDescription.SchemaImport = File1.PostedFile.FileName;
-
                 Schema.openFile = Path.GetFileNameWithoutExtension(File1.PostedFile.FileName);
 				fileName = File1.PostedFile.FileName;
 				string fileext = Path.GetExtension(fileName);
@@ -114,6 +111,8 @@ namespace HNS
                     {
                         try
                         {
+                            Schema.ClearSettings();
+                            Schema.SchemaDescription.SchemaImport = File1.PostedFile.FileName;
                             XmlElement hns = (XmlElement)doc.GetElementsByTagName("HNS").Item(0);
 
                             XmlNodeList nodes = hns.GetElementsByTagName("description");
@@ -125,7 +124,7 @@ namespace HNS
 
                             XmlElement structuralManipulation;
                             nodes = hns.GetElementsByTagName("structuralmanipulation");
-                            if (nodes != null)
+                            if (nodes != null && nodes.Count > 0)
                             {
                                 structuralManipulation = (XmlElement)nodes.Item(0);
 
@@ -144,7 +143,7 @@ namespace HNS
                                 }
 
                                 nodes = structuralManipulation.GetElementsByTagName("frontmatter");
-                                if (nodes != null)
+                                if (nodes != null && nodes.Count > 0)
                                 {
                                     XmlElement frontMatter = (XmlElement)nodes.Item(0);
                                     Schema.FrontMatter = HNFrontMatter.LoadFromXml(frontMatter);
@@ -152,7 +151,7 @@ namespace HNS
                             }
 
                             nodes = hns.GetElementsByTagName("topicmanipulation");
-                            if (nodes != null)
+                            if (nodes != null && nodes.Count > 0)
                             {
                                 XmlElement topicManipulation = (XmlElement)nodes.Item(0);
                                 XmlElement imageManagement;
@@ -172,7 +171,7 @@ namespace HNS
                                     }
                                 }
                                 nodes = hns.GetElementsByTagName("contentclassifications");
-                                if (nodes != null)
+                                if (nodes != null && nodes.Count > 0)
                                 {
                                     XmlElement contentClassifications = (XmlElement)nodes.Item(0);
 
@@ -207,7 +206,7 @@ namespace HNS
 
                             nodes = hns.GetElementsByTagName("metadatamanagement");
                             XmlElement metadataManagement = (XmlElement)nodes.Item(0);
-                            if (nodes != null)
+                            if (metadataManagement != null)
                             {
                                 nodes = metadataManagement.GetElementsByTagName("metadatadefault");
                                 foreach (XmlElement defaults in nodes)
@@ -235,7 +234,7 @@ namespace HNS
                             }
 
                             nodes = hns.GetElementsByTagName("publicationmanipulation");
-                            if (nodes != null)
+                            if (nodes != null && nodes.Count > 0)
                             {
                                 XmlElement publicationManipulation = (XmlElement)nodes.Item(0);
 
@@ -265,12 +264,14 @@ namespace HNS
                     {
                         try
                         {
+                            Schema.ClearSettings();
+                            Schema.SchemaDescription.SchemaImport = File1.PostedFile.FileName;
                             XmlElement hns = (XmlElement)doc.GetElementsByTagName("lsm").Item(0);
 
                             XmlNodeList nodes;
                             XmlElement structuralManipulation;
                             nodes = hns.GetElementsByTagName("structuralmanipulation");
-                            if (nodes != null)
+                            if (nodes != null && nodes.Count > 0)
                             {
                                 structuralManipulation = (XmlElement)nodes.Item(0);
 
@@ -291,7 +292,7 @@ namespace HNS
                                 }
 
                                 nodes = structuralManipulation.GetElementsByTagName("frontmatter");
-                                if (nodes != null)
+                                if (nodes != null && nodes.Count > 0)
                                 {
                                     XmlElement frontMatter = (XmlElement)nodes.Item(0);
                                     Schema.FrontMatter = HNFrontMatter.LoadFromXml(frontMatter);
@@ -299,7 +300,7 @@ namespace HNS
                             }
 
                             nodes = hns.GetElementsByTagName("topicmanipulation");
-                            if (nodes != null)
+                            if (nodes != null && nodes.Count > 0)
                             {
                                 XmlElement topicManipulation = (XmlElement)nodes.Item(0);
                                 XmlElement imageManagement;
@@ -320,7 +321,7 @@ namespace HNS
                                 }
 
                                 nodes = hns.GetElementsByTagName("contentclassifications");
-                                if (nodes != null)
+                                if (nodes != null && nodes.Count > 0)
                                 {
                                     XmlElement contentClassifications = (XmlElement)nodes.Item(0);
 
@@ -358,7 +359,7 @@ namespace HNS
 
                             nodes = hns.GetElementsByTagName("metadatamanagement");
                             XmlElement metadataManagement = (XmlElement)nodes.Item(0);
-                            if (nodes != null)
+                            if (metadataManagement != null)
                             {
                                 nodes = metadataManagement.GetElementsByTagName("metadatadefault");
                                 foreach (XmlElement defaults in nodes)
@@ -386,7 +387,7 @@ namespace HNS
                             }
 
                             nodes = hns.GetElementsByTagName("publicationmanipulation");
-                            if (nodes != null)
+                            if (nodes != null && nodes.Count > 0)
                             {
                                 XmlElement publicationManipulation = (XmlElement)nodes.Item(0);
 
