@@ -210,8 +210,10 @@ namespace DalleMex.SharePoint.SiteCreation
                                     spNewWeb.Close();
                                 }
                             }
-                            catch (Exception)
+                            catch (Exception ex)
                             {
+                                SystemLog.CreateError("ex in creating the Intranet6 : " + ex.Message + ex.StackTrace);
+                                HnLogger.Monitor(traceCategory, "Error: " + ex.Message + ex.StackTrace);
                             }
                         }
                     }
@@ -221,8 +223,9 @@ namespace DalleMex.SharePoint.SiteCreation
                 }
                 catch (Exception ex)
                 {
-                    // Reads the field, not the SystemLog property. Activation never creates the
-                    // log, so this branch only runs if something else touched SystemLog first.
+                    // Reads the field, not the SystemLog property. Activation creates the log only when
+                    // building the webs fails, so the field is set only then or if this instance used it
+                    // earlier.
                     if (systemLog != null)
                     {
                         systemLog.CreateError("Error: " + ex.Message + ex.StackTrace);
